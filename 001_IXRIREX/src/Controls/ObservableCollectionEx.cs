@@ -1,0 +1,11 @@
+using XLabs.Data;
+
+namespace IXRIREX
+{
+  public class ObservableCollectionEx
+  {
+    public ObservableCollectionEx()
+    {
+    }
+  }
+}

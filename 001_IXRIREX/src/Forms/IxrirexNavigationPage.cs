@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace IXRIREX
+{
+    public class IxrirexNavigationPage : NavigationPage
+    {
+        public IxrirexNavigationPage()
+        {
+        }
+    }
+}

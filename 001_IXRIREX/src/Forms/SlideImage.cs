@@ -1,0 +1,7 @@
+namespace IXRIREX
+{
+    public class SlideImage : CachedImageButton
+    {
+        public int ImagePosition { get; set; }
+    }
+}

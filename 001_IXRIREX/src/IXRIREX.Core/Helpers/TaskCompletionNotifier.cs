@@ -1,0 +1,11 @@
+namespace IXRIREX.Helpers
+{
+    public class TaskCompletionNotifier
+    {
+        #region Constructors & Destructors
+        public TaskCompletionNotifier()
+        {
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+using XLabs.Forms.Mvvm;
+
+namespace IXRIREX
+{
+   public class AddToPlaylistInnerPopUpViewModel : ViewModel
+    {
+        public AddToPlaylistInnerPopUpViewModel()
+        {
+            
+        }
+    }
+}

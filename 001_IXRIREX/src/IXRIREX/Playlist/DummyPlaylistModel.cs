@@ -1,0 +1,16 @@
+using XLabs.Forms.Mvvm;
+using XLabs.Forms;
+using Xamarin.Forms;
+using IXRIREX.ApiClient.ApiModel;
+using IXRIREX.ApiClient;
+using Acr.UserDialogs;
+
+namespace IXRIREX
+{
+	public class DummyUserPlaylistsModel
+    {
+        public int PlaylistId { get; set; }
+        public string PlaylistImage { get; set; }
+        public string PlaylistTitle { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+namespace IXRIREX
+{
+    public class BaseUrlWebView : WebView
+    {
+        public BaseUrlWebView()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using XLabs.Forms.Mvvm;
+
+namespace IXRIREX
+{
+    public class ProfileRemotePageViewModel : ViewModel
+    {
+
+        public ProfileRemotePageViewModel()
+        {
+            
+        }
+    }
+}

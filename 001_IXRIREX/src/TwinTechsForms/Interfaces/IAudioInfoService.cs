@@ -1,0 +1,7 @@
+namespace IXRIREX
+{
+    public interface IAudioInfoService
+    {
+        double GetDuration(string filePath);
+    }
+}

@@ -1,0 +1,7 @@
+namespace IXRIREX
+{
+    public interface IClipboardService
+    {
+        void CopyToClipboard(string text);
+    }
+}

@@ -1,0 +1,8 @@
+namespace IXRIREX
+{
+    public interface IOutputSourceValidatorService
+    {
+        bool HasHeadPhones();
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace IXRIREX
+{
+    public interface ISocketIOService
+    {
+        void Init();
+    }
+}
