@@ -1,0 +1,471 @@
+// Stand-in for Plugin.MediaManager (the app's fork, with multi-track files): CrossMediaManager.Current plays nothing aloud,
+// but its status, queue, position and events behave as a player's. The host or a test drives its clock:
+// Advance(elapsed) moves the position (finishing the file at its duration), Finish() ends the current file, Fail(ex) fails it.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Plugin.MediaManager.Abstractions;
+using Plugin.MediaManager.Abstractions.Enums;
+using Plugin.MediaManager.Abstractions.EventArguments;
+using Plugin.MediaManager.Abstractions.Implementations;
+
+namespace Plugin.MediaManager.Abstractions.Enums
+{
+	public enum MediaFileType
+	{
+		Other,
+		Audio,
+		Video
+	}
+
+	public enum ResourceAvailability
+	{
+		Remote,
+		Local
+	}
+
+	public enum MediaPlayerStatus
+	{
+		Stopped,
+		Paused,
+		Playing,
+		Loading,
+		Buffering,
+		Failed
+	}
+
+	public enum RepeatType
+	{
+		None,
+		RepeatOne,
+		RepeatAll
+	}
+
+	public enum VideoAspectMode
+	{
+		None,
+		AspectFit,
+		AspectFill
+	}
+}
+
+namespace Plugin.MediaManager.Abstractions.EventArguments
+{
+	public class StatusChangedEventArgs : EventArgs
+	{
+		public StatusChangedEventArgs(MediaPlayerStatus status)
+		{
+			Status = status;
+		}
+
+		public MediaPlayerStatus Status { get; }
+	}
+
+	public class PlayingChangedEventArgs : EventArgs
+	{
+		public PlayingChangedEventArgs(double progress, TimeSpan position, TimeSpan duration)
+		{
+			Progress = progress;
+			Position = position;
+			Duration = duration;
+		}
+
+		/// <summary>Position / duration, from 0 to 1.</summary>
+		public double Progress { get; }
+		public TimeSpan Position { get; }
+		public TimeSpan Duration { get; }
+	}
+
+	public class BufferingChangedEventArgs : EventArgs
+	{
+		public BufferingChangedEventArgs(double bufferProgress, TimeSpan bufferedTime)
+		{
+			BufferProgress = bufferProgress;
+			BufferedTime = bufferedTime;
+		}
+
+		public double BufferProgress { get; }
+		public TimeSpan BufferedTime { get; }
+	}
+
+	public class MediaFinishedEventArgs : EventArgs
+	{
+		public MediaFinishedEventArgs(IMediaFile file)
+		{
+			File = file;
+		}
+
+		public IMediaFile File { get; }
+	}
+
+	public class MediaFailedEventArgs : EventArgs
+	{
+		public MediaFailedEventArgs(string description, Exception exception)
+		{
+			Description = description;
+			Exception = exception;
+		}
+
+		public string Description { get; }
+		public Exception Exception { get; }
+	}
+
+	public class MediaFileChangedEventArgs : EventArgs
+	{
+		public MediaFileChangedEventArgs(IMediaFile file)
+		{
+			File = file;
+		}
+
+		public IMediaFile File { get; }
+	}
+}
+
+namespace Plugin.MediaManager.Abstractions
+{
+	public delegate void StatusChangedEventHandler(object sender, StatusChangedEventArgs e);
+	public delegate void PlayingChangedEventHandler(object sender, PlayingChangedEventArgs e);
+	public delegate void BufferingChangedEventHandler(object sender, BufferingChangedEventArgs e);
+	public delegate void MediaFinishedEventHandler(object sender, MediaFinishedEventArgs e);
+	public delegate void MediaFailedEventHandler(object sender, MediaFailedEventArgs e);
+	public delegate void MediaFileChangedEventHandler(object sender, MediaFileChangedEventArgs e);
+
+	/// <summary>The kind of a project part (beat, vocals, takes...); the fork's multi-track files carry it per track.</summary>
+	public enum RecordingType
+	{
+		Beat,
+		Music,
+		Vocals,
+		Video,
+		Combination,
+		TeacherTrack,
+		TempTake,
+		VerticalTake
+	}
+
+	/// <summary>One track of the fork's multi-track media file: a local file mixed at a volume, shifted by a number of seconds.</summary>
+	public class Track
+	{
+		public string LocalFile { get; set; }
+		public RecordingType Type { get; set; }
+		public double Volume { get; set; } = 1;
+		public double shift { get; set; }
+	}
+
+	public interface IMediaFile
+	{
+		Guid Id { get; set; }
+		string Url { get; set; }
+		MediaFileType Type { get; set; }
+		ResourceAvailability Availability { get; set; }
+		MediaFileMetadata Metadata { get; set; }
+		bool MetadataExtracted { get; set; }
+	}
+
+	public interface IMediaQueue : IList<IMediaFile>
+	{
+		IMediaFile Current { get; }
+		int Index { get; }
+		RepeatType Repeat { get; set; }
+		bool IsShuffled { get; set; }
+		void AddRange(IEnumerable<IMediaFile> items);
+	}
+
+	public interface IPlaybackController
+	{
+		Task Play();
+		Task Pause();
+		Task PlayPause();
+		Task Stop();
+		Task PlayNext();
+		Task PlayPrevious();
+		Task SeekTo(double seconds);
+		Task SeekToStart();
+		void ToggleRepeat();
+		void ToggleShuffle();
+	}
+
+	public interface IMediaManager
+	{
+		IMediaQueue MediaQueue { get; }
+		IPlaybackController PlaybackController { get; }
+		MediaPlayerStatus Status { get; }
+		TimeSpan Position { get; }
+		TimeSpan Duration { get; }
+		TimeSpan Buffered { get; }
+
+		event StatusChangedEventHandler StatusChanged;
+		event PlayingChangedEventHandler PlayingChanged;
+		event BufferingChangedEventHandler BufferingChanged;
+		event MediaFinishedEventHandler MediaFinished;
+		event MediaFailedEventHandler MediaFailed;
+		event MediaFileChangedEventHandler MediaFileChanged;
+
+		Task Play(IMediaFile mediaFile = null);
+		Task Play(string url);
+		Task Play(string url, MediaFileType fileType);
+		Task Play(string url, MediaFileType fileType, ResourceAvailability availability);
+		Task Play(IEnumerable<IMediaFile> mediaFiles);
+		Task PlayNext();
+		Task PlayPrevious();
+		Task PlayByPosition(int index);
+		Task Pause();
+		Task Stop();
+		Task Seek(TimeSpan position);
+	}
+}
+
+namespace Plugin.MediaManager.Abstractions.Implementations
+{
+	public class MediaFileMetadata
+	{
+		public string Title { get; set; }
+		public string Artist { get; set; }
+		public string Album { get; set; }
+		public string AlbumArtUri { get; set; }
+		public bool IsSong { get; set; }
+	}
+
+	public class MediaFile : IMediaFile
+	{
+		public MediaFile()
+		{
+		}
+
+		public MediaFile(string url, MediaFileType type = MediaFileType.Audio, ResourceAvailability? availability = null)
+		{
+			Url = url;
+			Type = type;
+			Availability = availability ?? (url != null && !url.Contains("://") && Path.IsPathRooted(url) ? ResourceAvailability.Local : ResourceAvailability.Remote);
+		}
+
+		// The fork's multi-track file: the tracks are mixed and played together.
+		public MediaFile(List<Track> tracks) : this(tracks.FirstOrDefault()?.LocalFile, MediaFileType.Audio, ResourceAvailability.Local)
+		{
+			Tracks = tracks;
+		}
+
+		public Guid Id { get; set; } = Guid.NewGuid();
+		public string Url { get; set; }
+		public MediaFileType Type { get; set; }
+		public ResourceAvailability Availability { get; set; }
+		public MediaFileMetadata Metadata { get; set; } = new MediaFileMetadata();
+		public bool MetadataExtracted { get; set; }
+		public List<Track> Tracks { get; set; } = new List<Track>();
+		public bool WithRecording { get; set; }
+		/// <summary>Load the file without starting it.</summary>
+		public bool PrepareOnly { get; set; }
+		/// <summary>Start the file that was loaded with PrepareOnly, where it stands.</summary>
+		public bool PlayOnly { get; set; }
+	}
+
+	public class MediaQueue : ObservableCollection<IMediaFile>, IMediaQueue
+	{
+		public int Index { get; internal set; } = -1;
+		public IMediaFile Current => Index >= 0 && Index < Count ? this[Index] : null;
+		public RepeatType Repeat { get; set; }
+		public bool IsShuffled { get; set; }
+
+		public void AddRange(IEnumerable<IMediaFile> items)
+		{
+			foreach (var item in items)
+				Add(item);
+		}
+
+		protected override void ClearItems()
+		{
+			base.ClearItems();
+			Index = -1;
+		}
+	}
+}
+
+namespace Plugin.MediaManager
+{
+	public class PlaybackController : IPlaybackController
+	{
+		readonly IMediaManager manager;
+
+		public PlaybackController(IMediaManager manager)
+		{
+			this.manager = manager;
+		}
+
+		public Task Play() => manager.Play();
+		public Task Pause() => manager.Pause();
+		public Task PlayPause() => manager.Status == MediaPlayerStatus.Playing ? manager.Pause() : manager.Play();
+		public Task Stop() => manager.Stop();
+		public Task PlayNext() => manager.PlayNext();
+		public Task PlayPrevious() => manager.PlayPrevious();
+		public Task SeekTo(double seconds) => manager.Seek(TimeSpan.FromSeconds(seconds));
+		public Task SeekToStart() => manager.Seek(TimeSpan.Zero);
+		public void ToggleRepeat() => manager.MediaQueue.Repeat = (RepeatType)(((int)manager.MediaQueue.Repeat + 1) % 3);
+		public void ToggleShuffle() => manager.MediaQueue.IsShuffled = !manager.MediaQueue.IsShuffled;
+	}
+
+	public class MediaManagerImplementation : IMediaManager
+	{
+		readonly MediaQueue queue = new MediaQueue();
+		MediaPlayerStatus status = MediaPlayerStatus.Stopped;
+
+		public MediaManagerImplementation()
+		{
+			PlaybackController = new PlaybackController(this);
+		}
+
+		/// <summary>Host/test: how long a file lasts (asked when it starts); by default unknown (zero), so it ends only by Finish().</summary>
+		public Func<IMediaFile, TimeSpan> DurationOf { get; set; } = file => TimeSpan.Zero;
+
+		public IMediaQueue MediaQueue => queue;
+		public IPlaybackController PlaybackController { get; }
+		public TimeSpan Position { get; private set; }
+		public TimeSpan Duration { get; private set; }
+		public TimeSpan Buffered => Duration;
+
+		public MediaPlayerStatus Status
+		{
+			get => status;
+			private set
+			{
+				if (status == value)
+					return;
+				status = value;
+				StatusChanged?.Invoke(this, new StatusChangedEventArgs(value));
+			}
+		}
+
+		public event StatusChangedEventHandler StatusChanged;
+		public event PlayingChangedEventHandler PlayingChanged;
+		public event BufferingChangedEventHandler BufferingChanged;
+		public event MediaFinishedEventHandler MediaFinished;
+		public event MediaFailedEventHandler MediaFailed;
+		public event MediaFileChangedEventHandler MediaFileChanged;
+
+		void RaisePlaying()
+			=> PlayingChanged?.Invoke(this, new PlayingChangedEventArgs(Duration > TimeSpan.Zero ? Math.Min(1, Position.TotalSeconds / Duration.TotalSeconds) : 0, Position, Duration));
+
+		// Loads queue item `index` from the start and, unless only preparing, plays it.
+		Task Start(int index, bool prepareOnly = false)
+		{
+			queue.Index = index;
+			var file = queue.Current;
+			Position = TimeSpan.Zero;
+			Duration = DurationOf(file);
+			MediaFileChanged?.Invoke(this, new MediaFileChangedEventArgs(file));
+			BufferingChanged?.Invoke(this, new BufferingChangedEventArgs(1, Duration));
+			Status = prepareOnly ? MediaPlayerStatus.Paused : MediaPlayerStatus.Playing;
+			RaisePlaying();
+			return Task.CompletedTask;
+		}
+
+		public Task Play(IMediaFile mediaFile = null)
+		{
+			if (mediaFile == null || (mediaFile == queue.Current && (mediaFile as MediaFile)?.PlayOnly == true))
+			{
+				if (queue.Current == null)
+					return Task.CompletedTask;
+				if (Status == MediaPlayerStatus.Paused)
+				{
+					Status = MediaPlayerStatus.Playing;
+					RaisePlaying();
+					return Task.CompletedTask;
+				}
+				return Start(queue.Index);
+			}
+			queue.Clear();
+			queue.Add(mediaFile);
+			return Start(0, (mediaFile as MediaFile)?.PrepareOnly == true);
+		}
+
+		public Task Play(string url) => Play(new MediaFile(url));
+		public Task Play(string url, MediaFileType fileType) => Play(new MediaFile(url, fileType));
+		public Task Play(string url, MediaFileType fileType, ResourceAvailability availability) => Play(new MediaFile(url, fileType, availability));
+
+		public Task Play(IEnumerable<IMediaFile> mediaFiles)
+		{
+			queue.Clear();
+			queue.AddRange(mediaFiles);
+			return queue.Count > 0 ? Start(0) : Stop();
+		}
+
+		public Task PlayByPosition(int index) => index >= 0 && index < queue.Count ? Start(index) : Task.CompletedTask;
+
+		public Task PlayNext()
+		{
+			if (queue.Repeat == RepeatType.RepeatOne && queue.Current != null)
+				return Start(queue.Index);
+			if (queue.Index + 1 < queue.Count)
+				return Start(queue.Index + 1);
+			if (queue.Repeat == RepeatType.RepeatAll && queue.Count > 0)
+				return Start(0);
+			return Stop();
+		}
+
+		public Task PlayPrevious() => queue.Index > 0 ? Start(queue.Index - 1) : Seek(TimeSpan.Zero);
+
+		public Task Pause()
+		{
+			if (Status == MediaPlayerStatus.Playing)
+				Status = MediaPlayerStatus.Paused;
+			return Task.CompletedTask;
+		}
+
+		public Task Stop()
+		{
+			Position = TimeSpan.Zero;
+			Status = MediaPlayerStatus.Stopped;
+			return Task.CompletedTask;
+		}
+
+		public Task Seek(TimeSpan position)
+		{
+			Position = position < TimeSpan.Zero ? TimeSpan.Zero : Duration > TimeSpan.Zero && position > Duration ? Duration : position;
+			RaisePlaying();
+			return Task.CompletedTask;
+		}
+
+		/// <summary>Host/test: playback time passes; while playing the position moves on, and the file finishes at its duration.</summary>
+		public void Advance(TimeSpan elapsed)
+		{
+			if (Status != MediaPlayerStatus.Playing)
+				return;
+			Position += elapsed;
+			if (Duration > TimeSpan.Zero && Position >= Duration)
+			{
+				Position = Duration;
+				RaisePlaying();
+				Finish();
+			}
+			else
+				RaisePlaying();
+		}
+
+		/// <summary>Host/test: the current file plays to its end: MediaFinished, then the next file of the queue (or stop).</summary>
+		public void Finish()
+		{
+			var file = queue.Current;
+			if (file == null)
+				return;
+			MediaFinished?.Invoke(this, new MediaFinishedEventArgs(file));
+			if (queue.Repeat != RepeatType.None || queue.Index + 1 < queue.Count)
+				PlayNext();
+			else
+				Status = MediaPlayerStatus.Stopped;
+		}
+
+		/// <summary>Host/test: the current file fails to play.</summary>
+		public void Fail(Exception exception)
+		{
+			Status = MediaPlayerStatus.Failed;
+			MediaFailed?.Invoke(this, new MediaFailedEventArgs(exception?.Message, exception));
+		}
+	}
+
+	public static class CrossMediaManager
+	{
+		public static MediaManagerImplementation Current { get; } = new MediaManagerImplementation();
+	}
+}

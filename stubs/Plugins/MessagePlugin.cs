@@ -1,0 +1,8 @@
+// Stand-in for Message.Plugin.Abstractions: the files import it but call nothing from it; only its message shape is here.
+namespace Message.Plugin.Abstractions
+{
+	public interface IMessage
+	{
+		string Text { get; }
+	}
+}
