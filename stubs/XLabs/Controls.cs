@@ -1,0 +1,365 @@
+// Stand-in for XLabs: the extended controls (XLabs.Forms.Controls), the image orientation (XLabs.Enums) and the grid's event args (XLabs): Forms views with their extra bindable properties, no drawing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using Xamarin.Forms;
+using XLabs.Enums;
+
+namespace XLabs
+{
+	public class GridEventArgs<T> : EventArgs
+	{
+		public GridEventArgs(T value)
+		{
+			Value = value;
+		}
+
+		public T Value { get; private set; }
+	}
+}
+
+namespace XLabs.Enums
+{
+	public enum ImageOrientation
+	{
+		ImageToLeft,
+		ImageOnTop,
+		ImageToRight,
+		ImageOnBottom,
+		ImageCentered,
+		ImageLeft = ImageToLeft,
+		ImageRight = ImageToRight
+	}
+}
+
+namespace XLabs.Forms.Controls
+{
+	public class ExtendedLabel : Label
+	{
+		public static readonly BindableProperty FontNameProperty = BindableProperty.Create(nameof(FontName), typeof(string), typeof(ExtendedLabel), null);
+		public static readonly BindableProperty FriendlyFontNameProperty = BindableProperty.Create(nameof(FriendlyFontName), typeof(string), typeof(ExtendedLabel), null);
+		public static readonly BindableProperty IsUnderlineProperty = BindableProperty.Create(nameof(IsUnderline), typeof(bool), typeof(ExtendedLabel), false);
+
+		public string FontName
+		{
+			get { return (string)GetValue(FontNameProperty); }
+			set { SetValue(FontNameProperty, value); }
+		}
+
+		public string FriendlyFontName
+		{
+			get { return (string)GetValue(FriendlyFontNameProperty); }
+			set { SetValue(FriendlyFontNameProperty, value); }
+		}
+
+		public bool IsUnderline
+		{
+			get { return (bool)GetValue(IsUnderlineProperty); }
+			set { SetValue(IsUnderlineProperty, value); }
+		}
+	}
+
+	public class ExtendedButton : Button
+	{
+		public static readonly BindableProperty HorizontalContentAlignmentProperty = BindableProperty.Create(nameof(HorizontalContentAlignment), typeof(TextAlignment), typeof(ExtendedButton), TextAlignment.Center);
+		public static readonly BindableProperty VerticalContentAlignmentProperty = BindableProperty.Create(nameof(VerticalContentAlignment), typeof(TextAlignment), typeof(ExtendedButton), TextAlignment.Center);
+
+		public TextAlignment HorizontalContentAlignment
+		{
+			get { return (TextAlignment)GetValue(HorizontalContentAlignmentProperty); }
+			set { SetValue(HorizontalContentAlignmentProperty, value); }
+		}
+
+		public TextAlignment VerticalContentAlignment
+		{
+			get { return (TextAlignment)GetValue(VerticalContentAlignmentProperty); }
+			set { SetValue(VerticalContentAlignmentProperty, value); }
+		}
+	}
+
+	public class ExtendedEntry : Entry
+	{
+		public static readonly BindableProperty HasBorderProperty = BindableProperty.Create(nameof(HasBorder), typeof(bool), typeof(ExtendedEntry), true);
+
+		public bool HasBorder
+		{
+			get { return (bool)GetValue(HasBorderProperty); }
+			set { SetValue(HasBorderProperty, value); }
+		}
+	}
+
+	public class ExtendedTextCell : TextCell
+	{
+		public static readonly BindableProperty ShowDisclousureProperty = BindableProperty.Create(nameof(ShowDisclousure), typeof(bool), typeof(ExtendedTextCell), false);
+
+		public bool ShowDisclousure
+		{
+			get { return (bool)GetValue(ShowDisclousureProperty); }
+			set { SetValue(ShowDisclousureProperty, value); }
+		}
+	}
+
+	public class ExtendedViewCell : ViewCell
+	{
+	}
+
+	public class ExtendedStackLayout : StackLayout
+	{
+	}
+
+	public class ExtendedGrid : Grid
+	{
+	}
+
+	public class ImageButton : Button
+	{
+		public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(ImageButton), null);
+		public static readonly BindableProperty ImageWidthRequestProperty = BindableProperty.Create(nameof(ImageWidthRequest), typeof(int), typeof(ImageButton), 0);
+		public static readonly BindableProperty ImageHeightRequestProperty = BindableProperty.Create(nameof(ImageHeightRequest), typeof(int), typeof(ImageButton), 0);
+		public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ImageOrientation), typeof(ImageButton), ImageOrientation.ImageToLeft);
+
+		public ImageSource Source
+		{
+			get { return (ImageSource)GetValue(SourceProperty); }
+			set { SetValue(SourceProperty, value); }
+		}
+
+		public int ImageWidthRequest
+		{
+			get { return (int)GetValue(ImageWidthRequestProperty); }
+			set { SetValue(ImageWidthRequestProperty, value); }
+		}
+
+		public int ImageHeightRequest
+		{
+			get { return (int)GetValue(ImageHeightRequestProperty); }
+			set { SetValue(ImageHeightRequestProperty, value); }
+		}
+
+		public ImageOrientation Orientation
+		{
+			get { return (ImageOrientation)GetValue(OrientationProperty); }
+			set { SetValue(OrientationProperty, value); }
+		}
+	}
+
+	public class IconLabel : Label
+	{
+		public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(string), typeof(IconLabel), string.Empty);
+		public static readonly BindableProperty IconColorProperty = BindableProperty.Create(nameof(IconColor), typeof(Color), typeof(IconLabel), Color.Default);
+		public static readonly BindableProperty IconFontNameProperty = BindableProperty.Create(nameof(IconFontName), typeof(string), typeof(IconLabel), null);
+		public static readonly BindableProperty IconSizeProperty = BindableProperty.Create(nameof(IconSize), typeof(float), typeof(IconLabel), 0f);
+
+		public string Icon
+		{
+			get { return (string)GetValue(IconProperty); }
+			set { SetValue(IconProperty, value); }
+		}
+
+		public Color IconColor
+		{
+			get { return (Color)GetValue(IconColorProperty); }
+			set { SetValue(IconColorProperty, value); }
+		}
+
+		public string IconFontName
+		{
+			get { return (string)GetValue(IconFontNameProperty); }
+			set { SetValue(IconFontNameProperty, value); }
+		}
+
+		public float IconSize
+		{
+			get { return (float)GetValue(IconSizeProperty); }
+			set { SetValue(IconSizeProperty, value); }
+		}
+	}
+
+	public class CircleImage : Image
+	{
+	}
+
+	public class Separator : View
+	{
+	}
+
+	public class PopupLayout : ContentView
+	{
+	}
+
+	public class CarouselView : View
+	{
+	}
+
+	public class DynamicListView<T> : ListView
+	{
+	}
+
+	/// <summary>A web view whose page calls back into the app by name; the platform (or a test) finds the callback with TryGetAction and calls it.</summary>
+	public class HybridWebView : WebView
+	{
+		readonly Dictionary<string, Action<string>> callbacks = new Dictionary<string, Action<string>>();
+
+		public void RegisterCallback(string name, Action<string> action)
+		{
+			callbacks[name] = action;
+		}
+
+		public bool RemoveCallback(string name)
+		{
+			return callbacks.Remove(name);
+		}
+
+		public bool TryGetAction(string name, out Action<string> action)
+		{
+			return callbacks.TryGetValue(name, out action);
+		}
+	}
+
+	/// <summary>A segmented picker: setting SelectedSegment (by code or by the user through the platform) raises SelectedSegmentChanged with the new index.</summary>
+	public class SegmentControl : View
+	{
+		public static readonly BindableProperty TintColorProperty = BindableProperty.Create(nameof(TintColor), typeof(Color), typeof(SegmentControl), Color.Default);
+		public static readonly BindableProperty SelectedSegmentProperty = BindableProperty.Create(nameof(SelectedSegment), typeof(int), typeof(SegmentControl), -1, BindingMode.TwoWay,
+			propertyChanged: (bindable, oldValue, newValue) => ((SegmentControl)bindable).SelectedSegmentChanged?.Invoke(bindable, (int)newValue));
+
+		readonly List<string> segments = new List<string>();
+
+		public event EventHandler<int> SelectedSegmentChanged;
+
+		public Color TintColor
+		{
+			get { return (Color)GetValue(TintColorProperty); }
+			set { SetValue(TintColorProperty, value); }
+		}
+
+		public int SelectedSegment
+		{
+			get { return (int)GetValue(SelectedSegmentProperty); }
+			set { SetValue(SelectedSegmentProperty, value); }
+		}
+
+		public IReadOnlyList<string> Segments
+		{
+			get { return segments; }
+		}
+
+		public void AddSegment(string title)
+		{
+			segments.Add(title);
+		}
+	}
+
+	/// <summary>A cell of GridViewExtended: InitializeCell builds its view once, SetupCell runs for each binding context.</summary>
+	public abstract class FastGridCell : ViewCell
+	{
+		public bool IsInitialized { get; private set; }
+
+		protected override void OnBindingContextChanged()
+		{
+			base.OnBindingContextChanged();
+			var recycled = IsInitialized;
+			if (!IsInitialized)
+			{
+				InitializeCell();
+				IsInitialized = true;
+			}
+			SetupCell(recycled);
+		}
+
+		protected abstract void InitializeCell();
+
+		protected abstract void SetupCell(bool isRecycled);
+
+		public virtual void OnScroll(Point contentOffset, Point cellLocation)
+		{
+		}
+	}
+
+	/// <summary>A grid of cells made from ItemTemplate for each item of ItemsSource (rebuilt when either changes); the platform (or a test) reports a tap with OnItemSelected.</summary>
+	public class GridViewExtended : ContentView
+	{
+		public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(GridViewExtended), null,
+			propertyChanged: (bindable, oldValue, newValue) => ((GridViewExtended)bindable).OnItemsSourceChanged(oldValue as INotifyCollectionChanged, newValue as INotifyCollectionChanged));
+		public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(GridViewExtended), null,
+			propertyChanged: (bindable, oldValue, newValue) => ((GridViewExtended)bindable).BuildCells());
+
+		readonly List<Cell> cells = new List<Cell>();
+
+		public event EventHandler<GridEventArgs<object>> ItemSelected;
+
+		public IEnumerable ItemsSource
+		{
+			get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+			set { SetValue(ItemsSourceProperty, value); }
+		}
+
+		public DataTemplate ItemTemplate
+		{
+			get { return (DataTemplate)GetValue(ItemTemplateProperty); }
+			set { SetValue(ItemTemplateProperty, value); }
+		}
+
+		public int MaxItemsPerRow { get; set; }
+
+		public bool IsScrollEnabled { get; set; }
+
+		public bool IsHorizontal { get; set; }
+
+		public double ItemWidth { get; set; }
+
+		public double ItemHeight { get; set; }
+
+		public double ColumnSpacing { get; set; }
+
+		public double ContentPaddingTop { get; set; }
+
+		public double ContentPaddingBottom { get; set; }
+
+		public double ContentPaddingLeft { get; set; }
+
+		public double ContentPaddingRight { get; set; }
+
+		/// <summary>The cells made for the items, in order.</summary>
+		public IReadOnlyList<Cell> Cells
+		{
+			get { return cells; }
+		}
+
+		public void OnItemSelected(object item)
+		{
+			ItemSelected?.Invoke(this, new GridEventArgs<object>(item));
+		}
+
+		void OnItemsSourceChanged(INotifyCollectionChanged oldItems, INotifyCollectionChanged newItems)
+		{
+			if (oldItems != null)
+				oldItems.CollectionChanged -= OnCollectionChanged;
+			if (newItems != null)
+				newItems.CollectionChanged += OnCollectionChanged;
+			BuildCells();
+		}
+
+		void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			BuildCells();
+		}
+
+		void BuildCells()
+		{
+			foreach (var cell in cells)
+				cell.Parent = null;
+			cells.Clear();
+			if (ItemsSource == null || ItemTemplate == null)
+				return;
+			foreach (var item in ItemsSource)
+			{
+				var cell = (Cell)ItemTemplate.CreateContent();
+				cell.Parent = this;
+				cell.BindingContext = item;
+				cells.Add(cell);
+			}
+		}
+	}
+}

@@ -1,0 +1,51 @@
+// Stand-in for XLabs: the JSON serializer (XLabs.Serialization, XLabs.Serialization.ServiceStack), handed on to Newtonsoft.Json.
+using System.Reflection;
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace XLabs.Serialization
+{
+	public interface IJsonSerializer
+	{
+		string SerializeToString<T>(T obj);
+
+		T DeserializeFromString<T>(string data);
+	}
+}
+
+namespace XLabs.Serialization.ServiceStack
+{
+	/// <summary>The ServiceStack-named serializer: Newtonsoft.Json with ServiceStack's habits (nulls left out, [DataMember(Name)] honoured).</summary>
+	public class JsonSerializer : IJsonSerializer
+	{
+		static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
+		{
+			ContractResolver = new DataMemberNameResolver(),
+			NullValueHandling = NullValueHandling.Ignore
+		};
+
+		public string SerializeToString<T>(T obj)
+		{
+			return JsonConvert.SerializeObject(obj, Settings);
+		}
+
+		public T DeserializeFromString<T>(string data)
+		{
+			return string.IsNullOrEmpty(data) ? default(T) : JsonConvert.DeserializeObject<T>(data, Settings);
+		}
+
+		/// <summary>Newtonsoft reads [DataMember(Name)] only inside a [DataContract]; this reads it on any member.</summary>
+		class DataMemberNameResolver : DefaultContractResolver
+		{
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+			{
+				var property = base.CreateProperty(member, memberSerialization);
+				var dataMember = member.GetCustomAttribute<DataMemberAttribute>();
+				if (dataMember != null && dataMember.Name != null && member.GetCustomAttribute<JsonPropertyAttribute>() == null)
+					property.PropertyName = dataMember.Name;
+				return property;
+			}
+		}
+	}
+}
