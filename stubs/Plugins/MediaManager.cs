@@ -11,6 +11,7 @@ using Plugin.MediaManager.Abstractions;
 using Plugin.MediaManager.Abstractions.Enums;
 using Plugin.MediaManager.Abstractions.EventArguments;
 using Plugin.MediaManager.Abstractions.Implementations;
+using Xamarin.Forms;
 
 namespace Plugin.MediaManager.Abstractions.Enums
 {
@@ -215,6 +216,15 @@ namespace Plugin.MediaManager.Abstractions
 		Task Pause();
 		Task Stop();
 		Task Seek(TimeSpan position);
+	}
+}
+
+namespace Plugin.MediaManager.Abstractions.Messages
+{
+	/// <summary>The files import this namespace but use nothing from it: a message about the player, by name.</summary>
+	public class MediaManagerMessage
+	{
+		public string Name { get; set; }
 	}
 }
 
@@ -467,5 +477,32 @@ namespace Plugin.MediaManager
 	public static class CrossMediaManager
 	{
 		public static MediaManagerImplementation Current { get; } = new MediaManagerImplementation();
+	}
+}
+
+namespace Plugin.MediaManager.Forms
+{
+	/// <summary>The video surface: setting Source to a URL or path plays it as video on CrossMediaManager.Current; setting it empty stops it.
+	/// TapAction is what a tap on the video runs (the host or a test may call it).</summary>
+	public class VideoView : View
+	{
+		public static readonly BindableProperty SourceProperty = BindableProperty.Create("Source", typeof(string), typeof(VideoView), null,
+			propertyChanged: (b, o, n) => ((VideoView)b).SourceChanged((string)o, (string)n));
+		public static readonly BindableProperty AspectModeProperty = BindableProperty.Create("AspectMode", typeof(VideoAspectMode), typeof(VideoView), VideoAspectMode.AspectFit);
+		public static readonly BindableProperty AutoPlayProperty = BindableProperty.Create("AutoPlay", typeof(bool), typeof(VideoView), true);
+
+		public string Source { get => (string)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+		public VideoAspectMode AspectMode { get => (VideoAspectMode)GetValue(AspectModeProperty); set => SetValue(AspectModeProperty, value); }
+		public bool AutoPlay { get => (bool)GetValue(AutoPlayProperty); set => SetValue(AutoPlayProperty, value); }
+		public Action TapAction { get; set; }
+
+		void SourceChanged(string oldSource, string newSource)
+		{
+			var player = CrossMediaManager.Current;
+			if (!string.IsNullOrWhiteSpace(newSource))
+				player.Play(newSource, MediaFileType.Video);
+			else if (oldSource != null && player.MediaQueue.Current?.Url == oldSource)
+				player.Stop();
+		}
 	}
 }

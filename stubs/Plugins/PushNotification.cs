@@ -1,5 +1,6 @@
 // Stand-in for PushNotification.Plugin: no push service; the host or a test hands a token or a message to the registered
-// listener with CrossPushNotification.DeliverToken / DeliverMessage.
+// listener with CrossPush.DeliverToken / DeliverMessage. (The app imports PushNotification.Plugin.CrossPushNotification as a
+// namespace, so the cross-platform entry point lives in that namespace, as CrossPush.)
 using System;
 using Newtonsoft.Json.Linq;
 using PushNotification.Plugin.Abstractions;
@@ -37,11 +38,14 @@ namespace PushNotification.Plugin
 		{
 			IsRegistered = false;
 			Token = null;
-			CrossPushNotification.PushNotificationListener?.OnUnregistered(DeviceType.Android);
+			CrossPushNotification.CrossPush.PushNotificationListener?.OnUnregistered(DeviceType.Android);
 		}
 	}
+}
 
-	public static class CrossPushNotification
+namespace PushNotification.Plugin.CrossPushNotification
+{
+	public static class CrossPush
 	{
 		public static IPushNotificationListener PushNotificationListener { get; private set; }
 
