@@ -48,6 +48,11 @@ namespace Xamarin.Forms
 		}
 	}
 
+	public static class DataTemplateExtensions
+	{
+		public static void SetBinding(this DataTemplate self, BindableProperty targetProperty, string path) => self.SetBinding(targetProperty, new Binding(path));
+	}
+
 	public abstract class DataTemplateSelector : DataTemplate
 	{
 		public DataTemplate SelectTemplate(object item, BindableObject container)
