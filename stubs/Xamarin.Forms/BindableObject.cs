@@ -321,10 +321,6 @@ namespace Xamarin.Forms
 		public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
 			IValueConverter converter = null, string stringFormat = null) =>
 			self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
-
-		public static void SetBinding<TSource>(this BindableObject self, BindableProperty targetProperty, Expression<Func<TSource, object>> sourceProperty,
-			BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null) =>
-			self.SetBinding(targetProperty, Binding.Create(sourceProperty, mode, converter, stringFormat: stringFormat));
 	}
 
 	// The conversions Forms makes when a value is set (widening numbers, implicit operators) and, for bindings, also the invariant-culture conversions.

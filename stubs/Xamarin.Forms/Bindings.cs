@@ -1,11 +1,9 @@
 // Stand-in for Xamarin.Forms: Binding (path with dots and indexers, mode, converter, string format, source), the live binding between a source and a target property, IValueConverter and Command.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Reflection;
 using System.Windows.Input;
 
@@ -48,20 +46,6 @@ namespace Xamarin.Forms
 		public IValueConverter Converter { get; set; }
 		public object ConverterParameter { get; set; }
 		public object Source { get; set; }
-
-		public static Binding Create<TSource>(Expression<Func<TSource, object>> propertyGetter, BindingMode mode = BindingMode.Default, IValueConverter converter = null,
-			object converterParameter = null, string stringFormat = null)
-		{
-			var names = new List<string>();
-			Expression e = propertyGetter.Body;
-			while (e != null && !(e is ParameterExpression))
-			{
-				if (e is UnaryExpression u) { e = u.Operand; continue; }
-				if (e is MemberExpression m) { names.Insert(0, m.Member.Name); e = m.Expression; continue; }
-				throw new ArgumentException("Unsupported binding expression", nameof(propertyGetter));
-			}
-			return new Binding(names.Count == 0 ? SelfPath : string.Join(".", names), mode, converter, converterParameter, stringFormat);
-		}
 
 		internal override object GetSourceValue(object value, Type targetPropertyType)
 		{

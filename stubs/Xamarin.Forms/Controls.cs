@@ -111,28 +111,14 @@ namespace Xamarin.Forms
 		public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
 
 		public event EventHandler Clicked;
-		public event EventHandler Pressed;
-		public event EventHandler Released;
 
-		// Host entry points: the user pressed, released and clicked the button (nothing happens while it is disabled).
+		// Host entry point: the user clicked the button (nothing happens while it is disabled).
 		public void SendClicked()
 		{
 			if (!IsEnabled)
 				return;
 			Command?.Execute(CommandParameter);
 			Clicked?.Invoke(this, EventArgs.Empty);
-		}
-
-		public void SendPressed()
-		{
-			if (IsEnabled)
-				Pressed?.Invoke(this, EventArgs.Empty);
-		}
-
-		public void SendReleased()
-		{
-			if (IsEnabled)
-				Released?.Invoke(this, EventArgs.Empty);
 		}
 
 		void OnCommandChanged()
@@ -155,11 +141,9 @@ namespace Xamarin.Forms
 	{
 		public static readonly BindableProperty SourceProperty = BindableProperty.Create("Source", typeof(ImageSource), typeof(Image), null);
 		public static readonly BindableProperty AspectProperty = BindableProperty.Create("Aspect", typeof(Aspect), typeof(Image), Aspect.AspectFit);
-		public static readonly BindableProperty IsOpaqueProperty = BindableProperty.Create("IsOpaque", typeof(bool), typeof(Image), false);
 
 		public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
 		public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
-		public bool IsOpaque { get => (bool)GetValue(IsOpaqueProperty); set => SetValue(IsOpaqueProperty, value); }
 	}
 
 	public class BoxView : View
@@ -236,7 +220,6 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty HorizontalTextAlignmentProperty = TextProps.Alignment<SearchBar>("HorizontalTextAlignment");
 		public static readonly BindableProperty PlaceholderProperty = TextProps.Placeholder<SearchBar>();
 		public static readonly BindableProperty PlaceholderColorProperty = TextProps.PlaceholderColor<SearchBar>();
-		public static readonly BindableProperty CancelButtonColorProperty = BindableProperty.Create("CancelButtonColor", typeof(Color), typeof(SearchBar), Color.Default);
 		public static readonly BindableProperty SearchCommandProperty = BindableProperty.Create("SearchCommand", typeof(ICommand), typeof(SearchBar), null);
 		public static readonly BindableProperty SearchCommandParameterProperty = BindableProperty.Create("SearchCommandParameter", typeof(object), typeof(SearchBar), null);
 
@@ -248,7 +231,6 @@ namespace Xamarin.Forms
 		public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
 		public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
 		public Color PlaceholderColor { get => (Color)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
-		public Color CancelButtonColor { get => (Color)GetValue(CancelButtonColorProperty); set => SetValue(CancelButtonColorProperty, value); }
 		public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
 		public object SearchCommandParameter { get => GetValue(SearchCommandParameterProperty); set => SetValue(SearchCommandParameterProperty, value); }
 
@@ -276,15 +258,6 @@ namespace Xamarin.Forms
 			coerceValue: (b, v) => Math.Min(((Slider)b).Maximum, Math.Max(((Slider)b).Minimum, (double)v)),
 			propertyChanged: (b, o, n) => ((Slider)b).ValueChanged?.Invoke(b, new ValueChangedEventArgs((double)o, (double)n)));
 
-		public Slider() { }
-
-		public Slider(double min, double max, double val)
-		{
-			Maximum = max;
-			Minimum = min;
-			Value = val;
-		}
-
 		public double Minimum { get => (double)GetValue(MinimumProperty); set => SetValue(MinimumProperty, value); }
 		public double Maximum { get => (double)GetValue(MaximumProperty); set => SetValue(MaximumProperty, value); }
 		public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
@@ -298,12 +271,6 @@ namespace Xamarin.Forms
 			coerceValue: (b, v) => Math.Min(1, Math.Max(0, (double)v)));
 
 		public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
-
-		public Task<bool> ProgressTo(double value, uint length, Easing easing)
-		{
-			Progress = value;
-			return Task.FromResult(true);
-		}
 	}
 
 	public class ActivityIndicator : View

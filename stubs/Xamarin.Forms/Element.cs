@@ -37,9 +37,6 @@ namespace Xamarin.Forms
 		Element _parent;
 
 		public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
-		public string StyleId { get; set; }
-		public string AutomationId { get; set; }
-		public Guid Id { get; } = Guid.NewGuid();
 
 		public Element Parent
 		{
@@ -207,10 +204,6 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty TranslationYProperty = BindableProperty.Create("TranslationY", typeof(double), typeof(VisualElement), 0d);
 		public static readonly BindableProperty ScaleProperty = BindableProperty.Create("Scale", typeof(double), typeof(VisualElement), 1d);
 		public static readonly BindableProperty RotationProperty = BindableProperty.Create("Rotation", typeof(double), typeof(VisualElement), 0d);
-		public static readonly BindableProperty RotationXProperty = BindableProperty.Create("RotationX", typeof(double), typeof(VisualElement), 0d);
-		public static readonly BindableProperty RotationYProperty = BindableProperty.Create("RotationY", typeof(double), typeof(VisualElement), 0d);
-		public static readonly BindableProperty AnchorXProperty = BindableProperty.Create("AnchorX", typeof(double), typeof(VisualElement), .5d);
-		public static readonly BindableProperty AnchorYProperty = BindableProperty.Create("AnchorY", typeof(double), typeof(VisualElement), .5d);
 
 		static readonly BindablePropertyKey XPropertyKey = BindableProperty.CreateReadOnly("X", typeof(double), typeof(VisualElement), 0d);
 		static readonly BindablePropertyKey YPropertyKey = BindableProperty.CreateReadOnly("Y", typeof(double), typeof(VisualElement), 0d);
@@ -250,10 +243,6 @@ namespace Xamarin.Forms
 		public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
 		public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
 		public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-		public double RotationX { get => (double)GetValue(RotationXProperty); set => SetValue(RotationXProperty, value); }
-		public double RotationY { get => (double)GetValue(RotationYProperty); set => SetValue(RotationYProperty, value); }
-		public double AnchorX { get => (double)GetValue(AnchorXProperty); set => SetValue(AnchorXProperty, value); }
-		public double AnchorY { get => (double)GetValue(AnchorYProperty); set => SetValue(AnchorYProperty, value); }
 		public double X => (double)GetValue(XProperty);
 		public double Y => (double)GetValue(YProperty);
 		public double Width => (double)GetValue(WidthProperty);

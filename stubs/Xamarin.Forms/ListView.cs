@@ -131,7 +131,6 @@ namespace Xamarin.Forms
 		public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
 		public double Height { get; set; } = -1;
 		public IList<MenuItem> ContextActions => _contextActions ?? (_contextActions = new ChildList<MenuItem>(this));
-		public bool HasContextActions => _contextActions != null && _contextActions.Count > 0 && IsEnabled;
 
 		internal override IEnumerable<Element> LogicalChildrenInternal => (IEnumerable<Element>)_contextActions ?? Enumerable.Empty<Element>();
 
@@ -158,7 +157,6 @@ namespace Xamarin.Forms
 			(Parent as ListView)?.SendCellDisappearing(this);
 		}
 
-		public void ForceUpdateSize() { }
 	}
 
 	public class ViewCell : Cell
@@ -188,14 +186,10 @@ namespace Xamarin.Forms
 	public class TextCell : Cell
 	{
 		public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(TextCell), null);
-		public static readonly BindableProperty DetailProperty = BindableProperty.Create("Detail", typeof(string), typeof(TextCell), null);
 		public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(TextCell), Color.Default);
-		public static readonly BindableProperty DetailColorProperty = BindableProperty.Create("DetailColor", typeof(Color), typeof(TextCell), Color.Default);
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-		public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-		public Color DetailColor { get => (Color)GetValue(DetailColorProperty); set => SetValue(DetailColorProperty, value); }
 	}
 
 	public abstract class ItemsView<TVisual> : View where TVisual : BindableObject
@@ -242,12 +236,8 @@ namespace Xamarin.Forms
 
 		public ListView() { }
 
-		public ListView(ListViewCachingStrategy cachingStrategy)
-		{
-			CachingStrategy = cachingStrategy;
-		}
+		public ListView(ListViewCachingStrategy cachingStrategy) { }
 
-		public ListViewCachingStrategy CachingStrategy { get; }
 		public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 		public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
 		public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }

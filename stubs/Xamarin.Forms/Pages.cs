@@ -217,8 +217,7 @@ namespace Xamarin.Forms
 
 	public class MasterDetailPage : Page
 	{
-		public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create("IsPresented", typeof(bool), typeof(MasterDetailPage), false, BindingMode.TwoWay,
-			propertyChanged: (b, o, n) => ((MasterDetailPage)b).IsPresentedChanged?.Invoke(b, EventArgs.Empty));
+		public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create("IsPresented", typeof(bool), typeof(MasterDetailPage), false, BindingMode.TwoWay);
 		public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create("IsGestureEnabled", typeof(bool), typeof(MasterDetailPage), true);
 
 		Page _master, _detail;
@@ -226,7 +225,6 @@ namespace Xamarin.Forms
 		public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
 		public bool IsGestureEnabled { get => (bool)GetValue(IsGestureEnabledProperty); set => SetValue(IsGestureEnabledProperty, value); }
 
-		public event EventHandler IsPresentedChanged;
 
 		public Page Master
 		{
@@ -263,7 +261,6 @@ namespace Xamarin.Forms
 	public class NavigationPage : Page
 	{
 		public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-		public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create("BarBackgroundColor", typeof(Color), typeof(NavigationPage), Color.Default);
 		public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create("BarTextColor", typeof(Color), typeof(NavigationPage), Color.Default);
 
 		readonly List<Page> _stack = new List<Page>();
@@ -275,7 +272,6 @@ namespace Xamarin.Forms
 			PushPage(root);
 		}
 
-		public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
 		public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
 		public Page CurrentPage => _stack.LastOrDefault();
 		public Page RootPage => _stack.FirstOrDefault();
@@ -283,9 +279,7 @@ namespace Xamarin.Forms
 
 		public event EventHandler<NavigationEventArgs> Pushed;
 		public event EventHandler<NavigationEventArgs> Popped;
-		public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
-		public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
 		public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 
 		internal override IEnumerable<Element> LogicalChildrenInternal => _stack.ToList();
@@ -335,7 +329,6 @@ namespace Xamarin.Forms
 				OnChildRemoved(p);
 			OnPropertyChanged(nameof(CurrentPage));
 			SwitchShown(old, RootPage);
-			PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
 			return Task.CompletedTask;
 		}
 
