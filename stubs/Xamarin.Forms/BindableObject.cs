@@ -123,7 +123,6 @@ namespace Xamarin.Forms
 		{
 			public object Value;
 			public bool IsSet;
-			public bool FromStyle;
 			public bool Created;
 			public BindingExpression Binding;
 		}
@@ -168,10 +167,10 @@ namespace Xamarin.Forms
 				throw new ArgumentNullException(nameof(property));
 			if (property.IsReadOnly)
 				throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
-			SetValueCore(property, value, false, false);
+			SetValueCore(property, value, manual: true);
 		}
 
-		public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, false, false);
+		public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, manual: true);
 
 		public void ClearValue(BindableProperty property)
 		{
@@ -262,8 +261,8 @@ namespace Xamarin.Forms
 
 		internal BindingExpression GetBinding(BindableProperty property) => _slots.TryGetValue(property, out var s) ? s.Binding : null;
 
-		// fromStyle: a style setter, which yields to a value set on the element itself; fromBinding: the value comes from the property's own binding.
-		internal void SetValueCore(BindableProperty property, object value, bool fromStyle, bool fromBinding)
+		// fromBinding: the value comes from the property's own binding. manual: set by code through SetValue, which (as in Forms) ends a OneWay binding on the property.
+		internal void SetValueCore(BindableProperty property, object value, bool fromBinding = false, bool manual = false)
 		{
 			if (!TypeConversion.TryConvert(ref value, property.ReturnType, false))
 			{
@@ -275,10 +274,13 @@ namespace Xamarin.Forms
 			if (property.CoerceValue != null)
 				value = property.CoerceValue(this, value);
 			var slot = GetSlot(property);
-			if (fromStyle && slot.IsSet && !slot.FromStyle)
-				return;
+			if (manual && slot.Binding != null && slot.Binding.Mode == BindingMode.OneWay)
+			{
+				slot.Binding.Unapply();
+				slot.Binding = null;
+			}
 			object old = GetValue(property);
-			bool same = Equals(old, value);
+			bool same = property == BindingContextProperty ? ReferenceEquals(old, value) : Equals(old, value);
 			if (!same)
 			{
 				property.PropertyChanging?.Invoke(this, old, value);
@@ -286,7 +288,6 @@ namespace Xamarin.Forms
 			}
 			slot.Value = value;
 			slot.IsSet = true;
-			slot.FromStyle = fromStyle;
 			if (!fromBinding)
 				slot.Binding?.OnTargetChanged();
 			if (!same)
@@ -303,7 +304,6 @@ namespace Xamarin.Forms
 			object old = GetValue(property);
 			slot.IsSet = false;
 			slot.Created = false;
-			slot.FromStyle = false;
 			slot.Value = null;
 			object value = GetValue(property);
 			if (!Equals(old, value))

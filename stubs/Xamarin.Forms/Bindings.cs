@@ -81,7 +81,7 @@ namespace Xamarin.Forms
 			_parts = Split((binding as Binding)?.Path);
 		}
 
-		BindingMode Mode => _binding.Mode == BindingMode.Default ? _property.DefaultBindingMode : _binding.Mode;
+		internal BindingMode Mode => _binding.Mode == BindingMode.Default ? _property.DefaultBindingMode : _binding.Mode;
 
 		object Source => (_binding as Binding)?.Source ?? _context;
 
@@ -123,7 +123,7 @@ namespace Xamarin.Forms
 			_applying = true;
 			try
 			{
-				_target.SetValueCore(_property, value, false, true);
+				_target.SetValueCore(_property, value, fromBinding: true);
 			}
 			finally
 			{

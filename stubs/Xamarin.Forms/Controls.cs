@@ -133,7 +133,7 @@ namespace Xamarin.Forms
 		void UpdateCanExecute()
 		{
 			if (Command != null)
-				IsEnabled = Command.CanExecute(CommandParameter);
+				SetValueCore(IsEnabledProperty, Command.CanExecute(CommandParameter));
 		}
 	}
 
@@ -251,9 +251,9 @@ namespace Xamarin.Forms
 	public class Slider : View
 	{
 		public static readonly BindableProperty MinimumProperty = BindableProperty.Create("Minimum", typeof(double), typeof(Slider), 0d,
-			propertyChanged: (b, o, n) => ((Slider)b).Value = ((Slider)b).Value);
+			propertyChanged: (b, o, n) => b.SetValueCore(ValueProperty, ((Slider)b).Value));
 		public static readonly BindableProperty MaximumProperty = BindableProperty.Create("Maximum", typeof(double), typeof(Slider), 1d,
-			propertyChanged: (b, o, n) => ((Slider)b).Value = ((Slider)b).Value);
+			propertyChanged: (b, o, n) => b.SetValueCore(ValueProperty, ((Slider)b).Value));
 		public static readonly BindableProperty ValueProperty = BindableProperty.Create("Value", typeof(double), typeof(Slider), 0d, BindingMode.TwoWay,
 			coerceValue: (b, v) => Math.Min(((Slider)b).Maximum, Math.Max(((Slider)b).Minimum, (double)v)),
 			propertyChanged: (b, o, n) => ((Slider)b).ValueChanged?.Invoke(b, new ValueChangedEventArgs((double)o, (double)n)));

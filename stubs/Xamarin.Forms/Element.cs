@@ -121,9 +121,9 @@ namespace Xamarin.Forms
 		protected virtual void OnParentSet() { }
 
 		// For renderers: sets a property (read-only ones too) as the platform sees it change.
-		public void SetValueFromRenderer(BindableProperty property, object value) => SetValueCore(property, value, false, false);
+		public void SetValueFromRenderer(BindableProperty property, object value) => SetValueCore(property, value);
 
-		public void SetValueFromRenderer(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, false, false);
+		public void SetValueFromRenderer(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value);
 
 		protected override void OnBindingContextChanged()
 		{

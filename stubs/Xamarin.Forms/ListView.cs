@@ -266,7 +266,7 @@ namespace Xamarin.Forms
 			var cmd = RefreshCommand;
 			if (cmd != null && !cmd.CanExecute(null))
 				return;
-			SetValueCore(IsRefreshingProperty, true, false, false);
+			SetValueCore(IsRefreshingProperty, true);
 			Refreshing?.Invoke(this, EventArgs.Empty);
 			cmd?.Execute(null);
 		}
@@ -313,7 +313,7 @@ namespace Xamarin.Forms
 		void Tap(object group, Cell cell)
 		{
 			object item = cell.BindingContext;
-			SetValueCore(SelectedItemProperty, item, false, false);
+			SetValueCore(SelectedItemProperty, item);
 			cell.SendTapped();
 			ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item));
 		}
