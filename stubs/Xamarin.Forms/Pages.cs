@@ -290,6 +290,8 @@ namespace Xamarin.Forms
 
 		public Task PushAsync(Page page, bool animated)
 		{
+			if (_stack.Contains(page))
+				return Task.CompletedTask;
 			var old = CurrentPage;
 			PushPage(page);
 			SwitchShown(old, page);
@@ -376,8 +378,6 @@ namespace Xamarin.Forms
 		{
 			if (page == null)
 				throw new ArgumentNullException(nameof(page));
-			if (_stack.Contains(page))
-				throw new InvalidOperationException("Page must not already have a parent.");
 			_stack.Add(page);
 			OnChildAdded(page);
 			OnPropertyChanged(nameof(CurrentPage));
