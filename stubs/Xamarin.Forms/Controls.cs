@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Forms: the controls (Label, Button, Image, BoxView, Entry, Editor, SearchBar, Slider, ProgressBar, ActivityIndicator, WebView) with their bindable properties and events. The host acts on them through SendClicked, SendCompleted, OnSearchButtonPressed, Focus/Unfocus and by setting Text/Value.
 using System;
-using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace Xamarin.Forms

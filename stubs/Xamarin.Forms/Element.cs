@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Forms: Element (parent, logical children, BindingContext handed down), VisualElement (size, visibility, focus, triggers, behaviours) and View (options, margin, gesture recognizers). No layout engine: bounds are what the code or the host sets.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms: pages (ContentPage, CarouselPage, MasterDetailPage, NavigationPage with its stack), appearing/disappearing as the shown page changes, INavigation for pages and views, and alerts answered by the host (Internals.FormsHost).
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
