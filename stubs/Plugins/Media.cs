@@ -32,11 +32,11 @@ namespace Plugin.Media.Abstractions
 	{
 		readonly Func<Stream> streamGetter;
 
-		public MediaFile(string path, Func<Stream> streamGetter, string albumPath = null)
+		public MediaFile(string path, Func<Stream> streamGetter = null, Func<Stream> streamGetterForExternalStorage = null, string albumPath = null)
 		{
 			Path = path;
 			AlbumPath = albumPath;
-			this.streamGetter = streamGetter;
+			this.streamGetter = streamGetter ?? (() => File.OpenRead(path));
 		}
 
 		public string Path { get; }
@@ -68,7 +68,7 @@ namespace Plugin.Media
 		public Task<bool> Initialize() => Task.FromResult(true);
 
 		static Task<MediaFile> Hand(string path)
-			=> Task.FromResult(path == null ? null : new MediaFile(path, () => File.OpenRead(path), path));
+			=> Task.FromResult(path == null ? null : new MediaFile(path, albumPath: path));
 
 		public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Hand(PhotoPath);
 		public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Hand(PhotoPath);

@@ -18,6 +18,12 @@ namespace SkiaSharp.Views.Forms
 		public SKImageInfo Info { get; }
 	}
 
+	public static class Extensions
+	{
+		public static SKColor ToSKColor(this Color color)
+			=> new SKColor((byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255), (byte)(color.A * 255));
+	}
+
 	public class SKCanvasView : View
 	{
 		public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
