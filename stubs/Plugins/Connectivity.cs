@@ -1,5 +1,6 @@
 // Stand-in for Plugin.Connectivity: the machine counts as connected (the host may say otherwise with SetConnected);
-// IsReachable/IsRemoteReachable really open a TCP connection to the host.
+// IsReachable/IsRemoteReachable really open a TCP connection to the host. As Android's InetAddress.isReachable does, a bare
+// host is tried on the echo port (7), where a refused connection still proves the host reachable.
 using System;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -40,34 +41,43 @@ namespace Plugin.Connectivity
 			ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = value });
 		}
 
-		// The host may be "name", "name:port" or a URL; without a port, 80 is tried.
+		// The host may be "name", "name:port" or a URL.
 		public Task<bool> IsReachable(string host, int msTimeout = 5000)
 		{
 			if (string.IsNullOrWhiteSpace(host))
 				return Task.FromResult(false);
-			if (Uri.TryCreate(host, UriKind.Absolute, out var uri) && uri.Host.Length > 0 && host.Contains("://"))
-				return IsRemoteReachable(uri.Host, uri.Port, msTimeout);
+			if (host.Contains("://") && Uri.TryCreate(host, UriKind.Absolute, out var uri))
+				return Connect(uri.Host, uri.Port, msTimeout, false);
 			var colon = host.LastIndexOf(':');
 			if (colon > 0 && int.TryParse(host.Substring(colon + 1), out var port))
-				return IsRemoteReachable(host.Substring(0, colon), port, msTimeout);
-			return IsRemoteReachable(host, 80, msTimeout);
+				return Connect(host.Substring(0, colon), port, msTimeout, false);
+			return Connect(host, 7, msTimeout, true);
 		}
 
-		public async Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000)
+		public Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000) => Connect(host, port, msTimeout, false);
+
+		async Task<bool> Connect(string host, int port, int msTimeout, bool refusedIsReachable)
 		{
 			if (!connected)
 				return false;
-			try
+			using (var client = new TcpClient())
 			{
-				using (var client = new TcpClient())
+				var connect = client.ConnectAsync(host, port);
+				try
 				{
-					var connect = client.ConnectAsync(host, port);
-					return await Task.WhenAny(connect, Task.Delay(msTimeout)) == connect && client.Connected;
+					if (await Task.WhenAny(connect, Task.Delay(msTimeout)) != connect)
+						return false;
+					await connect;
+					return true;
 				}
-			}
-			catch (Exception)
-			{
-				return false;
+				catch (SocketException ex)
+				{
+					return refusedIsReachable && ex.SocketErrorCode == SocketError.ConnectionRefused;
+				}
+				catch (Exception)
+				{
+					return false;
+				}
 			}
 		}
 	}
