@@ -3,21 +3,28 @@ using Xamarin.Forms;
 
 namespace TwinTechs.Controls
 {
-	/// <summary>A cell whose InitializeCell builds its view once (when it first gets a binding context) and whose SetupCell runs for every binding context (isRecycled after the first).</summary>
+	/// <summary>A cell whose InitializeCell builds its view once (in PrepareCell, or when it first gets a binding context) and whose SetupCell runs for every binding context (isRecycled after the first).</summary>
 	public abstract class FastCell : ViewCell
 	{
 		public bool IsInitialized { get; private set; }
 
+		public void PrepareCell()
+		{
+			if (IsInitialized)
+				return;
+			InitializeCell();
+			IsInitialized = true;
+			if (BindingContext != null)
+				SetupCell(false);
+		}
+
 		protected override void OnBindingContextChanged()
 		{
 			base.OnBindingContextChanged();
-			var recycled = IsInitialized;
-			if (!IsInitialized)
-			{
-				InitializeCell();
-				IsInitialized = true;
-			}
-			SetupCell(recycled);
+			if (IsInitialized)
+				SetupCell(true);
+			else
+				PrepareCell();
 		}
 
 		protected abstract void InitializeCell();

@@ -81,11 +81,18 @@ namespace XLabs.Forms.Controls
 	public class ExtendedEntry : Entry
 	{
 		public static readonly BindableProperty HasBorderProperty = BindableProperty.Create(nameof(HasBorder), typeof(bool), typeof(ExtendedEntry), true);
+		public static readonly BindableProperty PlaceholderTextColorProperty = BindableProperty.Create(nameof(PlaceholderTextColor), typeof(Color), typeof(ExtendedEntry), Color.Default);
 
 		public bool HasBorder
 		{
 			get { return (bool)GetValue(HasBorderProperty); }
 			set { SetValue(HasBorderProperty, value); }
+		}
+
+		public Color PlaceholderTextColor
+		{
+			get { return (Color)GetValue(PlaceholderTextColorProperty); }
+			set { SetValue(PlaceholderTextColorProperty, value); }
 		}
 	}
 
@@ -102,6 +109,38 @@ namespace XLabs.Forms.Controls
 
 	public class ExtendedViewCell : ViewCell
 	{
+		public static readonly BindableProperty ShowDisclousureProperty = BindableProperty.Create(nameof(ShowDisclousure), typeof(bool), typeof(ExtendedViewCell), true);
+		public static readonly BindableProperty SeparatorPaddingProperty = BindableProperty.Create(nameof(SeparatorPadding), typeof(Thickness), typeof(ExtendedViewCell), default(Thickness));
+
+		public bool ShowDisclousure
+		{
+			get { return (bool)GetValue(ShowDisclousureProperty); }
+			set { SetValue(ShowDisclousureProperty, value); }
+		}
+
+		public Thickness SeparatorPadding
+		{
+			get { return (Thickness)GetValue(SeparatorPaddingProperty); }
+			set { SetValue(SeparatorPaddingProperty, value); }
+		}
+	}
+
+	public class HyperLinkLabel : Label
+	{
+		public static readonly BindableProperty NavigateUriProperty = BindableProperty.Create(nameof(NavigateUri), typeof(string), typeof(HyperLinkLabel), null);
+		public static readonly BindableProperty SubjectProperty = BindableProperty.Create(nameof(Subject), typeof(string), typeof(HyperLinkLabel), null);
+
+		public string NavigateUri
+		{
+			get { return (string)GetValue(NavigateUriProperty); }
+			set { SetValue(NavigateUriProperty, value); }
+		}
+
+		public string Subject
+		{
+			get { return (string)GetValue(SubjectProperty); }
+			set { SetValue(SubjectProperty, value); }
+		}
 	}
 
 	public class ExtendedStackLayout : StackLayout
@@ -149,7 +188,7 @@ namespace XLabs.Forms.Controls
 		public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(string), typeof(IconLabel), string.Empty);
 		public static readonly BindableProperty IconColorProperty = BindableProperty.Create(nameof(IconColor), typeof(Color), typeof(IconLabel), Color.Default);
 		public static readonly BindableProperty IconFontNameProperty = BindableProperty.Create(nameof(IconFontName), typeof(string), typeof(IconLabel), null);
-		public static readonly BindableProperty IconSizeProperty = BindableProperty.Create(nameof(IconSize), typeof(float), typeof(IconLabel), 0f);
+		public static readonly BindableProperty IconSizeProperty = BindableProperty.Create(nameof(IconSize), typeof(double), typeof(IconLabel), 0.0);
 
 		public string Icon
 		{
@@ -169,10 +208,63 @@ namespace XLabs.Forms.Controls
 			set { SetValue(IconFontNameProperty, value); }
 		}
 
-		public float IconSize
+		public double IconSize
 		{
-			get { return (float)GetValue(IconSizeProperty); }
+			get { return (double)GetValue(IconSizeProperty); }
 			set { SetValue(IconSizeProperty, value); }
+		}
+	}
+
+	public class IconButton : Button
+	{
+		public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(string), typeof(IconButton), string.Empty);
+		public static readonly BindableProperty IconColorProperty = BindableProperty.Create(nameof(IconColor), typeof(Color), typeof(IconButton), Color.Default);
+		public static readonly BindableProperty IconFontNameProperty = BindableProperty.Create(nameof(IconFontName), typeof(string), typeof(IconButton), null);
+		public static readonly BindableProperty IconSizeProperty = BindableProperty.Create(nameof(IconSize), typeof(double), typeof(IconButton), 0.0);
+		public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ImageOrientation), typeof(IconButton), ImageOrientation.ImageToLeft);
+		public static readonly BindableProperty ShowIconSeparatorProperty = BindableProperty.Create(nameof(ShowIconSeparator), typeof(bool), typeof(IconButton), false);
+		public static readonly BindableProperty TextAlignementProperty = BindableProperty.Create(nameof(TextAlignement), typeof(TextAlignment), typeof(IconButton), TextAlignment.Center);
+
+		public string Icon
+		{
+			get { return (string)GetValue(IconProperty); }
+			set { SetValue(IconProperty, value); }
+		}
+
+		public Color IconColor
+		{
+			get { return (Color)GetValue(IconColorProperty); }
+			set { SetValue(IconColorProperty, value); }
+		}
+
+		public string IconFontName
+		{
+			get { return (string)GetValue(IconFontNameProperty); }
+			set { SetValue(IconFontNameProperty, value); }
+		}
+
+		public double IconSize
+		{
+			get { return (double)GetValue(IconSizeProperty); }
+			set { SetValue(IconSizeProperty, value); }
+		}
+
+		public ImageOrientation Orientation
+		{
+			get { return (ImageOrientation)GetValue(OrientationProperty); }
+			set { SetValue(OrientationProperty, value); }
+		}
+
+		public bool ShowIconSeparator
+		{
+			get { return (bool)GetValue(ShowIconSeparatorProperty); }
+			set { SetValue(ShowIconSeparatorProperty, value); }
+		}
+
+		public TextAlignment TextAlignement
+		{
+			get { return (TextAlignment)GetValue(TextAlignementProperty); }
+			set { SetValue(TextAlignementProperty, value); }
 		}
 	}
 
@@ -251,10 +343,21 @@ namespace XLabs.Forms.Controls
 		}
 	}
 
-	/// <summary>A cell of GridViewExtended: InitializeCell builds its view once, SetupCell runs for each binding context.</summary>
+	/// <summary>A cell of GridViewExtended: InitializeCell builds its view once (at the first binding context), SetupCell runs for each binding context.</summary>
 	public abstract class FastGridCell : ViewCell
 	{
+		public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(FastGridCell), Color.Default);
+
 		public bool IsInitialized { get; private set; }
+
+		public Color BackgroundColor
+		{
+			get { return (Color)GetValue(BackgroundColorProperty); }
+			set { SetValue(BackgroundColorProperty, value); }
+		}
+
+		/// <summary>The grid's item size, set before the cell is initialized.</summary>
+		public Size CellSize { get; set; }
 
 		protected override void OnBindingContextChanged()
 		{
@@ -356,6 +459,9 @@ namespace XLabs.Forms.Controls
 			foreach (var item in ItemsSource)
 			{
 				var cell = (Cell)ItemTemplate.CreateContent();
+				var gridCell = cell as FastGridCell;
+				if (gridCell != null)
+					gridCell.CellSize = new Size(ItemWidth, ItemHeight);
 				cell.Parent = this;
 				cell.BindingContext = item;
 				cells.Add(cell);
