@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IXRIREX.Converter;
+using static IXRIREX.Converter;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using Plugin.MediaManager;

@@ -6,7 +6,6 @@ using XLabs.Forms.Mvvm;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using TwinTechs.Example;
-using IXRIREX.Managers;
 using System.Timers;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions.Enums;

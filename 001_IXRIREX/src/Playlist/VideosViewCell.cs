@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IXRIREX.Effects;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using TwinTechs.Example;

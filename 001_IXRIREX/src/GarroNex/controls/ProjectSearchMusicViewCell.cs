@@ -2,7 +2,6 @@ using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using CarouselView = XLabs.Forms.Controls.CarouselView;
 using XLabs.Forms.Controls;
-using TwinTechsForms;
 using Xamarin.Forms;
 
 namespace IXRIREX

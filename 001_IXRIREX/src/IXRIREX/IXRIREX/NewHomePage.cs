@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Akavache;
 using Badge.Plugin;
-using IXRIREX.Controls;
 using Plugin.Connectivity;
 using Plugin.Messaging;
 using Rg.Plugins.Popup.Extensions;

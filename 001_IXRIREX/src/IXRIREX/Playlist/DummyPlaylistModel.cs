@@ -1,8 +1,6 @@
 using XLabs.Forms.Mvvm;
 using XLabs.Forms;
 using Xamarin.Forms;
-using IXRIREX.ApiClient.ApiModel;
-using IXRIREX.ApiClient;
 using Acr.UserDialogs;
 
 namespace IXRIREX

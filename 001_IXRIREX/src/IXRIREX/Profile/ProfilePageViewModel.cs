@@ -4,8 +4,6 @@ using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using XLabs;
 using XLabs.Forms;
-using IXRIREX.ApiClient;
-using IXRIREX.ApiClient.ApiModel;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 

@@ -1,7 +1,5 @@
 using Acr.UserDialogs;
 using Xamarin.Forms;
-using IXRIREX.ApiClient;
-using IXRIREX.ApiClient.ApiModel;
 
 using XLabs.Forms.Mvvm;
 using XLabs.Forms;

@@ -1,7 +1,6 @@
 using System;
 using Badge.Plugin;
-using IXRIREX.Converter;
-using IXRIREX.MessagingLayer;
+using static IXRIREX.Converter;
 using FFImageLoading.Svg.Forms;
 using Plugin.Media.Abstractions;
 using Plugin.MediaManager;

@@ -21,7 +21,7 @@ using Xamarin.Forms.Xaml;
 using XLabs.Forms.Mvvm;
 using Plugin.MediaManager.Abstractions.EventArguments;
 using Plugin.Connectivity;
-using IXRIREX.Converter;
+using static IXRIREX.Converter;
 using Badge.Plugin;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;

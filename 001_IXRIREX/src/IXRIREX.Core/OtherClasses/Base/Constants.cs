@@ -19,7 +19,11 @@ namespace IXRIREX
         ForgroundPlaying,
         Background,
         BackgroundPlaying,
-        ShowSurvey
+        ShowSurvey,
+        SleepWhilePlaying,
+        SleepWhilePausedOrStopped,
+        WakeWhilePlaying,
+        WakeWhilePausedOrStopped
     }
 
     public enum NowPlayingType

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
 using XLabs.Forms.Mvvm;
-using IXRIREX.ApiClient.ApiModel;
 using Acr.UserDialogs;
-using IXRIREX.ApiClient;
 
 namespace IXRIREX
 {

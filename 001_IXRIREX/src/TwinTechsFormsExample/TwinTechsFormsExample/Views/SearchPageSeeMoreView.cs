@@ -168,7 +168,7 @@ namespace IXRIREX
                         break;
                     case Media m:
 
-                        if (PageType == SearchPageType.Default)
+                        if (PageType == SearchPageType.GLOBAL)
                         {
                             IxrirexConstants.CheckAndRemovePageIfExists(typeof(BeatsDetailPage));
 

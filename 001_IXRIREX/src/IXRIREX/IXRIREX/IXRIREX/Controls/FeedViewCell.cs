@@ -5,7 +5,6 @@ using Plugin.MediaManager.Abstractions.EventArguments;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
 using static IXRIREX.IxrirexConstants;
-using static IXRIREX.UserDialogs;
 
 namespace IXRIREX
 {

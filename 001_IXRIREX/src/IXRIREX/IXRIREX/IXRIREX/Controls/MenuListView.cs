@@ -32,15 +32,15 @@ namespace IXRIREX
                     WidthRequest = IxrirexConstants.ToPixels(50),
                 };
 
-                iconLabel.SetBinding(IconLabel.IconProperty, nameof(MenuItem.IconSource));
-                iconLabel.SetBinding(IconLabel.IconColorProperty, nameof(MenuItem.TitleColor));
+                iconLabel.SetBinding(IconLabel.IconProperty, nameof(IxrirexMenuItem.IconSource));
+                iconLabel.SetBinding(IconLabel.IconColorProperty, nameof(IxrirexMenuItem.TitleColor));
 
                 var titleLabel = new Label
                 {
                     VerticalOptions = LayoutOptions.CenterAndExpand
                 };
-                titleLabel.SetBinding(Label.TextProperty, nameof(MenuItem.Title));
-                titleLabel.SetBinding(Label.TextColorProperty, nameof(MenuItem.TitleColor));
+                titleLabel.SetBinding(Label.TextProperty, nameof(IxrirexMenuItem.Title));
+                titleLabel.SetBinding(Label.TextColorProperty, nameof(IxrirexMenuItem.TitleColor));
 
 
                 imageCell.View = new StackLayout

@@ -9,7 +9,6 @@ using XLabs.Ioc;
 using Plugin.MediaManager.Abstractions;
 using TwinTechs.Example;
 using XLabs.Forms.Layouts;
-using IXRIREX.TwinTechsForms;
 using XLabs;
 using Plugin.Messaging;
 using Plugin.Share;

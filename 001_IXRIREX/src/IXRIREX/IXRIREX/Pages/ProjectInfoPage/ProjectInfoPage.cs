@@ -31,7 +31,6 @@ using TwinTechs.Example;
 using TwinTechs.Extensions;
 using TwinTechs.Services.Implementation;
 using Plugin.CrossPlatformTintedImage.Abstractions;
-using Ixrirex.Services;
 using FFImageLoading.Svg.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using XLabs.Forms.Controls;

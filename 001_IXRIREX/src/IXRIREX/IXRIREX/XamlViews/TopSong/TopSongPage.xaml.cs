@@ -1,7 +1,3 @@
-using IXRIREX_Rap.DataStore.AzureDataStore;
-using IXRIREX_Rap.ViewModels.Feed;
-using IXRIREX_Rap.Views.Feed;
-using IXRIREX_Rap.Views.Playlist;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using TwinTechs;
@@ -19,7 +15,6 @@ using Message.Plugin.Abstractions;
 using TwinTechs.Extensions;
 using TwinTechsFormsExample.XamlViews.Feed;
 using TwinTechsFormsExample.XamlViews.Beats;
-using IXRIREX_Rag.ViewModel.Site;
 
 namespace IXRIREX
 {

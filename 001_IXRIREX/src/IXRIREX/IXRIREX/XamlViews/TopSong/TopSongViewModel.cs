@@ -1,5 +1,3 @@
-using IXRIREX_Rap.ViewModels.Feed;
-using IXRIREX_Rap.Views.Feed;
 using Message.Plugin.Abstractions;
 using Plugin.Messaging;
 using System;

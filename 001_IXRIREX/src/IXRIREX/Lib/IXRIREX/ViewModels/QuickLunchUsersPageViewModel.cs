@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using IXRIREX.Localization;
 using XLabs.Forms.Mvvm;
 using Xamarin.Forms;
 using FFImageLoading.Svg.Forms;

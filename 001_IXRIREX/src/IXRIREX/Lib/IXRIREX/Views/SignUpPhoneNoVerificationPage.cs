@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using XLabs.Enums;
-using IXRIREX.Localization;
 using XLabs.Forms.Controls;
 using FFImageLoading.Svg.Forms;
 

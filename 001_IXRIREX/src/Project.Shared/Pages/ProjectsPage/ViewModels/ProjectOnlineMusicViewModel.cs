@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using XLabs.Forms.Mvvm;
 using TwinTechsFormsExample;
-using TwinTechsForms;
 
 namespace IXRIREX
 {

@@ -6,7 +6,6 @@ using Plugin.MediaManager;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using TwinTechsFormsExample;
-using TwinTechsForms;
 
 namespace IXRIREX
 {

@@ -16,7 +16,7 @@ using Plugin.DownloadManager;
 using Plugin.DownloadManager.Abstractions;
 using Plugin.CrossPlatformTintedImage.Abstractions;
 using System.Collections.ObjectModel;
-using IXRIREX.Converter;
+using static IXRIREX.Converter;
 using TwinTechsFormsExample.View;
 using TwinTechs.Controls;
 using TwinTechs.Example;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Converter;
+using static IXRIREX.Converter;
 using FFImageLoading;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;

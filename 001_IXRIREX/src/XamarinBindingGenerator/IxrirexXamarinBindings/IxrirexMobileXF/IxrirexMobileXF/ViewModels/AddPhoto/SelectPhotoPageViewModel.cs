@@ -7,7 +7,7 @@ using XLabs.Forms.Mvvm;
 using XLabs.Data;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
-using Converter;
+using static IXRIREX.Converter;
 using System.IO;
 using TwinTechs.Example;
 

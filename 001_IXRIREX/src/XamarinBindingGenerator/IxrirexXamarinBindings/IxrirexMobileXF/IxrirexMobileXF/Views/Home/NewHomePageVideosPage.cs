@@ -6,7 +6,7 @@ using FFImageLoading.Transformations;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using FFImageLoading.Forms;
-using Converter;
+using static IXRIREX.Converter;
 using Newtonsoft.Json;
 using Xamarin.Forms.Internals;
 using System.Runtime.CompilerServices;

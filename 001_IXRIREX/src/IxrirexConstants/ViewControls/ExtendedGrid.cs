@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace IXRIREX
+{
+    public class ExtendedGrid : Grid
+    {
+    }
+}
