@@ -1,0 +1,213 @@
+// Stand-in for Mono.Android: the application model (Android.App: Activity with its lifecycle, [Activity], Application, Instrumentation;
+// Android.Content: Context, Intent; Android.OS.Bundle; Android.Content.PM; Android.Content.Res.Resources; Android.Util.DisplayMetrics).
+// The host creates the launcher activity and calls Instrumentation.CallActivityOnCreate, as Android does. An activity started while
+// another's OnCreate runs is created and its OnCreate called once that callback returns, as Android's main looper does.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+using Android.Util;
+using Android.Views;
+
+namespace Android.OS
+{
+	/// <summary>Saved instance state; null on a first launch.</summary>
+	public sealed class Bundle : Java.Lang.Object
+	{
+	}
+}
+
+namespace Android.Util
+{
+	public enum ComplexUnitType
+	{
+		Px,
+		Dip,
+		Sp,
+		Pt,
+		In,
+		Mm
+	}
+
+	/// <summary>The screen of a plain phone: 1080 x 1920 pixels at 3x (360 x 640 dp).</summary>
+	public class DisplayMetrics : Java.Lang.Object
+	{
+		public int WidthPixels { get; set; } = 1080;
+		public int HeightPixels { get; set; } = 1920;
+		public float Density { get; set; } = 3f;
+		public float ScaledDensity { get; set; } = 3f;
+	}
+}
+
+namespace Android.Content.Res
+{
+	public class Resources : Java.Lang.Object
+	{
+		public static Resources System { get; } = new Resources();
+
+		public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
+	}
+}
+
+namespace Android.Content.PM
+{
+	public enum ScreenOrientation
+	{
+		Unspecified = -1,
+		Landscape = 0,
+		Portrait = 1
+	}
+
+	[Flags]
+	public enum ConfigChanges
+	{
+		Orientation = 0x80,
+		ScreenSize = 0x400
+	}
+
+	public enum Permission
+	{
+		Denied = -1,
+		Granted = 0
+	}
+}
+
+namespace Android.Content
+{
+	public abstract class Context : Java.Lang.Object
+	{
+		public virtual Resources Resources => Resources.System;
+
+		public Context ApplicationContext => Android.App.Application.Context;
+
+		public void StartActivity(Type type) => StartActivity(new Intent(this, type));
+
+		public virtual void StartActivity(Intent intent) => Android.App.ActivityThread.Start(intent);
+	}
+
+	public class Intent : Java.Lang.Object
+	{
+		public Intent(Context packageContext, Type type)
+		{
+			ActivityType = type;
+		}
+
+		/// <summary>The activity class the intent starts.</summary>
+		public Type ActivityType { get; }
+	}
+}
+
+namespace Android.App
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ActivityAttribute : Attribute
+	{
+		public string Label { get; set; }
+		public bool MainLauncher { get; set; }
+		public bool NoHistory { get; set; }
+		public string Theme { get; set; }
+		public string Icon { get; set; }
+		public ScreenOrientation ScreenOrientation { get; set; }
+		public ConfigChanges ConfigurationChanges { get; set; }
+	}
+
+	public class Application : Context
+	{
+		/// <summary>The application's context.</summary>
+		public static Context Context { get; } = new Application();
+	}
+
+	public class Activity : Context
+	{
+		public Intent Intent { get; set; }
+
+		public bool IsFinishing { get; private set; }
+
+		protected virtual void OnCreate(Bundle savedInstanceState)
+		{
+		}
+
+		internal void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
+		public virtual void OnBackPressed() => Finish();
+
+		public virtual bool DispatchTouchEvent(MotionEvent ev) => false;
+
+		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+		{
+		}
+
+		public virtual void Finish()
+		{
+			IsFinishing = true;
+			ActivityThread.Remove(this);
+		}
+	}
+
+	public class Instrumentation
+	{
+		/// <summary>Runs the activity's OnCreate (then the activities it started), as Android does when it creates an activity.</summary>
+		public void CallActivityOnCreate(Activity activity, Bundle icicle) => ActivityThread.Create(activity, icicle);
+	}
+
+	/// <summary>The main thread's activity stack and its queue of activities to start.</summary>
+	static class ActivityThread
+	{
+		static readonly object sync = new object();
+		static readonly List<Activity> activities = new List<Activity>();
+		static readonly Queue<Intent> pending = new Queue<Intent>();
+		static int callbacks;
+
+		internal static void Create(Activity activity, Bundle state)
+		{
+			lock (sync)
+			{
+				var top = activities.Count > 0 ? activities[activities.Count - 1] : null;
+				if (top != null && top.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
+					top.Finish();
+				activities.Add(activity);
+				callbacks++;
+				try
+				{
+					activity.PerformCreate(state);
+				}
+				finally
+				{
+					callbacks--;
+				}
+				RunPending();
+			}
+		}
+
+		internal static void Start(Intent intent)
+		{
+			if (intent.ActivityType == null || !typeof(Activity).IsAssignableFrom(intent.ActivityType))
+				throw new ArgumentException("No activity found to handle the intent.");
+			lock (sync)
+			{
+				pending.Enqueue(intent);
+				RunPending();
+			}
+		}
+
+		static void RunPending()
+		{
+			while (callbacks == 0 && pending.Count > 0)
+			{
+				var intent = pending.Dequeue();
+				var activity = (Activity)Activator.CreateInstance(intent.ActivityType);
+				activity.Intent = intent;
+				Create(activity, null);
+			}
+		}
+
+		internal static void Remove(Activity activity)
+		{
+			lock (sync)
+				activities.Remove(activity);
+		}
+	}
+}
