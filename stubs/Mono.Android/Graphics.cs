@@ -29,20 +29,10 @@ namespace Android.Graphics
 	{
 		public enum Mode
 		{
-			Clear,
 			Src,
-			Dst,
-			SrcOver,
-			DstOver,
 			SrcIn,
-			DstIn,
-			SrcOut,
-			DstOut,
-			SrcAtop,
-			DstAtop,
-			Xor,
-			Multiply,
-			Screen
+			SrcOver,
+			Multiply
 		}
 	}
 

@@ -22,7 +22,6 @@ namespace Java.Lang
 
 	public interface ICharSequence
 	{
-		int Length();
 	}
 }
 

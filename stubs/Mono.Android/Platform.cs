@@ -4,7 +4,6 @@
 // of the element; elements added later to a walked page get theirs as they are added. Elements with no registered renderer get none.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;

@@ -30,8 +30,6 @@ namespace Android.Text
 			text = source ?? throw new ArgumentNullException(nameof(source));
 		}
 
-		public int Length() => text.Length;
-
 		public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
 		{
 			if (start < 0 || end > text.Length || start > end)
