@@ -32,7 +32,7 @@ namespace Xamarin.Forms
 		public Type TargetType { get; }
 	}
 
-	// Read by the platform, which creates the renderer (HandlerType) for each shown element of TargetType.
+	// Read by the platform. As in Forms, the first argument (HandlerType) is the element type and the second (TargetType) the renderer it gets.
 	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
 	public sealed class ExportRendererAttribute : HandlerAttribute
 	{
