@@ -255,7 +255,7 @@ namespace IXRIREX
             };
             MessagingCenter.Subscribe<ApplicationMessagingPage, string>(ApplicationMessagingPage.Page, IxrirexConstants.IXRIREX_OPEN_TAG, (sender, tag) =>
             {
-                IxrirexConstants.IXRIREX_NAV_PAGE.PushAsync(new TagsPage(this, tag));
+                IxrirexConstants.IXRIREX_NAV_PAGE.PushAsync(ViewFactory.CreatePage<HashTagBeatViewModel, Page>((vm, v) => vm.Init(new Tag { Name = tag, Color = IxrirexConstants.GetHexString(Color.Teal) })) as Page);
             });
             MessagingCenter.Subscribe<ApplicationMessagingPage, string>(ApplicationMessagingPage.Page, IxrirexConstants.IXRIREX_VIDEO_TAG, async (sender, tag) =>
             {
