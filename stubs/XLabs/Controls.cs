@@ -1,8 +1,6 @@
 // Stand-in for XLabs: the extended controls (XLabs.Forms.Controls), the image orientation (XLabs.Enums) and the grid's event args (XLabs): Forms views with their extra bindable properties, no drawing.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using Xamarin.Forms;
 using XLabs.Enums;
 
@@ -147,10 +145,6 @@ namespace XLabs.Forms.Controls
 	{
 	}
 
-	public class ExtendedGrid : Grid
-	{
-	}
-
 	public class ImageButton : Button
 	{
 		public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(ImageButton), null);
@@ -215,59 +209,6 @@ namespace XLabs.Forms.Controls
 		}
 	}
 
-	public class IconButton : Button
-	{
-		public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(string), typeof(IconButton), string.Empty);
-		public static readonly BindableProperty IconColorProperty = BindableProperty.Create(nameof(IconColor), typeof(Color), typeof(IconButton), Color.Default);
-		public static readonly BindableProperty IconFontNameProperty = BindableProperty.Create(nameof(IconFontName), typeof(string), typeof(IconButton), null);
-		public static readonly BindableProperty IconSizeProperty = BindableProperty.Create(nameof(IconSize), typeof(double), typeof(IconButton), 0.0);
-		public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ImageOrientation), typeof(IconButton), ImageOrientation.ImageToLeft);
-		public static readonly BindableProperty ShowIconSeparatorProperty = BindableProperty.Create(nameof(ShowIconSeparator), typeof(bool), typeof(IconButton), false);
-		public static readonly BindableProperty TextAlignementProperty = BindableProperty.Create(nameof(TextAlignement), typeof(TextAlignment), typeof(IconButton), TextAlignment.Center);
-
-		public string Icon
-		{
-			get { return (string)GetValue(IconProperty); }
-			set { SetValue(IconProperty, value); }
-		}
-
-		public Color IconColor
-		{
-			get { return (Color)GetValue(IconColorProperty); }
-			set { SetValue(IconColorProperty, value); }
-		}
-
-		public string IconFontName
-		{
-			get { return (string)GetValue(IconFontNameProperty); }
-			set { SetValue(IconFontNameProperty, value); }
-		}
-
-		public double IconSize
-		{
-			get { return (double)GetValue(IconSizeProperty); }
-			set { SetValue(IconSizeProperty, value); }
-		}
-
-		public ImageOrientation Orientation
-		{
-			get { return (ImageOrientation)GetValue(OrientationProperty); }
-			set { SetValue(OrientationProperty, value); }
-		}
-
-		public bool ShowIconSeparator
-		{
-			get { return (bool)GetValue(ShowIconSeparatorProperty); }
-			set { SetValue(ShowIconSeparatorProperty, value); }
-		}
-
-		public TextAlignment TextAlignement
-		{
-			get { return (TextAlignment)GetValue(TextAlignementProperty); }
-			set { SetValue(TextAlignementProperty, value); }
-		}
-	}
-
 	public class CircleImage : Image
 	{
 	}
@@ -309,41 +250,7 @@ namespace XLabs.Forms.Controls
 		}
 	}
 
-	/// <summary>A segmented picker: setting SelectedSegment (by code or by the user through the platform) raises SelectedSegmentChanged with the new index.</summary>
-	public class SegmentControl : View
-	{
-		public static readonly BindableProperty TintColorProperty = BindableProperty.Create(nameof(TintColor), typeof(Color), typeof(SegmentControl), Color.Default);
-		public static readonly BindableProperty SelectedSegmentProperty = BindableProperty.Create(nameof(SelectedSegment), typeof(int), typeof(SegmentControl), -1, BindingMode.TwoWay,
-			propertyChanged: (bindable, oldValue, newValue) => ((SegmentControl)bindable).SelectedSegmentChanged?.Invoke(bindable, (int)newValue));
-
-		readonly List<string> segments = new List<string>();
-
-		public event EventHandler<int> SelectedSegmentChanged;
-
-		public Color TintColor
-		{
-			get { return (Color)GetValue(TintColorProperty); }
-			set { SetValue(TintColorProperty, value); }
-		}
-
-		public int SelectedSegment
-		{
-			get { return (int)GetValue(SelectedSegmentProperty); }
-			set { SetValue(SelectedSegmentProperty, value); }
-		}
-
-		public IReadOnlyList<string> Segments
-		{
-			get { return segments; }
-		}
-
-		public void AddSegment(string title)
-		{
-			segments.Add(title);
-		}
-	}
-
-	/// <summary>A cell of GridViewExtended: InitializeCell builds its view once (at the first binding context), SetupCell runs for each binding context.</summary>
+	/// <summary>A cell of a grid view: InitializeCell builds its view once (at the first binding context), SetupCell runs for each binding context.</summary>
 	public abstract class FastGridCell : ViewCell
 	{
 		public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(FastGridCell), Color.Default);
@@ -356,7 +263,7 @@ namespace XLabs.Forms.Controls
 			set { SetValue(BackgroundColorProperty, value); }
 		}
 
-		/// <summary>The grid's item size, set before the cell is initialized.</summary>
+		/// <summary>The grid's item size (set by the grid before the cell is initialized).</summary>
 		public Size CellSize { get; set; }
 
 		protected override void OnBindingContextChanged()
@@ -377,95 +284,6 @@ namespace XLabs.Forms.Controls
 
 		public virtual void OnScroll(Point contentOffset, Point cellLocation)
 		{
-		}
-	}
-
-	/// <summary>A grid of cells made from ItemTemplate for each item of ItemsSource (rebuilt when either changes); the platform (or a test) reports a tap with OnItemSelected.</summary>
-	public class GridViewExtended : ContentView
-	{
-		public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(GridViewExtended), null,
-			propertyChanged: (bindable, oldValue, newValue) => ((GridViewExtended)bindable).OnItemsSourceChanged(oldValue as INotifyCollectionChanged, newValue as INotifyCollectionChanged));
-		public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(GridViewExtended), null,
-			propertyChanged: (bindable, oldValue, newValue) => ((GridViewExtended)bindable).BuildCells());
-
-		readonly List<Cell> cells = new List<Cell>();
-
-		public event EventHandler<GridEventArgs<object>> ItemSelected;
-
-		public IEnumerable ItemsSource
-		{
-			get { return (IEnumerable)GetValue(ItemsSourceProperty); }
-			set { SetValue(ItemsSourceProperty, value); }
-		}
-
-		public DataTemplate ItemTemplate
-		{
-			get { return (DataTemplate)GetValue(ItemTemplateProperty); }
-			set { SetValue(ItemTemplateProperty, value); }
-		}
-
-		public int MaxItemsPerRow { get; set; }
-
-		public bool IsScrollEnabled { get; set; }
-
-		public bool IsHorizontal { get; set; }
-
-		public double ItemWidth { get; set; }
-
-		public double ItemHeight { get; set; }
-
-		public double ColumnSpacing { get; set; }
-
-		public double ContentPaddingTop { get; set; }
-
-		public double ContentPaddingBottom { get; set; }
-
-		public double ContentPaddingLeft { get; set; }
-
-		public double ContentPaddingRight { get; set; }
-
-		/// <summary>The cells made for the items, in order.</summary>
-		public IReadOnlyList<Cell> Cells
-		{
-			get { return cells; }
-		}
-
-		public void OnItemSelected(object item)
-		{
-			ItemSelected?.Invoke(this, new GridEventArgs<object>(item));
-		}
-
-		void OnItemsSourceChanged(INotifyCollectionChanged oldItems, INotifyCollectionChanged newItems)
-		{
-			if (oldItems != null)
-				oldItems.CollectionChanged -= OnCollectionChanged;
-			if (newItems != null)
-				newItems.CollectionChanged += OnCollectionChanged;
-			BuildCells();
-		}
-
-		void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			BuildCells();
-		}
-
-		void BuildCells()
-		{
-			foreach (var cell in cells)
-				cell.Parent = null;
-			cells.Clear();
-			if (ItemsSource == null || ItemTemplate == null)
-				return;
-			foreach (var item in ItemsSource)
-			{
-				var cell = (Cell)ItemTemplate.CreateContent();
-				var gridCell = cell as FastGridCell;
-				if (gridCell != null)
-					gridCell.CellSize = new Size(ItemWidth, ItemHeight);
-				cell.Parent = this;
-				cell.BindingContext = item;
-				cells.Add(cell);
-			}
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for XLabs: the JSON serializer (XLabs.Serialization, XLabs.Serialization.ServiceStack), handed on to Newtonsoft.Json.
 using System.Reflection;
+using System.Text;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -8,9 +9,10 @@ namespace XLabs.Serialization
 {
 	public interface IJsonSerializer
 	{
-		string SerializeToString<T>(T obj);
+		/// <summary>The encoding is the one the text will be sent in; it does not change the JSON.</summary>
+		string SerializeToString<T>(T obj, Encoding encoding = null);
 
-		T DeserializeFromString<T>(string data);
+		T DeserializeFromString<T>(string data, Encoding encoding = null);
 	}
 }
 
@@ -25,12 +27,12 @@ namespace XLabs.Serialization.ServiceStack
 			NullValueHandling = NullValueHandling.Ignore
 		};
 
-		public string SerializeToString<T>(T obj)
+		public string SerializeToString<T>(T obj, Encoding encoding = null)
 		{
 			return JsonConvert.SerializeObject(obj, Settings);
 		}
 
-		public T DeserializeFromString<T>(string data)
+		public T DeserializeFromString<T>(string data, Encoding encoding = null)
 		{
 			return string.IsNullOrEmpty(data) ? default(T) : JsonConvert.DeserializeObject<T>(data, Settings);
 		}
