@@ -54,5 +54,9 @@ namespace IXRIREX
         {
             get { return code; }
         }
+
+        public string Site { get; set; }
+        public System.Net.HttpStatusCode StatusCode { get; set; }
+        public string Content { get; set; }
     }
 }

@@ -14,6 +14,7 @@ using XLabs.Ioc;
 using XLabs.Serialization;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IXRIREX.IxrirexRestClient))]
 namespace IXRIREX
 {
 	public partial class IxrirexRestClient : IIxrirexRestClient
@@ -258,6 +259,53 @@ namespace IXRIREX
 				}
 			}
 			return playlist;
+		}
+
+		public async Task<ObservableCollection<Playlist>> GetPlaylists(string userId)
+		{
+			if (!(Device.RuntimePlatform.Equals("Android") && CrossConnectivity.Current.IsConnected) &&
+					!await CrossConnectivity.Current.IsReachable(IxrirexConstants.IXRIREX_API_HOST, 3000))
+			{
+				return new ObservableCollection<Playlist>();
+			}
+
+			ObservableCollection<Playlist> playlists = new ObservableCollection<Playlist>();
+
+			RestRequest eRequest = new RestRequest("/playlist2?{\"createdBy\":" + JsonConvert.ToString(userId) + ",\"$sort\":{\"lastModifiedDate\":-1}}", Method.GET);
+
+			IRestResponse eResponse = await EClient.ExecuteGetTaskAsync(eRequest);
+
+			if ((int)eResponse.StatusCode == 200)
+			{
+				playlists = Resolver.Resolve<XLabs.Serialization.IJsonSerializer> ().DeserializeFromString<ObservableCollection<Playlist>>(eResponse.Content, System.Text.Encoding.UTF8);
+			}
+
+			return playlists;
+		}
+
+		public async Task<Playlist> DeletePlaylist(Playlist playlist)
+		{
+			if (!(Device.RuntimePlatform.Equals("Android") && CrossConnectivity.Current.IsConnected) &&
+					!await CrossConnectivity.Current.IsReachable(IxrirexConstants.IXRIREX_API_HOST, 3000))
+			{
+				return new Playlist();
+			}
+
+			var serializer = Resolver.Resolve<XLabs.Serialization.IJsonSerializer>();
+
+			Playlist returnPlaylist = new Playlist();
+
+			RestRequest eRequest = new RestRequest("/playlist", Method.DELETE);
+			eRequest.AddParameter("application/json", serializer.SerializeToString(playlist, System.Text.Encoding.UTF8), ParameterType.RequestBody);
+
+			IRestResponse eResponse = await EClient.ExecuteTaskAsync(eRequest);
+
+			if ((int)eResponse.StatusCode == 200)
+			{
+				returnPlaylist = serializer.DeserializeFromString<Playlist>(eResponse.Content, System.Text.Encoding.UTF8);
+			}
+
+			return returnPlaylist;
 		}
 
 		public async Task<Follow> SaveFollow(Follow follow)

@@ -5,10 +5,10 @@ using IXRIREX.Droid;
 using XLabs.Forms;
 using XLabs.Ioc;
 using XLabs.Platform.Mvvm;
-using XLabs.Platform.Services.Text;
 using XLabs.Ioc;
 using IXRIREX.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IXRIREX.Droid.ClipboardService))]
 namespace IXRIREX.Droid
 {
     public class ClipboardService : IClipboardService

@@ -68,7 +68,7 @@ namespace IXRIREX.Droid
                             {
                                 token.Add(item.Key, item.Value);
                             }
-                            token["service"] = ServiceType.TWITTER.ToString();
+                            token["service"] = ServiceType.Twitter.ToString();
                             await BlobCache.UserAccount.InsertObject(IxrirexConstants.TWITTER, token);
                         }
                         else
@@ -81,7 +81,7 @@ namespace IXRIREX.Droid
 
 
                 var ui = auth.GetUI(global::Android.App.Application.Context);
-                Xamarin.Forms.Application.Current.StartActivity(ui);
+                global::Android.App.Application.Context.StartActivity(ui);
             }
             if (token != null)
             {
@@ -125,7 +125,7 @@ namespace IXRIREX.Droid
                             {
                                 token.Add(item.Key, item.Value);
                             }
-                            token["service"] = ServiceType.TWITTER.ToString();
+                            token["service"] = ServiceType.Twitter.ToString();
                             await BlobCache.UserAccount.InsertObject(IxrirexConstants.TWITTER, token);
                         }
                         else
@@ -138,7 +138,7 @@ namespace IXRIREX.Droid
 
 
                 var ui = auth.GetUI(global::Android.App.Application.Context);
-                Xamarin.Forms.Application.Current.StartActivity(ui);
+                global::Android.App.Application.Context.StartActivity(ui);
             }
             if (token != null)
             {

@@ -20,7 +20,7 @@ using System.Security.Principal;
 using XLabs.Platform.Services;
 using WaitCancellationToken = System.Threading.CancellationToken;
 using Xamarin.Forms.Xaml;
-using TwinTechsForms.IXRIREX.Views;
+using MimeTypes;
 
 namespace IXRIREX
 {

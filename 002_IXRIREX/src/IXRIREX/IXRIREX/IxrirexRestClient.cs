@@ -29,7 +29,21 @@ namespace IXRIREX
             var url = EClient.BuildUri(req).ToString();
             var urlSubj = BlobCache.Secure.GetOrFetchObject<ObservableCollection<FeedItem>>(url, async () =>
             {
-
+                try
+                {
+                    var resp = await EClient.ExecuteTaskAsync(req);
+                    if (resp.StatusCode == System.Net.HttpStatusCode.OK)
+                    {
+                        var t = new ObservableCollection<FeedItem>();
+                        foreach (var media in Resolver.Resolve<IJsonSerializer>().DeserializeFromString<ObservableCollection<Media>>(resp.Content))
+                        {
+                            t.Add(media.ToFeedItem());
+                        }
+                        return t;
+                    }
+                }
+                catch (Exception)
+                { }
                 return new ObservableCollection<FeedItem>();
             },
             DateTimeOffset.Now.AddMinutes(0));
@@ -79,7 +93,7 @@ namespace IXRIREX
 
             if (e.IsAuthenticated)
             {
-                if (e.Service == ServiceType.GOOGLE)
+                if (e.Service == ServiceType.Google)
                 {
                     JObject test = new JObject();
                     test["value"] = "yes";
@@ -87,14 +101,14 @@ namespace IXRIREX
                     await BlobCache.UserAccount.InsertObject(IxrirexConstants.GOOGLE, test, TimeSpan.FromDays(30));
                     await CreateOrLoginUser();
                 }
-                else if (e.Service == ServiceType.FACEBOOK)
+                else if (e.Service == ServiceType.Facebook)
                 {
                     JObject test = new JObject();
                     test["value"] = "yes";
 
                     await BlobCache.UserAccount.InsertObject(IxrirexConstants.FACEBOOK, test, TimeSpan.FromDays(30));
                     await CreateOrLoginUser();
-                } else if (e.Service == ServiceType.TWITTER) {
+                } else if (e.Service == ServiceType.Twitter) {
                     JObject test = new JObject();
                     test["value"] = "yes";
 

@@ -100,7 +100,7 @@ namespace IXRIREX
 
 			CookieService.GetCookies();
 
-			if (type.Equals(LoginType.REGULAR))
+			if (type.Equals(LoginType.Local))
 			{
 				var req = new RestRequest ("/auth/login", Method.POST);
 				req.AddParameter ("username", username?.ToLower());
@@ -125,7 +125,7 @@ namespace IXRIREX
 
 				return authenticationSuccess;
 			}
-			else if (type.Equals(LoginType.FACEBOOK))
+			else if (type.Equals(LoginType.Facebook))
 			{
 				RestRequest request = new RestRequest("/auth/facebook?redirectURL=" + IxrirexConstants.IXRIREX_API_URL + "/users/me?site=f", Method.GET);
 				urlSoFar = EClient.BuildUri(request).ToString ();
@@ -142,7 +142,7 @@ namespace IXRIREX
 					return false;
 				}
 			}
-			else if (type.Equals(LoginType.GOOGLE))
+			else if (type.Equals(LoginType.Google))
 			{
 				RestRequest request = new RestRequest("/auth/google?redirectURL=" + IxrirexConstants.IXRIREX_API_URL + "/users/me?site=g", Method.GET);
 				urlSoFar = EClient.BuildUri(request).ToString ();
@@ -160,7 +160,7 @@ namespace IXRIREX
 				}
 
 			}
-			else if (type.Equals(LoginType.TWITTER))
+			else if (type.Equals(LoginType.Twitter))
 			{
 				RestRequest request = new RestRequest("/auth/twitter?redirectURL=" + IxrirexConstants.IXRIREX_API_URL + "/users/me?site=t", Method.GET);
 				urlSoFar = EClient.BuildUri(request).ToString ();
@@ -183,7 +183,7 @@ namespace IXRIREX
 			}
 		}
 
-		public async Task<ObservableCollection<FeedItem>> GetFeedPage (long limit, long skip)
+		public async Task<ObservableCollection<FeedItem>> GetFeedItems (long limit = -1, long skip = 0, Playlist playlist = null)
 		{
 			if (Device.RuntimePlatform.Equals("Android") 
 				&& CrossConnectivity.Current.IsConnected 
@@ -220,7 +220,7 @@ namespace IXRIREX
 		}
 
 
-		public async Task<Playlist> CreatePlaylist(Playlist playlist)
+		public async Task<Playlist> SavePlaylist(Playlist playlist)
 		{
 			if (Device.RuntimePlatform.Equals("Android") 
 				&& CrossConnectivity.Current.IsConnected 

@@ -245,6 +245,8 @@ namespace IXRIREX
             return tags;
         }
 
+        // Duplicate copy, kept out: GetUsers in IXRIREX_BE-master_ALL_PROJ_MERGED_/ixrirex.android/IxrirexRestClient.cs (cached) is built instead.
+#if IXRIREX_DUPLICATE_COPY
         public async Task<ObservableCollection<User>> GetUsers()
         {
             if (Xamarin.Forms.Device.RuntimePlatform.Equals("Android") && CrossConnectivity.Current.IsConnected && !(await CrossConnectivity.Current.IsReachable(IxrirexConstants.IXRIREX_API_HOST, 3000))) return new ObservableCollection<User>();
@@ -259,6 +261,7 @@ namespace IXRIREX
             }
             return users;
         }
+#endif
 
         public async Task<ObservableCollection<Media>> GetRandomMedia(long rnd = 0)
         {
@@ -358,6 +361,8 @@ namespace IXRIREX
             return new Dictionary<string, string>();
         }
 
+        // Duplicate copy, kept out: GetChannels in IXRIREX_BE-master_ALL_PROJ_MERGED_/ixrirex.android/IxrirexRestClient.cs (cached) is built instead.
+#if IXRIREX_DUPLICATE_COPY
         public async Task<ObservableCollection<Channel>> GetChannels()
         {
             if (Xamarin.Forms.Device.RuntimePlatform.Equals("Android") && CrossConnectivity.Current.IsConnected && !(await CrossConnectivity.Current.IsReachable(IxrirexConstants.IXRIREX_API_HOST, 3000))) return new ObservableCollection<Channel>();
@@ -372,6 +377,7 @@ namespace IXRIREX
             }
             return channels;
         }
+#endif
 
         public async Task<ObservableCollection<FeedItem>> GetMediaByChannel(string channel, long limit = -1, int skip = 0)
         {
@@ -399,7 +405,7 @@ namespace IXRIREX
             @object.Add("username", username);
             @object.Add("to", email);
 
-            Request.AddJsonBody(@object);
+            Request.AddParameter("application/json", @object.ToString(), ParameterType.RequestBody);
 
             var rsponse = await EClient.ExecutePostTaskAsync(Request);
             if (rsponse.StatusCode == HttpStatusCode.OK) return true;

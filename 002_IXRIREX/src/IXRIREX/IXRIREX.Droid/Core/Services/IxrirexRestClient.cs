@@ -20,11 +20,7 @@ namespace IXRIREX
             if (Device.RuntimePlatform.Equals(Device.Android) && Plugin.Connectivity.CrossConnectivity.Current.IsConnected && await Plugin.Connectivity.CrossConnectivity.Current.IsReachable(IxrirexConstants.IXRIREX_API_HOST, 3000))
             {
                 RestRequest restRequest = new RestRequest("/reportmedia");
-                restRequest.AddParameter(new Parameter()
-                {
-                    Name = "id",
-                    Value = id
-                });
+                restRequest.AddParameter("id", id);
 
                 var response = await EClient.ExecutePostTaskAsync(restRequest);
 
@@ -44,11 +40,7 @@ namespace IXRIREX
             if (Device.RuntimePlatform.Equals(Device.Android) && Plugin.Connectivity.CrossConnectivity.Current.IsConnected && await Plugin.Connectivity.CrossConnectivity.Current.IsReachable(IxrirexConstants.IXRIREX_API_HOST, 3000))
             {
                 RestRequest restRequest = new RestRequest("/blockuser");
-                restRequest.AddParameter(new Parameter()
-                {
-                    Name = "id",
-                    Value = id
-                });
+                restRequest.AddParameter("id", id);
 
                 var response = await EClient.ExecutePostTaskAsync(restRequest);
 
@@ -339,6 +331,8 @@ namespace IXRIREX
             return updates;
         }
 
+        // Duplicate copy, kept out: GetHotBeats in IXRIREX/IXRIREX/IxrirexRestClient.cs is built instead.
+#if IXRIREX_DUPLICATE_COPY
         public async Task<ObservableCollection<FeedItem>> GetHotBeats(long limit = -1, long skip = 0)
         {
             ObservableCollection<FeedItem> liveRemix = new ObservableCollection<FeedItem>();
@@ -369,7 +363,10 @@ namespace IXRIREX
 
             return liveRemix;
         }
+#endif
 
+        // Duplicate copy, kept out: GetTopProducers in IXRIREX/IXRIREX/IxrirexRestClient.cs is built instead.
+#if IXRIREX_DUPLICATE_COPY
         public async Task<ObservableCollection<User>> GetTopProducers(long limit = -1, long skip = 0)
         {
             ObservableCollection<User> topproducers = new ObservableCollection<User>();
@@ -403,6 +400,7 @@ namespace IXRIREX
 
             return topproducers;
         }
+#endif
 
         public async Task<string> GetSoundFile(FeedItem item)
         {

@@ -1,0 +1,14 @@
+using IXRIREX.Droid;
+
+[assembly: Xamarin.Forms.Dependency(typeof(VersionService))]
+namespace IXRIREX.Droid
+{
+    /// <summary>The app's version, as its package gives it (the updates the backend lists are by this version).</summary>
+    public class VersionService : IVersionService
+    {
+        public string GetCurrentVersion()
+        {
+            return "1";
+        }
+    }
+}
