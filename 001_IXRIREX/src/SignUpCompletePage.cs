@@ -2,6 +2,7 @@ using System;
 using Plugin.Share;
 using XLabs.Forms.Controls;
 using XLabs.Forms.Mvvm;
+using Xamarin.Forms;
 
 
 namespace IXRIREX

@@ -3,6 +3,7 @@ using FFImageLoading.Svg.Forms;
 using Plugin.Share;
 using XLabs.Forms.Controls;
 using XLabs.Forms.Mvvm;
+using Xamarin.Forms;
 
 namespace IXRIREX
 {

@@ -1,6 +1,5 @@
 using System;
 using Acr.UserDialogs;
-using TwinTechs.Example.Pages.SearchPageElements;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using XLabs.Ioc;

@@ -26,7 +26,7 @@ namespace IXRIREX
                 RowHeight = 210,
                 HasUnevenRows = true,
                 SeparatorVisibility = SeparatorVisibility.None,
-                ItemTemplate = new DataTemplate(typeof(ChannelFastCell))
+                ItemTemplate = new DataTemplate(typeof(ChannelListViewCell))
             };
             channelListView.SetBinding(ListView.ItemsSourceProperty, new Binding("Channels"));
             channelListView.ItemSelected += (sender, e) =>

@@ -11,7 +11,7 @@ namespace IXRIREX
 
         public SearchResultFastCellTemplate()
 		{
-            channelDataTemplate = new DataTemplate(typeof(ChannelsFastViewCell));
+            channelDataTemplate = new DataTemplate(typeof(ChannelListViewCell));
             tagDataTemplate = new DataTemplate(typeof(TagFastViewCell));
             userDataTemplate = new DataTemplate(typeof(UsersFastViewCell));
 			trackDataTemplate = new DataTemplate(typeof(TracksFastViewCell));

@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 using XLabs.Forms.Mvvm;
 using XLabs.Forms.Services;
 using XLabs.Serialization;
-using XLabs.Platform.Services.Email;
 using Badge.Plugin;
 using XLabs.Forms.Controls;
 using FFImageLoading.Transformations;

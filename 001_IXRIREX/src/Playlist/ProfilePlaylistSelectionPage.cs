@@ -12,7 +12,7 @@ using Command = Xamarin.Forms.Command;
 
 namespace IXRIREX
 {
-    public class ProfilePlaylistSelectionPage : BaseView, TwinTechsFormsExample.IAnimationPage
+    public class ProfilePlaylistSelectionPage : BaseView, IAnimationPage
     {
         Label pageTitleLabel { get; set; }
         SvgCachedImage rightButton { get; set; }

@@ -4,7 +4,6 @@ using System.Runtime.Serialization.Json;
 using XLabs.Enums;
 using XLabs.Data;
 using XLabs;
-using XLabs.Extensions;
 using Newtonsoft.Json;
 using XLabs.Ioc;
 using TwinTechs;

@@ -14,7 +14,6 @@ using Rg.Plugins.Popup.Services;
 using TwinTechs.Controls;
 using Xamarin.Forms;
 using XLabs.Enums;
-using XLabs.Extensions;
 using XLabs.Forms.Controls;
 using XLabs.Forms.Mvvm;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using TwinTechs.Example;
 using XLabs.Forms.Controls;
 using XLabs.Forms.Mvvm;
-using TwinTechs.Mvvm.PageAnimations;
 using Xamarin.Forms;
 
 namespace IXRIREX

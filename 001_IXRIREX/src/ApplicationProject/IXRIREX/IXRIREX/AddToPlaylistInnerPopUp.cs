@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using TwinTechs.Example;
 using Xamarin.Forms;
 using TwinTechs;
-using TwinTechs.Scrolling;
 using XLabs.Ioc;
 using TwinTechs.Extensions;
 using System.Collections.ObjectModel;

@@ -211,7 +211,7 @@ namespace IXRIREX
                     Children =
                     {
                         NameLabel,
-                        SubImageLayout = new AbsoluteLayoutButton
+                        (SubImageLayout = new AbsoluteLayoutButton
                             {
                                 VerticalOptions = LayoutOptions.Start,
                                 Children =
@@ -243,7 +243,7 @@ namespace IXRIREX
                                     OnSvg = IxrirexConstants.PLAYWITHCIRCLEWHITEIMG, OffSvg = IxrirexConstants.PAUSEWITHCIRCLEGREENIMG}), new Rectangle(.5, .5, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3), AbsoluteLayoutFlags.All)}
                                 },
                                           
-                            },
+                            }),
                             NameSubLabel,
                     
                     }

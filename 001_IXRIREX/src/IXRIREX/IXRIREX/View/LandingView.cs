@@ -3,6 +3,7 @@ using System;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using TwinTechs.Extensions;
+using Plugin.MediaManager.Forms;
 
 namespace IXRIREX
 {

@@ -77,7 +77,7 @@ namespace IXRIREX
 					AnswerEditor.Text = "Answer goes here...";
 				}
 
-				((BindingContext as FeedbackViewModel).Answers[CurrentQuestionIdx] = new Feedback() { question = questions[CurrentQuestionIdx].Question, Answer = AnswerEditor.Text });
+				(BindingContext as FeedbackViewModel).Answers[CurrentQuestionIdx] = new Feedback() { question = questions[CurrentQuestionIdx].Question, Answer = AnswerEditor.Text };
 			};
 			AnswerEditor.Focused += (sender, e) => 
 			{

@@ -66,7 +66,7 @@ namespace IXRIREX
                     })
                 }
             };
-            backButton.tap.SetBinding(TapGestureRecognizer.CommandProperty, "BackCommand");
+            backButton.tap.SetBinding(Xamarin.Forms.TapGestureRecognizer.CommandProperty, "BackCommand");
 
             var waveCanvas = new SKCanvasView
             {

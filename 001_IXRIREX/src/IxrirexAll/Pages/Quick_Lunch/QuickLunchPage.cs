@@ -401,21 +401,21 @@ namespace IXRIREX
 				CHANNELS.TextColor = IxrirexConstants.IXRIREX_GREEN;
 				await Ticker.LayoutTo (
 					new Rectangle (CHANNELS.Bounds.Left - 10, 0, CHANNELS.Bounds.Width, Ticker.HeightRequest),
-					Device.OnPlatform ((uint)IxrirexConstants.IosTickerDelayMS, (uint)IxrirexConstants.AndroidTickerDelayMS, 0), Easing.SinIn);
+					Device.OnPlatform ((uint)IxrirexConstants.IosTickerDelayMS, (uint)IxrirexConstants.AndroidTickerDelayMS, (uint)0), Easing.SinIn);
 			} else if (InnerPages.CurrentPage.GetType ().Equals (typeof(QuickLunchUsersPage))) {
 				TAGS.TextColor = IxrirexConstants.IXRIREX_MID_GREY;
 				USERS.TextColor = IxrirexConstants.IXRIREX_GREEN;
 				CHANNELS.TextColor = IxrirexConstants.IXRIREX_MID_GREY;
 				await Ticker.LayoutTo (
 					new Rectangle (USERS.Bounds.Left, 0, USERS.Bounds.Width, Ticker.HeightRequest),
-					Device.OnPlatform ((uint)IxrirexConstants.IosTickerDelayMS, (uint)IxrirexConstants.AndroidTickerDelayMS, 0), Easing.SinIn);
+					Device.OnPlatform ((uint)IxrirexConstants.IosTickerDelayMS, (uint)IxrirexConstants.AndroidTickerDelayMS, (uint)0), Easing.SinIn);
 			} else if (InnerPages.CurrentPage.GetType ().Equals (typeof(QuickLunchTagsPage))) {
 				TAGS.TextColor = IxrirexConstants.IXRIREX_GREEN;
 				USERS.TextColor = IxrirexConstants.IXRIREX_MID_GREY;
 				CHANNELS.TextColor = IxrirexConstants.IXRIREX_MID_GREY;
 				await Ticker.LayoutTo (
 					new Rectangle (TAGS.Bounds.Left, 0, TAGS.Bounds.Width, Ticker.HeightRequest),
-					Device.OnPlatform ((uint)IxrirexConstants.IosTickerDelayMS, (uint)IxrirexConstants.AndroidTickerDelayMS, 0), Easing.SinIn);
+					Device.OnPlatform ((uint)IxrirexConstants.IosTickerDelayMS, (uint)IxrirexConstants.AndroidTickerDelayMS, (uint)0), Easing.SinIn);
 			}
 		}
 	}

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using static XLabs.Forms.Extensions.ViewExtensions;
 
 namespace IXRIREX
 {

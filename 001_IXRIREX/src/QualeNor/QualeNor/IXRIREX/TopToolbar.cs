@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using TwinTechs.Extensions;
-using TwinTechs.XFControls;
 
 namespace IXRIREX
 {

@@ -3,11 +3,11 @@ using System.Linq;
 
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
-using XLabs.Forms.Extensions;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Plugin.CrossPlatformTintedImage.Abstractions;
 using TwinTechs.Gestures;
+using TapGestureRecognizer = TwinTechs.Gestures.TapGestureRecognizer;
 using Plugin.MediaManager.Abstractions;
 using TwinTechs.Example;
 
@@ -47,7 +47,7 @@ namespace IXRIREX
 
         protected override void InitializeCell()
         {
-            SetBinding(BackgroundColorProperty, "BackgroundColor");
+            this.SetBinding(BackgroundColorProperty, "BackgroundColor");
 
             Grid grid = new Grid()
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using Plugin.MediaManager.Abstractions;
 using TwinTechs.Controls;
@@ -251,7 +252,7 @@ namespace IXRIREX {
                 IsVisible = false,
             };
             OptionsButtonView.Clicked += (sender, e) => {
-                ((((Parent.Parent.Parent).BindingContext as ProfilePageSongsPageViewModel)).ShowOptions((Song)BindingContext));
+                (((Parent.Parent.Parent).BindingContext as ProfilePageSongsPageViewModel)).ShowOptions((Song)BindingContext);
             };
 
             GridDataBars.Children.Add(CellNoLabel, 0, 0);

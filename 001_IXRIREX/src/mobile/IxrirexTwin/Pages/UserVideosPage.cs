@@ -13,7 +13,6 @@ using TwinTechs.Controls;
 using TwinTechs.Example;
 using XLabs.Forms.Controls;
 using Xamarin.Forms;
-using XLabs.Forms.Behaviors;
 using XLabs.Forms.Mvvm;
 using Plugin.MediaManager.Forms;
 using FFImageLoading.Forms.Args;

@@ -20,7 +20,6 @@ using XLabs.Forms.Controls;
 using System.Threading.Tasks;
 using TwinTechs.Example;
 using static TwinTechs.Example.AppHelper;
-using TwinTechs.Controls.CarouselView;
 
 namespace IXRIREX
 {

@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
+using FTextCell = Xamarin.Forms.TextCell;
 
 namespace IXRIREX
 {

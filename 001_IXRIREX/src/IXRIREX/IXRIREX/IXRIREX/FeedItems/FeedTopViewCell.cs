@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using XLabs.Ioc;
 using Plugin.MediaManager.Abstractions;
 using TwinTechs.Example;
-using XLabs.Forms.Layouts;
 using XLabs;
 using Plugin.Messaging;
 using Plugin.Share;

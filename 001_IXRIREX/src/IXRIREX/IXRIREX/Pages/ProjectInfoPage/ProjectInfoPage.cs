@@ -25,11 +25,9 @@ using PushNotification.Plugin;
 using PushNotification.Plugin.Abstractions;
 
 using Plugin.Connectivity;
-using TwinTechs.Abstractions;
 using TwinTechs.Example;
 
 using TwinTechs.Extensions;
-using TwinTechs.Services.Implementation;
 using Plugin.CrossPlatformTintedImage.Abstractions;
 using FFImageLoading.Svg.Forms;
 using Xamarin.Forms.PlatformConfiguration;

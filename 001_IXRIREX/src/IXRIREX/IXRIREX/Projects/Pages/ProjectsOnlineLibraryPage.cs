@@ -1,7 +1,6 @@
 using System;
 using DLToolkit.Forms.Controls;
 using Plugin.MediaManager;
-using TwinTechs.Controls.Cells;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using static TwinTechs.Example.AppHelper;

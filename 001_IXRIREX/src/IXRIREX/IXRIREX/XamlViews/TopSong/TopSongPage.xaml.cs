@@ -10,11 +10,8 @@ using FFImageLoading;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using FFImageLoading.Svg.Forms;
-using TwinTechsFormsExample.XamlViews.Common;
 using Message.Plugin.Abstractions;
 using TwinTechs.Extensions;
-using TwinTechsFormsExample.XamlViews.Feed;
-using TwinTechsFormsExample.XamlViews.Beats;
 
 namespace IXRIREX
 {

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using TwinTechs;
 using TwinTechs.Extensions;
-using TwinTechsFormsExample.XamlViews.Beats;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 

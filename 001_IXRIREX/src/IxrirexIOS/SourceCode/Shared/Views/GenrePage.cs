@@ -9,8 +9,6 @@ using FFImageLoading.Svg.Forms;
 using FFImageLoading.Forms;
 using TwinTechs.Controls;
 using System.Runtime.CompilerServices;
-using TwinTechs.Transformations;
-using TwinTechs.TinyIoC;
 using System.Reactive;
 using Plugin.Share;
 using TwinTechs.Example;

@@ -11,7 +11,7 @@ using TwinTechsFormsExample;
 
 namespace IXRIREX
 {
-    public class ProjectOnlineMusicViewModel : NavigationAwareViewModel
+    public class ProjectOnlineMusicViewModel : ViewModel
     {
         public ICommand AlbumTappedCommand { get; set; }
         public ICommand AlbumPlayCommand { get; set; }

@@ -14,7 +14,6 @@ using Rg.Plugins.Popup.Services;
 using FFImageLoading.Svg.Forms;
 using FFImageLoading.Transformations;
 using FFImageLoading.Work;
-using TwinTechs.DynamicList.Select;
 using XLabs.Forms.Controls;
 using Plugin.Messaging;
 using Plugin.Share;

@@ -8,8 +8,6 @@ using Plugin.Media.Abstractions;
 using TwinTechs.Controls;
 using TwinTechs.Example;
 using TwinTechs.Extensions;
-using TwinTechsFormsExample.Controls;
-using TwinTechsFormsExample.Core.Media;
 using XLabs;
 using XLabs.Ioc;
 using XLabs.Platform.Device;
@@ -275,8 +273,8 @@ namespace IXRIREX
 						}
 				};
 			}
-			RecordVideoFrame.SetBinding(ExtendedGrid.IsVisibleProperty, "ShowSaveView", converter: new TwinTechsFormsExample.Converter.BooleanNegationConverter());
-			RecordVideoInnerLayout.SetBinding(StackLayoutButton.BackgroundColorProperty, "IsRecording", converter: new TwinTechsFormsExample.Converter.BooleanToColorConverter(IxrirexConstants.IXRIREX_LIGHT_GREY, IxrirexConstants.IXRIREX_RED), mode: BindingMode.OneWay);
+			RecordVideoFrame.SetBinding(ExtendedGrid.IsVisibleProperty, "ShowSaveView", converter: new Converter.BooleanNegationConverter());
+			RecordVideoInnerLayout.SetBinding(StackLayoutButton.BackgroundColorProperty, "IsRecording", converter: new Converter.BooleanToColorConverter(IxrirexConstants.IXRIREX_LIGHT_GREY, IxrirexConstants.IXRIREX_RED), mode: BindingMode.OneWay);
 
 			Camera = new IxrirexCameraView
 			{
@@ -347,7 +345,7 @@ namespace IXRIREX
 				Padding = 0,
 				Content = FlipCameraImage
 			};
-			ReverseCameraFrame.SetBinding(ExtendedGrid.IsVisibleProperty, "ShowSaveView", converter: new TwinTechsFormsExample.Converter.BooleanNegationConverter());
+			ReverseCameraFrame.SetBinding(ExtendedGrid.IsVisibleProperty, "ShowSaveView", converter: new Converter.BooleanNegationConverter());
 			var MoreImage = new SvgCachedImageButton { Source = IxrirexConstants.MOREFILLEDWHITEIMG, HeightRequest = 25, WidthRequest = 25, Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center };
 			MoreImage.SetBinding(SvgCachedImageButton.ClickedCommandProperty, "MoreCommand");
 

@@ -75,7 +75,7 @@ namespace IXRIREX
             {
                 Videos.Clear();
                 IsBusy = true;
-                IxrirexConstants.AddAll(Videos, await RestClient.GetSongs(FeedLimit, Videos.Count, requestingVideos:true));
+                IxrirexConstants.AddAll(Videos, await RestClient.GetSongs(FeedLimit, Videos.Count, onlyVideo:true));
                 IsBusy = false;
                 changed = false;
             }
