@@ -1,6 +1,7 @@
 // The host's part of Android at launch: find the activity marked MainLauncher = true in the head (IXRIREX.Droid), create it and call
 // its OnCreate through Instrumentation, as Android does; whatever it starts (MainActivity, which loads the app) follows from there.
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Android.App;
@@ -14,6 +15,7 @@ namespace AndroidHost
 		/// <summary>Points the app at the backend (IxrirexConstants.IXRIREX_API_URL and IXRIREX_API_HOST), then launches it; returns the running app.</summary>
 		public static Xamarin.Forms.Application Launch(string apiUrl = null)
 		{
+			GiveAppFilesFolder();
 			if (apiUrl != null)
 				PointApiAt(apiUrl);
 			var activity = (Activity)Activator.CreateInstance(FindLauncher(Assembly.Load(HeadAssemblyName)));
@@ -32,24 +34,20 @@ namespace AndroidHost
 			return launchers[0];
 		}
 
-		/// <summary>Sets IXRIREX.IxrirexConstants.IXRIREX_API_URL to the URL and IXRIREX_API_HOST to its host (found by name: the class may not be built yet).</summary>
-		public static void PointApiAt(string apiUrl)
+		/// <summary>Android gives every app a files folder (SpecialFolder.Personal); here it is made under the temp folder when the machine has none.</summary>
+		static void GiveAppFilesFolder()
 		{
-			var uri = new Uri(apiUrl);
-			var constants = Assembly.Load("IXRIREX").GetType("IXRIREX.IxrirexConstants")
-				?? throw new InvalidOperationException("IXRIREX.IxrirexConstants is not in the build.");
-			Set(constants, "IXRIREX_API_URL", apiUrl.TrimEnd('/'));
-			Set(constants, "IXRIREX_API_HOST", uri.Host);
+			if (Environment.GetFolderPath(Environment.SpecialFolder.Personal) != "")
+				return;
+			var files = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "IXRIREX.files")).FullName;
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
 		}
 
-		static void Set(Type type, string name, string value)
+		/// <summary>Sets IXRIREX.IxrirexConstants.IXRIREX_API_URL to the URL and IXRIREX_API_HOST to its host.</summary>
+		public static void PointApiAt(string apiUrl)
 		{
-			const BindingFlags flags = BindingFlags.Public | BindingFlags.Static;
-			var field = type.GetField(name, flags);
-			if (field != null)
-				field.SetValue(null, value);
-			else
-				(type.GetProperty(name, flags) ?? throw new MissingMemberException(type.FullName, name)).SetValue(null, value);
+			IXRIREX.IxrirexConstants.IXRIREX_API_URL = apiUrl.TrimEnd('/');
+			IXRIREX.IxrirexConstants.IXRIREX_API_HOST = new Uri(apiUrl).Host;
 		}
 
 		/// <summary>"Type "Title"" of the page, followed for a NavigationPage by " > " and its current page.</summary>

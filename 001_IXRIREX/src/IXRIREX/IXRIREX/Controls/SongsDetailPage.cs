@@ -216,7 +216,7 @@ namespace IXRIREX
                                 VerticalOptions = LayoutOptions.Start,
                                 Children =
                                 {
-                                    {((SubBGImageFrame = new StackLayout() {
+                                    {(SubBGImageFrame = new StackLayout() {
                                         Padding = 0d,  
                                         BackgroundColor = Color.White,
                                         Children =
@@ -234,13 +234,13 @@ namespace IXRIREX
                                                 }
                                             }
                                         }
-                                    }), new Rectangle(.5,0,TwinTechs.Example.AppHelper.ScreenSize.Width/2.5,BGImageHeight/2.5), AbsoluteLayoutFlags.PositionProportional)},
-                                    {((PlayPauseImage =  new SvgCachedImageButton
+                                    }), new Rectangle(.5,0,TwinTechs.Example.AppHelper.ScreenSize.Width/2.5,BGImageHeight/2.5), AbsoluteLayoutFlags.PositionProportional},
+                                    {(PlayPauseImage =  new SvgCachedImageButton
                                     {
                                         Aspect = Aspect.AspectFit, Source = IxrirexConstants.PLAYWITHCIRCLEWHITEIMG,
                                         VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center,
                                         BackgroundColor = Color.Transparent, HeightRequest = (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3, WidthRequest = (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3,
-                                    OnSvg = IxrirexConstants.PLAYWITHCIRCLEWHITEIMG, OffSvg = IxrirexConstants.PAUSEWITHCIRCLEGREENIMG}), new Rectangle(.5, .5, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3), AbsoluteLayoutFlags.All)}
+                                    OnSvg = IxrirexConstants.PLAYWITHCIRCLEWHITEIMG, OffSvg = IxrirexConstants.PAUSEWITHCIRCLEGREENIMG}), new Rectangle(.5, .5, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3), AbsoluteLayoutFlags.All}
                                 },
                                           
                             }),

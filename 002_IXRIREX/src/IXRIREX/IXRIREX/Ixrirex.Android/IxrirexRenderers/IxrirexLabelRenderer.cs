@@ -9,6 +9,7 @@ using Android.Text.Util;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using IXRIREX;
 using IXRIREX.Droid;
 using Java.Util.Regex;
 using Xamarin.Forms;
