@@ -63,6 +63,24 @@ namespace IXRIREX.Tests
         public static Task UntilMainPage() =>
             Until(() => Nav?.CurrentPage is IxrirexMainPage && !Nav.Navigation.ModalStack.Any(), "the main page");
 
+        /// <summary>The page in front (top modal page, else the current page down through navigation, carousel and detail pages).</summary>
+        public static Page Shown => Xamarin.Forms.Internals.FormsHost.ShownPage;
+
+        /// <summary>The first element under the root (in the order the tree is walked) that is a T and matches.</summary>
+        public static T Find<T>(Element root, Func<T, bool> match = null) where T : Element =>
+            root.Descendants().OfType<T>().FirstOrDefault(e => match == null || match(e));
+
+        /// <summary>Taps a view as a finger does: each of its tap gesture recognizers fires.</summary>
+        public static void Tap(View view)
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                tap.SendTapped(view);
+        }
+
+        /// <summary>The title and message of each alert shown so far, in order.</summary>
+        public static string[] Alerts() =>
+            Xamarin.Forms.Internals.FormsHost.Dialogs.OfType<Xamarin.Forms.Internals.AlertArguments>().Select(a => a.Title + ": " + a.Message).ToArray();
+
         public void Dispose() => Server.Dispose();
     }
 }
