@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Plugin.Messaging;
+using TwinTechs.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using XLabs.Forms.Controls;
+using Xunit;
+
+namespace IXRIREX.Tests
+{
+    /// <summary>J37–J41: settings, support, feedback, push notifications, the app's lifecycle.</summary>
+    [Collection("app")]
+    public class SettingsTests
+    {
+        readonly AppFixture app;
+
+        public SettingsTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        [Fact]
+        public async Task SettingsOpenPrivacyPolicyAndTermsInAWebView()
+        {
+            await AppFixture.UntilMainPage();
+            try
+            {
+                var settings = await OpenSettings();
+                Assert.Equal(IxrirexConstants.VERSION, AppFixture.Find<ExtendedLabel>(settings).Text);
+
+                AppFixture.Tap(Row(settings, "Privacy Policy"));
+                await AppFixture.Until(() => AppFixture.Shown is PrivacyPage, "the privacy policy");
+                Assert.Equal(IxrirexConstants.PRIVACY_URL, ((UrlWebViewSource)AppFixture.Find<WebView>(AppFixture.Shown).Source).Url);
+                Assert.False(AppFixture.Find<CustomButton>(AppFixture.Shown).ParentView.IsVisible);   // from Settings the title bar (and its X) is hidden
+                await AppFixture.Nav.PopAsync();
+
+                AppFixture.Tap(Row(settings, "Terms and Conditions"));
+                await AppFixture.Until(() => AppFixture.Shown is TermsPage, "the terms");
+                Assert.Equal(IxrirexConstants.TERMS_URL, ((UrlWebViewSource)AppFixture.Find<WebView>(AppFixture.Shown).Source).Url);
+                await AppFixture.Nav.PopAsync();
+
+                AppFixture.Tap(AppFixture.Find<ContentViewButton>(settings));   // back
+                await AppFixture.UntilMainPage();
+            }
+            finally
+            {
+                await BackToHome();
+            }
+        }
+
+        [Fact]
+        public async Task ContactUsOpensMailAndPhoneAndHomeTextsSupport()
+        {
+            await AppFixture.UntilMainPage();
+            try
+            {
+                var settings = await OpenSettings();
+                AppFixture.Tap(Row(settings, "Contact Us"));
+                await AppFixture.Until(() => AppFixture.Shown is ContactUsPage, "Contact Us");
+                var contact = AppFixture.Shown;
+                var opened = FormsHost.OpenedUris.Count;
+                AppFixture.Find<ExtendedButton>(contact, b => b.Text == "support@feedback.example").SendClicked();
+                AppFixture.Find<ExtendedButton>(contact, b => b.Text == "(555) 010-0199").SendClicked();
+                Assert.Equal(new[] { "mailto:support@feedback.example?bcc=noreply@feedback.example&subject=App%20Feedback", "telprompt://5550100199/" },
+                    FormsHost.OpenedUris.Skip(opened).Select(u => u.AbsoluteUri));
+
+                AppFixture.Find<IxrirexIconButton>(contact, b => b.Command != null).SendClicked();   // close
+                await AppFixture.Until(() => AppFixture.Shown is SettingsPage, "Settings again");
+                await AppFixture.Nav.PopAsync();
+                await AppFixture.UntilMainPage();
+
+                await BackToHome();
+                var sent = CrossMessaging.Sent.Count;
+                var home = (NewHomePage)Tab;
+                home.TextUsButton.SendClicked();
+                var sms = CrossMessaging.Sent.Skip(sent).Single();
+                Assert.Equal(("Sms", "support@music-app.example", "Hi, I have a question"), (sms.Kind, sms.To, sms.Text));
+                Assert.Contains(home.TextUsButton, AppFixture.Find<TopToolbar>(home).LeftIcons.Children);
+            }
+            finally
+            {
+                await BackToHome();
+            }
+        }
+
+        /// <summary>The page of the tab shown in the main page.</summary>
+        static Page Tab => AppFixture.Find<PageViewContainer>(AppFixture.Nav.CurrentPage).Content;
+
+        static void TapTab(Pages tab) =>
+            AppFixture.Tap(AppFixture.Find<BottomBar>(AppFixture.Nav.CurrentPage).Buttons.First(b => b.Order == tab).BarIxrirexIconButton);
+
+        /// <summary>Profile tab, then its gear.</summary>
+        static async Task<SettingsPage> OpenSettings()
+        {
+            TapTab(Pages.PROFILE);
+            SvgCachedImageButton gear = null;
+            await AppFixture.Until(() => Tab is ProfilePage && (gear = AppFixture.Find<TopToolbar>(Tab)?.RightIcons.Children.OfType<SvgCachedImageButton>().FirstOrDefault(b => b.IsVisible)) != null, "the profile's gear");
+            AppFixture.Tap(gear);
+            await AppFixture.Until(() => AppFixture.Shown is SettingsPage, "Settings");
+            return (SettingsPage)AppFixture.Shown;
+        }
+
+        static StackLayoutButton Row(Page page, string text) =>
+            AppFixture.Find<StackLayoutButton>(page, b => b.Children.OfType<Label>().Any(l => l.Text == text));
+
+        /// <summary>Pops what a test left above the main page and shows the Home tab.</summary>
+        static async Task BackToHome()
+        {
+            while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
+                await AppFixture.Nav.Navigation.PopModalAsync();
+            if (AppFixture.Nav.Navigation.NavigationStack.Count > 1)
+                await AppFixture.Nav.PopToRootAsync();
+            await AppFixture.UntilMainPage();
+            if (!(Tab is NewHomePage))
+                TapTab(Pages.HOME);
+        }
+    }
+}
