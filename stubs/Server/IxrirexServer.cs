@@ -48,6 +48,13 @@ namespace IXRIREX.Server
 		/// <summary>The address the app's IXRIREX_API_URL should hold (no trailing slash).</summary>
 		public string BaseUrl => "http://127.0.0.1:" + Port;
 
+		/// <summary>Host/test: copies of the documents stored in a collection ("feedback", "devices", ...).</summary>
+		public JObject[] Documents(string collection)
+		{
+			lock (store)
+				return store[collection].Select(d => (JObject)d.DeepClone()).ToArray();
+		}
+
 		public void Start()
 		{
 			listener.Start();

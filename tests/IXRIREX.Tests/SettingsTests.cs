@@ -85,6 +85,53 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task FeedbackPagesThroughQuestionsAndSendsTheAnswers()
+        {
+            await AppFixture.UntilMainPage();
+            try
+            {
+                await AppFixture.Nav.PushAsync(XLabs.Forms.Mvvm.ViewFactory.CreatePage<FeedbackViewModel, Page>() as Page);
+                var page = (FeedbackPage)AppFixture.Shown;
+                var counter = AppFixture.Find<ExtendedLabel>(page, l => l.Text.Contains(" of "));
+                var question = AppFixture.Find<ExtendedLabel>(page, l => l.FontSize == 18);
+                var answer = AppFixture.Find<IxrirexEditor>(page);
+                var arrows = page.Descendants().OfType<IxrirexIconButton>().Where(b => b.IconSize == 50).ToArray();   // previous, next
+                await AppFixture.Until(() => counter.Text == "1 of 3", "the first of three questions");
+                Assert.Equal("How did you hear about Instrumental.ly?", question.Text);
+                Assert.Equal(new[] { false, true }, arrows.Select(b => b.IsVisible));
+
+                var unique = Guid.NewGuid().ToString("N");
+                Answer(answer, "A friend " + unique);
+                arrows[1].SendClicked();
+                Assert.Equal(("2 of 3", "What do you like most about the app?", "Answer goes here..."), (counter.Text, question.Text, answer.Text));
+                Answer(answer, "The beats " + unique);
+                arrows[1].SendClicked();
+                Assert.Equal(new[] { true, false }, arrows.Select(b => b.IsVisible));
+                arrows[0].SendClicked();
+                Assert.Equal(("2 of 3", "The beats " + unique), (counter.Text, answer.Text));
+
+                var toasts = Acr.UserDialogs.UserDialogs.Shown.Count;
+                AppFixture.Find<IxrirexIconButton>(page, b => b.Text == "Send").SendClicked();
+                await AppFixture.UntilMainPage();
+                Assert.Contains(Acr.UserDialogs.UserDialogs.Shown.Skip(toasts), d => d.Kind == "Toast" && d.Message == "Thank you for your feedback!");
+                var sent = app.Server.Documents("feedback").Where(f => ((string)f["answer"]).EndsWith(unique)).Select(f => ((string)f["question"], (string)f["answer"]));
+                Assert.Equal(new[] { ("How did you hear about Instrumental.ly?", "A friend " + unique), ("What do you like most about the app?", "The beats " + unique) }, sent);
+            }
+            finally
+            {
+                await BackToHome();
+            }
+        }
+
+        /// <summary>Types an answer into the editor as a user does: focus, type, leave.</summary>
+        static void Answer(Editor editor, string text)
+        {
+            editor.Focus();
+            editor.Text = text;
+            editor.Unfocus();
+        }
+
         /// <summary>The page of the tab shown in the main page.</summary>
         static Page Tab => AppFixture.Find<PageViewContainer>(AppFixture.Nav.CurrentPage).Content;
 
