@@ -47,7 +47,11 @@ namespace Xamarin.Forms
 				return;
 			var info = bindable.GetType().GetRuntimeEvent(Event);
 			if (info == null)
-				throw new ArgumentException($"No event named {Event} on type {bindable.GetType()}");
+			{
+				// As Forms: a trigger on an event the element does not have is left out (Forms logs a warning).
+				System.Diagnostics.Debug.WriteLine($"EventTrigger: no event {Event} on {bindable.GetType()}");
+				return;
+			}
 			var handler = typeof(EventTrigger).GetMethod(nameof(OnEventTriggered), BindingFlags.NonPublic | BindingFlags.Instance).CreateDelegate(info.EventHandlerType, this);
 			info.AddEventHandler(bindable, handler);
 			_attached[bindable] = (info, handler);
