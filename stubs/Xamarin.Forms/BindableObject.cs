@@ -225,7 +225,7 @@ namespace Xamarin.Forms
 			bindable.OnBindingContextChanged();
 		}
 
-		protected void ApplyBindings()
+		void ApplyBindings()
 		{
 			foreach (var pair in _slots.ToList())
 				if (pair.Value.Binding != null && pair.Key != BindingContextProperty)
@@ -240,12 +240,6 @@ namespace Xamarin.Forms
 		protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) =>
 			PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
 
-		protected void UnapplyBindings()
-		{
-			foreach (var slot in _slots.Values)
-				slot.Binding?.Unapply();
-		}
-
 		void BindingContextChangedCore()
 		{
 			ApplyBindings();
@@ -258,8 +252,6 @@ namespace Xamarin.Forms
 				_slots[property] = slot = new Slot();
 			return slot;
 		}
-
-		internal BindingExpression GetBinding(BindableProperty property) => _slots.TryGetValue(property, out var s) ? s.Binding : null;
 
 		// fromBinding: the value comes from the property's own binding. manual: set by code through SetValue, which (as in Forms) ends a OneWay binding on the property.
 		internal void SetValueCore(BindableProperty property, object value, bool fromBinding = false, bool manual = false)
