@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using IXRIREX;
 using IXRIREX.Droid;
+
+[assembly: ExportRenderer(typeof(IxrirexListView), typeof(IxrirexListViewRenderer))]
 namespace IXRIREX.Droid
 {
     public class IxrirexListViewRenderer : ListViewRenderer

@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using IXRIREX.Droid;
+using Newtonsoft.Json.Linq;
+using TwinTechs.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace IXRIREX.Tests
+{
+    /// <summary>J10–J20: browse, search and play.</summary>
+    [Collection("app")]
+    public class BrowseTests
+    {
+        readonly AppFixture app;
+        readonly ITestOutputHelper output;
+
+        public BrowseTests(AppFixture app, ITestOutputHelper output)
+        {
+            this.app = app;
+            this.output = output;
+        }
+
+        [Fact]
+        public async Task HomeBeatsFeedShowsFollowedProducersBeatsAndOpensOne()
+        {
+            await AppFixture.UntilMainPage();
+            var producer = await NewUser("j10producer");
+            var first = await NewBeat(producer, "J10 first beat");
+            var second = await NewBeat(producer, "J10 second beat");
+            await Follow(producer, true);
+            try
+            {
+                SwitchTab(Pages.SEARCH);
+                SwitchTab(Pages.HOME);
+                var beats = (BeatsPage)((CarouselPage)Home.page.Content).CurrentPage;
+                var list = AppFixture.Find<IxrirexListView>(beats);
+                await AppFixture.Until(() => list.IsVisible, "the beats list");
+                // the finger comes down on the list at its top: the feed is fetched again
+                var renderer = (IxrirexListViewRenderer)Platform.GetRenderer(list);
+                renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
+                renderer.Control.SmoothScrollToPosition(0);
+                await AppFixture.Until(() => list.TemplatedItems.Count >= 2 && Title(list, 0) == "J10 second beat", "the newest beats on top");
+                var cell = (BeatsPageViewCell)list.TemplatedItems[1];
+                Assert.Equal(new[] { "J10 first beat", "j10producer" + Unique, "0" }, new[] { cell.NameLabel.Text, cell.SubNameLabel.Text, cell.LikesLabel.Text });
+                list.NotifyRowTapped(1);
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
+            }
+            finally
+            {
+                await Follow(producer, false);
+                await Reset();
+            }
+        }
+
+        #region helpers
+
+        static readonly string Unique = Guid.NewGuid().ToString("N").Substring(0, 6);
+
+        static NewHomePage Home => (NewHomePage)AppFixture.Find<PageViewContainer>(Tabs).Content;
+
+        static MainTabbedPage Tabs => (MainTabbedPage)((IxrirexMainPage)AppFixture.Nav.Navigation.NavigationStack[0]).Detail;
+
+        static string Title(ListView list, int row) => ((FeedItem)list.TemplatedItems[row].BindingContext).TrackTitle;
+
+        /// <summary>Taps a button of the bottom bar.</summary>
+        static void SwitchTab(Pages tab) => AppFixture.Tap(AppFixture.Find<BarButton>(Tabs, b => b.Order == tab).BarIxrirexIconButton);
+
+        async Task<string> NewUser(string name) =>
+            (string)(await app.Post("/users", new JObject { ["username"] = name + Unique, ["password"] = "pw", ["email"] = name + Unique + "@example.com", ["nickname"] = name + Unique }))["_id"];
+
+        async Task<string> NewBeat(string owner, string title, params string[] tags) =>
+            (string)(await app.Post("/media", new JObject { ["title"] = title, ["description"] = title, ["createdBy"] = owner, ["tags"] = new JArray(tags),
+                ["stream"] = new JObject { ["filename"] = Guid.NewGuid().ToString("N") + ".mp3", ["duration"] = 90, ["size"] = 1000 } }))["_id"];
+
+        Task Follow(string user, bool on) =>
+            app.Post("/follow", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["following"] = user, ["status"] = on });
+
+        /// <summary>Back to the main page on the Home tab, nothing pushed.</summary>
+        static async Task Reset()
+        {
+            while (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Count > 0)
+                await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
+            while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
+                await AppFixture.Nav.Navigation.PopModalAsync();
+            await AppFixture.Nav.PopToRootAsync();
+            SwitchTab(Pages.HOME);
+            await AppFixture.UntilMainPage();
+        }
+
+        #endregion
+    }
+}
