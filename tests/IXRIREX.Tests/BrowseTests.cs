@@ -39,10 +39,7 @@ namespace IXRIREX.Tests
                 var beats = (BeatsPage)((CarouselPage)Home.page.Content).CurrentPage;
                 var list = AppFixture.Find<IxrirexListView>(beats);
                 await AppFixture.Until(() => list.IsVisible, "the beats list");
-                // the finger comes down on the list at its top: the feed is fetched again
-                var renderer = (IxrirexListViewRenderer)Platform.GetRenderer(list);
-                renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
-                renderer.Control.SmoothScrollToPosition(0);
+                Pull(list);
                 await AppFixture.Until(() => list.TemplatedItems.Count >= 2 && Title(list, 0) == "J10 second beat", "the newest beats on top");
                 var cell = (BeatsPageViewCell)list.TemplatedItems[1];
                 Assert.Equal(new[] { "J10 first beat", "j10producer" + Unique, "0" }, new[] { cell.NameLabel.Text, cell.SubNameLabel.Text, cell.LikesLabel.Text });
@@ -52,6 +49,33 @@ namespace IXRIREX.Tests
             finally
             {
                 await Follow(producer, false);
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task HomeSongsTabListsSongs()
+        {
+            await AppFixture.UntilMainPage();
+            var artist = await NewUser("j11artist");
+            var beat = await NewBeat(await NewUser("j11producer"), "J11 beat");
+            await NewSong(artist, beat, "J11 first song");
+            await NewSong(artist, beat, "J11 second song");
+            try
+            {
+                AppFixture.Find<Button>(Home, b => b.Text == "Songs").SendClicked();
+                var songs = (NewHomePageUserVideosPage)((CarouselPage)Home.page.Content).CurrentPage;
+                var list = AppFixture.Find<IxrirexListView>(songs);
+                Pull(list);
+                await AppFixture.Until(() => list.TemplatedItems.Count >= 2 && ((Song)list.TemplatedItems[0].BindingContext).Title == "J11 second song", "the newest songs on top");
+                var cell = (SongsViewCell)list.TemplatedItems[1];
+                Assert.Equal(new[] { "J11 first song", "0", "0" }, new[] { cell.TitleLabel.Text, cell.PlaysLabel.Text, cell.LikeButton.Text });
+                cell.ViewBeatButton.SendClicked();
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the song's beat");
+            }
+            finally
+            {
+                AppFixture.Find<Button>(Home, b => b.Text == "Beats").SendClicked();
                 await Reset();
             }
         }
@@ -75,6 +99,18 @@ namespace IXRIREX.Tests
         async Task<string> NewBeat(string owner, string title, params string[] tags) =>
             (string)(await app.Post("/media", new JObject { ["title"] = title, ["description"] = title, ["createdBy"] = owner, ["tags"] = new JArray(tags),
                 ["stream"] = new JObject { ["filename"] = Guid.NewGuid().ToString("N") + ".mp3", ["duration"] = 90, ["size"] = 1000 } }))["_id"];
+
+        async Task<string> NewSong(string artist, string beat, string title) =>
+            (string)(await app.Post("/project", new JObject { ["title"] = title, ["createdBy"] = artist, ["mediaid"] = beat, ["published"] = true, ["status"] = true,
+                ["song"] = new JObject { ["filename"] = Guid.NewGuid().ToString("N") + ".mp3", ["duration"] = 90, ["size"] = 1000 } }))["_id"];
+
+        /// <summary>The finger comes down on the list at its top: the list is fetched again.</summary>
+        static void Pull(IxrirexListView list)
+        {
+            var renderer = (IxrirexListViewRenderer)Platform.GetRenderer(list);
+            renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
+            renderer.Control.SmoothScrollToPosition(0);
+        }
 
         Task Follow(string user, bool on) =>
             app.Post("/follow", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["following"] = user, ["status"] = on });
