@@ -1,7 +1,14 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Akavache;
+using Newtonsoft.Json.Linq;
+using Plugin.MediaManager;
+using Plugin.MediaManager.Abstractions.Enums;
 using Plugin.Messaging;
+using PushNotification.Plugin.CrossPushNotification;
 using TwinTechs.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -121,6 +128,48 @@ namespace IXRIREX.Tests
             finally
             {
                 await BackToHome();
+            }
+        }
+
+        [Fact]
+        public async Task PushTokenSavesTheDeviceAndANotificationOpensItsProfileAndPlaysItsTrack()
+        {
+            await AppFixture.UntilMainPage();
+            try
+            {
+                await BlobCache.UserAccount.InvalidateObject<string>("-device-registered-");   // as on a fresh install
+                var unique = Guid.NewGuid().ToString("N").Substring(0, 12);
+                CrossPush.DeliverToken("token-" + unique);
+                JObject device = null;
+                await AppFixture.Until(() => (device = app.Server.Documents("devices").FirstOrDefault(d => (string)d["devicetoken"] == "token-" + unique)) != null, "the device saved");
+                Assert.Equal((IxrirexConstants.DEVICE.Id, IxrirexConstants.USER_ID, true), ((string)device["deviceid"], (string)device["userid"], (bool)device["status"]));
+
+                var producer = await app.Post("/users", new JObject { ["username"] = "push" + unique, ["password"] = "secret", ["nickname"] = "Pusher " + unique });
+                var track = await CreateTrack((string)producer["_id"], "Pushed " + unique);
+                await CrossMediaManager.Current.Stop();   // nothing playing (else the notification only shows its alert)
+                CrossPush.DeliverMessage(new JObject { ["userid"] = producer["_id"], ["mediaid"] = track["_id"], ["alert"] = "Pusher liked your beat" });
+                await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == "Pushed " + unique) != null, "the notification's profile and its track");
+                Assert.NotNull(AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == "pusher" + unique));   // the nickname as the app shows nicknames
+                var player = CrossMediaManager.Current;
+                await AppFixture.Until(() => player.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.TrackTitle == "Pushed " + unique, "the notification's track playing");
+            }
+            finally
+            {
+                await CrossMediaManager.Current.Stop();
+                await BackToHome();
+            }
+        }
+
+        /// <summary>A track on the backend, uploaded by the given user's phone (POST /s3, /files, /media).</summary>
+        async Task<JToken> CreateTrack(string userId, string title)
+        {
+            using (var http = new HttpClient())
+            using (var form = new MultipartFormDataContent())
+            {
+                form.Add(new ByteArrayContent(new byte[64]), "file", title + ".mp3");
+                var file = JObject.Parse(await (await http.PostAsync(app.Server.BaseUrl + "/s3", form)).Content.ReadAsStringAsync());
+                await app.Post("/files", new JObject { ["filename"] = file["filename"], ["original"] = file["original"], ["size"] = file["size"] });
+                return await app.Post("/media", new JObject { ["title"] = title, ["createdBy"] = userId, ["stream"] = file });
             }
         }
 

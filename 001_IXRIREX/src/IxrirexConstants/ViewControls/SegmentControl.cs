@@ -9,24 +9,21 @@ namespace IXRIREX
     /// </summary>
     public class SegmentControl : View
     {
-        int _selectedSegment = -1;
-
         public event EventHandler<int> SelectedSegmentChanged;
 
         public Color TintColor { get; set; }
         public List<string> Segments { get; } = new List<string>();
 
-        /// <summary>Index of the selected segment; changing it raises SelectedSegmentChanged.</summary>
-        public int SelectedSegment
+        /// <summary>Index of the selected segment; set from code it raises nothing (as the platform's control).</summary>
+        public int SelectedSegment { get; set; } = -1;
+
+        /// <summary>A tap on a segment: selects it and, if it changed, raises SelectedSegmentChanged.</summary>
+        public void SendTapped(int index)
         {
-            get { return _selectedSegment; }
-            set
+            if (SelectedSegment != index)
             {
-                if (_selectedSegment != value)
-                {
-                    _selectedSegment = value;
-                    SelectedSegmentChanged?.Invoke(this, value);
-                }
+                SelectedSegment = index;
+                SelectedSegmentChanged?.Invoke(this, index);
             }
         }
 

@@ -76,6 +76,9 @@ namespace IXRIREX.Droid
 
             DLToolkit.Forms.Controls.FlowListView.Init();
 
+            PushNotification.Plugin.CrossPushNotification.CrossPush.Initialize<CrossPushNotificationListener>();
+            PushNotification.Plugin.CrossPushNotification.CrossPush.Current.Register();
+
             LoadApplication(new App());
         }
 
