@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Akavache;
+using Badge.Plugin;
 using Newtonsoft.Json.Linq;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions.Enums;
@@ -157,6 +159,32 @@ namespace IXRIREX.Tests
             {
                 await CrossMediaManager.Current.Stop();
                 await BackToHome();
+            }
+        }
+
+        [Fact]
+        public async Task SleepAndResumeSendTheirMixEventsAndClearTheBadge()
+        {
+            await AppFixture.UntilMainPage();
+            var events = new List<IxrirexMixEventType>();
+            MessagingCenter.Subscribe<ApplicationMessagingPage, IxrirexMixEvent>(this, "mix-event", (sender, e) =>
+            {
+                if (e.EventType.ToString().StartsWith("Sleep") || e.EventType.ToString().StartsWith("Wake"))
+                    events.Add(e.EventType);
+            });
+            try
+            {
+                await CrossMediaManager.Current.Stop();
+                CrossBadge.Current.SetBadge(3);   // a notification came while the app was away
+                app.App.SendSleep();
+                app.App.SendResume();
+                Assert.Equal(new[] { IxrirexMixEventType.SleepWhilePausedOrStopped, IxrirexMixEventType.WakeWhilePausedOrStopped }, events);
+                Assert.Equal(0, CrossBadge.Current.Count);
+                await AppFixture.UntilMainPage();
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<ApplicationMessagingPage, IxrirexMixEvent>(this, "mix-event");
             }
         }
 
