@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Akavache;
 using IXRIREX.Droid;
 using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
 using TwinTechs.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -27,7 +30,7 @@ namespace IXRIREX.Tests
         [Fact]
         public async Task HomeBeatsFeedShowsFollowedProducersBeatsAndOpensOne()
         {
-            await AppFixture.UntilMainPage();
+            await Start();
             var producer = await NewUser("j10producer");
             var first = await NewBeat(producer, "J10 first beat");
             var second = await NewBeat(producer, "J10 second beat");
@@ -56,7 +59,7 @@ namespace IXRIREX.Tests
         [Fact]
         public async Task HomeSongsTabListsSongs()
         {
-            await AppFixture.UntilMainPage();
+            await Start();
             var artist = await NewUser("j11artist");
             var beat = await NewBeat(await NewUser("j11producer"), "J11 beat");
             await NewSong(artist, beat, "J11 first song");
@@ -80,6 +83,35 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task WhatsNewPopupUntilGotItAndOneMyLikesPlaylist()
+        {
+            await Start();
+            // the phone last ran an older version
+            var myLikes = MyLikes().Length;
+            Assert.True(myLikes > 0);
+            await BlobCache.UserAccount.InsertObject("version", "0");
+            await BlobCache.UserAccount.Invalidate("mylikes");
+            try
+            {
+                SwitchTab(Pages.SEARCH);
+                SwitchTab(Pages.HOME);
+                await AppFixture.Until(() => PopupNavigation.PopupStack.Count == 1, "the updates popup");
+                var popup = PopupNavigation.PopupStack[0];
+                var updates = AppFixture.Find<ListView>(popup);
+                Assert.Equal("Record songs and videos over any beat", ((Update)updates.TemplatedItems[0].BindingContext).Message);
+                AppFixture.Find<Button>(popup, b => b.Text == "GOT IT").SendClicked();
+                await AppFixture.Until(() => PopupNavigation.PopupStack.Count == 0, "the popup closed");
+                Assert.Equal(IxrirexConstants.VERSION, await BlobCache.UserAccount.GetObject<string>("version"));
+                await AppFixture.Until(() => Cached("mylikes"), "the playlists checked again");
+                Assert.Equal(myLikes, MyLikes().Length);
+            }
+            finally
+            {
+                await Reset();
+            }
+        }
+
         #region helpers
 
         static readonly string Unique = Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -87,6 +119,10 @@ namespace IXRIREX.Tests
         static NewHomePage Home => (NewHomePage)AppFixture.Find<PageViewContainer>(Tabs).Content;
 
         static MainTabbedPage Tabs => (MainTabbedPage)((IxrirexMainPage)AppFixture.Nav.Navigation.NavigationStack[0]).Detail;
+
+        static bool Cached(string key) => BlobCache.UserAccount.GetAllKeys().Wait().Contains(key);
+
+        JObject[] MyLikes() => app.Server.Documents("playlists").Where(p => (string)p["userid"] == IxrirexConstants.USER_ID && (string)p["name"] == "My Likes").ToArray();
 
         static string Title(ListView list, int row) => ((FeedItem)list.TemplatedItems[row].BindingContext).TrackTitle;
 
@@ -115,16 +151,23 @@ namespace IXRIREX.Tests
         Task Follow(string user, bool on) =>
             app.Post("/follow", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["following"] = user, ["status"] = on });
 
+        /// <summary>The main page in front, Home done with its first look at the user's playlists.</summary>
+        static async Task Start()
+        {
+            await AppFixture.UntilMainPage();
+            await AppFixture.Until(() => Cached("mylikes"), "Home's first check of the playlists");
+        }
+
         /// <summary>Back to the main page on the Home tab, nothing pushed.</summary>
         static async Task Reset()
         {
-            while (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Count > 0)
-                await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
+            while (PopupNavigation.PopupStack.Count > 0)
+                await PopupNavigation.PopAsync();
             while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
                 await AppFixture.Nav.Navigation.PopModalAsync();
             await AppFixture.Nav.PopToRootAsync();
             SwitchTab(Pages.HOME);
-            await AppFixture.UntilMainPage();
+            await Start();
         }
 
         #endregion
