@@ -112,11 +112,50 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task SearchListsBeatsTagsAndUsersAndOpensABeat()
+        {
+            await Start();
+            var word = "zq" + Unique;
+            var producer = await NewUser(word + "maker");
+            await NewBeat(producer, word + " night ride", word + "tag");
+            await NewBeat(producer, word + " day ride");
+            try
+            {
+                SwitchTab(Pages.SEARCH);
+                var search = Search;
+                var vm = (SearchSongViewModel)search.BindingContext;
+                await AppFixture.Until(() => vm.Featured != null && search.ChannelsListLayout.Children.Count == 3, "the featured beat and the channels");
+                Assert.Equal(vm.Featured.TrackTitle, AppFixture.Find<Label>(search, l => l.Text == vm.Featured.TrackTitle)?.Text);
+                search.SearchBar.Focus();
+                Assert.Same(search.ExtendedSearchLayout, search.Content);
+                var extended = AppFixture.Find<SearchPageExtendedVine>(search);
+                extended.SearchBarB.Text = word;
+                var results = AppFixture.Find<IxrirexListView>(AppFixture.Find<PageViewContainer>(extended).Content);
+                await AppFixture.Until(() => results.TemplatedItems.Count == 4, "two beats, a user and a tag");
+                var shown = results.TemplatedItems.Select(c => c.BindingContext).ToList();
+                Assert.Equal(new[] { word + " day ride", word + " night ride" }, shown.OfType<Media>().Select(m => m.Title));
+                Assert.Equal(word + "maker" + Unique, shown.OfType<User>().Single().NickName);
+                Assert.Equal(word + "tag", shown.OfType<Tag>().Single().Id);
+                results.NotifyRowTapped(1);
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
+                Assert.Equal(word + " night ride", ((BeatsDetailViewModel)AppFixture.Nav.CurrentPage.BindingContext).Item.TrackTitle);
+            }
+            finally
+            {
+                await AppFixture.Nav.PopToRootAsync();
+                AppFixture.Find<Button>(Search, b => b.Text == "Cancel")?.SendClicked();
+                await Reset();
+            }
+        }
+
         #region helpers
 
         static readonly string Unique = Guid.NewGuid().ToString("N").Substring(0, 6);
 
         static NewHomePage Home => (NewHomePage)AppFixture.Find<PageViewContainer>(Tabs).Content;
+
+        static SearchSongPage Search => (SearchSongPage)AppFixture.Find<PageViewContainer>(Tabs).Content;
 
         static MainTabbedPage Tabs => (MainTabbedPage)((IxrirexMainPage)AppFixture.Nav.Navigation.NavigationStack[0]).Detail;
 

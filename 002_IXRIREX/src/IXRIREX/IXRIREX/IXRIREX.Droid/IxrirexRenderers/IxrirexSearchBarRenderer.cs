@@ -29,6 +29,7 @@ namespace IXRIREX.Droid
 				linearLayout3.Background = null;
 
 				var view = linearLayout3.GetChildAt(0);
+				searchBarRender.Focused += (sender, args) => searchBarRender.FireTextFocusEvent(args);
 			} 
 		}
 
