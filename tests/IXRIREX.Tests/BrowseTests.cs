@@ -9,6 +9,7 @@ using Rg.Plugins.Popup.Services;
 using TwinTechs.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using XLabs.Forms.Mvvm;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -145,6 +146,41 @@ namespace IXRIREX.Tests
             {
                 await AppFixture.Nav.PopToRootAsync();
                 AppFixture.Find<Button>(Search, b => b.Text == "Cancel")?.SendClicked();
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task SearchTilesOpenHotBeatsTopSongsProducersAndArtists()
+        {
+            await Start();
+            var producer = await NewUser("j14producer");
+            var hot = await NewBeat(producer, "J14 hottest");
+            var warm = await NewBeat(producer, "J14 warm");
+            foreach (var beat in new[] { hot, hot, hot, warm, warm })
+                await app.Post("/play", new JObject { ["mediaid"] = beat, ["userid"] = producer });
+            await NewSong(producer, warm, "J14 older song");
+            await NewSong(producer, warm, "J14 newest song");
+            try
+            {
+                SwitchTab(Pages.SEARCH);
+                var lists = new System.Collections.Generic.Dictionary<string, object[]>();
+                foreach (var tile in new[] { "hotbeats", "topsongs", "producers", "artists" })
+                {
+                    AppFixture.Tap(AppFixture.Find<StackLayout>(Search, l => l.ClassId == tile));
+                    await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BaseView page && page != AppFixture.Nav.RootPage && page.BindingContext is ViewModel vm && !vm.IsBusy, tile);
+                    var list = AppFixture.Find<IxrirexListView>(AppFixture.Nav.CurrentPage);
+                    lists[tile] = list.TemplatedItems.Select(c => c.BindingContext).ToArray();
+                    await AppFixture.Nav.PopAsync();
+                }
+                var beats = lists["hotbeats"].Cast<FeedItem>().Select(b => b.TrackTitle).ToList();
+                Assert.True(beats.IndexOf("J14 hottest") >= 0 && beats.IndexOf("J14 hottest") < beats.IndexOf("J14 warm"));
+                Assert.Equal(new[] { "J14 newest song", "J14 older song" }, lists["topsongs"].Cast<Song>().Take(2).Select(song => song.Title));
+                Assert.Contains(lists["producers"].Cast<User>(), u => u.Id == producer);
+                Assert.Empty(lists["artists"]);
+            }
+            finally
+            {
                 await Reset();
             }
         }
