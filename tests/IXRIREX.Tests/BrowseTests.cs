@@ -128,11 +128,8 @@ namespace IXRIREX.Tests
                 var vm = (SearchSongViewModel)search.BindingContext;
                 await AppFixture.Until(() => vm.Featured != null && search.ChannelsListLayout.Children.Count == 3, "the featured beat and the channels");
                 Assert.Equal(vm.Featured.TrackTitle, AppFixture.Find<Label>(search, l => l.Text == vm.Featured.TrackTitle)?.Text);
-                search.SearchBar.Focus();
+                var results = await Searched(word);
                 Assert.Same(search.ExtendedSearchLayout, search.Content);
-                var extended = AppFixture.Find<SearchPageExtendedVine>(search);
-                extended.SearchBarB.Text = word;
-                var results = AppFixture.Find<IxrirexListView>(AppFixture.Find<PageViewContainer>(extended).Content);
                 await AppFixture.Until(() => results.TemplatedItems.Count == 4, "two beats, a user and a tag");
                 var shown = results.TemplatedItems.Select(c => c.BindingContext).ToList();
                 Assert.Equal(new[] { word + " day ride", word + " night ride" }, shown.OfType<Media>().Select(m => m.Title));
@@ -145,7 +142,7 @@ namespace IXRIREX.Tests
             finally
             {
                 await AppFixture.Nav.PopToRootAsync();
-                AppFixture.Find<Button>(Search, b => b.Text == "Cancel")?.SendClicked();
+                CancelSearch();
                 await Reset();
             }
         }
@@ -185,11 +182,59 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task SearchedTagOpensItsBeats()
+        {
+            await Start();
+            var tag = "j15tag" + Unique;
+            var producer = await NewUser("j15producer");
+            await NewBeat(producer, "J15 tagged one", tag);
+            await NewBeat(producer, "J15 tagged two", tag, "other");
+            await NewBeat(producer, "J15 untagged");
+            try
+            {
+                var results = await Searched(tag);
+                await AppFixture.Until(() => results.TemplatedItems.Any(c => c.BindingContext is Tag), "the tag");
+                results.NotifyRowTapped(results.TemplatedItems.ToList().FindIndex(c => c.BindingContext is Tag));
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is HashTagBeatsPage, "the tag's page");
+                var page = (HashTagBeatsPage)AppFixture.Nav.CurrentPage;
+                Assert.Equal(tag, page.NameLabel.Text.TrimStart('#'));
+                var beats = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(page).Content).CurrentPage);
+                await AppFixture.Until(() => beats.TemplatedItems.Count == 2, "the tag's two beats");
+                Assert.Equal(new[] { "J15 tagged two", "J15 tagged one" }, beats.TemplatedItems.Select(c => ((FeedItem)c.BindingContext).TrackTitle));
+            }
+            finally
+            {
+                await AppFixture.Nav.PopToRootAsync();
+                CancelSearch();
+                await Reset();
+            }
+        }
+
         #region helpers
 
         static readonly string Unique = Guid.NewGuid().ToString("N").Substring(0, 6);
 
         static NewHomePage Home => (NewHomePage)AppFixture.Find<PageViewContainer>(Tabs).Content;
+
+        /// <summary>On the Search tab, taps into the search bar and types: the extended search's results list.</summary>
+        static async Task<IxrirexListView> Searched(string text)
+        {
+            SwitchTab(Pages.SEARCH);
+            await AppFixture.Until(() => Search.HasAppeared, "the search page");
+            Search.SearchBar.Unfocus(); // the extended search's bar took the focus the last time
+            Search.SearchBar.Focus();
+            var extended = AppFixture.Find<SearchPageExtendedVine>(Search);
+            extended.SearchBarB.Text = text;
+            return AppFixture.Find<IxrirexListView>(AppFixture.Find<PageViewContainer>(extended).Content);
+        }
+
+        /// <summary>Leaves the extended search with its Cancel button, if it is shown.</summary>
+        static void CancelSearch()
+        {
+            if (Search.Content == Search.ExtendedSearchLayout)
+                AppFixture.Find<Button>(AppFixture.Find<PageViewContainer>(AppFixture.Find<SearchPageExtendedVine>(Search)).Content, b => b.Text == "Cancel").SendClicked();
+        }
 
         static SearchSongPage Search => (SearchSongPage)AppFixture.Find<PageViewContainer>(Tabs).Content;
 
