@@ -211,6 +211,41 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task ChannelOpensItsGenreBeats()
+        {
+            await Start();
+            var producer = await NewUser("j16producer");
+            var older = await NewBeat(producer, "J16 hip hop one");
+            var newer = await NewBeat(producer, "J16 hip hop two");
+            await NewBeat(producer, "J16 no channel");
+            foreach (var beat in new[] { older, newer })
+                await app.Post("/media", new JObject { ["_id"] = beat, ["channels"] = new JArray("Hip Hop") });
+            try
+            {
+                SwitchTab(Pages.SEARCH);
+                await AppFixture.Until(() => Search.ChannelsListLayout.Children.Count == 3, "the channels");
+                var hipHop = Search.ChannelsListLayout.Children.First(v => ((Channel)v.BindingContext).Master == "Hip Hop");
+                AppFixture.Tap(AppFixture.Find<CustomFrame>(hipHop));
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is GenrePage, "the genre page");
+                var genre = AppFixture.Nav.CurrentPage;
+                Assert.NotNull(AppFixture.Find<Label>(genre, l => l.Text == "Hip Hop"));
+                var beats = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(genre).Content).CurrentPage);
+                await AppFixture.Until(() => beats.TemplatedItems.Count >= 2, "the channel's beats");
+                Assert.Equal(new[] { "J16 hip hop two", "J16 hip hop one" }, beats.TemplatedItems.Take(2).Select(c => ((FeedItem)c.BindingContext).TrackTitle));
+                Assert.DoesNotContain(beats.TemplatedItems, c => ((FeedItem)c.BindingContext).TrackTitle == "J16 no channel");
+                // the channels page, which nothing navigates to, lists the same channels
+                await AppFixture.Nav.PushAsync(ViewFactory.CreatePage<ChannelViewModel, Page>() as Page);
+                var channels = AppFixture.Find<ListView>(AppFixture.Nav.CurrentPage);
+                await AppFixture.Until(() => channels.TemplatedItems.Count == 3, "the channels page");
+                Assert.Equal("Hip Hop", ((ChannelListViewCell)channels.TemplatedItems[0]).NameLabel.Text);
+            }
+            finally
+            {
+                await Reset();
+            }
+        }
+
         #region helpers
 
         static readonly string Unique = Guid.NewGuid().ToString("N").Substring(0, 6);
