@@ -56,8 +56,33 @@ namespace Xamarin.Forms
 			}
 		}
 
-		// There is no UI thread to post to: the action runs at once on the calling thread.
-		public static void BeginInvokeOnMainThread(Action action) => action();
+		[ThreadStatic] static List<Action> t_posted;
+
+		// There is no UI thread to post to: the action runs at once on the calling thread, except while a navigation is
+		// under way, where (as the UI thread's queue does) it waits until the navigation has finished and raised its events.
+		public static void BeginInvokeOnMainThread(Action action)
+		{
+			if (t_posted != null)
+				t_posted.Add(action);
+			else
+				action();
+		}
+
+		internal static void Navigating(Action navigation)
+		{
+			var outer = t_posted;
+			t_posted = new List<Action>();
+			try
+			{
+				navigation();
+			}
+			finally
+			{
+				var posted = t_posted;
+				t_posted = outer;
+				posted.ForEach(BeginInvokeOnMainThread);
+			}
+		}
 
 		// A real timer: the callback runs after each interval (on a pool thread) for as long as it returns true.
 		public static void StartTimer(TimeSpan interval, Func<bool> callback)

@@ -291,10 +291,13 @@ namespace Xamarin.Forms
 		{
 			if (_stack.Contains(page))
 				return Task.CompletedTask;
-			var old = CurrentPage;
-			PushPage(page);
-			SwitchShown(old, page);
-			Pushed?.Invoke(this, new NavigationEventArgs(page));
+			Device.Navigating(() =>
+			{
+				var old = CurrentPage;
+				PushPage(page);
+				SwitchShown(old, page);
+				Pushed?.Invoke(this, new NavigationEventArgs(page));
+			});
 			return Task.CompletedTask;
 		}
 
@@ -305,13 +308,16 @@ namespace Xamarin.Forms
 			if (_stack.Count <= 1)
 				return Task.FromResult<Page>(null);
 			var page = CurrentPage;
-			if (HasAppeared)
-				page.SendDisappearing();
-			_stack.RemoveAt(_stack.Count - 1);
-			OnChildRemoved(page);
-			OnPropertyChanged(nameof(CurrentPage));
-			SwitchShown(page, CurrentPage);
-			Popped?.Invoke(this, new NavigationEventArgs(page));
+			Device.Navigating(() =>
+			{
+				if (HasAppeared)
+					page.SendDisappearing();
+				_stack.RemoveAt(_stack.Count - 1);
+				OnChildRemoved(page);
+				OnPropertyChanged(nameof(CurrentPage));
+				SwitchShown(page, CurrentPage);
+				Popped?.Invoke(this, new NavigationEventArgs(page));
+			});
 			return Task.FromResult(page);
 		}
 

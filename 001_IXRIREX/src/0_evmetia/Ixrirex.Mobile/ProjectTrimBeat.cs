@@ -65,6 +65,17 @@ namespace IXRIREX
         private bool NewTrim { get; set; } = false;
         private bool Loaded { get; set; } = false;
 
+        public ProjectTrimBeatViewModel()
+        {
+            RestClient = DependencyService.Get<IIxrirexRestClient>();
+            AudioTrimService = DependencyService.Get<IAudioTrimService>();
+            AudioInfoService = DependencyService.Get<IAudioInfoService>();
+            _vm = NowPlayingViewModel.GetInstance();
+            PlayOnSvg = new SvgImageSource(PAUSEWITHOUTCIRCLEGREENIMG);
+            PlayOffSvg = new SvgImageSource(PLAY_BLACK);
+            PlaySource = PlayOffSvg;
+        }
+
         public double WaveWidth
         {
             get { return _waveWidth; }

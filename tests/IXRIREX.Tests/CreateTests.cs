@@ -1,0 +1,237 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
+using TwinTechs.Controls;
+using Xamarin.Forms;
+using Xunit;
+
+namespace IXRIREX.Tests
+{
+	/// <summary>J29–J36: projects, recording and video.</summary>
+	[Collection("app")]
+	public class CreateTests
+	{
+		static readonly string run = Guid.NewGuid().ToString("N").Substring(0, 6);
+		static Task<JObject[]> beats;
+		readonly AppFixture app;
+
+		public CreateTests(AppFixture app)
+		{
+			this.app = app;
+		}
+
+		[Fact]
+		public async Task PlusVocalsRecordAloneOpensTheRecordingScreen()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var vm = await OpenRecording();
+				Assert.Equal(new[] { "Add Beat", "Add Vocals" }, RowTitles());
+				Assert.Null(vm.Project.Id);
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
+		[Fact]
+		public async Task AddBeatListsTheOnlineLibraryAndSearchAndOpensTrim()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var first = (await Beats())[0];
+				var second = (await Beats())[1];
+				await OpenRecording();
+				var select = await OpenSelectMusic();
+				var library = (ProjectOnlineMusicViewModel)select.InnerPages.Children[0].BindingContext;
+				await Until(() => library.Music.Any(m => m.TrackTitle == (string)first["title"]) && library.Music.Any(m => m.TrackTitle == (string)second["title"]), "both beats in the library");
+
+				select.SearchBar.Focus();
+				var overlay = AppFixture.Find<ProjectSelectMusicPageExtendedVine>(select);
+				Assert.Same(select.ExtendedSearchLayout, select.Content);
+				overlay.SearchBarB.Text = "LibBeatB" + run;
+				await Until(() => IxrirexConstants.SEARCH_TRACKS_SELECT_MUSIC_RESULTS.OfType<Media>().Any(m => m.Title == (string)second["title"]), "the searched beat");
+				var list = AppFixture.Find<IxrirexListView>(AppFixture.Find<PageViewContainer>(overlay).Content);
+				Assert.Single(IxrirexConstants.SEARCH_TRACKS_SELECT_MUSIC_RESULTS);
+				list.NotifyRowTapped(0, 0);
+				await Until(() => AppFixture.Shown is ProjectTrimBeatPage, "the trim page");
+				Assert.Equal((string)second["title"], ((ProjectTrimBeatViewModel)AppFixture.Shown.BindingContext).Item.TrackTitle);
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
+		[Fact]
+		public async Task TrimCutsTheDownloadedBeatAndPutsItOnTheRecording()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var beat = (await Beats())[2];
+				var recording = await OpenRecording();
+				var trim = await PickBeat(beat);
+				await Until(() => File.Exists(trim.Item.LocalFile), "the downloaded beat");
+				Assert.Equal(4, Seconds(trim.Item.LocalFile), 1);
+
+				DragEndCutterToTheMiddle((ProjectTrimBeatPage)AppFixture.Shown);
+				Assert.Equal(new[] { "0:00", "0:02" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => b.Source is FileImageSource f && f.File == IxrirexConstants.CheckeBlueCircleIcon);
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row on the recording");
+				Assert.Equal(2, Seconds(recording.Items[0].LocalFile), 1);
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
+		#region Helpers
+		static async Task Until(Func<bool> condition, string what)
+		{
+			try { await AppFixture.Until(condition, what); }
+			catch (TimeoutException e) { throw new TimeoutException(e.Message + " | stack: " + string.Join(",", AppFixture.Nav.Navigation.NavigationStack.Select(p => p.GetType().Name)) + " | popups: " + PopupNavigation.PopupStack.Count + " | dialogs: " + string.Join(";", Acr.UserDialogs.UserDialogs.Shown.Select(d => d.Kind + ":" + d.Title + ":" + d.Message + ":" + d.IsShowing)) + " | alerts: " + string.Join(";", AppFixture.Alerts())); }
+		}
+
+		/// <summary>+ (bottom bar) → Vocals → Setup → Record Alone: the recording screen's view model.</summary>
+		async Task<EditRecordingViewModel> OpenRecording()
+		{
+			var main = (IxrirexMainPage)AppFixture.Nav.CurrentPage;
+			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => b.Source is FileImageSource f && f.File == IxrirexConstants.PlusRedIcon));
+			await Until(() => PopupNavigation.PopupStack.LastOrDefault() is RecordOptionsPopup, "the record options");
+			Tap<StackLayoutButton>(PopupNavigation.PopupStack.Last(), b => HasText(b, "Vocals"));
+			await Until(() => AppFixture.Shown is ProjectsSetupPage, "the setup page");
+			Console.WriteLine("DBG popups after setup: " + PopupNavigation.PopupStack.Count);
+			Tap<ContentViewButton>(AppFixture.Shown, b => HasText(b, "Record Alone"));
+			await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().Length > 0, "the recording screen");
+			return (EditRecordingViewModel)AppFixture.Shown.BindingContext;
+		}
+
+		/// <summary>Taps the recording's "Add Beat" row: the music selection page.</summary>
+		async Task<ProjectSelectMusicPage> OpenSelectMusic()
+		{
+			var icon = AppFixture.Find<Plugin.CrossPlatformTintedImage.Abstractions.TintedImage>(Rows().First(r => ((ProjectPart)r.BindingContext).Title == "Add Beat"));
+			foreach (var tap in icon.GestureRecognizers.OfType<TwinTechs.Gestures.TapGestureRecognizer>().ToList())
+				tap.SendAction(TwinTechs.Gestures.GestureRecognizerState.Recognized);
+			await Until(() => AppFixture.Shown is ProjectSelectMusicPage, "the music selection");
+			return (ProjectSelectMusicPage)AppFixture.Shown;
+		}
+
+		/// <summary>From the recording: Add Beat → the beat in the online library → the trim page's view model.</summary>
+		async Task<ProjectTrimBeatViewModel> PickBeat(JObject beat)
+		{
+			var select = await OpenSelectMusic();
+			var library = (ProjectOnlineMusicViewModel)select.InnerPages.Children[0].BindingContext;
+			await Until(() => library.Music.Any(m => m.FeedItemId == (string)beat["_id"]), "the beat in the library");
+			AppFixture.Find<DLToolkit.Forms.Controls.FlowListView>(select.InnerPages.Children[0]).FlowPerformTap(library.Music.First(m => m.FeedItemId == (string)beat["_id"]));
+			await Until(() => AppFixture.Shown is ProjectTrimBeatPage, "the trim page");
+			Console.WriteLine("DBG popups at trim: " + PopupNavigation.PopupStack.Count);
+			return (ProjectTrimBeatViewModel)AppFixture.Shown.BindingContext;
+		}
+
+		/// <summary>The host lays the trim screen out on the 360dp-wide phone; the user drags the end cutter to the middle of the wave.</summary>
+		static void DragEndCutterToTheMiddle(ProjectTrimBeatPage page)
+		{
+			var start = AppFixture.Find<AbsoluteLayout>(page, a => a.ClassId == "Start");
+			var end = AppFixture.Find<AbsoluteLayout>(page, a => a.ClassId == "End");
+			((View)start.Parent).Layout(new Rectangle(0, 0, 360, 640));
+			start.Layout(new Rectangle(0, 0, 320, 200));
+			end.Layout(new Rectangle(0, 440, 320, 200));
+			var pan = end.GestureRecognizers.OfType<TwinTechs.Gestures.PanGestureRecognizer>().Last();
+			pan.SendAction(TwinTechs.Gestures.GestureRecognizerState.Began, new Point(2 * 320, 10));
+			pan.SendAction(TwinTechs.Gestures.GestureRecognizerState.Ended, new Point(2 * 160, 10));
+		}
+
+		static double Seconds(string wav)
+		{
+			using (var reader = new NAudio.Wave.WaveFileReader(wav))
+				return reader.TotalTime.TotalSeconds;
+		}
+
+		/// <summary>The beats these tests use, made once: two for the library and the search, one to trim and record on.</summary>
+		Task<JObject[]> Beats()
+		{
+			return beats ?? (beats = Task.Run(async () => new[] { await CreateBeat("LibBeatA" + run, 3), await CreateBeat("LibBeatB" + run, 3), await CreateBeat("RecBeat" + run, 4) }));
+		}
+
+		/// <summary>The titles of the recording screen's part rows, as shown.</summary>
+		static string[] RowTitles() => Rows().Select(r => AppFixture.Find<Label>(r)?.Text).ToArray();
+
+		static View[] Rows() => AppFixture.Find<GridViewExtended>(AppFixture.Shown)?.Children.ToArray() ?? new View[0];
+
+		static bool HasText(Element view, string text) => view.Descendants().OfType<Label>().Any(l => l.Text == text);
+
+		static void Tap<T>(Element root, Func<T, bool> match) where T : View => AppFixture.Tap(AppFixture.Find(root, match) ?? throw new InvalidOperationException("No " + typeof(T).Name + " to tap"));
+
+		/// <summary>Back to the main page, as the user leaves: popups, modals and pushed pages closed.</summary>
+		static async Task Home()
+		{
+			while (PopupNavigation.PopupStack.Count > 0)
+				await PopupNavigation.PopAsync();
+			while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
+				await AppFixture.Nav.Navigation.PopModalAsync();
+			IxrirexConstants.SELECTED_FOR_RECORDING = null;
+			while (AppFixture.Nav.Navigation.NavigationStack.Count > 1)
+				await AppFixture.Nav.PopAsync();
+			await AppFixture.UntilMainPage();
+		}
+
+		/// <summary>A beat on the backend, as a producer's phone uploads it: a WAV of the given seconds (POST /s3, /files, /media).</summary>
+		async Task<JObject> CreateBeat(string title, int seconds)
+		{
+			using (var http = new HttpClient())
+			using (var form = new MultipartFormDataContent())
+			{
+				var content = new ByteArrayContent(Wav(seconds));
+				content.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("form-data") { Name = "\"file\"", FileName = "\"" + title + ".wav\"" };
+				form.Add(content);
+				var response = await http.PostAsync(app.Server.BaseUrl + "/s3", form);
+				var file = JObject.Parse(await response.Content.ReadAsStringAsync());
+				await app.Post("/files", new JObject { ["filename"] = file["filename"], ["original"] = file["original"], ["size"] = file["size"] });
+				return (JObject)await app.Post("/media", new JObject
+				{
+					["title"] = title,
+					["description"] = "a beat",
+					["stream"] = new JObject { ["filename"] = file["filename"], ["original"] = file["original"], ["size"] = file["size"], ["duration"] = seconds }
+				});
+			}
+		}
+
+		/// <summary>A 16-bit mono 44.1 kHz WAV of a 440 Hz tone.</summary>
+		static byte[] Wav(int seconds)
+		{
+			const int rate = 44100;
+			var samples = rate * seconds;
+			using (var stream = new MemoryStream())
+			using (var w = new BinaryWriter(stream))
+			{
+				w.Write(Encoding.ASCII.GetBytes("RIFF"));
+				w.Write(36 + samples * 2);
+				w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+				w.Write(16);
+				w.Write((short)1);
+				w.Write((short)1);
+				w.Write(rate);
+				w.Write(rate * 2);
+				w.Write((short)2);
+				w.Write((short)16);
+				w.Write(Encoding.ASCII.GetBytes("data"));
+				w.Write(samples * 2);
+				for (var i = 0; i < samples; i++)
+					w.Write((short)(Math.Sin(2 * Math.PI * 440 * i / rate) * 8000));
+				w.Flush();
+				return stream.ToArray();
+			}
+		}
+		#endregion
+	}
+}
