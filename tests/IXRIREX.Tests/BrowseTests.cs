@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Akavache;
 using IXRIREX.Droid;
 using Newtonsoft.Json.Linq;
+using Plugin.MediaManager;
+using Plugin.MediaManager.Abstractions.Enums;
 using Rg.Plugins.Popup.Services;
 using TwinTechs.Controls;
 using Xamarin.Forms;
@@ -220,7 +222,7 @@ namespace IXRIREX.Tests
             var newer = await NewBeat(producer, "J16 hip hop two");
             await NewBeat(producer, "J16 no channel");
             foreach (var beat in new[] { older, newer })
-                await app.Post("/media", new JObject { ["_id"] = beat, ["channels"] = new JArray("Hip Hop") });
+                await Set(beat, new JObject { ["channels"] = new JArray("Hip Hop") });
             try
             {
                 SwitchTab(Pages.SEARCH);
@@ -242,6 +244,40 @@ namespace IXRIREX.Tests
             }
             finally
             {
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task BeatDetailsShowItsSongsPlayAndBuyNow()
+        {
+            await Start();
+            var word = "j17" + Unique;
+            var producer = await NewUser("j17producer");
+            var beat = await NewBeat(producer, word);
+            await Set(beat, new JObject { ["buyiturl"] = "https://shop.example/" + word });
+            await NewSong(producer, beat, "J17 first song");
+            await NewSong(producer, beat, "J17 second song");
+            var player = CrossMediaManager.Current;
+            try
+            {
+                var results = await Searched(word);
+                await AppFixture.Until(() => results.TemplatedItems.Any(c => c.BindingContext is Media), "the beat");
+                results.NotifyRowTapped(0);
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
+                var details = (BeatsDetailPage)AppFixture.Nav.CurrentPage;
+                Assert.Equal(new[] { word, "@j17producer" + Unique }, new[] { details.NameLabel.Text, details.NameSubLabel.Text });
+                var songs = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(details).Content).CurrentPage);
+                await AppFixture.Until(() => songs.TemplatedItems.Count == 2, "the beat's songs");
+                Assert.Equal(new[] { "J17 second song", "J17 first song" }, songs.TemplatedItems.Select(c => ((Song)c.BindingContext).Title));
+                AppFixture.Find<Button>(details, b => b.Text == "Buy Now").SendClicked();
+                Assert.Equal("https://shop.example/" + word, Xamarin.Forms.Internals.FormsHost.OpenedUris.Last().ToString());
+                AppFixture.Tap(details.PlayPauseImage);
+                await AppFixture.Until(() => player.Status == MediaPlayerStatus.Playing && IxrirexConstants.ToOriginalStreamingUrl(player.MediaQueue.Current.Url) == ((BeatsDetailViewModel)details.BindingContext).Item.TrackStreamingUrl, "the beat playing");
+            }
+            finally
+            {
+                await player.Pause();
                 await Reset();
             }
         }
@@ -290,6 +326,12 @@ namespace IXRIREX.Tests
         async Task<string> NewBeat(string owner, string title, params string[] tags) =>
             (string)(await app.Post("/media", new JObject { ["title"] = title, ["description"] = title, ["createdBy"] = owner, ["tags"] = new JArray(tags),
                 ["stream"] = new JObject { ["filename"] = Guid.NewGuid().ToString("N") + ".mp3", ["duration"] = 90, ["size"] = 1000 } }))["_id"];
+
+        Task Set(string beat, JObject fields)
+        {
+            fields["_id"] = beat;
+            return app.Post("/media", fields);
+        }
 
         async Task<string> NewSong(string artist, string beat, string title) =>
             (string)(await app.Post("/project", new JObject { ["title"] = title, ["createdBy"] = artist, ["mediaid"] = beat, ["published"] = true, ["status"] = true,
