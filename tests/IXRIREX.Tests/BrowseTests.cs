@@ -282,6 +282,25 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task SongDetailsShowTheSongAndViewBeat()
+        {
+            await Start();
+            try
+            {
+                // nothing navigates to the song details: pushed as the app pushes its pages
+                await AppFixture.Nav.PushAsync(ViewFactory.CreatePage<SongDetailViewModel, Page>() as Page);
+                var details = (SongsDetailPage)AppFixture.Nav.CurrentPage;
+                Assert.Equal(new[] { "CHIRPIN", "@sample_artist" }, new[] { details.NameLabel.Text, details.NameSubLabel.Text });
+                AppFixture.Find<Button>(details, b => b.Text == "View Beat").SendClicked();
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
+            }
+            finally
+            {
+                await Reset();
+            }
+        }
+
         #region helpers
 
         static readonly string Unique = Guid.NewGuid().ToString("N").Substring(0, 6);
