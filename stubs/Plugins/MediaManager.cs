@@ -134,11 +134,12 @@ namespace Plugin.MediaManager.Abstractions
 	public delegate void MediaFailedEventHandler(object sender, MediaFailedEventArgs e);
 	public delegate void MediaFileChangedEventHandler(object sender, MediaFileChangedEventArgs e);
 
-	/// <summary>The kind of a project part (beat, vocals, takes...); the fork's multi-track files carry it per track.</summary>
+	/// <summary>The kind of a project part (beat, vocals, takes...); the fork's multi-track files carry it per track.
+	/// Music is the beat (the app makes the beat's part as Music and looks for it as Beat).</summary>
 	public enum RecordingType
 	{
 		Beat,
-		Music,
+		Music = Beat,
 		Vocals,
 		Video,
 		Combination,

@@ -80,12 +80,11 @@ namespace IXRIREX.Tests
 				var beat = (await Beats())[2];
 				var recording = await OpenRecording();
 				var trim = await PickBeat(beat);
-				await Until(() => File.Exists(trim.Item.LocalFile), "the downloaded beat");
 				Assert.Equal(4, Seconds(trim.Item.LocalFile), 1);
 
 				DragEndCutterToTheMiddle((ProjectTrimBeatPage)AppFixture.Shown);
 				Assert.Equal(new[] { "0:00", "0:02" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
-				Tap<SvgCachedImageButton>(AppFixture.Shown, b => b.Source is FileImageSource f && f.File == IxrirexConstants.CheckeBlueCircleIcon);
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row on the recording");
 				Assert.Equal(2, Seconds(recording.Items[0].LocalFile), 1);
 			}
@@ -95,7 +94,63 @@ namespace IXRIREX.Tests
 			}
 		}
 
+		[Fact]
+		public async Task RecordATakePlayTheMixAndSaveTheProjectWithItsParts()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var beat = (await Beats())[2];
+				var recording = await OpenRecording();
+				await PickBeat(beat);
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row");
+
+				var rewind = AppFixture.Find<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
+				var controls = ((StackLayout)rewind.Parent).Children;
+				AppFixture.Tap(controls[1]);
+				await Until(() => ((SvgCachedImageButton)controls[1]).IsOn, "recording");
+				AppFixture.Tap(controls[1]);
+				await Until(() => RowTitles().SequenceEqual(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }), "the take's row");
+				var take = recording.Items[1];
+				Assert.Equal(Seconds(take.LocalFile), take.Duration, 2);
+
+				AppFixture.Tap(controls[2]);
+				await Until(() => recording.PlayButtonState && recording.PlaySource == recording.PlayOnSvg, "the parts playing");
+				AppFixture.Tap(controls[2]);
+				await Until(() => !recording.PlayButtonState, "the parts stopped");
+				AppFixture.Tap(rewind);
+				await Until(() => Path.GetFileName(Plugin.MediaManager.CrossMediaManager.Current.MediaQueue.Current?.Url ?? "").StartsWith("mix-"), "the mix playing");
+				Assert.Equal(4, Seconds(Plugin.MediaManager.CrossMediaManager.Current.MediaQueue.Current.Url), 1);
+
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				await Until(() => AppFixture.Shown is ProjectInfoPage, "the project info (no title yet)");
+				AppFixture.Find<Entry>(AppFixture.Shown).Text = "Take " + run;
+				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Save Private").SendClicked();
+				await Until(() => AppFixture.Shown is EditRecordingPage && recording.Project.Id != null, "the recording again, saved");
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				await Until(() => AppFixture.Shown is ProjectsSetupPage, "the recording closed");
+
+				var project = (JObject)(await Get("/project2?{\"createdBy\":\"" + IxrirexConstants.USER_ID + "\"}")).Single(p => (string)p["title"] == "Take " + run);
+				Assert.Equal((string)beat["_id"], (string)project["mediaid"]);
+				var parts = await Get("/project-parts2?{\"projectid\":\"" + project["_id"] + "\"}");
+				Assert.Equal(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }, parts.Select(p => (string)p["title"]));
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
 		#region Helpers
+		static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
+
+		async Task<JArray> Get(string path)
+		{
+			using (var http = new HttpClient())
+				return JArray.Parse(await http.GetStringAsync(app.Server.BaseUrl + path));
+		}
+
 		static async Task Until(Func<bool> condition, string what)
 		{
 			try { await AppFixture.Until(condition, what); }
@@ -106,11 +161,10 @@ namespace IXRIREX.Tests
 		async Task<EditRecordingViewModel> OpenRecording()
 		{
 			var main = (IxrirexMainPage)AppFixture.Nav.CurrentPage;
-			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => b.Source is FileImageSource f && f.File == IxrirexConstants.PlusRedIcon));
+			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => File(b.Source) == IxrirexConstants.PlusRedIcon));
 			await Until(() => PopupNavigation.PopupStack.LastOrDefault() is RecordOptionsPopup, "the record options");
 			Tap<StackLayoutButton>(PopupNavigation.PopupStack.Last(), b => HasText(b, "Vocals"));
 			await Until(() => AppFixture.Shown is ProjectsSetupPage, "the setup page");
-			Console.WriteLine("DBG popups after setup: " + PopupNavigation.PopupStack.Count);
 			Tap<ContentViewButton>(AppFixture.Shown, b => HasText(b, "Record Alone"));
 			await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().Length > 0, "the recording screen");
 			return (EditRecordingViewModel)AppFixture.Shown.BindingContext;
@@ -134,8 +188,9 @@ namespace IXRIREX.Tests
 			await Until(() => library.Music.Any(m => m.FeedItemId == (string)beat["_id"]), "the beat in the library");
 			AppFixture.Find<DLToolkit.Forms.Controls.FlowListView>(select.InnerPages.Children[0]).FlowPerformTap(library.Music.First(m => m.FeedItemId == (string)beat["_id"]));
 			await Until(() => AppFixture.Shown is ProjectTrimBeatPage, "the trim page");
-			Console.WriteLine("DBG popups at trim: " + PopupNavigation.PopupStack.Count);
-			return (ProjectTrimBeatViewModel)AppFixture.Shown.BindingContext;
+			var trim = (ProjectTrimBeatViewModel)AppFixture.Shown.BindingContext;
+			await Until(() => System.IO.File.Exists(trim.Item.LocalFile), "the beat downloaded");
+			return trim;
 		}
 
 		/// <summary>The host lays the trim screen out on the 360dp-wide phone; the user drags the end cutter to the middle of the wave.</summary>
