@@ -106,12 +106,8 @@ namespace IXRIREX.Tests
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row");
 
-				var rewind = AppFixture.Find<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
-				var controls = ((StackLayout)rewind.Parent).Children;
-				AppFixture.Tap(controls[1]);
-				await Until(() => ((SvgCachedImageButton)controls[1]).IsOn, "recording");
-				AppFixture.Tap(controls[1]);
-				await Until(() => RowTitles().SequenceEqual(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }), "the take's row");
+				var controls = await RecordATake();
+				Assert.Equal(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }, RowTitles());
 				var take = recording.Items[1];
 				Assert.Equal(Seconds(take.LocalFile), take.Duration, 2);
 
@@ -119,7 +115,7 @@ namespace IXRIREX.Tests
 				await Until(() => recording.PlayButtonState && recording.PlaySource == recording.PlayOnSvg, "the parts playing");
 				AppFixture.Tap(controls[2]);
 				await Until(() => !recording.PlayButtonState, "the parts stopped");
-				AppFixture.Tap(rewind);
+				AppFixture.Tap(controls[0]);
 				await Until(() => Path.GetFileName(Plugin.MediaManager.CrossMediaManager.Current.MediaQueue.Current?.Url ?? "").StartsWith("mix-"), "the mix playing");
 				Assert.Equal(4, Seconds(Plugin.MediaManager.CrossMediaManager.Current.MediaQueue.Current.Url), 1);
 
@@ -142,7 +138,68 @@ namespace IXRIREX.Tests
 			}
 		}
 
+		[Fact]
+		public async Task PublishMixesUploadsAndSavesTheSongThenOffersToPromoteIt()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var beat = (await Beats())[2];
+				await OpenRecording();
+				await PickBeat(beat);
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row");
+				await RecordATake();
+
+				Tap<LabelButton>(AppFixture.Shown, l => l.Text == "Info");
+				await Until(() => AppFixture.Shown is ProjectInfoPage, "the project info");
+				var info = (ProjectInfoViewModel)AppFixture.Shown.BindingContext;
+				AppFixture.Find<Entry>(AppFixture.Shown).Text = "Song " + run;
+				AppFixture.Find<Editor>(AppFixture.Shown).Text = "my song #" + run;
+				Plugin.Media.CrossMedia.Current.PhotoPath = Png();
+				Xamarin.Forms.Internals.FormsHost.ActionSheetAnswers.Enqueue("Choose from Library");
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CameraFilledIcon);
+				await Until(() => info.Photo != null, "the picked photo");
+				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
+				await Until(() => AppFixture.Shown is PromoteSongPage, "the promote page");
+
+				var song = (JObject)(await Get("/project2?{\"createdBy\":\"" + IxrirexConstants.USER_ID + "\"}")).Single(p => (string)p["title"] == "Song " + run);
+				Assert.True((bool)song["published"]);
+				Assert.Equal("my song #" + run, (string)song["description"]);
+				var mix = JObject.Parse(await new HttpClient().GetStringAsync(app.Server.BaseUrl + "/getfileinfo?filename=" + song["song"]["filename"]));
+				Assert.Equal(4, double.Parse((string)mix["Duration"], System.Globalization.CultureInfo.InvariantCulture), 1);
+			}
+			finally
+			{
+				Plugin.Media.CrossMedia.Current.PhotoPath = null;
+				await Home();
+			}
+		}
+
 		#region Helpers
+		/// <summary>On the recording screen: record, then stop; the rewind, record and play buttons.</summary>
+		static async Task<System.Collections.Generic.IList<View>> RecordATake()
+		{
+			var rewind = AppFixture.Find<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
+			var controls = ((StackLayout)rewind.Parent).Children;
+			var takes = RowTitles().Length;
+			AppFixture.Tap(controls[1]);
+			await Until(() => ((SvgCachedImageButton)controls[1]).IsOn, "recording");
+			AppFixture.Tap(controls[1]);
+			await Until(() => RowTitles().Length == takes + 1, "the take's row");
+			return controls;
+		}
+
+		static string Png()
+		{
+			var path = Path.Combine(Path.GetTempPath(), "cover-" + run + ".png");
+			using (var bitmap = new SkiaSharp.SKBitmap(64, 48))
+			using (var data = SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+			using (var file = System.IO.File.Create(path))
+				data.SaveTo(file);
+			return path;
+		}
+
 		static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
 
 		async Task<JArray> Get(string path)
