@@ -122,8 +122,8 @@ namespace IXRIREX.Tests
 
                 var toasts = Acr.UserDialogs.UserDialogs.Shown.Count;
                 AppFixture.Find<IxrirexIconButton>(page, b => b.Text == "Send").SendClicked();
+                await AppFixture.Until(() => Acr.UserDialogs.UserDialogs.Shown.Skip(toasts).Any(d => d.Kind == "Toast" && d.Message == "Thank you for your feedback!"), "the thanks");
                 await AppFixture.UntilMainPage();
-                Assert.Contains(Acr.UserDialogs.UserDialogs.Shown.Skip(toasts), d => d.Kind == "Toast" && d.Message == "Thank you for your feedback!");
                 var sent = app.Server.Documents("feedback").Where(f => ((string)f["answer"]).EndsWith(unique)).Select(f => ((string)f["question"], (string)f["answer"]));
                 Assert.Equal(new[] { ("How did you hear about Instrumental.ly?", "A friend " + unique), ("What do you like most about the app?", "The beats " + unique) }, sent);
             }

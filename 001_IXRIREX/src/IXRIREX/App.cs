@@ -71,6 +71,7 @@ namespace IXRIREX
             ViewFactory.Register<SignUpUserNamePage, SignUpUserNamePageViewModel>();
             ViewFactory.Register<SignUpPhoneNoPage, SignUpPhoneNoPageViewModel>();
             ViewFactory.Register<SignUpPhonoNoVerificationPage, SignUpPhonoNoVerificationPageViewModel>();
+            ViewFactory.Register<SignUpCompletePage, SignUpCompletePageViewModel>();
             ViewFactory.Register<SignUpProfileImagePage, SignUpProfileImagePageViewModel>();
             ViewFactory.Register<SignUpFollowProducersPage, SignUpFollowProducersPageViewModel>();
             ViewFactory.Register<MainTabbedPage, MainTabbedViewModel>();
