@@ -85,7 +85,7 @@ namespace IXRIREX.Tests
 				DragEndCutterToTheMiddle((ProjectTrimBeatPage)AppFixture.Shown);
 				Assert.Equal(new[] { "0:00", "0:02" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
-				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row on the recording");
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row on the recording");
 				Assert.Equal(2, Seconds(recording.Items[0].LocalFile), 1);
 			}
 			finally
@@ -104,7 +104,7 @@ namespace IXRIREX.Tests
 				var recording = await OpenRecording();
 				await PickBeat(beat);
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
-				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row");
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row");
 
 				var controls = await RecordATake();
 				Assert.Equal(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }, RowTitles());
@@ -148,7 +148,7 @@ namespace IXRIREX.Tests
 				await OpenRecording();
 				await PickBeat(beat);
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
-				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().First() == (string)beat["title"], "the beat's row");
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row");
 				await RecordATake();
 
 				Tap<LabelButton>(AppFixture.Shown, l => l.Text == "Info");
@@ -176,7 +176,53 @@ namespace IXRIREX.Tests
 			}
 		}
 
+		[Fact]
+		public async Task ShootVideoOverABeatAndPublishIt()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var beat = (await Beats())[2];
+				await OpenCreateOption("Shoot Video");
+				await Until(() => AppFixture.Shown is RecordVideoPage, "the video recorder");
+				var video = (RecordVideoViewModel)AppFixture.Shown.BindingContext;
+				Tap<StackLayoutButton>(AppFixture.Shown, b => HasText(b, "+ Add Music"));
+				var select = (ProjectSelectMusicPage)await Shows<ProjectSelectMusicPage>("the music selection");
+				await PickFromLibrary(select, beat);
+				await Until(() => AppFixture.Shown is RecordVideoPage && HasText(AppFixture.Shown, (string)beat["title"]), "the beat over the video");
+
+				var record = AppFixture.Find<StackLayoutButton>(AppFixture.Shown, b => b.Children.OfType<SvgCachedImageButton>().Any());
+				AppFixture.Tap(record);
+				await Until(() => video.ShowCountDown, "the countdown");
+				await Until(() => video.IsRecording && !video.ShowCountDown, "recording (the countdown gone)");
+				AppFixture.Tap(record);
+				await Until(() => video.ShowSaveView && System.IO.File.Exists(video.RecordingFilePath), "the recorded video");
+				AppFixture.Find<Editor>(AppFixture.Shown).Text = "my take #" + run;
+				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
+				await AppFixture.UntilMainPage();
+
+				var project = (JObject)(await Get("/project2?{\"createdBy\":\"" + IxrirexConstants.USER_ID + "\"}")).Single(p => (string)p["description"] == "my take #" + run);
+				Assert.True((bool)project["video"] && (bool)project["published"]);
+				Assert.Equal((string)beat["_id"], (string)project["mediaid"]);
+				Assert.NotNull(project["song"]["filename"]);
+				Assert.NotNull(project["projectImage"]["filename"]);
+				var parts = await Get("/project-parts2?{\"projectid\":\"" + project["_id"] + "\"}");
+				Assert.Equal(video.RecordingFilePath, (string)parts.Single()["localFile"]);
+				Assert.True((bool)parts.Single()["hasVideo"]);
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
 		#region Helpers
+		static async Task<Page> Shows<T>(string what) where T : Page
+		{
+			await Until(() => AppFixture.Shown is T, what);
+			return AppFixture.Shown;
+		}
+
 		/// <summary>On the recording screen: record, then stop; the rewind, record and play buttons.</summary>
 		static async Task<System.Collections.Generic.IList<View>> RecordATake()
 		{
@@ -217,14 +263,20 @@ namespace IXRIREX.Tests
 		/// <summary>+ (bottom bar) → Vocals → Setup → Record Alone: the recording screen's view model.</summary>
 		async Task<EditRecordingViewModel> OpenRecording()
 		{
-			var main = (IxrirexMainPage)AppFixture.Nav.CurrentPage;
-			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => File(b.Source) == IxrirexConstants.PlusRedIcon));
-			await Until(() => PopupNavigation.PopupStack.LastOrDefault() is RecordOptionsPopup, "the record options");
-			Tap<StackLayoutButton>(PopupNavigation.PopupStack.Last(), b => HasText(b, "Vocals"));
+			await OpenCreateOption("Vocals");
 			await Until(() => AppFixture.Shown is ProjectsSetupPage, "the setup page");
 			Tap<ContentViewButton>(AppFixture.Shown, b => HasText(b, "Record Alone"));
 			await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().Length > 0, "the recording screen");
 			return (EditRecordingViewModel)AppFixture.Shown.BindingContext;
+		}
+
+		/// <summary>The bottom bar's + button, then one of the popup's options.</summary>
+		static async Task OpenCreateOption(string option)
+		{
+			var main = (IxrirexMainPage)AppFixture.Nav.CurrentPage;
+			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => File(b.Source) == IxrirexConstants.PlusRedIcon));
+			await Until(() => PopupNavigation.PopupStack.LastOrDefault() is RecordOptionsPopup, "the record options");
+			Tap<StackLayoutButton>(PopupNavigation.PopupStack.Last(), b => HasText(b, option));
 		}
 
 		/// <summary>Taps the recording's "Add Beat" row: the music selection page.</summary>
@@ -240,10 +292,7 @@ namespace IXRIREX.Tests
 		/// <summary>From the recording: Add Beat → the beat in the online library → the trim page's view model.</summary>
 		async Task<ProjectTrimBeatViewModel> PickBeat(JObject beat)
 		{
-			var select = await OpenSelectMusic();
-			var library = (ProjectOnlineMusicViewModel)select.InnerPages.Children[0].BindingContext;
-			await Until(() => library.Music.Any(m => m.FeedItemId == (string)beat["_id"]), "the beat in the library");
-			AppFixture.Find<DLToolkit.Forms.Controls.FlowListView>(select.InnerPages.Children[0]).FlowPerformTap(library.Music.First(m => m.FeedItemId == (string)beat["_id"]));
+			await PickFromLibrary(await OpenSelectMusic(), beat);
 			await Until(() => AppFixture.Shown is ProjectTrimBeatPage, "the trim page");
 			var trim = (ProjectTrimBeatViewModel)AppFixture.Shown.BindingContext;
 			await Until(() => System.IO.File.Exists(trim.Item.LocalFile), "the beat downloaded");
@@ -273,6 +322,16 @@ namespace IXRIREX.Tests
 		Task<JObject[]> Beats()
 		{
 			return beats ?? (beats = Task.Run(async () => new[] { await CreateBeat("LibBeatA" + run, 3), await CreateBeat("LibBeatB" + run, 3), await CreateBeat("RecBeat" + run, 4) }));
+		}
+
+		/// <summary>Taps the beat in the music selection's online library (closing the search first, as the user would).</summary>
+		static async Task PickFromLibrary(ProjectSelectMusicPage select, JObject beat)
+		{
+			if (select.Content != select.ContentLayout)
+				AppFixture.Find<Button>(AppFixture.Find<PageViewContainer>(select).Content, b => b.Text == "Cancel").SendClicked();
+			var library = (ProjectOnlineMusicViewModel)select.InnerPages.Children[0].BindingContext;
+			await Until(() => library.Music.Any(m => m.FeedItemId == (string)beat["_id"]), "the beat in the library");
+			AppFixture.Find<DLToolkit.Forms.Controls.FlowListView>(select.InnerPages.Children[0]).FlowPerformTap(library.Music.First(m => m.FeedItemId == (string)beat["_id"]));
 		}
 
 		/// <summary>The titles of the recording screen's part rows, as shown.</summary>

@@ -168,9 +168,9 @@ namespace IXRIREX
         {
             get
             {
-                return new Command(() =>
+                return new Command(async () =>
                 {
-
+                    await IxrirexConstants.IXRIREX_NAV_PAGE.DisplayAlert("", "Coming Soon!", "OK");
                 }
                );
             }
