@@ -21,12 +21,13 @@ namespace Xamarin.Forms
 		public event EventHandler Tapped;
 
 		// Host entry point: the user tapped the view this recognizer is on (the number of taps it requires).
-		public void SendTapped(View sender)
+		// As on the UI thread, what the handlers post with BeginInvokeOnMainThread runs once they have returned.
+		public void SendTapped(View sender) => Device.Navigating(() =>
 		{
 			var cmd = Command;
 			if (cmd != null && cmd.CanExecute(CommandParameter))
 				cmd.Execute(CommandParameter);
 			Tapped?.Invoke(sender, EventArgs.Empty);
-		}
+		});
 	}
 }

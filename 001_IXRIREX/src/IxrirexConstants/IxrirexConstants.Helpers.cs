@@ -173,19 +173,13 @@ namespace IXRIREX
             return parts.FirstOrDefault(p => !string.IsNullOrWhiteSpace(p.MediaId))?.MediaId;
         }
 
-        /// <summary>The users media can be sent to; filled as the backend answers.</summary>
+        /// <summary>The users media can be sent to, as the backend lists them (the list is read once, as the popup opens).</summary>
         public static ObservableCollection<ShareMediaUserModel> GetUsers()
         {
             var users = new ObservableCollection<ShareMediaUserModel>();
-            LoadUsers(users);
-            return users;
-        }
-
-        static async void LoadUsers(ObservableCollection<ShareMediaUserModel> users)
-        {
             try
             {
-                var found = await DependencyService.Get<IIxrirexRestClient>().GetUsers();
+                var found = Task.Run(() => DependencyService.Get<IIxrirexRestClient>().GetUsers()).Result;
                 AddAll(users, found?.Where(u => u.Id != USER_ID).Select(u => new ShareMediaUserModel
                 {
                     Id = u.Id,
@@ -197,6 +191,7 @@ namespace IXRIREX
             catch (Exception)
             {
             }
+            return users;
         }
 
         /// <summary>A new project's collaborators: none until the user picks some.</summary>

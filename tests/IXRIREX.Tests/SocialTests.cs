@@ -1,0 +1,473 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using IXRIREX.Droid;
+using Rg.Plugins.Popup.Services;
+using TwinTechs.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using XLabs.Forms.Controls;
+using Xunit;
+
+namespace IXRIREX.Tests
+{
+	/// <summary>J21–J28: likes, comments, sharing, follows, profiles, reports, playlists, notifications.</summary>
+	[Collection("app")]
+	public class SocialTests
+	{
+		readonly AppFixture app;
+		readonly string run = Guid.NewGuid().ToString("N").Substring(0, 6);
+
+		public SocialTests(AppFixture app)
+		{
+			this.app = app;
+		}
+
+		[Fact]
+		public async Task LikeASongInAProfile()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("liked");
+				var song = await NewSong(artist, "Liked Song");
+				var cell = await SongCell(await OpenProfile(artist), song);
+				AppFixture.Tap(cell.LikeImageButton);
+				await AppFixture.Until(() => Likes(song).Length == 1 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_HEART_RED, "the song liked");
+				Assert.Equal(IxrirexConstants.USER_ID, (string)Likes(song)[0]["userid"]);
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task UnlikeAfterLikeTakesTheLikeBack()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("unliked");
+				var song = await NewSong(artist, "Unliked Song");
+				var cell = await SongCell(await OpenProfile(artist), song);
+				AppFixture.Tap(cell.LikeImageButton);
+				await AppFixture.Until(() => Likes(song).Length == 1 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_HEART_RED, "the song liked");
+				AppFixture.Tap(cell.LikeImageButton);
+				await AppFixture.Until(() => Likes(song).Length == 0 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_MID_GREY, "the like taken back");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task CommentOnASong()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("commented");
+				var beat = await NewBeat(artist, "Commented Beat");
+				var song = await NewSong(artist, "Commented Song", beat);
+				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "first!" });
+				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is CommentPage, "the comments");
+				var list = Find<IxrirexListView>(AppFixture.Nav.CurrentPage);
+				await AppFixture.Until(() => list.TemplatedItems.Count == 1, "the first comment");
+				Find<CustomEntry>(AppFixture.Nav.CurrentPage).Text = "great beat";
+				Find<CustomButton>(AppFixture.Nav.CurrentPage, b => b.Text == "Send").SendClicked();
+				await AppFixture.Until(() => list.TemplatedItems.Count == 2, "my comment listed");
+				var mine = Comments(beat).Single(c => (string)c["userid"] == IxrirexConstants.USER_ID);
+				Assert.EndsWith(" great beat", (string)mine["message"]);
+				Assert.Equal(new[] { "first!", (string)mine["message"] }, list.TemplatedItems.Select(c => ((Comment)c.BindingContext).Message));
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task AnEmptyCommentIsNotSent()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("silent");
+				var beat = await NewBeat(artist, "Silent Beat");
+				var song = await NewSong(artist, "Silent Song", beat);
+				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is CommentPage, "the comments");
+				var page = AppFixture.Nav.CurrentPage;
+				Find<CustomEntry>(page).Text = "";
+				Find<CustomEntry>(page).SendCompleted();
+				Find<CustomEntry>(page).Text = "now";
+				Find<CustomButton>(page, b => b.Text == "Send").SendClicked();
+				await AppFixture.Until(() => Find<IxrirexListView>(page).TemplatedItems.Count == 1, "the one comment listed");
+				Assert.Single(Comments(beat));
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task DeleteMyOwnComment()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("deleted");
+				var beat = await NewBeat(artist, "Deleted Beat");
+				var song = await NewSong(artist, "Deleted Song", beat);
+				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "theirs" });
+				await app.Post("/comment", new JObject { ["userid"] = IxrirexConstants.USER_ID, ["mediaid"] = beat, ["message"] = "mine" });
+				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is CommentPage, "the comments");
+				var list = Find<IxrirexListView>(AppFixture.Nav.CurrentPage);
+				await AppFixture.Until(() => list.TemplatedItems.Count == 2, "both comments");
+				Assert.Empty(list.TemplatedItems[0].ContextActions);
+				list.TemplatedItems[1].ContextActions.Single(m => m.Text == "Delete").Activate();
+				await AppFixture.Until(() => list.TemplatedItems.Count == 1 && Comments(beat).Length == 1, "my comment deleted");
+				Assert.Equal("theirs", (string)Comments(beat)[0]["message"]);
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task FollowAUserFromTheirProfile()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var user = await NewUser("followed");
+				await NewSong(user, "Followed Song");
+				var follow = await FollowButton(await OpenProfile(user));
+				follow.SendClicked();
+				await AppFixture.Until(() => follow.Text == "following" && Follows(user).Any(f => (bool)f["status"]), "following them");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task UnfollowAfterFollow()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var user = await NewUser("unfollowed");
+				await NewSong(user, "Unfollowed Song");
+				var follow = await FollowButton(await OpenProfile(user));
+				follow.SendClicked();
+				await AppFixture.Until(() => follow.Text == "following", "following them");
+				follow.SendClicked();
+				await AppFixture.Until(() => follow.Text == "follow" && Follows(user).Single()["status"].Value<bool>() == false, "not following them");
+				Assert.Contains("Un-Follow?: ", AppFixture.Alerts());
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task ReportASongAndBlockItsProducer()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("reported");
+				var song = await NewSong(artist, "Reported Song");
+				var cell = await SongCell(await OpenProfile(artist), song);
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Report");
+				AppFixture.Tap(cell.MoreImageButton);
+				await AppFixture.Until(() => app.Server.Documents("reports").Any(r => (string)r["mediaid"] == song), "the song reported");
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Block User");
+				AppFixture.Tap(cell.MoreImageButton);
+				await AppFixture.Until(() => Me["blocked"]?.Any(b => (string)b == artist) == true, "its producer blocked");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task ShareASongAndSendItsBeat()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("shared");
+				var song = await NewSong(artist, "Shared Song");
+				var cell = await SongCell(await OpenProfile(artist), song);
+				var shared = Plugin.Share.CrossShare.Current.Shared.Count;
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Share");
+				AppFixture.Tap(cell.MoreImageButton);
+				await AppFixture.Until(() => Plugin.Share.CrossShare.Current.Shared.Count == shared + 1, "the song shared");
+				Assert.Equal("http://share.example/app", Plugin.Share.CrossShare.Current.Shared.Last().Url);
+				cell.ViewBeatButton.SendClicked();
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat");
+				// the page's share button is never added to its layout: its bound command is run
+				((BeatsDetailViewModel)AppFixture.Nav.CurrentPage.BindingContext).ShowShareDialogCommand.Execute(null);
+				await AppFixture.Until(() => PopupNavigation.PopupStack.LastOrDefault() is SendMediaPopup, "the send popup");
+				var popup = PopupNavigation.PopupStack.Last();
+				SelectUserViewCell user = null;
+				await AppFixture.Until(() => (user = Find<SelectUserViewCell>(popup, c => ((User)c.BindingContext).Id == artist)) != null, "the artist to send to");
+				AppFixture.Tap(user);
+				var send = Find<ContentViewButton>(popup, b => (b.Content as Label)?.Text == "Send");
+				AppFixture.Tap(send);
+				await AppFixture.Until(() => !PopupNavigation.PopupStack.Contains(popup), "the popup closed");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task PromoteASong()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				// the page shown once a song is published (ProjectInfoViewModel)
+				await AppFixture.Nav.Navigation.PushAsync(XLabs.Forms.Mvvm.ViewFactory.CreatePage<PromoteSongPageViewModel, Page>() as Page);
+				var page = AppFixture.Nav.CurrentPage;
+				Find<Button>(page, b => b.Text == "Copy link").SendClicked();
+				await AppFixture.Until(() => Plugin.Share.CrossShare.Current.ClipboardText == "https://itunes.apple.com/app/idAPP_STORE_ID", "the link copied");
+				var shared = Plugin.Share.CrossShare.Current.Shared.Count;
+				var apps = Find<DLToolkit.Forms.Controls.FlowListView>(page);
+				await AppFixture.Until(() => apps.FlowItemsSource?.Count > 0, "the apps to share with");
+				apps.FlowPerformTap(apps.FlowItemsSource[0]);
+				await AppFixture.Until(() => Plugin.Share.CrossShare.Current.Shared.Count == shared + 1, "the song shared");
+				Find<Button>(page, b => b.Text == "Done").SendClicked();
+				await AppFixture.UntilMainPage();
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task ViewMyProfileAndAnothers()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var own = (ProfilePage)ShowTab(Pages.PROFILE);
+				await AppFixture.Until(() => Find<Button>(own, b => b.Text == "Edit Profile") != null, "my profile");
+
+				var user = await NewUser("viewed");
+				var first = await NewSong(user, "First Song");
+				var second = await NewSong(user, "Second Song");
+				var profile = await OpenProfile(user);
+				await AppFixture.Until(() => Find<Label>(profile, l => l.Text == "bio of viewed") != null, "their bio");
+				Assert.NotNull(Find<Label>(profile, l => l.Text == "viewed" + run));
+				Assert.NotNull(Find<Button>(profile, b => b.Text == "follow"));
+				Assert.NotNull(Find<Label>(profile, l => l.Text == "2"));
+				await SongCell(profile, first);
+				await SongCell(profile, second);
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task ListMyPlaylistsAndOpenOne()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var producer = await NewUser("listed", true);
+				var beats = new JArray(await NewBeat(producer, "Road One"), await NewBeat(producer, "Road Two"));
+				await app.Post("/playlist", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["userid"] = IxrirexConstants.USER_ID, ["name"] = "Road" + run, ["mediaids"] = beats });
+				var profile = (ProfilePage)ShowTab(Pages.PROFILE);
+				Find<ExtendedButton>(profile, b => b.Text == "Playlists").SendClicked();
+				var grid = Find<DLToolkit.Forms.Controls.FlowListView>(Find<ProfilePlaylistsView>(profile));
+				Playlist road = null;
+				await AppFixture.Until(() => (road = grid.FlowItemsSource?.OfType<Playlist>().FirstOrDefault(p => p.Name == "Road" + run)) != null
+					&& grid.FlowItemsSource.OfType<Playlist>().Count(p => p.Name == "My Likes") == 1, "my playlists");
+				grid.FlowPerformTap(road);
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is ProfilePlaylistSelectionPage, "the playlist");
+				var tracks = Find<IxrirexListView>(AppFixture.Nav.CurrentPage);
+				await AppFixture.Until(() => tracks.TemplatedItems.Count == 2, "its tracks");
+				Assert.Equal(new[] { "Road One" + run, "Road Two" + run }, tracks.TemplatedItems.Select(c => ((FeedItem)c.BindingContext).TrackTitle));
+				Assert.NotNull(Find<Label>(AppFixture.Nav.CurrentPage, l => l.Text == "Road" + run));
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task CreateRenameAndDeleteAPlaylist()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var page = await OpenPlaylistPage();
+				var list = Find<IxrirexListView>(page);
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Gym" + run);
+				Find<ImageButton>(page, b => b.Text == "Create Playlist").SendClicked();
+				Cell cell = null;
+				await AppFixture.Until(() => (cell = Row(list, "Gym" + run)) != null && Playlists("Gym" + run).Length == 1, "the new playlist");
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Run" + run);
+				cell.ContextActions.Single(m => m.Text == "Edit").Activate();
+				await AppFixture.Until(() => (cell = Row(list, "Run" + run)) != null && Playlists("Run" + run).Length == 1 && Playlists("Gym" + run).Length == 0, "the playlist renamed");
+				cell.ContextActions.Single(m => m.Text == "Delete").Activate();
+				await AppFixture.Until(() => Row(list, "Run" + run) == null && Playlists("Run" + run).Length == 0, "the playlist deleted");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
+		public async Task NotificationsListAFollowerToFollowBack()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var fan = await NewUser("fan");
+				await app.Post("/follow", new JObject { ["createdBy"] = fan, ["following"] = IxrirexConstants.USER_ID });
+				var page = ShowTab(Pages.NOTIFICATION);
+				NotificationCellView cell = null;
+				await AppFixture.Until(() => (cell = Find<NotificationCellView>(page, c => ((Notification)c.BindingContext).ActorId == fan)) != null, "the notification");
+				Assert.NotNull(Find<Label>(cell.View, l => l.Text == "fan" + run));
+				Assert.NotNull(Find<Label>(cell.View, l => l.Text == " is now following you"));
+				var button = Find<CustomButton>(cell.View, b => b.Text == "+follow");
+				button.SendClicked();
+				await AppFixture.Until(() => button.Text == "following" && Follows(fan).Any(f => (bool)f["status"]), "following back");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		// ---- helpers ----
+
+		static MainTabbedPage Tabs => (MainTabbedPage)((IxrirexMainPage)AppFixture.Nav.Navigation.NavigationStack[0]).Detail;
+
+		/// <summary>Taps a button of the bottom bar and gives the page it shows.</summary>
+		static Page ShowTab(Pages tab)
+		{
+			AppFixture.Tap(AppFixture.Find<BottomBar>(Tabs).Buttons.First(b => b.Order == tab).BarIxrirexIconButton);
+			return AppFixture.Find<PageViewContainer>(Tabs).Content;
+		}
+
+		/// <summary>Back to the main page on the Home tab (its Beats), with no popup, modal or pushed page.</summary>
+		static async Task Reset()
+		{
+			while (PopupNavigation.PopupStack.Count > 0)
+				await PopupNavigation.PopAsync();
+			while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
+				await AppFixture.Nav.Navigation.PopModalAsync();
+			await AppFixture.Nav.PopToRootAsync();
+			Find<ExtendedButton>(ShowTab(Pages.HOME), b => b.Text == "Beats").SendClicked();
+			await AppFixture.UntilMainPage();
+		}
+
+		async Task<string> NewUser(string name, bool producer = false) =>
+			(string)(await app.Post("/users", new JObject
+			{
+				["username"] = name + run, ["password"] = "pw", ["nickname"] = name + run, ["name"] = name, ["isProducer"] = producer, ["bio"] = "bio of " + name
+			}))["id"];
+
+		async Task<string> NewBeat(string producer, string title) =>
+			(string)(await app.Post("/media", new JObject { ["createdBy"] = producer, ["title"] = title + run, ["stream"] = new JObject { ["filename"] = "beat.mp3" } }))["id"];
+
+		async Task<string> NewSong(string artist, string title, string beat = null) =>
+			(string)(await app.Post("/project", new JObject
+			{
+				["createdBy"] = artist, ["mediaid"] = beat ?? await NewBeat(artist, "Beat of " + title), ["title"] = title + run, ["published"] = true,
+				["song"] = new JObject { ["filename"] = "song.mp3" }
+			}))["id"];
+
+		JObject[] Likes(string projectId) => app.Server.Documents("likes").Where(l => (string)l["projectid"] == projectId).ToArray();
+
+		JObject[] Comments(string mediaId) => app.Server.Documents("comments").Where(c => (string)c["mediaid"] == mediaId).ToArray();
+
+		JObject[] Follows(string following) =>
+			app.Server.Documents("follows").Where(f => (string)f["following"] == following && (string)f["createdBy"] == IxrirexConstants.USER_ID).ToArray();
+
+		JObject Me => app.Server.Documents("users").Single(u => (string)u["_id"] == IxrirexConstants.USER_ID);
+
+		/// <summary>Opens another user's profile as a listener does: Home, Songs, the list pulled at its top, a tap on the artist of one of their songs.</summary>
+		static async Task<ProfilePage> OpenProfile(string userId)
+		{
+			var home = (NewHomePage)ShowTab(Pages.HOME);
+			Find<ExtendedButton>(home, b => b.Text == "Songs").SendClicked();
+			var list = Find<IxrirexListView>(((CarouselPage)home.page.Content).CurrentPage);
+			var renderer = (IxrirexListViewRenderer)Platform.GetRenderer(list);
+			renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
+			renderer.Control.SmoothScrollToPosition(0);
+			SongsViewCell cell = null;
+			await AppFixture.Until(() => (cell = list.TemplatedItems.OfType<SongsViewCell>().FirstOrDefault(c => c.Item?.Artist?.Id == userId)) != null, "their song on Home");
+			AppFixture.Tap(cell.ArtistLayout);
+			await AppFixture.Until(() => AppFixture.Nav.CurrentPage is ProfilePage, "their profile");
+			return (ProfilePage)AppFixture.Nav.CurrentPage;
+		}
+
+		/// <summary>The row of a song in a profile's Songs tab (tapped), once listed.</summary>
+		static async Task<SongsViewCell> SongCell(ProfilePage profile, string songId)
+		{
+			Find<ExtendedButton>(profile, b => b.Text == "Songs").SendClicked();
+			SongsViewCell cell = null;
+			await AppFixture.Until(() => (cell = Find<SongsViewCell>(profile, c => c.Item?.Id == songId)) != null, "the song in the profile");
+			return cell;
+		}
+
+		/// <summary>The follow button of another user's profile, once the profile is loaded.</summary>
+		static async Task<Button> FollowButton(ProfilePage profile)
+		{
+			await AppFixture.Until(() => Find<Label>(profile, l => l.Text?.StartsWith("bio of ") == true) != null, "the profile loaded");
+			return Find<Button>(profile, b => b.Text == "follow");
+		}
+
+		JObject[] Playlists(string name) => app.Server.Documents("playlists").Where(p => (string)p["name"] == name).ToArray();
+
+		static Cell Row(ListView list, string playlist) => list.TemplatedItems.FirstOrDefault(c => ((Playlist)c.BindingContext)?.Name == playlist);
+
+		/// <summary>The playlists page (nothing in the app opens it): made with the main page's bars and pushed, as the app pushes its pages.</summary>
+		static async Task<PlaylistPage> OpenPlaylistPage()
+		{
+			var page = new PlaylistPage(Find<TopToolbar>(Tabs) ?? new TopToolbar(Tabs), Find<BottomBar>(Tabs));
+			await AppFixture.Nav.PushAsync(page);
+			return page;
+		}
+
+		/// <summary>The first element under root that is a T and matches, looking also into the pages that page containers show.</summary>
+		static T Find<T>(Element root, Func<T, bool> match = null) where T : Element => Walk(root).OfType<T>().FirstOrDefault(e => match == null || match(e));
+
+		static System.Collections.Generic.IEnumerable<Element> Walk(Element root)
+		{
+			foreach (var e in root.Descendants())
+			{
+				yield return e;
+				if (e is PageViewContainer container && container.Content != null)
+				{
+					yield return container.Content;
+					foreach (var inner in Walk(container.Content))
+						yield return inner;
+				}
+			}
+		}
+	}
+}
