@@ -121,7 +121,7 @@ namespace FFImageLoading.Forms
 	public class CachedImage : View
 	{
 		public static readonly BindableProperty SourceProperty = BindableProperty.Create("Source", typeof(ImageSource), typeof(CachedImage), null,
-			propertyChanged: (b, o, n) => ((CachedImage)b).Load());
+			propertyChanged: (b, o, n) => ((CachedImage)b).Load(), coerceValue: (b, v) => ((CachedImage)b).CoerceImageSource(v));
 		public static readonly BindableProperty AspectProperty = BindableProperty.Create("Aspect", typeof(Aspect), typeof(CachedImage), Aspect.AspectFit);
 		public static readonly BindableProperty LoadingPlaceholderProperty = BindableProperty.Create("LoadingPlaceholder", typeof(ImageSource), typeof(CachedImage), null);
 		public static readonly BindableProperty ErrorPlaceholderProperty = BindableProperty.Create("ErrorPlaceholder", typeof(ImageSource), typeof(CachedImage), null);
@@ -139,6 +139,10 @@ namespace FFImageLoading.Forms
 		int loads;
 
 		public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+
+		/// <summary>The source the view keeps for what it is given.</summary>
+		protected virtual ImageSource CoerceImageSource(object newValue) => newValue as ImageSource;
+
 		public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
 		public ImageSource LoadingPlaceholder { get => (ImageSource)GetValue(LoadingPlaceholderProperty); set => SetValue(LoadingPlaceholderProperty, value); }
 		public ImageSource ErrorPlaceholder { get => (ImageSource)GetValue(ErrorPlaceholderProperty); set => SetValue(ErrorPlaceholderProperty, value); }
@@ -279,6 +283,13 @@ namespace FFImageLoading.Svg.Forms
 
 	public class SvgCachedImage : FFImageLoading.Forms.CachedImage
 	{
+		// An SVG file given as Source is kept as an SvgImageSource around it (the app reads Source back as one).
+		protected override ImageSource CoerceImageSource(object newValue)
+		{
+			var source = base.CoerceImageSource(newValue);
+			return source is FileImageSource file && file.File != null && file.File.EndsWith(".svg", StringComparison.OrdinalIgnoreCase) ? new SvgImageSource(source) : source;
+		}
+
 		// SVG is not decoded here: an SVG file counts as loaded when it can be read.
 		protected override async Task<(ImageInformation, LoadingResult)> Read(ImageSource source)
 		{

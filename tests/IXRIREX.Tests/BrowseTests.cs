@@ -40,16 +40,10 @@ namespace IXRIREX.Tests
             await Follow(producer, true);
             try
             {
-                SwitchTab(Pages.SEARCH);
-                SwitchTab(Pages.HOME);
-                var beats = (BeatsPage)((CarouselPage)Home.page.Content).CurrentPage;
-                var list = AppFixture.Find<IxrirexListView>(beats);
-                await AppFixture.Until(() => list.IsVisible, "the beats list");
-                Pull(list);
-                await AppFixture.Until(() => list.TemplatedItems.Count >= 2 && Title(list, 0) == "J10 second beat", "the newest beats on top");
-                var cell = (BeatsPageViewCell)list.TemplatedItems[1];
+                var list = await HomeBeats("J10 first beat", "J10 second beat");
+                var cell = (BeatsPageViewCell)Row(list, "J10 first beat");
                 Assert.Equal(new[] { "J10 first beat", "j10producer" + Unique, "0" }, new[] { cell.NameLabel.Text, cell.SubNameLabel.Text, cell.LikesLabel.Text });
-                list.NotifyRowTapped(1);
+                list.NotifyRowTapped(Titles(list).IndexOf("J10 first beat"));
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
             }
             finally
@@ -73,8 +67,8 @@ namespace IXRIREX.Tests
                 var songs = (NewHomePageUserVideosPage)((CarouselPage)Home.page.Content).CurrentPage;
                 var list = AppFixture.Find<IxrirexListView>(songs);
                 Pull(list);
-                await AppFixture.Until(() => list.TemplatedItems.Count >= 2 && ((Song)list.TemplatedItems[0].BindingContext).Title == "J11 second song", "the newest songs on top");
-                var cell = (SongsViewCell)list.TemplatedItems[1];
+                await AppFixture.Until(() => Newest(list, "J11 first song", "J11 second song"), "the newest songs on top");
+                var cell = (SongsViewCell)Row(list, "J11 first song");
                 Assert.Equal(new[] { "J11 first song", "0", "0" }, new[] { cell.TitleLabel.Text, cell.PlaysLabel.Text, cell.LikeButton.Text });
                 cell.ViewBeatButton.SendClicked();
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the song's beat");
@@ -126,6 +120,7 @@ namespace IXRIREX.Tests
             try
             {
                 SwitchTab(Pages.SEARCH);
+                CancelSearch();
                 var search = Search;
                 var vm = (SearchSongViewModel)search.BindingContext;
                 await AppFixture.Until(() => vm.Featured != null && search.ChannelsListLayout.Children.Count == 3, "the featured beat and the channels");
@@ -134,10 +129,10 @@ namespace IXRIREX.Tests
                 Assert.Same(search.ExtendedSearchLayout, search.Content);
                 await AppFixture.Until(() => results.TemplatedItems.Count == 4, "two beats, a user and a tag");
                 var shown = results.TemplatedItems.Select(c => c.BindingContext).ToList();
-                Assert.Equal(new[] { word + " day ride", word + " night ride" }, shown.OfType<Media>().Select(m => m.Title));
+                Assert.Equal(new[] { word + " day ride", word + " night ride" }, shown.OfType<Media>().Select(m => m.Title).OrderBy(t => t));
                 Assert.Equal(word + "maker" + Unique, shown.OfType<User>().Single().NickName);
                 Assert.Equal(word + "tag", shown.OfType<Tag>().Single().Id);
-                results.NotifyRowTapped(1);
+                results.NotifyRowTapped(Titles(results).IndexOf(word + " night ride"));
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
                 Assert.Equal(word + " night ride", ((BeatsDetailViewModel)AppFixture.Nav.CurrentPage.BindingContext).Item.TrackTitle);
             }
@@ -163,6 +158,7 @@ namespace IXRIREX.Tests
             try
             {
                 SwitchTab(Pages.SEARCH);
+                CancelSearch();
                 var lists = new System.Collections.Generic.Dictionary<string, object[]>();
                 foreach (var tile in new[] { "hotbeats", "topsongs", "producers", "artists" })
                 {
@@ -174,7 +170,7 @@ namespace IXRIREX.Tests
                 }
                 var beats = lists["hotbeats"].Cast<FeedItem>().Select(b => b.TrackTitle).ToList();
                 Assert.True(beats.IndexOf("J14 hottest") >= 0 && beats.IndexOf("J14 hottest") < beats.IndexOf("J14 warm"));
-                Assert.Equal(new[] { "J14 newest song", "J14 older song" }, lists["topsongs"].Cast<Song>().Take(2).Select(song => song.Title));
+                Assert.Equal(new[] { "J14 newest song", "J14 older song" }, lists["topsongs"].Cast<Song>().Take(2).Select(song => song.Title).OrderBy(t => t));
                 Assert.Contains(lists["producers"].Cast<User>(), u => u.Id == producer);
                 Assert.Empty(lists["artists"]);
             }
@@ -203,7 +199,7 @@ namespace IXRIREX.Tests
                 Assert.Equal(tag, page.NameLabel.Text.TrimStart('#'));
                 var beats = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(page).Content).CurrentPage);
                 await AppFixture.Until(() => beats.TemplatedItems.Count == 2, "the tag's two beats");
-                Assert.Equal(new[] { "J15 tagged two", "J15 tagged one" }, beats.TemplatedItems.Select(c => ((FeedItem)c.BindingContext).TrackTitle));
+                Assert.True(Newest(beats, "J15 tagged one", "J15 tagged two"));
             }
             finally
             {
@@ -226,6 +222,7 @@ namespace IXRIREX.Tests
             try
             {
                 SwitchTab(Pages.SEARCH);
+                CancelSearch();
                 await AppFixture.Until(() => Search.ChannelsListLayout.Children.Count == 3, "the channels");
                 var hipHop = Search.ChannelsListLayout.Children.First(v => ((Channel)v.BindingContext).Master == "Hip Hop");
                 AppFixture.Tap(AppFixture.Find<CustomFrame>(hipHop));
@@ -234,8 +231,8 @@ namespace IXRIREX.Tests
                 Assert.NotNull(AppFixture.Find<Label>(genre, l => l.Text == "Hip Hop"));
                 var beats = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(genre).Content).CurrentPage);
                 await AppFixture.Until(() => beats.TemplatedItems.Count >= 2, "the channel's beats");
-                Assert.Equal(new[] { "J16 hip hop two", "J16 hip hop one" }, beats.TemplatedItems.Take(2).Select(c => ((FeedItem)c.BindingContext).TrackTitle));
-                Assert.DoesNotContain(beats.TemplatedItems, c => ((FeedItem)c.BindingContext).TrackTitle == "J16 no channel");
+                Assert.True(Newest(beats, "J16 hip hop one", "J16 hip hop two"));
+                Assert.DoesNotContain("J16 no channel", Titles(beats));
                 // the channels page, which nothing navigates to, lists the same channels
                 await AppFixture.Nav.PushAsync(ViewFactory.CreatePage<ChannelViewModel, Page>() as Page);
                 var channels = AppFixture.Find<ListView>(AppFixture.Nav.CurrentPage);
@@ -269,7 +266,7 @@ namespace IXRIREX.Tests
                 Assert.Equal(new[] { word, "@j17producer" + Unique }, new[] { details.NameLabel.Text, details.NameSubLabel.Text });
                 var songs = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(details).Content).CurrentPage);
                 await AppFixture.Until(() => songs.TemplatedItems.Count == 2, "the beat's songs");
-                Assert.Equal(new[] { "J17 second song", "J17 first song" }, songs.TemplatedItems.Select(c => ((Song)c.BindingContext).Title));
+                Assert.True(Newest(songs, "J17 first song", "J17 second song"));
                 AppFixture.Find<Button>(details, b => b.Text == "Buy Now").SendClicked();
                 Assert.Equal("https://shop.example/" + word, Xamarin.Forms.Internals.FormsHost.OpenedUris.Last().ToString());
                 AppFixture.Tap(details.PlayPauseImage);
@@ -297,6 +294,42 @@ namespace IXRIREX.Tests
             }
             finally
             {
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task PlayOnAHomeBeatPlaysItAndTheBannerOpensThePlayer()
+        {
+            await Start();
+            var producer = await NewUser("j19producer");
+            await NewBeat(producer, "J19 first");
+            await NewBeat(producer, "J19 second");
+            await Follow(producer, true);
+            var player = CrossMediaManager.Current;
+            try
+            {
+                var list = await HomeBeats("J19 first", "J19 second");
+                var cell = (BeatsPageViewCell)list.TemplatedItems[1];
+                string played = Title(list, 1), above = Title(list, 0);
+                AppFixture.Tap(cell.PlayImage);
+                await AppFixture.Until(() => Playing(played), "the beat playing");
+                Assert.True(cell.RecordButton.IsVisible);
+                var banner = AppFixture.Find<NowPlayingBanner>(Tabs);
+                await AppFixture.Until(() => AppFixture.Find<Label>(banner, l => l.Text == played) != null, "the beat in the mini player");
+                await AppFixture.Until(() => app.Server.Documents("plays").Any(p => (string)p["mediaid"] == ((FeedItem)cell.BindingContext).FeedItemId && (string)p["userid"] == IxrirexConstants.USER_ID), "the play counted");
+                AppFixture.Tap(AppFixture.Find<StackLayoutButton>(banner));
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "the player");
+                var nowPlaying = AppFixture.Nav.CurrentPage;
+                Assert.NotNull(AppFixture.Find<Label>(nowPlaying, l => l.Text == played));
+                // previous: the beat above it in the list
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => b.Rotation == 180 && File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK));
+                await AppFixture.Until(() => Playing(above), "the previous beat playing");
+            }
+            finally
+            {
+                await player.Pause();
+                await Follow(producer, false);
                 await Reset();
             }
         }
@@ -330,11 +363,25 @@ namespace IXRIREX.Tests
 
         static MainTabbedPage Tabs => (MainTabbedPage)((IxrirexMainPage)AppFixture.Nav.Navigation.NavigationStack[0]).Detail;
 
+        static bool Playing(string title) => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.TrackTitle == title
+            && IxrirexConstants.ToOriginalStreamingUrl(CrossMediaManager.Current.MediaQueue.Current?.Url) == IxrirexConstants.NOW_PLAYING.TrackStreamingUrl;
+
+        static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
+
         static bool Cached(string key) => BlobCache.UserAccount.GetAllKeys().Wait().Contains(key);
 
         JObject[] MyLikes() => app.Server.Documents("playlists").Where(p => (string)p["userid"] == IxrirexConstants.USER_ID && (string)p["name"] == "My Likes").ToArray();
 
-        static string Title(ListView list, int row) => ((FeedItem)list.TemplatedItems[row].BindingContext).TrackTitle;
+        static string Title(ListView list, int row) => Titles(list)[row];
+
+        /// <summary>The titles of a list's beats, songs or search results, top to bottom.</summary>
+        static System.Collections.Generic.List<string> Titles(ListView list) =>
+            list.TemplatedItems.Select(c => (c.BindingContext as FeedItem)?.TrackTitle ?? (c.BindingContext as Project)?.Title ?? (c.BindingContext as Media)?.Title).ToList();
+
+        static Cell Row(ListView list, string title) => list.TemplatedItems[Titles(list).IndexOf(title)];
+
+        /// <summary>Whether the list starts with these titles, in any order (made in the same moment, they have no order among them).</summary>
+        static bool Newest(ListView list, params string[] titles) => Titles(list).Take(titles.Length).OrderBy(t => t).SequenceEqual(titles.OrderBy(t => t));
 
         /// <summary>Taps a button of the bottom bar.</summary>
         static void SwitchTab(Pages tab) => AppFixture.Tap(AppFixture.Find<BarButton>(Tabs, b => b.Order == tab).BarIxrirexIconButton);
@@ -355,6 +402,18 @@ namespace IXRIREX.Tests
         async Task<string> NewSong(string artist, string beat, string title) =>
             (string)(await app.Post("/project", new JObject { ["title"] = title, ["createdBy"] = artist, ["mediaid"] = beat, ["published"] = true, ["status"] = true,
                 ["song"] = new JObject { ["filename"] = Guid.NewGuid().ToString("N") + ".mp3", ["duration"] = 90, ["size"] = 1000 } }))["_id"];
+
+        /// <summary>Back on Home (after another tab), the beats list pulled at its top until the newest beats are the ones given.</summary>
+        static async Task<IxrirexListView> HomeBeats(params string[] newest)
+        {
+            SwitchTab(Pages.SEARCH);
+            SwitchTab(Pages.HOME);
+            var list = AppFixture.Find<IxrirexListView>(((CarouselPage)Home.page.Content).CurrentPage);
+            await AppFixture.Until(() => list.IsVisible, "the beats list");
+            Pull(list);
+            await AppFixture.Until(() => Newest(list, newest), "the newest beats on top");
+            return list;
+        }
 
         /// <summary>The finger comes down on the list at its top: the list is fetched again.</summary>
         static void Pull(IxrirexListView list)

@@ -91,6 +91,8 @@ namespace IXRIREX
                 }
             };
             Refresh();
+            // the full player, which answers the lists' "player-event" play/pause, is there from the start (the same page the banner opens)
+            ViewFactory.CreatePage<NowPlayingViewModel, NowPlayingPage>();
         }
 
         /// <summary>Shows the track again, after a page chose another one.</summary>

@@ -944,6 +944,8 @@ namespace IXRIREX
             Content = NowPlayingLayout;
             MessagingCenter.Subscribe<MessagingPage, string>(IxrirexConstants.MESSAGE_PAGE, "player-event", async (MessagingPage sender, string evt) =>
             {
+                if (evt == "play")
+                    BindingContext = IxrirexConstants.NOW_PLAYING;
                 if (Item != null && IxrirexConstants.PLAY_LIST != null && IxrirexConstants.PLAY_LIST.Count > 0)
                 {
                     FeedItem CurrentFeed = IxrirexConstants.PLAY_LIST.FirstOrDefault(F => F.TrackStreamingUrl.Equals(Item.TrackStreamingUrl));
