@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
 using TwinTechs.Controls;
 using Xamarin.Forms;
+using XLabs.Forms.Mvvm;
 using Xunit;
 
 namespace IXRIREX.Tests
@@ -216,7 +217,44 @@ namespace IXRIREX.Tests
 			}
 		}
 
+		[Fact]
+		public async Task MyProjectsListsThemAndReopensAVideoProjectForRecording()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var video = await CreateProject("Clip " + run, true);
+				await CreateProject("Draft " + run, false);
+				await AppFixture.Nav.PushAsync(ViewFactory.CreatePage<ProjectsViewModel, Page>() as Page);
+				var list = AppFixture.Find<DLToolkit.Forms.Controls.FlowListView>(await Shows<ProjectsPage>("my projects"));
+				await Until(() => new[] { "Clip " + run, "Draft " + run }.All(t => list.FlowColumnViews.Any(v => HasText(v, t))), "both projects listed");
+
+				list.FlowPerformTap(((ProjectsViewModel)AppFixture.Shown.BindingContext).Projects.First(p => p.Title == "Draft " + run));
+				Assert.IsType<ProjectsPage>(AppFixture.Shown);
+				list.FlowPerformTap(((ProjectsViewModel)AppFixture.Shown.BindingContext).Projects.First(p => p.Id == (string)video["_id"]));
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().Contains("Clip " + run), "the video project reopened");
+				Assert.Equal(new[] { "Add Beat", "Clip " + run, "Add Vocals" }, RowTitles());
+				Assert.Equal((string)video["_id"], ((EditRecordingViewModel)AppFixture.Shown.BindingContext).Project.Id);
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
 		#region Helpers
+		/// <summary>A project of the fixture user with one part, saved on the backend as another of their phones would.</summary>
+		async Task<JObject> CreateProject(string title, bool isVideo)
+		{
+			var project = (JObject)await app.Post("/project", new JObject { ["title"] = title, ["description"] = title, ["video"] = isVideo, ["status"] = true, ["createdBy"] = IxrirexConstants.USER_ID });
+			await app.Post("/project-parts", new JObject
+			{
+				["projectid"] = project["_id"], ["title"] = title, ["createdBy"] = IxrirexConstants.USER_ID, ["status"] = true, ["enabled"] = true,
+				["type"] = (int)(isVideo ? Plugin.MediaManager.Abstractions.RecordingType.Combination : Plugin.MediaManager.Abstractions.RecordingType.VerticalTake), ["hasVideo"] = isVideo, ["hasAudio"] = true
+			});
+			return project;
+		}
+
 		static async Task<Page> Shows<T>(string what) where T : Page
 		{
 			await Until(() => AppFixture.Shown is T, what);
