@@ -1,6 +1,16 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Reactive.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using Akavache;
+using Newtonsoft.Json.Linq;
+using Plugin.MediaManager;
+using Plugin.MediaManager.Abstractions.Enums;
+using TwinTechs.Controls;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 using Xunit;
@@ -161,15 +171,136 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task OldHomeFeedListsTheNewestTracksAndPlaysATappedOne()
+        {
+            await AppFixture.UntilMainPage();
+            var bar = new BottomBar();
+            await WithoutTheSubscriptionsItLeaves(async () =>
+            {
+                try
+                {
+                    var unique = Guid.NewGuid().ToString("N").Substring(0, 10);
+                    var older = await CreateTrack(IxrirexConstants.USER_ID, "Older " + unique);
+                    await CreateTrack(IxrirexConstants.USER_ID, "Newer " + unique);
+                    var toolbar = new TopToolbar(AppFixture.Nav.CurrentPage);
+                    await Push(ViewFactory.CreatePage<HomeViewModel, Page>(null, toolbar, bar) as Page);
+                    Assert.Equal("Instrumental.ly", toolbar.TitleLabel.Text);
+                    var feed = AppFixture.Find<IxrirexListView>(AppFixture.Shown);
+                    string[] Titles() => feed.TemplatedItems.Select(c => ((FeedItem)c.BindingContext).TrackTitle).ToArray();
+                    await AppFixture.Until(() => Titles().Take(2).SequenceEqual(new[] { "Newer " + unique, "Older " + unique }), "the two tracks, newest first");
+                    Assert.Contains("Older " + unique, feed.TemplatedItems[1].Descendants().OfType<Button>().Select(b => b.Text));
+
+                    await CrossMediaManager.Current.Stop();
+                    feed.NotifyRowTapped(1);
+                    await AppFixture.Until(() => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.TrackTitle == "Older " + unique, "the tapped track playing");
+                    await AppFixture.Until(() => app.Server.Documents("plays").Any(p => (string)p["mediaid"] == (string)older["_id"]), "the play counted");
+                }
+                finally
+                {
+                    bar.CurrentPageIndex = Pages.SEARCH;
+                    await CrossMediaManager.Current.Stop();
+                    await BackToMain();
+                }
+            });
+        }
+
+        [Fact]
+        public async Task QuickLaunchSendsAnUnvalidatedPhoneToSignUpThenOffersTagsAndProducers()
+        {
+            await AppFixture.UntilMainPage();
+            await WithoutTheSubscriptionsItLeaves(async () =>
+            {
+                try
+                {
+                    await BlobCache.UserAccount.InvalidateObject<bool>("phone-validated");
+                    var unique = Guid.NewGuid().ToString("N").Substring(0, 10);
+                    var producer = await app.Post("/users", new JObject { ["username"] = "quick" + unique, ["password"] = "secret", ["nickname"] = "quick" + unique });
+
+                    var page = ViewFactory.CreatePage<QuickLunchViewModel, Page>(null, new TopToolbar(AppFixture.Nav.CurrentPage), new BottomBar()) as Page;
+                    await IxrirexConstants.IXRIREX_NAV_PAGE.PushAsync(page);
+                    await AppFixture.Until(() => AppFixture.Shown is SignUpUserNamePage, "the sign-up step");
+                    await AppFixture.Until(() => app.Server.Documents("users").Any(u => (string)u["_id"] == IxrirexConstants.USER_ID && (bool?)u["welcome"] == true), "the user saved as welcomed");
+                    await BlobCache.UserAccount.InsertObject("phone-validated", true);   // the phone step done meanwhile
+                    await AppFixture.Nav.PopAsync();
+                    Assert.Same(page, AppFixture.Shown);
+
+                    var tabs = page.Descendants().OfType<XLabs.Forms.Controls.ExtendedButton>().ToDictionary(b => b.Text.Trim());
+                    Assert.Equal(IxrirexConstants.IXRIREX_GREEN, tabs["CHANNELS"].TextColor);
+                    tabs["TAGS"].SendClicked();
+                    Assert.Equal(IxrirexConstants.IXRIREX_GREEN, tabs["TAGS"].TextColor);
+                    var tagsPage = AppFixture.Find<PageViewContainer>(page).Content is CarouselPage c ? c.CurrentPage : null;
+                    var tags = AppFixture.Find<IxrirexListView>(tagsPage);
+                    await AppFixture.Until(() => tags.TemplatedItems.Count >= 2, "the tags");
+                    Tag sent = null;
+                    MessagingCenter.Subscribe<MessagingPage, Tag>(this, "ixrirex-tag-item", (sender, tag) => sent = tag);
+                    tags.NotifyRowTapped(1);
+                    MessagingCenter.Unsubscribe<MessagingPage, Tag>(this, "ixrirex-tag-item");
+                    Assert.Equal(((Tag)tags.TemplatedItems[1].BindingContext).Id, sent?.Id);
+                    Assert.Equal(NowPlayingType.Tag, IxrirexConstants.CURRENT_PLAYING_TYPE);
+
+                    tabs["PRODUCERS"].SendClicked();
+                    var users = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(page).Content).CurrentPage);
+                    await AppFixture.Until(() => users.TemplatedItems.Any(cell => ((User)cell.BindingContext).Id == (string)producer["_id"]), "the producer listed");
+                    users.NotifyRowTapped(users.TemplatedItems.ToList().FindIndex(cell => ((User)cell.BindingContext).Id == (string)producer["_id"]));
+                    await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == "quick" + unique) != null, "the producer's profile");
+                }
+                finally
+                {
+                    await BackToMain();
+                }
+            });
+        }
+
+        /// <summary>A track on the backend, uploaded by the given user's phone (POST /s3, /files, /media).</summary>
+        async Task<JToken> CreateTrack(string userId, string title)
+        {
+            using (var http = new HttpClient())
+            using (var form = new MultipartFormDataContent())
+            {
+                form.Add(new ByteArrayContent(new byte[64]), "file", title + ".mp3");
+                var file = JObject.Parse(await (await http.PostAsync(app.Server.BaseUrl + "/s3", form)).Content.ReadAsStringAsync());
+                await app.Post("/files", new JObject { ["filename"] = file["filename"], ["original"] = file["original"], ["size"] = file["size"] });
+                return await app.Post("/media", new JObject { ["title"] = title, ["createdBy"] = userId, ["stream"] = file });
+            }
+        }
+
+        /// <summary>The old HomePage (and the cells of its feed) subscribe, for as long as the app runs, to messages NewHomePage also handles
+        /// ("goto-profile", "page-change", "player-event", ...). The app never creates them; after their test the subscriptions they added are
+        /// taken out again, so that the other jobs find the app as it runs.</summary>
+        static async Task WithoutTheSubscriptionsItLeaves(Func<Task> test)
+        {
+            var all = (IDictionary)typeof(MessagingCenter).GetField("s_subscriptions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Dictionary<object, object[]> before;
+            lock (all)
+                before = all.Keys.Cast<object>().ToDictionary(k => k, k => ((IList)all[k]).Cast<object>().ToArray());
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                lock (all)
+                    foreach (var key in all.Keys.Cast<object>().ToList())
+                        foreach (var added in ((IList)all[key]).Cast<object>().Except(before.TryGetValue(key, out var kept) ? kept : new object[0]).ToList())
+                            ((IList)all[key]).Remove(added);
+            }
+        }
+
         /// <summary>Home loads the user again whenever it appears (NewHomePage.OnAppearing waits 100 ms, then ends with GetUser, which
-        /// replaces CURRENT_USER); the sign-up steps share CURRENT_USER, so let Home appear and finish that load first.</summary>
+        /// replaces CURRENT_USER); the sign-up steps share CURRENT_USER, so let Home appear and finish that load first (a change seen
+        /// sooner than 100 ms after it appeared is an earlier load finishing).</summary>
         static async Task UntilHomeLoadedTheUser()
         {
             await Push(new ContentPage());
+            var appeared = System.Diagnostics.Stopwatch.StartNew();
             await AppFixture.Nav.PopAsync();
-            await Task.Delay(100);
-            var before = IxrirexConstants.CURRENT_USER;
-            await AppFixture.Until(() => IxrirexConstants.CURRENT_USER != before, "Home's load of the user");
+            do
+            {
+                var seen = IxrirexConstants.CURRENT_USER;
+                await AppFixture.Until(() => IxrirexConstants.CURRENT_USER != seen, "Home's load of the user");
+            }
+            while (appeared.ElapsedMilliseconds < 100);
         }
 
         /// <summary>Pushes a page on the app's navigation page, as the app's own code does.</summary>
