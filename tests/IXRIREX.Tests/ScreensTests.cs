@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Reactive.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
 using Newtonsoft.Json.Linq;
@@ -250,6 +251,56 @@ namespace IXRIREX.Tests
                     await BackToMain();
                 }
             });
+        }
+
+        [Fact]
+        public async Task OldRecorderCountsDownPlaysTheTrackWhileRecordingAndStops()
+        {
+            await AppFixture.UntilMainPage();
+            var playing = IxrirexConstants.NOW_PLAYING;
+            var list = IxrirexConstants.PLAY_LIST;
+            try
+            {
+                var track = await CreateTrack(IxrirexConstants.USER_ID, "Recorded over " + Guid.NewGuid().ToString("N"));
+                var media = await DependencyService.Get<IIxrirexRestClient>().GetMedia(new Media { Id = (string)track["_id"] });
+                IxrirexConstants.NOW_PLAYING = media.ToFeedItem();   // the track last played
+                IxrirexConstants.PLAY_LIST = new System.Collections.ObjectModel.ObservableCollection<FeedItem> { IxrirexConstants.NOW_PLAYING };
+                await CrossMediaManager.Current.Stop();
+
+                var ui = SynchronizationContext.Current;   // pages are made on Android's UI thread, which has a context (this view model asks for it)
+                SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+                Page page;
+                try
+                {
+                    page = ViewFactory.CreatePage<RecordPageViewModel, Page>() as Page;
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(ui);
+                }
+                await Push(page);
+                var camera = AppFixture.Find<IxrirexCameraView>(page);
+                var record = AppFixture.Find<XLabs.Forms.Controls.ExtendedButton>(page, b => b.Text == "Record");
+                record.SendClicked();
+                Assert.Equal("3", AppFixture.Find<Label>(page, l => l.FontSize == 120).Text);
+                await AppFixture.Until(() => camera.Recording && record.Text == "Save", "recording after the count down");
+                await AppFixture.Until(() => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing, "the track playing");
+                Assert.Equal(await IxrirexConstants.ToAbsoluteStreamingUrl(IxrirexConstants.NOW_PLAYING.TrackStreamingUrl, DependencyService.Get<IIxrirexRestClient>()), CrossMediaManager.Current.MediaQueue.Current.Url);
+
+                record.SendClicked();
+                Assert.False(camera.Recording);
+                Assert.Equal("Record", record.Text);
+                await AppFixture.Until(() => CrossMediaManager.Current.Status == MediaPlayerStatus.Paused, "the track paused");
+                AppFixture.Find<IxrirexIconButton>(page, b => b.Icon == "\uf129").SendClicked();   // back
+                await AppFixture.UntilMainPage();
+            }
+            finally
+            {
+                IxrirexConstants.NOW_PLAYING = playing;
+                IxrirexConstants.PLAY_LIST = list;
+                await CrossMediaManager.Current.Stop();
+                await BackToMain();
+            }
         }
 
         /// <summary>A track on the backend, uploaded by the given user's phone (POST /s3, /files, /media).</summary>
