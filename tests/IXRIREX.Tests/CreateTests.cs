@@ -242,11 +242,97 @@ namespace IXRIREX.Tests
 			}
 		}
 
-		#region Helpers
-		/// <summary>A project of the fixture user with one part, saved on the backend as another of their phones would.</summary>
-		async Task<JObject> CreateProject(string title, bool isVideo)
+		[Fact]
+		public async Task MySongsOptionsRenamePublishEditPhotoAndDelete()
 		{
-			var project = (JObject)await app.Post("/project", new JObject { ["title"] = title, ["description"] = title, ["video"] = isVideo, ["status"] = true, ["createdBy"] = IxrirexConstants.USER_ID });
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var kept = await CreateProject("Keep " + run, false);
+				var dropped = await CreateProject("Drop " + run, false);
+				var list = await MySongs();
+				await Until(() => SongRow(list, kept) != null && SongRow(list, dropped) != null, "both songs in my profile");
+
+				await SongOption(list, kept, "Rename Song", "Renamed " + run);
+				await Until(() => (string)Stored(kept)["title"] == "Renamed " + run && SongRow(list, kept).TitleLabel.Text == "Renamed " + run, "the song renamed");
+				await SongOption(list, kept, "Make Song Public");
+				await Until(() => (bool)Stored(kept)["published"], "the song public");
+				Plugin.Media.CrossMedia.Current.PhotoPath = Png();
+				await SongOption(list, kept, "Edit Photo", "Choose from Library");
+				await Until(() => Stored(kept)["projectImage"]?["filename"] != null, "the song's new photo");
+				await SongOption(list, dropped, "Delete", true);
+				await Until(() => Stored(dropped) == null && SongRow(list, dropped) == null, "the song deleted");
+			}
+			finally
+			{
+				Plugin.Media.CrossMedia.Current.PhotoPath = null;
+				await Home();
+			}
+		}
+
+		[Fact]
+		public async Task MyVideoPreviewDeletesTheVideo()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var clip = await CreateProject("Filmed " + run, true, (await Beats())[2]);
+				var mine = await DependencyService.Get<IIxrirexRestClient>().GetSongsByUser(IxrirexConstants.USER_ID, 100, 0, true);
+				await AppFixture.Nav.PushAsync(ViewFactory.CreatePage<ProfileVideoPreviewPageViewModel, Page>((vm, v) => vm.Project = mine.Single(s => s.Id == (string)clip["_id"])) as Page);
+				var preview = await Shows<ProfileVideoPreviewPage>("my video");
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Delete");
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue(true);
+				Tap<SvgCachedImageButton>(preview, b => File(b.Source) == IxrirexConstants.MOREFILLEDWHITEIMG && ((View)b.Parent).IsVisible);
+				await Until(() => Stored(clip) == null, "the video deleted");
+				var sheet = Acr.UserDialogs.UserDialogs.Shown.Last(d => d.Kind == "ActionSheet");
+				Assert.Equal(new[] { "Delete", "Feature A Friend", "Save To Photos", "Cancel" }, sheet.Buttons);
+				await AppFixture.UntilMainPage();
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
+		#region Helpers
+		/// <summary>My profile's Songs tab, pulled down to refresh: its list.</summary>
+		static async Task<ListView> MySongs()
+		{
+			var profile = (ProfilePage)ShowTab(Pages.PROFILE);
+			AppFixture.Find<XLabs.Forms.Controls.ExtendedButton>(profile, b => b.Text == "Songs").SendClicked();
+			var list = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(profile).Content).CurrentPage);
+			var renderer = (IXRIREX.Droid.IxrirexListViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(list);
+			renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
+			renderer.Control.SmoothScrollToPosition(0);
+			await Task.CompletedTask;
+			return list;
+		}
+
+		static MainTabbedPage Tabs => (MainTabbedPage)((IxrirexMainPage)AppFixture.Nav.Navigation.NavigationStack[0]).Detail;
+
+		static Page ShowTab(Pages tab)
+		{
+			AppFixture.Tap(AppFixture.Find<BottomBar>(Tabs).Buttons.First(b => b.Order == tab).BarIxrirexIconButton);
+			return AppFixture.Find<PageViewContainer>(Tabs).Content;
+		}
+
+		static SongsViewCell SongRow(ListView list, JObject song) => list.TemplatedItems.OfType<SongsViewCell>().FirstOrDefault(c => c.Item?.Id == (string)song["_id"]);
+
+		/// <summary>"More" on the song's row, then the answers to the dialogs that follow.</summary>
+		static async Task SongOption(ListView list, JObject song, params object[] answers)
+		{
+			foreach (var answer in answers)
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue(answer);
+			AppFixture.Tap(SongRow(list, song).MoreImageButton);
+			await Until(() => Acr.UserDialogs.UserDialogs.Answers.Count == 0, "the dialogs answered");
+		}
+
+		JObject Stored(JObject project) => app.Server.Documents("projects").FirstOrDefault(p => (string)p["_id"] == (string)project["_id"]);
+
+		/// <summary>A project of the fixture user with one part, saved on the backend as another of their phones would.</summary>
+		async Task<JObject> CreateProject(string title, bool isVideo, JObject beat = null)
+		{
+			var project = (JObject)await app.Post("/project", new JObject { ["title"] = title, ["description"] = title, ["video"] = isVideo, ["published"] = beat != null, ["status"] = true, ["createdBy"] = IxrirexConstants.USER_ID, ["mediaid"] = beat?["_id"] });
 			await app.Post("/project-parts", new JObject
 			{
 				["projectid"] = project["_id"], ["title"] = title, ["createdBy"] = IxrirexConstants.USER_ID, ["status"] = true, ["enabled"] = true,
@@ -391,6 +477,8 @@ namespace IXRIREX.Tests
 			IxrirexConstants.SELECTED_FOR_RECORDING = null;
 			while (AppFixture.Nav.Navigation.NavigationStack.Count > 1)
 				await AppFixture.Nav.PopAsync();
+			if (!(AppFixture.Find<PageViewContainer>(Tabs).Content is NewHomePage))
+				ShowTab(Pages.HOME);
 			await AppFixture.UntilMainPage();
 		}
 
