@@ -303,6 +303,50 @@ namespace IXRIREX.Tests
             }
         }
 
+        [Fact]
+        public async Task RemoteProfileShowsTheUsersTracksFollowsAndPlaysThemShuffled()
+        {
+            await AppFixture.UntilMainPage();
+            try
+            {
+                var unique = Guid.NewGuid().ToString("N").Substring(0, 10);
+                var producer = (string)(await app.Post("/users", new JObject { ["username"] = "remote" + unique, ["password"] = "secret", ["nickname"] = "remote" + unique }))["_id"];
+                await CreateTrack(producer, "Beta " + unique);
+                await CreateTrack(producer, "Alpha " + unique);
+                IxrirexConstants.REMOTE_USER_ID = producer;
+                await Push(ViewFactory.CreatePage<ProfileRemotePageViewModel, Page>() as Page);
+                var page = AppFixture.Shown;
+                var tracks = AppFixture.Find<IxrirexListView>(page);
+                string[] Titles() => tracks.TemplatedItems.Select(c => ((Media)c.BindingContext).Title).ToArray();
+                await AppFixture.Until(() => Titles().SequenceEqual(new[] { "Alpha " + unique, "Beta " + unique }), "the user's tracks, newest first");
+                Assert.NotNull(AppFixture.Find<Label>(page, l => l.Text == "remote" + unique));
+                Assert.NotNull(AppFixture.Find<Label>(page, l => l.Text == "2"));   // tracks
+
+                var follow = AppFixture.Find<Button>(page, b => b.Text == "follow");
+                follow.SendClicked();
+                await AppFixture.Until(() => follow.Text == "following", "following");
+                Assert.Contains(app.Server.Documents("follows"), f => (string)f["following"] == producer && (string)f["createdBy"] == IxrirexConstants.USER_ID && (bool)f["status"]);
+                follow.SendClicked();   // the alert "Un-Follow?" answered OK
+                await AppFixture.Until(() => follow.Text == "follow", "not following");
+                Assert.Contains(app.Server.Documents("follows"), f => (string)f["following"] == producer && !(bool)f["status"]);
+
+                AppFixture.Find<SegmentControl>(page).SendTapped(0);   // A - Z
+                await AppFixture.Until(() => Titles().SequenceEqual(new[] { "Alpha " + unique, "Beta " + unique }), "the tracks again, A - Z");
+
+                await CrossMediaManager.Current.Stop();
+                AppFixture.Find<XLabs.Forms.Controls.ExtendedButton>(page, b => b.Text == "PLAY SHUFFLE").SendClicked();
+                await AppFixture.Until(() => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.TrackTitle?.EndsWith(unique) == true, "one of the user's tracks playing");
+
+                AppFixture.Find<IxrirexIconButton>(page, b => b.Icon == "\uf2ca").SendClicked();   // back
+                await AppFixture.UntilMainPage();
+            }
+            finally
+            {
+                await CrossMediaManager.Current.Stop();
+                await BackToMain();
+            }
+        }
+
         /// <summary>A track on the backend, uploaded by the given user's phone (POST /s3, /files, /media).</summary>
         async Task<JToken> CreateTrack(string userId, string title)
         {
@@ -371,6 +415,7 @@ namespace IXRIREX.Tests
             if (AppFixture.Nav.Navigation.NavigationStack.Count > 1)
                 await AppFixture.Nav.PopToRootAsync();
             await AppFixture.UntilMainPage();
+            await AppFixture.Until(() => IxrirexConstants.CURRENT_USER?.Id == IxrirexConstants.USER_ID, "the own user loaded again");   // a remote profile loads its user into CURRENT_USER
         }
     }
 }

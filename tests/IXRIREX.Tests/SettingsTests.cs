@@ -237,6 +237,7 @@ namespace IXRIREX.Tests
             if (AppFixture.Nav.Navigation.NavigationStack.Count > 1)
                 await AppFixture.Nav.PopToRootAsync();
             await AppFixture.UntilMainPage();
+            await AppFixture.Until(() => IxrirexConstants.CURRENT_USER?.Id == IxrirexConstants.USER_ID, "the own user loaded again");   // a remote profile loads its user into CURRENT_USER
             if (!(Tab is NewHomePage))
                 TapTab(Pages.HOME);
         }
