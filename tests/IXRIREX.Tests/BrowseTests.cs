@@ -13,7 +13,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using XLabs.Forms.Mvvm;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace IXRIREX.Tests
 {
@@ -22,12 +21,10 @@ namespace IXRIREX.Tests
     public class BrowseTests
     {
         readonly AppFixture app;
-        readonly ITestOutputHelper output;
 
-        public BrowseTests(AppFixture app, ITestOutputHelper output)
+        public BrowseTests(AppFixture app)
         {
             this.app = app;
-            this.output = output;
         }
 
         [Fact]
@@ -35,8 +32,8 @@ namespace IXRIREX.Tests
         {
             await Start();
             var producer = await NewUser("j10producer");
-            var first = await NewBeat(producer, "J10 first beat");
-            var second = await NewBeat(producer, "J10 second beat");
+            await NewBeat(producer, "J10 first beat");
+            await NewBeat(producer, "J10 second beat");
             await Follow(producer, true);
             try
             {
@@ -66,6 +63,7 @@ namespace IXRIREX.Tests
                 AppFixture.Find<Button>(Home, b => b.Text == "Songs").SendClicked();
                 var songs = (NewHomePageUserVideosPage)((CarouselPage)Home.page.Content).CurrentPage;
                 var list = AppFixture.Find<IxrirexListView>(songs);
+                await AppFixture.Until(() => !((ViewModel)songs.BindingContext).IsBusy, "the tab's first load");
                 Pull(list);
                 await AppFixture.Until(() => Newest(list, "J11 first song", "J11 second song"), "the newest songs on top");
                 var cell = (SongsViewCell)Row(list, "J11 first song");
@@ -157,6 +155,10 @@ namespace IXRIREX.Tests
             await NewSong(producer, warm, "J14 newest song");
             try
             {
+                // these screens load their list once and are kept (ViewFactory's cache): start them empty, as after a fresh start
+                ((HotBeatViewModel)((Page)ViewFactory.CreatePage<HotBeatViewModel, Page>()).BindingContext).Beats.Clear();
+                ((TopSongViewModel)((Page)ViewFactory.CreatePage<TopSongViewModel, Page>()).BindingContext).Songs.Clear();
+                ((ProducerViewModel)((Page)ViewFactory.CreatePage<ProducerViewModel, Page>()).BindingContext).Producers.Clear();
                 SwitchTab(Pages.SEARCH);
                 CancelSearch();
                 var lists = new System.Collections.Generic.Dictionary<string, object[]>();
@@ -214,11 +216,9 @@ namespace IXRIREX.Tests
         {
             await Start();
             var producer = await NewUser("j16producer");
-            var older = await NewBeat(producer, "J16 hip hop one");
-            var newer = await NewBeat(producer, "J16 hip hop two");
+            foreach (var title in new[] { "J16 hip hop one", "J16 hip hop two" })
+                await Set(await NewBeat(producer, title), new JObject { ["channels"] = new JArray("Hip Hop") });
             await NewBeat(producer, "J16 no channel");
-            foreach (var beat in new[] { older, newer })
-                await Set(beat, new JObject { ["channels"] = new JArray("Hip Hop") });
             try
             {
                 SwitchTab(Pages.SEARCH);
@@ -317,7 +317,7 @@ namespace IXRIREX.Tests
                 Assert.True(cell.RecordButton.IsVisible);
                 var banner = AppFixture.Find<NowPlayingBanner>(Tabs);
                 await AppFixture.Until(() => AppFixture.Find<Label>(banner, l => l.Text == played) != null, "the beat in the mini player");
-                await AppFixture.Until(() => app.Server.Documents("plays").Any(p => (string)p["mediaid"] == ((FeedItem)cell.BindingContext).FeedItemId && (string)p["userid"] == IxrirexConstants.USER_ID), "the play counted");
+                await AppFixture.Until(() => Plays((FeedItem)cell.BindingContext) == 1, "the play counted");
                 AppFixture.Tap(AppFixture.Find<StackLayoutButton>(banner));
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "the player");
                 var nowPlaying = AppFixture.Nav.CurrentPage;
@@ -328,6 +328,132 @@ namespace IXRIREX.Tests
             }
             finally
             {
+                await player.Pause();
+                await Follow(producer, false);
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task WithNoOneFollowedHomeOffersToDiscoverTopProducers()
+        {
+            await Start();
+            var follows = app.Server.Documents("follows").Where(f => (string)f["createdBy"] == IxrirexConstants.USER_ID && (bool?)f["status"] == true).Select(f => (string)f["following"]).ToList();
+            foreach (var user in follows)
+                await Follow(user, false);
+            try
+            {
+                SwitchTab(Pages.SEARCH);
+                SwitchTab(Pages.HOME);
+                var beats = ((CarouselPage)Home.page.Content).CurrentPage;
+                var discover = AppFixture.Find<Button>(beats, b => b.Text == "Discover Top Producers");
+                await AppFixture.Until(() => ((StackLayout)discover.Parent.Parent).IsVisible, "the invitation to discover producers");
+                Assert.False(AppFixture.Find<IxrirexListView>(beats).IsVisible);
+                discover.SendClicked();
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is ProducersPage, "the top producers");
+            }
+            finally
+            {
+                foreach (var user in follows)
+                    await Follow(user, true);
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task HomeFeedShowsTheTenNewestBeats()
+        {
+            await Start();
+            var producer = await NewUser("j10limit");
+            var titles = Enumerable.Range(1, 11).Select(i => "J10 limit " + i).ToArray();
+            foreach (var title in titles)
+                await NewBeat(producer, title);
+            await Follow(producer, true);
+            try
+            {
+                var list = await HomeBeats();
+                await AppFixture.Until(() => Titles(list).Count == 10 && Titles(list).All(titles.Contains), "ten of the eleven newest beats");
+            }
+            finally
+            {
+                await Follow(producer, false);
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task BlankSearchIsNotSentAndASearchNothingMatchesShowsNoResults()
+        {
+            await Start();
+            var word = "zb" + Unique;
+            await NewBeat(await NewUser("j13blank"), word + " only");
+            try
+            {
+                var results = await Searched(word);
+                await AppFixture.Until(() => Titles(results).Contains(word + " only"), "the beat found");
+                AppFixture.Find<SearchPageExtendedVine>(Search).SearchBarB.Text = "   ";
+                Assert.Equal(new[] { word + " only" }, Titles(results));
+                AppFixture.Find<SearchPageExtendedVine>(Search).SearchBarB.Text = word + "nothing";
+                await AppFixture.Until(() => results.TemplatedItems.Count == 0, "no results");
+            }
+            finally
+            {
+                CancelSearch();
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task FeaturedBeatOpensItsDetails()
+        {
+            await Start();
+            await NewBeat(await NewUser("j13featured"), "J13 featured");
+            try
+            {
+                SwitchTab(Pages.SEARCH);
+                var vm = (SearchSongViewModel)Search.BindingContext;
+                var loads = vm.Triggers.Count;
+                CancelSearch();
+                // the page has loaded the featured beat, channels and tags (then it adds its five search triggers)
+                await AppFixture.Until(() => vm.Triggers.Count >= loads + 5, "the featured beat");
+                var featured = vm.Featured;
+                AppFixture.Tap((View)AppFixture.Find<Label>(Search, l => l.Text == featured.TrackTitle).Parent);
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the featured beat's details");
+                Assert.Same(featured, ((BeatsDetailViewModel)AppFixture.Nav.CurrentPage.BindingContext).Item);
+            }
+            finally
+            {
+                await Reset();
+            }
+        }
+
+        [Fact]
+        public async Task OnRepeatNextPlaysTheSameBeatAgain()
+        {
+            await Start();
+            var producer = await NewUser("j19repeat");
+            await NewBeat(producer, "J19 repeat one");
+            await NewBeat(producer, "J19 repeat two");
+            await Follow(producer, true);
+            var player = CrossMediaManager.Current;
+            try
+            {
+                var list = await HomeBeats("J19 repeat one", "J19 repeat two");
+                var beat = (FeedItem)list.TemplatedItems[0].BindingContext;
+                AppFixture.Tap(((BeatsPageViewCell)list.TemplatedItems[0]).PlayImage);
+                await AppFixture.Until(() => Plays(beat) == 1, "the beat played");
+                AppFixture.Tap(AppFixture.Find<StackLayoutButton>(AppFixture.Find<NowPlayingBanner>(Tabs)));
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "the player");
+                var nowPlaying = AppFixture.Nav.CurrentPage;
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => File(b.Source) == IxrirexConstants.LOOP));
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => b.Rotation == 0 && File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK));
+                await AppFixture.Until(() => Plays(beat) == 2, "the same beat played again");
+                Assert.True(Playing(beat.TrackTitle));
+            }
+            finally
+            {
+                if (IxrirexConstants.IsRepeating)
+                    AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => File(b.Source) == IxrirexConstants.LOOP));
                 await player.Pause();
                 await Follow(producer, false);
                 await Reset();
@@ -367,6 +493,9 @@ namespace IXRIREX.Tests
             && IxrirexConstants.ToOriginalStreamingUrl(CrossMediaManager.Current.MediaQueue.Current?.Url) == IxrirexConstants.NOW_PLAYING.TrackStreamingUrl;
 
         static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
+
+        /// <summary>The plays of a beat the backend has counted for the fixture user.</summary>
+        int Plays(FeedItem beat) => app.Server.Documents("plays").Count(p => (string)p["mediaid"] == beat.FeedItemId && (string)p["userid"] == IxrirexConstants.USER_ID);
 
         static bool Cached(string key) => BlobCache.UserAccount.GetAllKeys().Wait().Contains(key);
 
@@ -423,8 +552,10 @@ namespace IXRIREX.Tests
             renderer.Control.SmoothScrollToPosition(0);
         }
 
+        /// <summary>The fixture user follows (a new follow) or stops following (the follow saved with its id) a user.</summary>
         Task Follow(string user, bool on) =>
-            app.Post("/follow", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["following"] = user, ["status"] = on });
+            app.Post("/follow", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["following"] = user, ["status"] = on,
+                ["_id"] = on ? null : app.Server.Documents("follows").FirstOrDefault(f => (string)f["createdBy"] == IxrirexConstants.USER_ID && (string)f["following"] == user)?["_id"] });
 
         /// <summary>The main page in front, Home done with its first look at the user's playlists.</summary>
         static async Task Start()

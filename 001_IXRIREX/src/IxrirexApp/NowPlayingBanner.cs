@@ -14,6 +14,7 @@ namespace IXRIREX
     /// </summary>
     public class NowPlayingBanner : ContentView
     {
+        private static object player;
         private NowPlayingViewModel _vm = NowPlayingViewModel.GetInstance();
         private IIxrirexRestClient RestClient = DependencyService.Get<IIxrirexRestClient>();
         private CachedImage TrackPoster { get; set; }
@@ -92,7 +93,7 @@ namespace IXRIREX
             };
             Refresh();
             // the full player, which answers the lists' "player-event" play/pause, is there from the start (the same page the banner opens)
-            ViewFactory.CreatePage<NowPlayingViewModel, NowPlayingPage>();
+            player = player ?? ViewFactory.CreatePage<NowPlayingViewModel, NowPlayingPage>();
         }
 
         /// <summary>Shows the track again, after a page chose another one.</summary>
