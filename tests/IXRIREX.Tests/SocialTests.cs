@@ -142,6 +142,32 @@ namespace IXRIREX.Tests
 		}
 
 		[Fact]
+		public async Task ATagInACommentOpensItsPage()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("tagged");
+				var beat = await NewBeat(artist, "Tagged Beat");
+				var song = await NewSong(artist, "Tagged Song", beat);
+				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "made for #sunday" + run });
+				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is CommentPage, "the comments");
+				var list = Find<IxrirexListView>(AppFixture.Nav.CurrentPage);
+				await AppFixture.Until(() => list.TemplatedItems.Count == 1, "the comment");
+				var text = (Android.Widget.TextView)((IxrirexLabelRenderer)Platform.GetRenderer(Find<IxrirexLabel>(list.TemplatedItems[0]))).Control;
+				var link = ((Android.Text.SpannableString)text.TextFormatted).GetSpans(0, text.TextFormatted.ToString().Length, typeof(Android.Text.Style.ClickableSpan));
+				((Android.Text.Style.ClickableSpan)Assert.Single(link)).OnClick(text);
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is HashTagBeatsPage, "the tag's page");
+				Assert.Equal("sunday" + run, ((HashTagBeatViewModel)AppFixture.Nav.CurrentPage.BindingContext).SelectedTag.Name);
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
 		public async Task FollowAUserFromTheirProfile()
 		{
 			await AppFixture.UntilMainPage();
@@ -149,7 +175,7 @@ namespace IXRIREX.Tests
 			{
 				var user = await NewUser("followed");
 				await NewSong(user, "Followed Song");
-				var follow = await FollowButton(await OpenProfile(user));
+				var follow = await FollowButton(await OpenProfile(user), "followed");
 				follow.SendClicked();
 				await AppFixture.Until(() => follow.Text == "following" && Follows(user).Any(f => (bool)f["status"]), "following them");
 			}
@@ -167,7 +193,7 @@ namespace IXRIREX.Tests
 			{
 				var user = await NewUser("unfollowed");
 				await NewSong(user, "Unfollowed Song");
-				var follow = await FollowButton(await OpenProfile(user));
+				var follow = await FollowButton(await OpenProfile(user), "unfollowed");
 				follow.SendClicked();
 				await AppFixture.Until(() => follow.Text == "following", "following them");
 				follow.SendClicked();
@@ -339,21 +365,71 @@ namespace IXRIREX.Tests
 		}
 
 		[Fact]
-		public async Task NotificationsListAFollowerToFollowBack()
+		public async Task LikeABeatAndAddItToAPlaylistFromThePlayer()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var producer = await NewUser("played", true);
+				var beat = await NewBeat(producer, "Played Beat");
+				await app.Post("/playlist", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["name"] = "Set" + run, ["mediaids"] = new JArray(beat) });
+				await app.Post("/playlist", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["name"] = "Party" + run });
+				var page = await OpenPlaylistPage();
+				var list = Find<IxrirexListView>(page);
+				await AppFixture.Until(() => Row(list, "Set" + run) != null, "the playlist");
+				list.NotifyRowTapped(0, Row(list, "Set" + run));
+				ListView tracks = null;
+				await AppFixture.Until(() => (tracks = Find<ListView>(Find<PlaylistDetailsPage>(page) ?? (Element)page, l => l.ItemsSource is System.Collections.Generic.IEnumerable<Media>))?.TemplatedItems.Count == 1, "its track");
+				tracks.NotifyRowTapped(0);
+				await AppFixture.Nav.PopAsync();
+				var banner = Find<NowPlayingBanner>(Tabs);
+				await AppFixture.Until(() => Find<Label>(banner, l => l.Text == "Played Beat" + run) != null, "the beat playing");
+				AppFixture.Tap(Find<StackLayoutButton>(banner));
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "the player");
+				AppFixture.Tap(Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => ((b.Source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource as FileImageSource)?.File?.StartsWith("heart") == true));
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingLikeOptionView, "the like options");
+				var options = AppFixture.Nav.CurrentPage;
+				var playlists = Find<ListView>(options);
+				await AppFixture.Until(() => Row(playlists, "Party" + run) != null, "my playlists");
+				AppFixture.Tap(Find<StackLayoutButton>(options, b => b.Children.OfType<Label>().Any(l => l.Text == "Like")));
+				await AppFixture.Until(() => Find<Label>(options, l => l.Text == "Liked") != null
+					&& app.Server.Documents("likes").Any(l => (string)l["mediaid"] == beat && (string)l["userid"] == IxrirexConstants.USER_ID)
+					&& Playlists("My Likes").Any(p => (string)p["createdBy"] == IxrirexConstants.USER_ID && p["mediaids"]?.Any(m => (string)m == beat) == true), "the beat liked, in My Likes");
+				playlists.NotifyRowTapped(0, Row(playlists, "Party" + run));
+				await AppFixture.Until(() => Playlists("Party" + run).Single()["mediaids"]?.Any(m => (string)m == beat) == true, "the beat in the playlist");
+				Find<Button>(options, b => b.Text == "Done").SendClicked();
+				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "back in the player");
+			}
+			finally
+			{
+				await Reset();
+				// the listener stops the beat on the mini player
+				if (NowPlayingViewModel.GetInstance().IsPlaying)
+					AppFixture.Tap(Find<SvgCachedImageButton>(Find<NowPlayingBanner>(Tabs)));
+				await AppFixture.Until(() => !NowPlayingViewModel.GetInstance().IsPlaying, "the beat paused");
+			}
+		}
+
+		[Fact]
+		public async Task NotificationsListAFollowerToUnfollowAndFollowBack()
 		{
 			await AppFixture.UntilMainPage();
 			try
 			{
 				var fan = await NewUser("fan");
 				await app.Post("/follow", new JObject { ["createdBy"] = fan, ["following"] = IxrirexConstants.USER_ID });
+				await app.Post("/follow", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["following"] = fan });
 				var page = ShowTab(Pages.NOTIFICATION);
 				NotificationCellView cell = null;
 				await AppFixture.Until(() => (cell = Find<NotificationCellView>(page, c => ((Notification)c.BindingContext).ActorId == fan)) != null, "the notification");
 				Assert.NotNull(Find<Label>(cell.View, l => l.Text == "fan" + run));
 				Assert.NotNull(Find<Label>(cell.View, l => l.Text == " is now following you"));
-				var button = Find<CustomButton>(cell.View, b => b.Text == "+follow");
+				var button = Find<CustomButton>(cell.View, b => b.IsVisible);
+				await AppFixture.Until(() => button.Text == "following", "followed back already");
 				button.SendClicked();
-				await AppFixture.Until(() => button.Text == "following" && Follows(fan).Any(f => (bool)f["status"]), "following back");
+				await AppFixture.Until(() => button.Text == "+follow" && Follows(fan).All(f => !(bool)f["status"]), "not following them");
+				button.SendClicked();
+				await AppFixture.Until(() => button.Text == "following" && Follows(fan).Single()["status"].Value<bool>(), "following them back");
 			}
 			finally
 			{
@@ -434,10 +510,10 @@ namespace IXRIREX.Tests
 			return cell;
 		}
 
-		/// <summary>The follow button of another user's profile, once the profile is loaded.</summary>
-		static async Task<Button> FollowButton(ProfilePage profile)
+		/// <summary>The follow button of another user's profile, once the profile shows their bio (the page is the same for every profile).</summary>
+		static async Task<Button> FollowButton(ProfilePage profile, string name)
 		{
-			await AppFixture.Until(() => Find<Label>(profile, l => l.Text?.StartsWith("bio of ") == true) != null, "the profile loaded");
+			await AppFixture.Until(() => Find<Label>(profile, l => l.Text == "bio of " + name) != null, "the profile loaded");
 			return Find<Button>(profile, b => b.Text == "follow");
 		}
 
