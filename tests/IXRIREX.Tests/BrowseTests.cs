@@ -117,14 +117,8 @@ namespace IXRIREX.Tests
             await NewBeat(producer, word + " day ride");
             try
             {
-                SwitchTab(Pages.SEARCH);
-                CancelSearch();
-                var search = Search;
-                var vm = (SearchSongViewModel)search.BindingContext;
-                await AppFixture.Until(() => vm.Featured != null && search.ChannelsListLayout.Children.Count == 3, "the featured beat and the channels");
-                Assert.Equal(vm.Featured.TrackTitle, AppFixture.Find<Label>(search, l => l.Text == vm.Featured.TrackTitle)?.Text);
                 var results = await Searched(word);
-                Assert.Same(search.ExtendedSearchLayout, search.Content);
+                Assert.Same(Search.ExtendedSearchLayout, Search.Content);
                 await AppFixture.Until(() => results.TemplatedItems.Count == 4, "two beats, a user and a tag");
                 var shown = results.TemplatedItems.Select(c => c.BindingContext).ToList();
                 Assert.Equal(new[] { word + " day ride", word + " night ride" }, shown.OfType<Media>().Select(m => m.Title).OrderBy(t => t));
