@@ -64,6 +64,28 @@ namespace IXRIREX.Tests
 		}
 
 		[Fact]
+		public async Task LikeAVideo()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("filmed");
+				var video = await NewSong(artist, "Filmed Video", video: true);
+				var song = (await DependencyService.Get<IIxrirexRestClient>().GetSongsByUser(artist)).Single();
+				// the lists that open a video (the Videos tabs) are never added to their pages: the preview is pushed as VideosViewModel pushes it
+				await AppFixture.Nav.PushAsync(XLabs.Forms.Mvvm.ViewFactory.CreatePage<ProfileVideoPreviewPageViewModel, Page>((vm, page) => vm.Project = song) as Page);
+				SvgCachedImageButton heart = null;
+				await AppFixture.Until(() => (heart = Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => b.ClassId == "False")) != null, "the video's heart");
+				AppFixture.Tap(heart);
+				await AppFixture.Until(() => Likes(video).Length == 1 && heart.ClassId == "True", "the video liked");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
 		public async Task CommentOnASong()
 		{
 			await AppFixture.UntilMainPage();
@@ -469,10 +491,10 @@ namespace IXRIREX.Tests
 		async Task<string> NewBeat(string producer, string title) =>
 			(string)(await app.Post("/media", new JObject { ["createdBy"] = producer, ["title"] = title + run, ["stream"] = new JObject { ["filename"] = "beat.mp3" } }))["id"];
 
-		async Task<string> NewSong(string artist, string title, string beat = null) =>
+		async Task<string> NewSong(string artist, string title, string beat = null, bool video = false) =>
 			(string)(await app.Post("/project", new JObject
 			{
-				["createdBy"] = artist, ["mediaid"] = beat ?? await NewBeat(artist, "Beat of " + title), ["title"] = title + run, ["published"] = true,
+				["createdBy"] = artist, ["mediaid"] = beat ?? await NewBeat(artist, "Beat of " + title), ["title"] = title + run, ["published"] = true, ["video"] = video,
 				["song"] = new JObject { ["filename"] = "song.mp3" }
 			}))["id"];
 
