@@ -83,7 +83,8 @@ namespace IXRIREX.Tests
 				var trim = await PickBeat(beat);
 				Assert.Equal(4, Seconds(trim.Item.LocalFile), 1);
 
-				DragEndCutterToTheMiddle((ProjectTrimBeatPage)AppFixture.Shown);
+				LayOut((ProjectTrimBeatPage)AppFixture.Shown);
+				Drag((ProjectTrimBeatPage)AppFixture.Shown, "End", 320, 160);
 				Assert.Equal(new[] { "0:00", "0:02" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row on the recording");
@@ -103,9 +104,7 @@ namespace IXRIREX.Tests
 			{
 				var beat = (await Beats())[2];
 				var recording = await OpenRecording();
-				await PickBeat(beat);
-				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
-				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row");
+				await UseWholeBeat(beat);
 
 				var controls = await RecordATake();
 				Assert.Equal(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }, RowTitles());
@@ -128,10 +127,9 @@ namespace IXRIREX.Tests
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is ProjectsSetupPage, "the recording closed");
 
-				var project = (JObject)(await Get("/project2?{\"createdBy\":\"" + IxrirexConstants.USER_ID + "\"}")).Single(p => (string)p["title"] == "Take " + run);
+				var project = app.Server.Documents("projects").Single(p => (string)p["title"] == "Take " + run);
 				Assert.Equal((string)beat["_id"], (string)project["mediaid"]);
-				var parts = await Get("/project-parts2?{\"projectid\":\"" + project["_id"] + "\"}");
-				Assert.Equal(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }, parts.Select(p => (string)p["title"]));
+				Assert.Equal(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }, Parts(project).Select(p => (string)p["title"]));
 			}
 			finally
 			{
@@ -147,9 +145,7 @@ namespace IXRIREX.Tests
 			{
 				var beat = (await Beats())[2];
 				await OpenRecording();
-				await PickBeat(beat);
-				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
-				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row");
+				await UseWholeBeat(beat);
 				await RecordATake();
 
 				Tap<LabelButton>(AppFixture.Shown, l => l.Text == "Info");
@@ -164,7 +160,7 @@ namespace IXRIREX.Tests
 				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
 				await Until(() => AppFixture.Shown is PromoteSongPage, "the promote page");
 
-				var song = (JObject)(await Get("/project2?{\"createdBy\":\"" + IxrirexConstants.USER_ID + "\"}")).Single(p => (string)p["title"] == "Song " + run);
+				var song = app.Server.Documents("projects").Single(p => (string)p["title"] == "Song " + run);
 				Assert.True((bool)song["published"]);
 				Assert.Equal("my song #" + run, (string)song["description"]);
 				var mix = JObject.Parse(await new HttpClient().GetStringAsync(app.Server.BaseUrl + "/getfileinfo?filename=" + song["song"]["filename"]));
@@ -202,14 +198,13 @@ namespace IXRIREX.Tests
 				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
 				await AppFixture.UntilMainPage();
 
-				var project = (JObject)(await Get("/project2?{\"createdBy\":\"" + IxrirexConstants.USER_ID + "\"}")).Single(p => (string)p["description"] == "my take #" + run);
+				var project = app.Server.Documents("projects").Single(p => (string)p["description"] == "my take #" + run);
 				Assert.True((bool)project["video"] && (bool)project["published"]);
 				Assert.Equal((string)beat["_id"], (string)project["mediaid"]);
 				Assert.NotNull(project["song"]["filename"]);
 				Assert.NotNull(project["projectImage"]["filename"]);
-				var parts = await Get("/project-parts2?{\"projectid\":\"" + project["_id"] + "\"}");
-				Assert.Equal(video.RecordingFilePath, (string)parts.Single()["localFile"]);
-				Assert.True((bool)parts.Single()["hasVideo"]);
+				Assert.Equal(video.RecordingFilePath, (string)Parts(project).Single()["localFile"]);
+				Assert.True((bool)Parts(project).Single()["hasVideo"]);
 			}
 			finally
 			{
@@ -294,7 +289,129 @@ namespace IXRIREX.Tests
 			}
 		}
 
+		[Fact]
+		public async Task SavingProjectInfoWithoutATitleIsRefused()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var recording = await OpenRecording();
+				Tap<LabelButton>(AppFixture.Shown, l => l.Text == "Info");
+				var info = await Shows<ProjectInfoPage>("the project info");
+				var saved = app.Server.Documents("projects").Length;
+				AppFixture.Find<Button>(info, b => b.Text == "Save Private").SendClicked();
+				await Until(() => Acr.UserDialogs.UserDialogs.Shown.LastOrDefault()?.Message == "Title Required", "the title asked for");
+				Assert.Same(info, AppFixture.Shown);
+				Assert.Equal(saved, app.Server.Documents("projects").Length);
+				Assert.Null(recording.Project.Id);
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
+		[Fact]
+		public async Task TrimTimesFollowTheCuttersAndTheStartCannotPassTheEnd()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var beat = (await Beats())[2];
+				var recording = await OpenRecording();
+				var trim = await PickBeat(beat);
+				var page = (ProjectTrimBeatPage)AppFixture.Shown;
+				LayOut(page);
+				Drag(page, "Start", 320, 80);
+				Drag(page, "End", 320, 240);
+				Assert.Equal(new[] { "0:01", "0:03" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
+				Assert.Equal(2, trim.Item.TrimFileDuration, 2);
+				Drag(page, "Start", 80, 300);
+				Assert.Equal(new[] { "0:01", "0:03" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
+
+				Tap<SvgCachedImageButton>(page, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the trimmed beat's row");
+				Assert.Equal(new[] { 1.0, 3.0 }, new[] { recording.Items[0].StartTime, recording.Items[0].EndTime });
+				Assert.Equal(2, Seconds(recording.Items[0].LocalFile), 1);
+			}
+			finally
+			{
+				await Home();
+			}
+		}
+
+		[Fact]
+		public async Task TheMixPlacesEachPartAtItsOffsetAndSilencesMutedParts()
+		{
+			await AppFixture.UntilMainPage();
+			var beat = TempWav(2);
+			var take = TempWav(1);
+			var mix = DependencyService.Get<IAudioMixService>();
+			var mixed = await mix.Mix(new[] { new ProjectPart { LocalFile = beat, Volume = 1 }, new ProjectPart { LocalFile = take, Volume = 1, Offset = 3 } }.ToList());
+			Assert.Equal(4, Seconds(mixed), 1);
+			Assert.Equal(new[] { true, true, false, true }, Loudness(mixed).Select(l => l > 0.05).ToArray());
+			var muted = await mix.Mix(new[] { new ProjectPart { LocalFile = beat, Volume = 0.5 }, new ProjectPart { LocalFile = take, Muted = true, Offset = 3 } }.ToList());
+			Assert.Equal(new[] { true, true, false, false }, Loudness(muted).Select(l => l > 0.05).ToArray());
+			Assert.True(Loudness(muted)[0] < Loudness(mixed)[0] * 0.6);
+		}
+
+		[Fact]
+		public async Task SavingAProjectAgainReplacesItsPartsAndLeavesOutTemporaryTakes()
+		{
+			await AppFixture.UntilMainPage();
+			var client = DependencyService.Get<IIxrirexRestClient>();
+			var project = new Project { Title = "Parts " + run, Parts = new System.Collections.ObjectModel.ObservableCollection<ProjectPart> { new ProjectPart { Title = "beat" }, new ProjectPart { Title = "take 1", Type = Plugin.MediaManager.Abstractions.RecordingType.VerticalTake } } };
+			project = await client.SaveProject(project);
+			Assert.Equal(new[] { "beat", "take 1" }, PartTitles(project.Id));
+			project.Parts.Add(new ProjectPart { Title = "take 2", Type = Plugin.MediaManager.Abstractions.RecordingType.VerticalTake });
+			project.Parts.Add(new ProjectPart { Title = "scratch", Type = Plugin.MediaManager.Abstractions.RecordingType.TempTake });
+			project = await client.SaveProject(project);
+			Assert.Equal(new[] { "beat", "take 1", "take 2" }, PartTitles(project.Id));
+			Assert.All(Parts(new JObject { ["_id"] = project.Id }).Where(p => (string)p["title"] != "beat"), p => Assert.True((bool)p["hasAudio"]));
+		}
+
 		#region Helpers
+		string[] PartTitles(string projectId) => Parts(new JObject { ["_id"] = projectId }).Select(p => (string)p["title"]).OrderBy(t => t).ToArray();
+
+		static string TempWav(int seconds)
+		{
+			var path = Path.Combine(Path.GetTempPath(), "part-" + Guid.NewGuid().ToString("N") + ".wav");
+			System.IO.File.WriteAllBytes(path, Wav(seconds));
+			return path;
+		}
+
+		/// <summary>The mix's RMS level in each of its seconds.</summary>
+		static double[] Loudness(string wav)
+		{
+			using (var reader = new NAudio.Wave.WaveFileReader(wav))
+			{
+				var samples = NAudio.Wave.WaveExtensionMethods.ToSampleProvider(reader);
+				var second = new float[reader.WaveFormat.SampleRate * reader.WaveFormat.Channels];
+				var levels = new System.Collections.Generic.List<double>();
+				int read;
+				while ((read = samples.Read(second.AsSpan())) > 0)
+					levels.Add(Math.Sqrt(second.Take(read).Sum(v => (double)v * v) / read));
+				return levels.ToArray();
+			}
+		}
+
+		/// <summary>The host lays the trim screen out on the 360dp-wide phone.</summary>
+		static void LayOut(ProjectTrimBeatPage page)
+		{
+			var start = AppFixture.Find<AbsoluteLayout>(page, a => a.ClassId == "Start");
+			((View)start.Parent).Layout(new Rectangle(0, 0, 360, 640));
+			start.Layout(new Rectangle(0, 0, 320, 200));
+			AppFixture.Find<AbsoluteLayout>(page, a => a.ClassId == "End").Layout(new Rectangle(0, 440, 320, 200));
+		}
+
+		/// <summary>The user drags a cutter ("Start" or "End") from one point of the wave to another (in dp; Android reports twice that).</summary>
+		static void Drag(ProjectTrimBeatPage page, string cutter, double from, double to)
+		{
+			var pan = AppFixture.Find<AbsoluteLayout>(page, a => a.ClassId == cutter).GestureRecognizers.OfType<TwinTechs.Gestures.PanGestureRecognizer>().Last();
+			pan.SendAction(TwinTechs.Gestures.GestureRecognizerState.Began, new Point(2 * from, 10));
+			pan.SendAction(TwinTechs.Gestures.GestureRecognizerState.Ended, new Point(2 * to, 10));
+		}
+
 		/// <summary>My profile's Songs tab, pulled down to refresh: its list.</summary>
 		static async Task<ListView> MySongs()
 		{
@@ -372,11 +489,7 @@ namespace IXRIREX.Tests
 
 		static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
 
-		async Task<JArray> Get(string path)
-		{
-			using (var http = new HttpClient())
-				return JArray.Parse(await http.GetStringAsync(app.Server.BaseUrl + path));
-		}
+		JObject[] Parts(JObject project) => app.Server.Documents("parts").Where(p => (string)p["projectid"] == (string)project["_id"]).ToArray();
 
 		static async Task Until(Func<bool> condition, string what)
 		{
@@ -397,6 +510,7 @@ namespace IXRIREX.Tests
 		/// <summary>The bottom bar's + button, then one of the popup's options.</summary>
 		static async Task OpenCreateOption(string option)
 		{
+			await CloseUpdates(false);
 			var main = (IxrirexMainPage)AppFixture.Nav.CurrentPage;
 			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => File(b.Source) == IxrirexConstants.PlusRedIcon));
 			await Until(() => PopupNavigation.PopupStack.LastOrDefault() is RecordOptionsPopup, "the record options");
@@ -423,19 +537,6 @@ namespace IXRIREX.Tests
 			return trim;
 		}
 
-		/// <summary>The host lays the trim screen out on the 360dp-wide phone; the user drags the end cutter to the middle of the wave.</summary>
-		static void DragEndCutterToTheMiddle(ProjectTrimBeatPage page)
-		{
-			var start = AppFixture.Find<AbsoluteLayout>(page, a => a.ClassId == "Start");
-			var end = AppFixture.Find<AbsoluteLayout>(page, a => a.ClassId == "End");
-			((View)start.Parent).Layout(new Rectangle(0, 0, 360, 640));
-			start.Layout(new Rectangle(0, 0, 320, 200));
-			end.Layout(new Rectangle(0, 440, 320, 200));
-			var pan = end.GestureRecognizers.OfType<TwinTechs.Gestures.PanGestureRecognizer>().Last();
-			pan.SendAction(TwinTechs.Gestures.GestureRecognizerState.Began, new Point(2 * 320, 10));
-			pan.SendAction(TwinTechs.Gestures.GestureRecognizerState.Ended, new Point(2 * 160, 10));
-		}
-
 		static double Seconds(string wav)
 		{
 			using (var reader = new NAudio.Wave.WaveFileReader(wav))
@@ -446,6 +547,14 @@ namespace IXRIREX.Tests
 		Task<JObject[]> Beats()
 		{
 			return beats ?? (beats = Task.Run(async () => new[] { await CreateBeat("LibBeatA" + run, 3), await CreateBeat("LibBeatB" + run, 3), await CreateBeat("RecBeat" + run, 4) }));
+		}
+
+		/// <summary>From the recording: picks the beat and saves it untrimmed; back on the recording with the beat's row.</summary>
+		async Task UseWholeBeat(JObject beat)
+		{
+			await PickBeat(beat);
+			Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+			await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row");
 		}
 
 		/// <summary>Taps the beat in the music selection's online library (closing the search first, as the user would).</summary>
@@ -461,7 +570,12 @@ namespace IXRIREX.Tests
 		/// <summary>The titles of the recording screen's part rows, as shown.</summary>
 		static string[] RowTitles() => Rows().Select(r => AppFixture.Find<Label>(r)?.Text).ToArray();
 
-		static View[] Rows() => AppFixture.Find<GridViewExtended>(AppFixture.Shown)?.Children.ToArray() ?? new View[0];
+		/// <summary>The part rows shown (none while the parts are being replaced on another thread).</summary>
+		static View[] Rows()
+		{
+			var rows = AppFixture.Find<GridViewExtended>(AppFixture.Shown)?.Children.ToArray() ?? new View[0];
+			return rows.Contains(null) ? new View[0] : rows;
+		}
 
 		static bool HasText(Element view, string text) => view.Descendants().OfType<Label>().Any(l => l.Text == text);
 
@@ -470,6 +584,7 @@ namespace IXRIREX.Tests
 		/// <summary>Back to the main page, as the user leaves: popups, modals and pushed pages closed.</summary>
 		static async Task Home()
 		{
+			await CloseUpdates(false);
 			while (PopupNavigation.PopupStack.Count > 0)
 				await PopupNavigation.PopAsync();
 			while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
@@ -478,8 +593,21 @@ namespace IXRIREX.Tests
 			while (AppFixture.Nav.Navigation.NavigationStack.Count > 1)
 				await AppFixture.Nav.PopAsync();
 			if (!(AppFixture.Find<PageViewContainer>(Tabs).Content is NewHomePage))
+			{
 				ShowTab(Pages.HOME);
+				await CloseUpdates(true);
+			}
 			await AppFixture.UntilMainPage();
+		}
+
+		/// <summary>Home shows its "NEW UPDATES" popup each time it appears until the user presses GOT IT: the user does (waiting for it when Home has just appeared).</summary>
+		static async Task CloseUpdates(bool homeAppeared)
+		{
+			Button GotIt() => PopupNavigation.PopupStack.Select(p => AppFixture.Find<Button>(p, b => b.Text == "GOT IT")).FirstOrDefault(b => b != null);
+			if (homeAppeared && await IxrirexConstants.GetCacheObject<string>(Akavache.BlobCache.UserAccount, "version") != IxrirexConstants.VERSION)
+				await Until(() => GotIt() != null, "the updates");
+			GotIt()?.SendClicked();
+			await Until(() => GotIt() == null, "the updates closed");
 		}
 
 		/// <summary>A beat on the backend, as a producer's phone uploads it: a WAV of the given seconds (POST /s3, /files, /media).</summary>
