@@ -86,6 +86,33 @@ namespace IXRIREX.Tests
 		}
 
 		[Fact]
+		public async Task CopyAVideosLinkAndReportIt()
+		{
+			await AppFixture.UntilMainPage();
+			try
+			{
+				var artist = await NewUser("linked");
+				var video = await NewSong(artist, "Linked Video", video: true);
+				var song = (await DependencyService.Get<IIxrirexRestClient>().GetSongsByUser(artist)).Single();
+				await AppFixture.Nav.PushAsync(XLabs.Forms.Mvvm.ViewFactory.CreatePage<ProfileVideoPreviewPageViewModel, Page>((vm, page) => vm.Project = song) as Page);
+				SvgCachedImageButton heart = null;
+				await AppFixture.Until(() => (heart = Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => b.ClassId == "False")) != null, "the video's buttons");
+				var more = (SvgCachedImageButton)((FrameButton)((StackLayout)heart.Parent.Parent).Children.Last()).Content;
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Copy Link");
+				AppFixture.Tap(more);
+				var link = IxrirexConstants.IXRIREX_API_URL + "/share?uid=" + IxrirexConstants.USER_ID + "&tid=" + song.Media.Id + "&a=Copy+Link";
+				await AppFixture.Until(() => Android.Text.ClipboardManager.FromContext(null).Text == link, "the link copied");
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Report");
+				AppFixture.Tap(more);
+				await AppFixture.Until(() => app.Server.Documents("reports").Any(r => (string)r["mediaid"] == video), "the video reported");
+			}
+			finally
+			{
+				await Reset();
+			}
+		}
+
+		[Fact]
 		public async Task CommentOnASong()
 		{
 			await AppFixture.UntilMainPage();

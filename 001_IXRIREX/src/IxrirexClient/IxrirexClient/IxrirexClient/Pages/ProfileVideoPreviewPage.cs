@@ -248,6 +248,11 @@ namespace IXRIREX
 
 				}
 			}
+			else if (option.Equals("Report"))
+			{
+				await RestClient.ReportMedia(video?.Id);
+				IxrirexConstants.Toast(ToastType.WARN, video.Title + " Reported!", 2);
+			}
 			else if (option.Equals("Save To Photos"))
 			{
 				SaveToPhotos();
