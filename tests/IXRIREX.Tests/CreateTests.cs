@@ -245,7 +245,7 @@ namespace IXRIREX.Tests
 			{
 				var kept = await CreateProject("Keep " + run, false);
 				var dropped = await CreateProject("Drop " + run, false);
-				var list = await MySongs();
+				var list = MySongs();
 				await Until(() => SongRow(list, kept) != null && SongRow(list, dropped) != null, "both songs in my profile");
 
 				await SongOption(list, kept, "Rename Song", "Renamed " + run);
@@ -278,10 +278,10 @@ namespace IXRIREX.Tests
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Delete");
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue(true);
 				Tap<SvgCachedImageButton>(preview, b => File(b.Source) == IxrirexConstants.MOREFILLEDWHITEIMG && ((View)b.Parent).IsVisible);
-				await Until(() => Stored(clip) == null, "the video deleted");
+				await Until(() => Stored(clip) == null && Acr.UserDialogs.UserDialogs.Instance.Loading == null, "the video deleted");
 				var sheet = Acr.UserDialogs.UserDialogs.Shown.Last(d => d.Kind == "ActionSheet");
 				Assert.Equal(new[] { "Delete", "Feature A Friend", "Save To Photos", "Cancel" }, sheet.Buttons);
-				await AppFixture.UntilMainPage();
+				Assert.IsType<IxrirexMainPage>(AppFixture.Nav.CurrentPage);
 			}
 			finally
 			{
@@ -413,7 +413,7 @@ namespace IXRIREX.Tests
 		}
 
 		/// <summary>My profile's Songs tab, pulled down to refresh: its list.</summary>
-		static async Task<ListView> MySongs()
+		static ListView MySongs()
 		{
 			var profile = (ProfilePage)ShowTab(Pages.PROFILE);
 			AppFixture.Find<XLabs.Forms.Controls.ExtendedButton>(profile, b => b.Text == "Songs").SendClicked();
@@ -421,7 +421,6 @@ namespace IXRIREX.Tests
 			var renderer = (IXRIREX.Droid.IxrirexListViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(list);
 			renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
 			renderer.Control.SmoothScrollToPosition(0);
-			await Task.CompletedTask;
 			return list;
 		}
 
