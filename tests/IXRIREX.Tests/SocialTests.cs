@@ -148,15 +148,18 @@ namespace IXRIREX.Tests
 				var artist = await NewUser("silent");
 				var beat = await NewBeat(artist, "Silent Beat");
 				var song = await NewSong(artist, "Silent Song", beat);
+				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "first!" });
 				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
 				await AppFixture.Until(() => AppFixture.Nav.CurrentPage is CommentPage, "the comments");
 				var page = AppFixture.Nav.CurrentPage;
+				var list = Find<IxrirexListView>(page);
+				await AppFixture.Until(() => list.TemplatedItems.Count == 1, "the first comment");
 				Find<CustomEntry>(page).Text = "";
 				Find<CustomEntry>(page).SendCompleted();
 				Find<CustomEntry>(page).Text = "now";
 				Find<CustomButton>(page, b => b.Text == "Send").SendClicked();
-				await AppFixture.Until(() => Find<IxrirexListView>(page).TemplatedItems.Count == 1, "the one comment listed");
-				Assert.Single(Comments(beat));
+				await AppFixture.Until(() => list.TemplatedItems.Count == 2, "the one comment listed");
+				Assert.Single(Comments(beat), c => (string)c["userid"] == IxrirexConstants.USER_ID);
 			}
 			finally
 			{
@@ -397,6 +400,7 @@ namespace IXRIREX.Tests
 			{
 				var page = await OpenPlaylistPage();
 				var list = Find<IxrirexListView>(page);
+				await AppFixture.Until(() => Row(list, "My Likes") != null, "my playlists");
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Gym" + run);
 				Find<ImageButton>(page, b => b.Text == "Create Playlist").SendClicked();
 				Cell cell = null;
