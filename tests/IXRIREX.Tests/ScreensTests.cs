@@ -216,7 +216,7 @@ namespace IXRIREX.Tests
                 {
                     await BlobCache.UserAccount.InvalidateObject<bool>("phone-validated");
                     var unique = Guid.NewGuid().ToString("N").Substring(0, 10);
-                    var producer = await app.Post("/users", new JObject { ["username"] = "quick" + unique, ["password"] = "secret", ["nickname"] = "quick" + unique });
+                    await app.Post("/users", new JObject { ["username"] = "quick" + unique, ["password"] = "secret", ["nickname"] = "quick" + unique });   // a producer to list
 
                     var page = ViewFactory.CreatePage<QuickLunchViewModel, Page>(null, new TopToolbar(AppFixture.Nav.CurrentPage), new BottomBar()) as Page;
                     await IxrirexConstants.IXRIREX_NAV_PAGE.PushAsync(page);
@@ -242,9 +242,11 @@ namespace IXRIREX.Tests
 
                     tabs["PRODUCERS"].SendClicked();
                     var users = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(page).Content).CurrentPage);
-                    await AppFixture.Until(() => users.TemplatedItems.Any(cell => ((User)cell.BindingContext).Id == (string)producer["_id"]), "the producer listed");
-                    users.NotifyRowTapped(users.TemplatedItems.ToList().FindIndex(cell => ((User)cell.BindingContext).Id == (string)producer["_id"]));
-                    await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == "quick" + unique) != null, "the producer's profile");
+                    int Other() => users.TemplatedItems.ToList().FindIndex(cell => ((User)cell.BindingContext).Id != IxrirexConstants.USER_ID);
+                    await AppFixture.Until(() => Other() >= 0, "the producers listed (the list is cached for 10 minutes)");
+                    var other = (User)users.TemplatedItems[Other()].BindingContext;
+                    users.NotifyRowTapped(Other());
+                    await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == other.NickName) != null, "the producer's profile");
                 }
                 finally
                 {
@@ -416,6 +418,7 @@ namespace IXRIREX.Tests
                 await AppFixture.Nav.PopToRootAsync();
             await AppFixture.UntilMainPage();
             await AppFixture.Until(() => IxrirexConstants.CURRENT_USER?.Id == IxrirexConstants.USER_ID, "the own user loaded again");   // a remote profile loads its user into CURRENT_USER
+            IxrirexConstants.REMOTE_USER_ID = "";   // as the avatar button leaves it (a remote profile, or a notification, sets it)
         }
     }
 }

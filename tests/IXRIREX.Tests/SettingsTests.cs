@@ -238,6 +238,7 @@ namespace IXRIREX.Tests
                 await AppFixture.Nav.PopToRootAsync();
             await AppFixture.UntilMainPage();
             await AppFixture.Until(() => IxrirexConstants.CURRENT_USER?.Id == IxrirexConstants.USER_ID, "the own user loaded again");   // a remote profile loads its user into CURRENT_USER
+            IxrirexConstants.REMOTE_USER_ID = "";   // as the avatar button leaves it (a remote profile, or a notification, sets it)
             if (!(Tab is NewHomePage))
                 TapTab(Pages.HOME);
         }
