@@ -94,8 +94,8 @@ namespace IXRIREX.Tests
                 await AppFixture.Nav.PopAsync();
 
                 main.IsPresented = true;
-                AppFixture.Tap(AppFixture.Find<LabelButton>(menu));   // the user's name
-                await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Edit Profile") != null, "the own profile");
+                await UntilProfileLoaded(() => AppFixture.Tap(AppFixture.Find<LabelButton>(menu)));   // the user's name
+                Assert.NotNull(AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Edit Profile"));
                 Assert.Equal("", IxrirexConstants.REMOTE_USER_ID);
             }
             finally
@@ -245,8 +245,8 @@ namespace IXRIREX.Tests
                     int Other() => users.TemplatedItems.ToList().FindIndex(cell => ((User)cell.BindingContext).Id != IxrirexConstants.USER_ID);
                     await AppFixture.Until(() => Other() >= 0, "the producers listed (the list is cached for 10 minutes)");
                     var other = (User)users.TemplatedItems[Other()].BindingContext;
-                    users.NotifyRowTapped(Other());
-                    await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == other.NickName) != null, "the producer's profile");
+                    await UntilProfileLoaded(() => users.NotifyRowTapped(Other()));
+                    Assert.NotNull(AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == other.NickName));
                 }
                 finally
                 {
@@ -316,7 +316,7 @@ namespace IXRIREX.Tests
                 await CreateTrack(producer, "Beta " + unique);
                 await CreateTrack(producer, "Alpha " + unique);
                 IxrirexConstants.REMOTE_USER_ID = producer;
-                await Push(ViewFactory.CreatePage<ProfileRemotePageViewModel, Page>() as Page);
+                await UntilProfileLoaded(() => IxrirexConstants.IXRIREX_NAV_PAGE.PushAsync(ViewFactory.CreatePage<ProfileRemotePageViewModel, Page>() as Page));
                 var page = AppFixture.Shown;
                 var tracks = AppFixture.Find<IxrirexListView>(page);
                 string[] Titles() => tracks.TemplatedItems.Select(c => ((Media)c.BindingContext).Title).ToArray();
@@ -346,6 +346,25 @@ namespace IXRIREX.Tests
             {
                 await CrossMediaManager.Current.Stop();
                 await BackToMain();
+            }
+        }
+
+        /// <summary>Opens ProfileRemotePage and waits until it has loaded its user's tracks: its appearing ends with its "remote-profile"
+        /// screen event. (The page is cached: a load landing after the test would show in the next one.)</summary>
+        static async Task UntilProfileLoaded(Action open)
+        {
+            var loaded = false;
+            var watcher = new object();
+            MessagingCenter.Subscribe<ApplicationMessagingPage, IxrirexMixEvent>(watcher, "mix-event", (sender, e) =>
+                loaded |= e.Properties != null && e.Properties.TryGetValue("page", out var page) && (string)page == "remote-profile");
+            try
+            {
+                open();
+                await AppFixture.Until(() => loaded && AppFixture.Shown is ProfileRemotePage, "the profile loaded");
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<ApplicationMessagingPage, IxrirexMixEvent>(watcher, "mix-event");
             }
         }
 

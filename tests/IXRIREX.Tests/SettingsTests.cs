@@ -150,7 +150,7 @@ namespace IXRIREX.Tests
                 var track = await CreateTrack((string)producer["_id"], "Pushed " + unique);
                 await CrossMediaManager.Current.Stop();   // nothing playing (else the notification only shows its alert)
                 CrossPush.DeliverMessage(new JObject { ["userid"] = producer["_id"], ["mediaid"] = track["_id"], ["alert"] = "Pusher liked your beat" });
-                await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == "Pushed " + unique) != null, "the notification's profile and its track");
+                await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<IxrirexListView>(AppFixture.Shown).TemplatedItems.Any(c => ((Media)c.BindingContext).Title == "Pushed " + unique), "the notification's profile and its track");
                 Assert.NotNull(AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == "pusher" + unique));   // the nickname as the app shows nicknames
                 var player = CrossMediaManager.Current;
                 await AppFixture.Until(() => player.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.TrackTitle == "Pushed " + unique, "the notification's track playing");
