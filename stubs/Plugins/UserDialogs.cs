@@ -144,15 +144,17 @@ namespace Acr.UserDialogs
 		ShownDialog Record(string kind, string title, string message, string[] buttons = null, object config = null, bool showing = false)
 		{
 			var dialog = new ShownDialog { Kind = kind, Title = title, Message = message, Buttons = buttons ?? new string[0], Config = config, IsShowing = showing };
-			lock (UserDialogs.Shown)
-				UserDialogs.Shown.Add(dialog);
+			lock (UserDialogs.Answers)
+				UserDialogs.Shown = new List<ShownDialog>(UserDialogs.Shown) { dialog }; // a new list each time: a reader's list is never changed under it
 			return dialog;
 		}
 
 		object NextAnswer()
 		{
+			object answer;
 			lock (UserDialogs.Answers)
-				return UserDialogs.Answers.Count > 0 ? UserDialogs.Answers.Dequeue() : null;
+				answer = UserDialogs.Answers.Count > 0 ? UserDialogs.Answers.Dequeue() : null;
+			return answer is Func<object> whenShown ? whenShown() : answer;
 		}
 
 		public IDisposable Alert(string message, string title = null, string okText = null)
@@ -219,10 +221,11 @@ namespace Acr.UserDialogs
 
 	public static class UserDialogs
 	{
-		/// <summary>Every dialog shown, oldest first (host/test: read, and Clear when wanted).</summary>
-		public static List<ShownDialog> Shown { get; } = new List<ShownDialog>();
+		/// <summary>Every dialog shown, oldest first (host/test: read).</summary>
+		public static List<ShownDialog> Shown { get; internal set; } = new List<ShownDialog>();
 
-		/// <summary>Answers for the next dialogs, in order: bool for a confirm, string or PromptResult for a prompt, string for an action sheet.</summary>
+		/// <summary>Answers for the next dialogs, in order: bool for a confirm, string or PromptResult for a prompt, string for an action sheet;
+		/// or a Func&lt;object&gt; giving one of these when the dialog shows (a user answering from what they see then, e.g. a code just texted).</summary>
 		public static Queue<object> Answers { get; } = new Queue<object>();
 
 		public static UserDialogsImplementation Instance { get; set; } = new UserDialogsImplementation();

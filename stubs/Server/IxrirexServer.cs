@@ -48,6 +48,9 @@ namespace IXRIREX.Server
 		/// <summary>The address the app's IXRIREX_API_URL should hold (no trailing slash).</summary>
 		public string BaseUrl => "http://127.0.0.1:" + Port;
 
+		/// <summary>Host/test: how many users may register (the seed's "userLimit", else 100000).</summary>
+		public long UserLimit { get => userLimit; set => userLimit = value; }
+
 		/// <summary>Host/test: copies of the documents stored in a collection ("feedback", "devices", ...).</summary>
 		public JObject[] Documents(string collection)
 		{

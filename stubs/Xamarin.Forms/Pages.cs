@@ -287,38 +287,45 @@ namespace Xamarin.Forms
 
 		public Task PushAsync(Page page) => PushAsync(page, true);
 
+		// Pages are pushed and popped one at a time, as on the UI thread (callers here may come from several threads).
 		public Task PushAsync(Page page, bool animated)
 		{
-			if (_stack.Contains(page))
-				return Task.CompletedTask;
-			Device.Navigating(() =>
+			lock (_stack)
 			{
-				var old = CurrentPage;
-				PushPage(page);
-				SwitchShown(old, page);
-				Pushed?.Invoke(this, new NavigationEventArgs(page));
-			});
-			return Task.CompletedTask;
+				if (_stack.Contains(page))
+					return Task.CompletedTask;
+				Device.Navigating(() =>
+				{
+					var old = CurrentPage;
+					PushPage(page);
+					SwitchShown(old, page);
+					Pushed?.Invoke(this, new NavigationEventArgs(page));
+				});
+				return Task.CompletedTask;
+			}
 		}
 
 		public Task<Page> PopAsync() => PopAsync(true);
 
 		public Task<Page> PopAsync(bool animated)
 		{
-			if (_stack.Count <= 1)
-				return Task.FromResult<Page>(null);
-			var page = CurrentPage;
-			Device.Navigating(() =>
+			lock (_stack)
 			{
-				if (HasAppeared)
-					page.SendDisappearing();
-				_stack.RemoveAt(_stack.Count - 1);
-				OnChildRemoved(page);
-				OnPropertyChanged(nameof(CurrentPage));
-				SwitchShown(page, CurrentPage);
-				Popped?.Invoke(this, new NavigationEventArgs(page));
-			});
-			return Task.FromResult(page);
+				if (_stack.Count <= 1)
+					return Task.FromResult<Page>(null);
+				var page = CurrentPage;
+				Device.Navigating(() =>
+				{
+					if (HasAppeared)
+						page.SendDisappearing();
+					_stack.RemoveAt(_stack.Count - 1);
+					OnChildRemoved(page);
+					OnPropertyChanged(nameof(CurrentPage));
+					SwitchShown(page, CurrentPage);
+					Popped?.Invoke(this, new NavigationEventArgs(page));
+				});
+				return Task.FromResult(page);
+			}
 		}
 
 		public Task PopToRootAsync() => PopToRootAsync(true);

@@ -78,8 +78,11 @@ namespace IXRIREX.Tests
         }
 
         /// <summary>The title and message of each alert shown so far, in order.</summary>
-        public static string[] Alerts() =>
-            Xamarin.Forms.Internals.FormsHost.Dialogs.OfType<Xamarin.Forms.Internals.AlertArguments>().Select(a => a.Title + ": " + a.Message).ToArray();
+        public static string[] Alerts()
+        {
+            lock (Xamarin.Forms.Internals.FormsHost.Dialogs)
+                return Xamarin.Forms.Internals.FormsHost.Dialogs.OfType<Xamarin.Forms.Internals.AlertArguments>().Select(a => a.Title + ": " + a.Message).ToArray();
+        }
 
         public void Dispose() => Server.Dispose();
     }

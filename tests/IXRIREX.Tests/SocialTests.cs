@@ -119,7 +119,7 @@ namespace IXRIREX.Tests
 			try
 			{
 				var artist = await NewUser("commented");
-				var beat = await NewBeat(artist, "Commented Beat");
+				var beat = await NewBeat(await BeatMaker(), "Commented Beat");
 				var song = await NewSong(artist, "Commented Song", beat);
 				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "first!" });
 				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
@@ -146,7 +146,7 @@ namespace IXRIREX.Tests
 			try
 			{
 				var artist = await NewUser("silent");
-				var beat = await NewBeat(artist, "Silent Beat");
+				var beat = await NewBeat(await BeatMaker(), "Silent Beat");
 				var song = await NewSong(artist, "Silent Song", beat);
 				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "first!" });
 				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
@@ -174,7 +174,7 @@ namespace IXRIREX.Tests
 			try
 			{
 				var artist = await NewUser("deleted");
-				var beat = await NewBeat(artist, "Deleted Beat");
+				var beat = await NewBeat(await BeatMaker(), "Deleted Beat");
 				var song = await NewSong(artist, "Deleted Song", beat);
 				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "theirs" });
 				await app.Post("/comment", new JObject { ["userid"] = IxrirexConstants.USER_ID, ["mediaid"] = beat, ["message"] = "mine" });
@@ -200,7 +200,7 @@ namespace IXRIREX.Tests
 			try
 			{
 				var artist = await NewUser("tagged");
-				var beat = await NewBeat(artist, "Tagged Beat");
+				var beat = await NewBeat(await BeatMaker(), "Tagged Beat");
 				var song = await NewSong(artist, "Tagged Song", beat);
 				await app.Post("/comment", new JObject { ["userid"] = artist, ["mediaid"] = beat, ["message"] = "made for #sunday" + run });
 				AppFixture.Tap((await SongCell(await OpenProfile(artist), song)).CommentsImageButton);
@@ -265,7 +265,7 @@ namespace IXRIREX.Tests
 			try
 			{
 				var artist = await NewUser("reported");
-				var song = await NewSong(artist, "Reported Song");
+				var song = await NewSong(artist, "Reported Song", await NewBeat(artist, "Reported Beat"));
 				var cell = await SongCell(await OpenProfile(artist), song);
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Report");
 				AppFixture.Tap(cell.MoreImageButton);
@@ -350,11 +350,12 @@ namespace IXRIREX.Tests
 				var user = await NewUser("viewed");
 				var first = await NewSong(user, "First Song");
 				var second = await NewSong(user, "Second Song");
+				await app.Post("/follow", new JObject { ["createdBy"] = await NewUser("viewer"), ["following"] = user });
 				var profile = await OpenProfile(user);
 				await AppFixture.Until(() => Find<Label>(profile, l => l.Text == "bio of viewed") != null, "their bio");
 				Assert.NotNull(Find<Label>(profile, l => l.Text == "viewed" + run));
 				Assert.NotNull(Find<Button>(profile, b => b.Text == "follow"));
-				Assert.NotNull(Find<Label>(profile, l => l.Text == "2"));
+				Assert.Equal("1", ((Label)Find<StackLayout>(profile, l => l.Children.OfType<Label>().Any(c => c.Text == "followers")).Children[0]).Text);
 				await SongCell(profile, first);
 				await SongCell(profile, second);
 			}
@@ -370,8 +371,7 @@ namespace IXRIREX.Tests
 			await AppFixture.UntilMainPage();
 			try
 			{
-				var producer = await NewUser("listed", true);
-				var beats = new JArray(await NewBeat(producer, "Road One"), await NewBeat(producer, "Road Two"));
+				var beats = new JArray(await NewBeat(await BeatMaker(), "Road One"), await NewBeat(await BeatMaker(), "Road Two"));
 				await app.Post("/playlist", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["userid"] = IxrirexConstants.USER_ID, ["name"] = "Road" + run, ["mediaids"] = beats });
 				var profile = (ProfilePage)ShowTab(Pages.PROFILE);
 				Find<ExtendedButton>(profile, b => b.Text == "Playlists").SendClicked();
@@ -423,8 +423,7 @@ namespace IXRIREX.Tests
 			await AppFixture.UntilMainPage();
 			try
 			{
-				var producer = await NewUser("played", true);
-				var beat = await NewBeat(producer, "Played Beat");
+				var beat = await NewBeat(await BeatMaker(), "Played Beat");
 				await app.Post("/playlist", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["name"] = "Set" + run, ["mediaids"] = new JArray(beat) });
 				await app.Post("/playlist", new JObject { ["createdBy"] = IxrirexConstants.USER_ID, ["name"] = "Party" + run });
 				var page = await OpenPlaylistPage();
@@ -513,11 +512,13 @@ namespace IXRIREX.Tests
 			await AppFixture.UntilMainPage();
 		}
 
-		async Task<string> NewUser(string name, bool producer = false) =>
-			(string)(await app.Post("/users", new JObject
-			{
-				["username"] = name + run, ["password"] = "pw", ["nickname"] = name + run, ["name"] = name, ["isProducer"] = producer, ["bio"] = "bio of " + name
-			}))["id"];
+		async Task<string> NewUser(string name) =>
+			(string)(await app.Post("/users", new JObject { ["username"] = name + run, ["password"] = "pw", ["nickname"] = name + run, ["name"] = name, ["bio"] = "bio of " + name }))["id"];
+
+		/// <summary>The one producer of these tests' beats (each producer with beats joins the app's top producers lists).</summary>
+		async Task<string> BeatMaker() => beatMaker = beatMaker ?? await NewUser("beatmaker");
+
+		static string beatMaker;
 
 		async Task<string> NewBeat(string producer, string title) =>
 			(string)(await app.Post("/media", new JObject { ["createdBy"] = producer, ["title"] = title + run, ["stream"] = new JObject { ["filename"] = "beat.mp3" } }))["id"];
@@ -525,7 +526,7 @@ namespace IXRIREX.Tests
 		async Task<string> NewSong(string artist, string title, string beat = null, bool video = false) =>
 			(string)(await app.Post("/project", new JObject
 			{
-				["createdBy"] = artist, ["mediaid"] = beat ?? await NewBeat(artist, "Beat of " + title), ["title"] = title + run, ["published"] = true, ["video"] = video,
+				["createdBy"] = artist, ["mediaid"] = beat ?? await NewBeat(await BeatMaker(), "Beat of " + title), ["title"] = title + run, ["published"] = true, ["video"] = video,
 				["song"] = new JObject { ["filename"] = "song.mp3" }
 			}))["id"];
 

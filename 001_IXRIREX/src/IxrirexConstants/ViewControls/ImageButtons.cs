@@ -59,7 +59,7 @@ namespace IXRIREX
     }
 
     /// <summary>A tappable round image (play buttons, avatars).</summary>
-    public class IxrirexCircleImage : Image
+    public class IxrirexCircleImage : CachedImage
     {
         public static readonly BindableProperty ClickedCommandProperty = ButtonTap.CreateClickedCommandProperty(typeof(IxrirexCircleImage));
         public ICommand ClickedCommand { get { return (ICommand)GetValue(ClickedCommandProperty); } set { SetValue(ClickedCommandProperty, value); } }

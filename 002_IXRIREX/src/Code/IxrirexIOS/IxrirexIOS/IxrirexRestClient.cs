@@ -174,7 +174,7 @@ namespace IXRIREX
 				{
 					webview.Source = urlSoFar;
 					RestClientSupport.PresentLoginView(webviewPage);
-					return false;
+					return await RestClientSupport.ExecuteTwitterLogin(this);
 				}
 			}
 			else
