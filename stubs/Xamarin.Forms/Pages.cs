@@ -332,18 +332,24 @@ namespace Xamarin.Forms
 
 		public Task PopToRootAsync(bool animated)
 		{
-			if (_stack.Count <= 1)
+			lock (_stack)
+			{
+				if (_stack.Count <= 1)
+					return Task.CompletedTask;
+				Device.Navigating(() =>
+				{
+					var old = CurrentPage;
+					if (HasAppeared)
+						old.SendDisappearing();
+					var removed = _stack.Skip(1).ToList();
+					_stack.RemoveRange(1, removed.Count);
+					foreach (var p in removed)
+						OnChildRemoved(p);
+					OnPropertyChanged(nameof(CurrentPage));
+					SwitchShown(old, RootPage);
+				});
 				return Task.CompletedTask;
-			var old = CurrentPage;
-			if (HasAppeared)
-				old.SendDisappearing();
-			var removed = _stack.Skip(1).ToList();
-			_stack.RemoveRange(1, removed.Count);
-			foreach (var p in removed)
-				OnChildRemoved(p);
-			OnPropertyChanged(nameof(CurrentPage));
-			SwitchShown(old, RootPage);
-			return Task.CompletedTask;
+			}
 		}
 
 		public void InsertPageBefore(Page page, Page before)

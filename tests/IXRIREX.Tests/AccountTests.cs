@@ -30,7 +30,7 @@ namespace IXRIREX.Tests
 
         static string Dump() => "stack=" + string.Join(",", AppFixture.Nav.Navigation.NavigationStack.Select(p => p.GetType().Name + (p is CarouselPage c ? "[" + c.CurrentPage?.GetType().Name + "]" : "")))
             + " popups=" + string.Join(",", Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Select(p => p.GetType().Name))
-            + " alerts=" + string.Join("|", AppFixture.Alerts().TakeLast(5)) + " user=" + IxrirexConstants.CURRENT_USER?.Username;
+            + " alerts=" + string.Join("|", AppFixture.Alerts().TakeLast(5)) + " user=" + IxrirexConstants.CURRENT_USER?.Username + " uid=" + IxrirexConstants.USER_ID + " remote=" + IxrirexConstants.REMOTE_USER_ID + " profile=" + string.Join(",", AppFixture.Nav.Navigation.NavigationStack.OfType<IxrirexMainPage>().Select(m => AppFixture.Find<TwinTechs.Controls.PageViewContainer>(m.Detail)?.Content is ProfilePage pp ? (pp.BindingContext as User)?.Id + "/" + AppFixture.Find<Button>(pp, b => b.Text == "Edit Profile" || b.Text == "follow" || b.Text == "following")?.Text : "-"));
 
         [Fact]
         public async Task StartWithRememberedCredentialsLogsInAndShowsHome()

@@ -62,6 +62,7 @@ namespace IXRIREX.Tests
 				await Until(() => IxrirexConstants.SEARCH_TRACKS_SELECT_MUSIC_RESULTS.OfType<Media>().Any(m => m.Title == (string)second["title"]), "the searched beat");
 				var list = AppFixture.Find<IxrirexListView>(AppFixture.Find<PageViewContainer>(overlay).Content);
 				Assert.Single(IxrirexConstants.SEARCH_TRACKS_SELECT_MUSIC_RESULTS);
+				await Until(() => list.TemplatedItems.Count == 1, "the searched beat's row");
 				list.NotifyRowTapped(0, 0);
 				await Until(() => AppFixture.Shown is ProjectTrimBeatPage, "the trim page");
 				Assert.Equal((string)second["title"], ((ProjectTrimBeatViewModel)AppFixture.Shown.BindingContext).Item.TrackTitle);
