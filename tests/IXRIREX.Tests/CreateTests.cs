@@ -603,11 +603,15 @@ namespace IXRIREX.Tests
 		/// <summary>Home shows its "NEW UPDATES" popup each time it appears until the user presses GOT IT: the user does (waiting for it when Home has just appeared).</summary>
 		static async Task CloseUpdates(bool homeAppeared)
 		{
-			Button GotIt() => PopupNavigation.PopupStack.Select(p => AppFixture.Find<Button>(p, b => b.Text == "GOT IT")).FirstOrDefault(b => b != null);
+			// Home that appeared twice shows it twice; GOT IT closes the top popup
+			Rg.Plugins.Popup.Pages.PopupPage Updates() => PopupNavigation.PopupStack.LastOrDefault(p => AppFixture.Find<Button>(p, b => b.Text == "GOT IT") != null);
 			if (homeAppeared && await IxrirexConstants.GetCacheObject<string>(Akavache.BlobCache.UserAccount, "version") != IxrirexConstants.VERSION)
-				await Until(() => GotIt() != null, "the updates");
-			GotIt()?.SendClicked();
-			await Until(() => GotIt() == null, "the updates closed");
+				await Until(() => Updates() != null, "the updates");
+			for (var updates = Updates(); updates != null; updates = Updates())
+			{
+				AppFixture.Find<Button>(updates, b => b.Text == "GOT IT").SendClicked();
+				await Until(() => !PopupNavigation.PopupStack.Contains(updates), "the updates closed");
+			}
 		}
 
 		/// <summary>A beat on the backend, as a producer's phone uploads it: a WAV of the given seconds (POST /s3, /files, /media).</summary>
