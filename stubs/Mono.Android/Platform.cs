@@ -81,7 +81,7 @@ namespace Xamarin.Forms.Platform.Android
 
 	public static class Platform
 	{
-		static readonly object sync = new object();
+		static readonly object sync = FormsHost.UiLock; // renderers are made on the UI thread
 		static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 		static readonly ConditionalWeakTable<Element, object> watched = new ConditionalWeakTable<Element, object>();
 		static readonly Dictionary<Type, Type> handlers = new Dictionary<Type, Type>();

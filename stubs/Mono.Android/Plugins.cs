@@ -75,6 +75,10 @@ namespace Xamarin.Auth
 
 	public static class AuthenticatorExtensions
 	{
-		public static Intent GetUI(this Authenticator authenticator, Context context) => new Intent(context, typeof(WebAuthenticatorActivity));
+		public static Intent GetUI(this Authenticator authenticator, Context context)
+		{
+			Authenticator.Current = authenticator;
+			return new Intent(context, typeof(WebAuthenticatorActivity));
+		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Auth: no one is ever signed in by itself; Completed is raised only when the host or a test calls
-// OnSucceeded or OnCancelled on the authenticator (the latest one made is Authenticator.Current).
+// OnSucceeded or OnCancelled on the authenticator (the one whose sign-in screen was shown last is Authenticator.Current).
 using System;
 using System.Collections.Generic;
 
@@ -30,13 +30,8 @@ namespace Xamarin.Auth
 
 	public class Authenticator
 	{
-		public Authenticator()
-		{
-			Current = this;
-		}
-
-		/// <summary>The latest authenticator made (the one a sign-in page would show).</summary>
-		public static Authenticator Current { get; private set; }
+		/// <summary>The authenticator whose sign-in screen was shown last (set by the platform's GetUI).</summary>
+		public static Authenticator Current { get; set; }
 
 		public event EventHandler<AuthenticatorCompletedEventArgs> Completed;
 

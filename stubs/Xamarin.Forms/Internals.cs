@@ -76,6 +76,10 @@ namespace Xamarin.Forms.Internals
 		public static readonly Queue<bool> AlertAnswers = new Queue<bool>();
 		public static readonly Queue<string> ActionSheetAnswers = new Queue<string>();
 
+		// The stand-in's UI thread: what the real one does one thing at a time (navigation, a list's cells, the renderers) takes this lock,
+		// as the app's work runs on several threads here.
+		public static readonly object UiLock = new object();
+
 		// What was shown, in order: AlertArguments and ActionSheetArguments, each with its Result.
 		public static readonly List<object> Dialogs = new List<object>();
 

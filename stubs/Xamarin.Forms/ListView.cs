@@ -324,7 +324,14 @@ namespace Xamarin.Forms
 
 		internal override void OnItemsChanged() => Rebuild();
 
+		// The cells change one change at a time: with no UI thread here, the app's loads may change a list from two threads at once.
 		void Rebuild()
+		{
+			lock (Internals.FormsHost.UiLock)
+				RebuildCells();
+		}
+
+		void RebuildCells()
 		{
 			foreach (var o in _observed)
 				o.CollectionChanged -= OnCollectionChanged;
@@ -378,6 +385,12 @@ namespace Xamarin.Forms
 		}
 
 		void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			lock (Internals.FormsHost.UiLock)
+				ChangeCells(sender, e);
+		}
+
+		void ChangeCells(object sender, NotifyCollectionChangedEventArgs e)
 		{
 			if (IsGroupingEnabled || !ReferenceEquals(sender, ItemsSource))
 			{

@@ -290,7 +290,7 @@ namespace Xamarin.Forms
 		// Pages are pushed and popped one at a time, as on the UI thread (callers here may come from several threads).
 		public Task PushAsync(Page page, bool animated)
 		{
-			lock (_stack)
+			lock (FormsHost.UiLock)
 			{
 				if (_stack.Contains(page))
 					return Task.CompletedTask;
@@ -309,7 +309,7 @@ namespace Xamarin.Forms
 
 		public Task<Page> PopAsync(bool animated)
 		{
-			lock (_stack)
+			lock (FormsHost.UiLock)
 			{
 				if (_stack.Count <= 1)
 					return Task.FromResult<Page>(null);
@@ -332,7 +332,7 @@ namespace Xamarin.Forms
 
 		public Task PopToRootAsync(bool animated)
 		{
-			lock (_stack)
+			lock (FormsHost.UiLock)
 			{
 				if (_stack.Count <= 1)
 					return Task.CompletedTask;

@@ -34,6 +34,8 @@ namespace IXRIREX.Tests
             BlobCache.UserAccount.InsertObject(IxrirexConstants.LOCAL, new JObject { ["username"] = Username, ["password"] = Password }).Wait();
             BlobCache.UserAccount.InsertObject("welcome", true).Wait();
             App = AndroidHost.Launcher.Launch(Server.BaseUrl);
+            // this version's "NEW UPDATES" already seen (GOT IT; the version is read as App loads, Home checks it once logged in)
+            BlobCache.UserAccount.InsertObject("version", IxrirexConstants.VERSION).Wait();
         }
 
         public static NavigationPage Nav => IxrirexConstants.IXRIREX_NAV_PAGE;

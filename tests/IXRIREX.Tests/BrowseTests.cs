@@ -341,8 +341,8 @@ namespace IXRIREX.Tests
                 SwitchTab(Pages.HOME);
                 var beats = ((CarouselPage)Home.page.Content).CurrentPage;
                 var discover = AppFixture.Find<Button>(beats, b => b.Text == "Discover Top Producers");
-                await AppFixture.Until(() => ((StackLayout)discover.Parent.Parent).IsVisible, "the invitation to discover producers");
-                Assert.False(AppFixture.Find<IxrirexListView>(beats).IsVisible);
+                await AppFixture.Until(() => ((StackLayout)discover.Parent.Parent).IsVisible && !AppFixture.Find<IxrirexListView>(beats).IsVisible,
+                    "the invitation to discover producers instead of the list");
                 discover.SendClicked();
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is ProducersPage, "the top producers");
             }

@@ -20,7 +20,7 @@ namespace IXRIREX
 
 		public override async void OnViewAppearing()
 		{
-			if (Channels.Count == 0)
+			if (Channels.Count == 0 && !IsBusy) // not while the first appearing still loads them
 			{
 				IsBusy = true;
 				IxrirexConstants.AddAll(Channels, await RestClient.GetChannels());
