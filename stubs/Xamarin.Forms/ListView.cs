@@ -250,10 +250,23 @@ namespace Xamarin.Forms
 		public DataTemplate GroupHeaderTemplate { get => (DataTemplate)GetValue(GroupHeaderTemplateProperty); set => SetValue(GroupHeaderTemplateProperty, value); }
 
 		// The cells built for the items, in order (across all groups when grouped; group header cells are in Descendants()).
-		public IReadOnlyList<Cell> TemplatedItems => IsGroupingEnabled ? _groups.SelectMany(g => g.Cells).ToList() : _cells.ToList();
+		public IReadOnlyList<Cell> TemplatedItems
+		{
+			get
+			{
+				lock (Internals.FormsHost.UiLock)
+					return IsGroupingEnabled ? _groups.SelectMany(g => g.Cells).ToList() : _cells.ToList();
+			}
+		}
 
-		internal override IEnumerable<Element> LogicalChildrenInternal =>
-			IsGroupingEnabled ? _groups.SelectMany(g => (g.Header == null ? Enumerable.Empty<Cell>() : new[] { g.Header }).Concat(g.Cells)).ToList() : _cells.ToList();
+		internal override IEnumerable<Element> LogicalChildrenInternal
+		{
+			get
+			{
+				lock (Internals.FormsHost.UiLock)
+					return IsGroupingEnabled ? _groups.SelectMany(g => (g.Header == null ? Enumerable.Empty<Cell>() : new[] { g.Header }).Concat(g.Cells)).ToList() : _cells.ToList();
+			}
+		}
 
 		public event EventHandler<ItemTappedEventArgs> ItemTapped;
 		public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;

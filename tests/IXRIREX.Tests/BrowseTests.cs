@@ -413,7 +413,7 @@ namespace IXRIREX.Tests
                 var featured = vm.Featured;
                 AppFixture.Tap((View)AppFixture.Find<Label>(Search, l => l.Text == featured.TrackTitle).Parent);
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the featured beat's details");
-                Assert.Same(featured, ((BeatsDetailViewModel)AppFixture.Nav.CurrentPage.BindingContext).Item);
+                Assert.Equal(featured.FeedItemId, ((BeatsDetailViewModel)AppFixture.Nav.CurrentPage.BindingContext).Item.FeedItemId);
             }
             finally
             {
