@@ -58,14 +58,16 @@ namespace Xamarin.Forms
 
 		[ThreadStatic] static List<Action> t_posted;
 
-		// There is no UI thread to post to: the action runs at once on the calling thread, except while a navigation is
-		// under way, where (as the UI thread's queue does) it waits until the navigation has finished and raised its events.
+		// There is no UI thread to post to: the action runs at once on the calling thread, holding the UI lock as it would hold the UI
+		// thread, except while a navigation is under way, where (as the UI thread's queue does) it waits until the navigation has
+		// finished and raised its events.
 		public static void BeginInvokeOnMainThread(Action action)
 		{
 			if (t_posted != null)
 				t_posted.Add(action);
 			else
-				action();
+				lock (Internals.FormsHost.UiLock)
+					action();
 		}
 
 		internal static void Navigating(Action navigation)
