@@ -116,8 +116,11 @@ namespace Xamarin.Forms
 		{
 			if (!IsEnabled)
 				return;
-			Command?.Execute(CommandParameter);
-			Clicked?.Invoke(this, EventArgs.Empty);
+			Device.OnUiThread(() =>
+			{
+				Command?.Execute(CommandParameter);
+				Clicked?.Invoke(this, EventArgs.Empty);
+			});
 		}
 
 		void OnCommandChanged()

@@ -66,8 +66,37 @@ namespace Xamarin.Forms
 			if (t_posted != null)
 				t_posted.Add(action);
 			else
-				lock (Internals.FormsHost.UiLock)
+				OnUiThread(action);
+		}
+
+		// Runs the action holding the UI lock, with a synchronization context that runs what it awaits holding the lock again,
+		// as code started on the UI thread continues there.
+		internal static void OnUiThread(Action action)
+		{
+			var outer = SynchronizationContext.Current;
+			lock (FormsHost.UiLock)
+			{
+				SynchronizationContext.SetSynchronizationContext(UiContext.Instance);
+				try
+				{
 					action();
+				}
+				finally
+				{
+					SynchronizationContext.SetSynchronizationContext(outer);
+				}
+			}
+		}
+
+		sealed class UiContext : SynchronizationContext
+		{
+			internal static readonly UiContext Instance = new UiContext();
+
+			public override void Post(SendOrPostCallback d, object state) => ThreadPool.QueueUserWorkItem(_ => OnUiThread(() => d(state)));
+
+			public override void Send(SendOrPostCallback d, object state) => OnUiThread(() => d(state));
+
+			public override SynchronizationContext CreateCopy() => this;
 		}
 
 		internal static void Navigating(Action navigation)
@@ -76,7 +105,7 @@ namespace Xamarin.Forms
 			t_posted = new List<Action>();
 			try
 			{
-				navigation();
+				OnUiThread(navigation);
 			}
 			finally
 			{

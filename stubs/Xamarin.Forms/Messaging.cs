@@ -89,8 +89,7 @@ namespace Xamarin.Forms
 				lock (s_subscriptions)
 					still = s_subscriptions.TryGetValue((message, senderType, argType), out var list) && list.Contains(s);
 				if (still && s.Subscriber != null && (s.Source == null || ReferenceEquals(s.Source, sender)))
-					lock (Internals.FormsHost.UiLock) // as on the UI thread, where the app sends its messages
-						s.Invoke(args);
+					Device.OnUiThread(() => s.Invoke(args)); // as on the UI thread, where the app sends its messages
 			}
 		}
 

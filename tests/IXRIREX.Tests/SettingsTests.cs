@@ -106,9 +106,9 @@ namespace IXRIREX.Tests
                 var question = AppFixture.Find<ExtendedLabel>(page, l => l.FontSize == 18);
                 var answer = AppFixture.Find<IxrirexEditor>(page);
                 var arrows = page.Descendants().OfType<IxrirexIconButton>().Where(b => b.IconSize == 50).ToArray();   // previous, next
-                await AppFixture.Until(() => counter.Text == "1 of 3", "the first of three questions");
+                await AppFixture.Until(() => counter.Text == "1 of 3" && question.Text != null && arrows[1].IsVisible, "the first of three questions");
                 Assert.Equal("How did you hear about Instrumental.ly?", question.Text);
-                Assert.Equal(new[] { false, true }, arrows.Select(b => b.IsVisible));
+                Assert.False(arrows[0].IsVisible);
 
                 var unique = Guid.NewGuid().ToString("N");
                 Answer(answer, "A friend " + unique);
