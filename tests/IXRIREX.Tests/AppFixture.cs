@@ -50,6 +50,29 @@ namespace IXRIREX.Tests
             }
         }
 
+        /// <summary>A track on the backend, uploaded by the given user's phone (POST /s3, /files, /media).</summary>
+        public async Task<JToken> CreateTrack(string userId, string title)
+        {
+            using (var http = new HttpClient())
+            using (var form = new MultipartFormDataContent())
+            {
+                form.Add(new ByteArrayContent(new byte[64]), "file", title + ".mp3");
+                var file = JObject.Parse(await (await http.PostAsync(Server.BaseUrl + "/s3", form)).Content.ReadAsStringAsync());
+                await Post("/files", new JObject { ["filename"] = file["filename"], ["original"] = file["original"], ["size"] = file["size"] });
+                return await Post("/media", new JObject { ["title"] = title, ["createdBy"] = userId, ["stream"] = file });
+            }
+        }
+
+        /// <summary>Closes what is open above the main page: popups, modal pages, pushed pages.</summary>
+        public static async Task CloseAll()
+        {
+            while (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Count > 0)
+                await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
+            while (Nav.Navigation.ModalStack.Count > 0)
+                await Nav.Navigation.PopModalAsync();
+            await Nav.PopToRootAsync();
+        }
+
         /// <summary>Waits for the app to reach a state, as a user waits for the screen.</summary>
         public static async Task Until(Func<bool> condition, string what, int timeoutMs = 10000)
         {

@@ -561,11 +561,7 @@ namespace IXRIREX.Tests
         /// <summary>Back to the main page on the Home tab, nothing pushed.</summary>
         static async Task Reset()
         {
-            while (PopupNavigation.PopupStack.Count > 0)
-                await PopupNavigation.PopAsync();
-            while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
-                await AppFixture.Nav.Navigation.PopModalAsync();
-            await AppFixture.Nav.PopToRootAsync();
+            await AppFixture.CloseAll();
             SwitchTab(Pages.HOME);
             await Start();
         }

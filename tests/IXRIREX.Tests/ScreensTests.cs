@@ -182,8 +182,8 @@ namespace IXRIREX.Tests
                 try
                 {
                     var unique = Guid.NewGuid().ToString("N").Substring(0, 10);
-                    var older = await CreateTrack(IxrirexConstants.USER_ID, "Older " + unique);
-                    await CreateTrack(IxrirexConstants.USER_ID, "Newer " + unique);
+                    var older = await app.CreateTrack(IxrirexConstants.USER_ID, "Older " + unique);
+                    await app.CreateTrack(IxrirexConstants.USER_ID, "Newer " + unique);
                     var toolbar = new TopToolbar(AppFixture.Nav.CurrentPage);
                     await Push(ViewFactory.CreatePage<HomeViewModel, Page>(null, toolbar, bar) as Page);
                     Assert.Equal("Instrumental.ly", toolbar.TitleLabel.Text);
@@ -263,7 +263,7 @@ namespace IXRIREX.Tests
             var list = IxrirexConstants.PLAY_LIST;
             try
             {
-                var track = await CreateTrack(IxrirexConstants.USER_ID, "Recorded over " + Guid.NewGuid().ToString("N"));
+                var track = await app.CreateTrack(IxrirexConstants.USER_ID, "Recorded over " + Guid.NewGuid().ToString("N"));
                 var media = await DependencyService.Get<IIxrirexRestClient>().GetMedia(new Media { Id = (string)track["_id"] });
                 IxrirexConstants.NOW_PLAYING = media.ToFeedItem();   // the track last played
                 IxrirexConstants.PLAY_LIST = new System.Collections.ObjectModel.ObservableCollection<FeedItem> { IxrirexConstants.NOW_PLAYING };
@@ -313,8 +313,8 @@ namespace IXRIREX.Tests
             {
                 var unique = Guid.NewGuid().ToString("N").Substring(0, 10);
                 var producer = (string)(await app.Post("/users", new JObject { ["username"] = "remote" + unique, ["password"] = "secret", ["nickname"] = "remote" + unique }))["_id"];
-                await CreateTrack(producer, "Beta " + unique);
-                await CreateTrack(producer, "Alpha " + unique);
+                await app.CreateTrack(producer, "Beta " + unique);
+                await app.CreateTrack(producer, "Alpha " + unique);
                 IxrirexConstants.REMOTE_USER_ID = producer;
                 await UntilProfileLoaded(() => IxrirexConstants.IXRIREX_NAV_PAGE.PushAsync(ViewFactory.CreatePage<ProfileRemotePageViewModel, Page>() as Page));
                 var page = AppFixture.Shown;
@@ -368,19 +368,6 @@ namespace IXRIREX.Tests
             }
         }
 
-        /// <summary>A track on the backend, uploaded by the given user's phone (POST /s3, /files, /media).</summary>
-        async Task<JToken> CreateTrack(string userId, string title)
-        {
-            using (var http = new HttpClient())
-            using (var form = new MultipartFormDataContent())
-            {
-                form.Add(new ByteArrayContent(new byte[64]), "file", title + ".mp3");
-                var file = JObject.Parse(await (await http.PostAsync(app.Server.BaseUrl + "/s3", form)).Content.ReadAsStringAsync());
-                await app.Post("/files", new JObject { ["filename"] = file["filename"], ["original"] = file["original"], ["size"] = file["size"] });
-                return await app.Post("/media", new JObject { ["title"] = title, ["createdBy"] = userId, ["stream"] = file });
-            }
-        }
-
         /// <summary>The old HomePage (and the cells of its feed) subscribe, for as long as the app runs, to messages NewHomePage also handles
         /// ("goto-profile", "page-change", "player-event", ...). The app never creates them; after their test the subscriptions they added are
         /// taken out again, so that the other jobs find the app as it runs.</summary>
@@ -429,12 +416,7 @@ namespace IXRIREX.Tests
         /// <summary>Pops popups, modals and pushed pages, back to the main page.</summary>
         static async Task BackToMain()
         {
-            while (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Count > 0)
-                await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
-            while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
-                await AppFixture.Nav.Navigation.PopModalAsync();
-            if (AppFixture.Nav.Navigation.NavigationStack.Count > 1)
-                await AppFixture.Nav.PopToRootAsync();
+            await AppFixture.CloseAll();
             await AppFixture.UntilMainPage();
             await AppFixture.Until(() => IxrirexConstants.CURRENT_USER?.Id == IxrirexConstants.USER_ID, "the own user loaded again");   // a remote profile loads its user into CURRENT_USER
             IxrirexConstants.REMOTE_USER_ID = "";   // as the avatar button leaves it (a remote profile, or a notification, sets it)

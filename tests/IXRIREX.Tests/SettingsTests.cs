@@ -147,7 +147,7 @@ namespace IXRIREX.Tests
                 Assert.Equal((IxrirexConstants.DEVICE.Id, IxrirexConstants.USER_ID, true), ((string)device["deviceid"], (string)device["userid"], (bool)device["status"]));
 
                 var producer = await app.Post("/users", new JObject { ["username"] = "push" + unique, ["password"] = "secret", ["nickname"] = "Pusher " + unique });
-                var track = await CreateTrack((string)producer["_id"], "Pushed " + unique);
+                var track = await app.CreateTrack((string)producer["_id"], "Pushed " + unique);
                 await CrossMediaManager.Current.Stop();   // nothing playing (else the notification only shows its alert)
                 CrossPush.DeliverMessage(new JObject { ["userid"] = producer["_id"], ["mediaid"] = track["_id"], ["alert"] = "Pusher liked your beat" });
                 await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<IxrirexListView>(AppFixture.Shown).TemplatedItems.Any(c => ((Media)c.BindingContext).Title == "Pushed " + unique), "the notification's profile and its track");
@@ -185,19 +185,6 @@ namespace IXRIREX.Tests
             finally
             {
                 MessagingCenter.Unsubscribe<ApplicationMessagingPage, IxrirexMixEvent>(this, "mix-event");
-            }
-        }
-
-        /// <summary>A track on the backend, uploaded by the given user's phone (POST /s3, /files, /media).</summary>
-        async Task<JToken> CreateTrack(string userId, string title)
-        {
-            using (var http = new HttpClient())
-            using (var form = new MultipartFormDataContent())
-            {
-                form.Add(new ByteArrayContent(new byte[64]), "file", title + ".mp3");
-                var file = JObject.Parse(await (await http.PostAsync(app.Server.BaseUrl + "/s3", form)).Content.ReadAsStringAsync());
-                await app.Post("/files", new JObject { ["filename"] = file["filename"], ["original"] = file["original"], ["size"] = file["size"] });
-                return await app.Post("/media", new JObject { ["title"] = title, ["createdBy"] = userId, ["stream"] = file });
             }
         }
 

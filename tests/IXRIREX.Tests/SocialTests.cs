@@ -503,11 +503,7 @@ namespace IXRIREX.Tests
 		/// <summary>Back to the main page on the Home tab (its Beats), with no popup, modal or pushed page.</summary>
 		static async Task Reset()
 		{
-			while (PopupNavigation.PopupStack.Count > 0)
-				await PopupNavigation.PopAsync();
-			while (AppFixture.Nav.Navigation.ModalStack.Count > 0)
-				await AppFixture.Nav.Navigation.PopModalAsync();
-			await AppFixture.Nav.PopToRootAsync();
+			await AppFixture.CloseAll();
 			Find<ExtendedButton>(ShowTab(Pages.HOME), b => b.Text == "Beats").SendClicked();
 			await AppFixture.UntilMainPage();
 		}
