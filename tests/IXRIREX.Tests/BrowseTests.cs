@@ -182,7 +182,8 @@ namespace IXRIREX.Tests
             await Start();
             var tag = "j15tag" + Unique;
             var producer = await NewUser("j15producer");
-            await NewBeat(producer, "J15 tagged one", tag);
+            var tagged = await NewBeat(producer, "J15 tagged one", tag);
+            await NewSong(producer, tagged, "J15 tagged song", tag);
             await NewBeat(producer, "J15 tagged two", tag, "other");
             await NewBeat(producer, "J15 untagged");
             try
@@ -196,6 +197,13 @@ namespace IXRIREX.Tests
                 var beats = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(page).Content).CurrentPage);
                 await AppFixture.Until(() => beats.TemplatedItems.Count == 2, "the tag's two beats");
                 Assert.True(Newest(beats, "J15 tagged one", "J15 tagged two"));
+
+                beats.NotifyRowTapped(0);   // a beat's details, then back to the tag's Songs
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
+                await AppFixture.Nav.PopAsync();
+                AppFixture.Find<Button>(page, b => b.Text == "Songs").SendClicked();
+                var songs = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(page).Content).CurrentPage);
+                await AppFixture.Until(() => Titles(songs).SequenceEqual(new[] { "J15 tagged song" }), "the tag's song");
             }
             finally
             {
@@ -522,8 +530,8 @@ namespace IXRIREX.Tests
             return app.Post("/media", fields);
         }
 
-        async Task<string> NewSong(string artist, string beat, string title) =>
-            (string)(await app.Post("/project", new JObject { ["title"] = title, ["createdBy"] = artist, ["mediaid"] = beat, ["published"] = true, ["status"] = true,
+        async Task<string> NewSong(string artist, string beat, string title, params string[] tags) =>
+            (string)(await app.Post("/project", new JObject { ["title"] = title, ["createdBy"] = artist, ["mediaid"] = beat, ["published"] = true, ["status"] = true, ["tags"] = new JArray(tags),
                 ["song"] = new JObject { ["filename"] = Guid.NewGuid().ToString("N") + ".mp3", ["duration"] = 90, ["size"] = 1000 } }))["_id"];
 
         /// <summary>Back on Home (after another tab), the beats list pulled at its top until the newest beats are the ones given.</summary>

@@ -54,6 +54,14 @@ namespace IXRIREX.Tests
 				var select = await OpenSelectMusic();
 				var library = (ProjectOnlineMusicViewModel)select.InnerPages.Children[0].BindingContext;
 				await Until(() => library.Music.Any(m => m.TrackTitle == (string)first["title"]) && library.Music.Any(m => m.TrackTitle == (string)second["title"]), "both beats in the library");
+				View tile = null;
+				await Until(() => (tile = AppFixture.Find<DLToolkit.Forms.Controls.FlowListView>(select.InnerPages.Children[0]).FlowColumnViews.FirstOrDefault(v => (v.BindingContext as FeedItem)?.FeedItemId == (string)first["_id"])) != null, "the beat's tile");
+				AppFixture.Tap(AppFixture.Find<IxrirexCircleImage>(tile));   // the tile's preview button
+				var player = Plugin.MediaManager.CrossMediaManager.Current;
+				await Until(() => player.Status == Plugin.MediaManager.Abstractions.Enums.MediaPlayerStatus.Playing
+					&& IxrirexConstants.ToOriginalStreamingUrl(player.MediaQueue.Current?.Url) == library.Music.First(m => m.FeedItemId == (string)first["_id"]).TrackStreamingUrl, "the previewed beat playing");
+				await player.Stop();
+
 
 				select.SearchBar.Focus();
 				var overlay = AppFixture.Find<ProjectSelectMusicPageExtendedVine>(select);
@@ -189,15 +197,19 @@ namespace IXRIREX.Tests
 				await PickFromLibrary(select, beat);
 				await Until(() => AppFixture.Shown is RecordVideoPage && HasText(AppFixture.Shown, (string)beat["title"]), "the beat over the video");
 
-				var record = AppFixture.Find<StackLayoutButton>(AppFixture.Shown, b => b.Children.OfType<SvgCachedImageButton>().Any());
-				AppFixture.Tap(record);
-				await Until(() => video.ShowCountDown, "the countdown");
-				await Until(() => video.IsRecording && !video.ShowCountDown, "recording (the countdown gone)");
-				AppFixture.Tap(record);
-				await Until(() => video.ShowSaveView && System.IO.File.Exists(video.RecordingFilePath), "the recorded video");
-				AppFixture.Find<Editor>(AppFixture.Shown).Text = "my take #" + run;
-				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
-				await AppFixture.UntilMainPage();
+				async Task RecordAndPublish(string description)
+				{
+					var record = AppFixture.Find<StackLayoutButton>(AppFixture.Shown, b => b.Children.OfType<SvgCachedImageButton>().Any());
+					AppFixture.Tap(record);
+					await Until(() => video.ShowCountDown, "the countdown");
+					await Until(() => video.IsRecording && !video.ShowCountDown, "recording (the countdown gone)");
+					AppFixture.Tap(record);
+					await Until(() => video.ShowSaveView && System.IO.File.Exists(video.RecordingFilePath), "the recorded video");
+					AppFixture.Find<Editor>(AppFixture.Shown).Text = description;
+					AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
+					await AppFixture.UntilMainPage();
+				}
+				await RecordAndPublish("my take #" + run);
 
 				var project = app.Server.Documents("projects").Single(p => (string)p["description"] == "my take #" + run);
 				Assert.True((bool)project["video"] && (bool)project["published"]);
@@ -206,6 +218,12 @@ namespace IXRIREX.Tests
 				Assert.NotNull(project["projectImage"]["filename"]);
 				Assert.Equal(video.RecordingFilePath, (string)Parts(project).Single()["localFile"]);
 				Assert.True((bool)Parts(project).Single()["hasVideo"]);
+
+				await OpenCreateOption("Shoot Video");   // a second video is a project of its own
+				await Until(() => AppFixture.Shown is RecordVideoPage, "the video recorder again");
+				await RecordAndPublish("next take #" + run);
+				Assert.NotEqual((string)project["_id"], (string)app.Server.Documents("projects").Single(p => (string)p["description"] == "next take #" + run)["_id"]);
+				Assert.Single(app.Server.Documents("projects"), p => (string)p["description"] == "my take #" + run);
 			}
 			finally
 			{

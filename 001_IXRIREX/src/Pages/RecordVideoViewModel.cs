@@ -447,6 +447,7 @@ namespace IXRIREX
         {
             AlbumTitle = "+ Add Music";
             AlbumSubtitle = "";
+            Project = null;
         }
 
        

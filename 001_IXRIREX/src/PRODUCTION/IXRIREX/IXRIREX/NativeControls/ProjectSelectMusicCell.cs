@@ -76,9 +76,9 @@ namespace IXRIREX
 			playButton.SetBinding (Image.SourceProperty, "PlayButtonSource", BindingMode.OneWay);
 			playButton.Clicked += (s, e) => {
 				if ((this.Parent.Parent.Parent.BindingContext).GetType () == typeof(ProjectOnlineMusicViewModel))
-					(this.Parent.Parent.Parent.BindingContext as ProjectOnlineMusicViewModel).AlbumPlayCommand.Execute (((Image)s).BindingContext);
+					(this.Parent.Parent.Parent.BindingContext as ProjectOnlineMusicViewModel).AlbumPlayCommand.Execute (((View)s).BindingContext);
 				else
-					(this.Parent.Parent.Parent.BindingContext as ProjectPhoneMusicViewModel).AlbumPlayCommand.Execute (((Image)s).BindingContext);
+					(this.Parent.Parent.Parent.BindingContext as ProjectPhoneMusicViewModel).AlbumPlayCommand.Execute (((View)s).BindingContext);
 			};
 
 

@@ -18,8 +18,6 @@ namespace IXRIREX
 
         public override async void OnViewAppearing()
         {
-            Init(IxrirexConstants.SELECTED_MEDIA_ID_FOR_DETAIL);
-
             Songs.Clear();
 
             if (Songs.Count == 0)

@@ -216,7 +216,7 @@ namespace IXRIREX
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                Init(IxrirexConstants.REMOTE_USER_ID ?? IxrirexConstants.USER_ID);
+                Init(!string.IsNullOrEmpty(IxrirexConstants.REMOTE_USER_ID) ? IxrirexConstants.REMOTE_USER_ID : IxrirexConstants.USER_ID);
                 if (Beats.Count == 0 || changed)
                 {
                     if (changed)
