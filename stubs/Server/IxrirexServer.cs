@@ -22,6 +22,7 @@ namespace IXRIREX.Server
 		readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
 		readonly Dictionary<string, (byte[] Data, string Type)> blobs = new Dictionary<string, (byte[], string)>();
 		readonly Dictionary<string, Func<Request, object>> routes;
+		readonly Dictionary<string, JObject> providerAccounts = new Dictionary<string, JObject>();
 		long userLimit = 100000;
 
 		/// <param name="port">the port on 127.0.0.1; 0 picks a free one</param>
@@ -56,6 +57,13 @@ namespace IXRIREX.Server
 		{
 			lock (store)
 				return store[collection].Select(d => (JObject)d.DeepClone()).ToArray();
+		}
+
+		/// <summary>Host/test: the sign-in provider ("facebook", "google", "twitter") signs this account in (a username, and what else the user has), once, the next time the app goes through it.</summary>
+		public void SignInNext(string provider, JObject account)
+		{
+			lock (store)
+				providerAccounts[provider] = (JObject)account.DeepClone();
 		}
 
 		public void Start()
@@ -140,6 +148,8 @@ namespace IXRIREX.Server
 				response.ContentType = answer.Type;
 				if (answer.Cookie != null)
 					response.AppendHeader("Set-Cookie", answer.Cookie);
+				if (answer.Location != null)
+					response.RedirectLocation = answer.Location;
 				response.ContentLength64 = answer.Body.Length;
 				response.OutputStream.Write(answer.Body, 0, answer.Body.Length);
 				response.Close();
@@ -259,7 +269,7 @@ namespace IXRIREX.Server
 			public int Status = 200;
 			public string Type = "application/json; charset=utf-8";
 			public byte[] Body;
-			public string Cookie;
+			public string Cookie, Location;
 
 			public static Answer Json(JToken json, int status = 200) =>
 				new Answer { Status = status, Body = Encoding.UTF8.GetBytes(json.ToString(Formatting.None)) };

@@ -27,7 +27,7 @@ namespace IXRIREX.Server
 				["GET /users2"] = r => new JArray(store["users"].Select(u => UserView(u))),
 				["GET /users/*"] = r => UserView(r.Segment == "me" ? r.NeedUser() : Found(store.Get("users", r.Segment))),
 				["POST /auth/*"] = Login,
-				["GET /auth/*"] = r => Answer.Text("<html><body><p>Signing in through " + WebUtility.HtmlEncode(r.Segment) + " is an outside service, not available on this server.</p></body></html>", "text/html; charset=utf-8", 401),
+				["GET /auth/*"] = ProviderSignIn,
 				["GET /userwithfollowers"] = r => UserView(Found(FindOne("users", r.Query)), true),
 				["GET /usermeta"] = r => UserView(Found(FindOne("users", r.Query))),
 				["GET /nicknameinuse"] = NicknameInUse,
@@ -156,12 +156,33 @@ namespace IXRIREX.Server
 				|| string.Equals(Store.Str(u, "email"), username, StringComparison.OrdinalIgnoreCase));
 			if (user == null || Store.Str(user, "password") == null || Store.Str(user, "password") != r.Param("password"))
 				throw new HttpError(401, "Invalid username or password");
+			var answer = Answer.Json(new JObject { ["uid"] = user["_id"] });
+			answer.Cookie = OpenSession(user);
+			return answer;
+		}
+
+		/// <summary>A new session for the user: the Set-Cookie value that carries it.</summary>
+		string OpenSession(JObject user)
+		{
 			var sid = Guid.NewGuid().ToString("N");
 			sessions[sid] = (string)user["_id"];
 			user["lastlogindate"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
-			var answer = Answer.Json(new JObject { ["uid"] = user["_id"] });
-			answer.Cookie = SessionCookie + "=" + sid + "; Path=/; HttpOnly";
-			return answer;
+			return SessionCookie + "=" + sid + "; Path=/; HttpOnly";
+		}
+
+		// Facebook, Google and Twitter are outside services: the stand-in for one signs in only the account named for it by SignInNext,
+		// as its user (found by username, else made), with a session, and sends the app on to redirectURL; else it refuses.
+		object ProviderSignIn(Request r)
+		{
+			if (!providerAccounts.Remove(r.Segment, out var account))
+				return Answer.Text("<html><body><p>Signing in through " + WebUtility.HtmlEncode(r.Segment) + " is an outside service, not available on this server.</p></body></html>", "text/html; charset=utf-8", 401);
+			var user = store["users"].FirstOrDefault(u => string.Equals(Store.Str(u, "username"), Store.Str(account, "username"), StringComparison.OrdinalIgnoreCase));
+			if (user == null)
+			{
+				account["status"] = true;
+				user = store.Insert("users", Store.Clean(account));
+			}
+			return new Answer { Status = 302, Body = new byte[0], Location = r.Param("redirectURL"), Cookie = OpenSession(user) };
 		}
 
 		object NicknameInUse(Request r)

@@ -60,7 +60,7 @@ namespace IXRIREX.Tests
         }
 
         [Fact]
-        public async Task TwitterSignInShowsItsPageAndCompletedSignInAsksTheBackendForTheUser()
+        public async Task SignInThroughAProviderLogsItsAccountInAndTwitterWithoutABackendSessionFails()
         {
             await AppFixture.UntilMainPage();
             try
@@ -80,7 +80,19 @@ namespace IXRIREX.Tests
                 // signed in with Twitter on the phone, but the backend has no session for it: GET /users/me answers "Not signed in"
                 var alerts = AppFixture.Alerts().Length;
                 AppFixture.Tap(twitter);
-                await Until(() => AppFixture.Alerts().Skip(alerts).Contains("Login Failure: Not signed in"), "the backend asked for the user");
+                await Until(() => AppFixture.Alerts().Skip(alerts).Contains("Login Failure: Not signed in") && AppFixture.Find<TitleWebView>(AppFixture.Nav.CurrentPage) != null, "the backend asked for the user");
+                AppFixture.Find<Button>(AppFixture.Nav.CurrentPage, b => b.Text == "Cancel").SendClicked();
+                await Until(() => AppFixture.Nav.CurrentPage == login, "the sign-in page cancelled");
+
+                // Facebook has signed its user in: the backend makes the user, the app logs them in and shows Home
+                var name = "j3fb" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                app.Server.SignInNext("facebook", new JObject { ["username"] = name, ["email"] = name + "@example.com", ["name"] = "J3 Facebook" });
+                await BlobCache.UserAccount.InsertObject("welcome", true);
+                logins = 0;
+                AppFixture.Tap(AppFixture.Find<CustomFrame>(login.CurrentPage, f => AppFixture.Find<Label>(f, l => l.Text == "Log in with Facebook") != null));
+                await Until(() => logins >= loginPages.Count, "every login page done");
+                await AppFixture.UntilMainPage();
+                Assert.Equal(name, IxrirexConstants.CURRENT_USER.Username);
             }
             finally
             {
@@ -397,8 +409,9 @@ namespace IXRIREX.Tests
         /// <summary>Settings, Log Out: waits for the login page's landing view.</summary>
         static async Task<LoginPage> LogOut()
         {
-            // Home, just shown, waits 100 ms before it loads and reads the "welcome" flag (and pushes the onboarding if the flag is gone):
-            // a user does not log out within that time.
+            // Home, just shown, waits 100 ms, loads (its first check of the playlists ends with "mylikes" cached), then reads the "welcome" flag
+            // (and pushes the onboarding if the flag is gone): a user does not log out within that time.
+            await AppFixture.Until(() => BlobCache.UserAccount.GetAllKeys().Wait().Contains("mylikes"), "Home's first check of the playlists");
             await Task.Delay(100);
             AppFixture.Tap(AppFixture.Find<StackLayoutButton>(await OpenSettings(), b => b.Children.OfType<Label>().Any(l => l.Text == "Log Out")));
             await Until(() => AppFixture.Nav.CurrentPage is LoginPage l && l.CurrentPage is LandingView && AppFixture.Nav.Navigation.NavigationStack.Count == 2, "the login page");
