@@ -1,9 +1,11 @@
 // Stand-in for Mono.Android: the application model (Android.App: Activity with its lifecycle, [Activity], Application, Instrumentation;
-// Android.Content: Context, Intent; Android.OS.Bundle; Android.Content.PM; Android.Content.Res.Resources; Android.Util.DisplayMetrics).
+// Android.Content: Context, Intent; Android.OS.Bundle; Android.Content.PM (the package manager: the launched app's own package, whose
+// versionName is the head project's ApplicationDisplayVersion); Android.Content.Res.Resources; Android.Util.DisplayMetrics).
 // The host creates the launcher activity and calls Instrumentation.CallActivityOnCreate, as Android does. An activity started while
 // another's OnCreate runs is created and its OnCreate called once that callback returns, as Android's main looper does.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
@@ -73,6 +75,25 @@ namespace Android.Content.PM
 		Denied = -1,
 		Granted = 0
 	}
+
+	[Flags]
+	public enum PackageInfoFlags
+	{
+	}
+
+	public class PackageInfo : Java.Lang.Object
+	{
+		public string VersionName { get; internal set; }
+	}
+
+	public class PackageManager : Java.Lang.Object
+	{
+		/// <summary>The installed package of that name (an app's assembly): its versionName, from the ApplicationDisplayVersion its project sets.</summary>
+		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo
+		{
+			VersionName = Assembly.Load(packageName).GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "ApplicationDisplayVersion")?.Value
+		};
+	}
 }
 
 namespace Android.Content
@@ -82,6 +103,11 @@ namespace Android.Content
 		public virtual Resources Resources => Resources.System;
 
 		public Context ApplicationContext => Android.App.Application.Context;
+
+		public PackageManager PackageManager { get; } = new PackageManager();
+
+		/// <summary>The launched app's package: here the assembly of its first activity.</summary>
+		public string PackageName => Android.App.ActivityThread.Package?.GetName().Name;
 
 		public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
@@ -161,10 +187,13 @@ namespace Android.App
 		static readonly Queue<Intent> pending = new Queue<Intent>();
 		static int callbacks;
 
+		internal static Assembly Package { get; private set; }
+
 		internal static void Create(Activity activity, Bundle state)
 		{
 			lock (sync)
 			{
+				Package = Package ?? activity.GetType().Assembly;
 				var top = activities.Count > 0 ? activities[activities.Count - 1] : null;
 				if (top != null && top.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
 					top.Finish();

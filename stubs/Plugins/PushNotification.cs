@@ -1,6 +1,5 @@
 // Stand-in for PushNotification.Plugin: no push service; the host or a test hands a token or a message to the registered
-// listener with CrossPush.DeliverToken / DeliverMessage. (The app imports PushNotification.Plugin.CrossPushNotification as a
-// namespace, so the cross-platform entry point lives in that namespace, as CrossPush.)
+// listener with CrossPushNotification.DeliverToken / DeliverMessage.
 using System;
 using Newtonsoft.Json.Linq;
 using PushNotification.Plugin.Abstractions;
@@ -9,10 +8,7 @@ namespace PushNotification.Plugin.Abstractions
 {
 	public enum DeviceType
 	{
-		Android,
-		iOS,
-		WindowsPhone,
-		Windows
+		Android
 	}
 
 	public interface IPushNotificationListener
@@ -29,40 +25,24 @@ namespace PushNotification.Plugin
 {
 	public class PushNotificationImplementation
 	{
-		public string Token { get; internal set; }
-		public bool IsRegistered { get; private set; }
-
-		public void Register() => IsRegistered = true;
-
-		public void Unregister()
+		public void Register()
 		{
-			IsRegistered = false;
-			Token = null;
-			CrossPushNotification.CrossPush.PushNotificationListener?.OnUnregistered(DeviceType.Android);
 		}
 	}
-}
 
-namespace PushNotification.Plugin.CrossPushNotification
-{
-	public static class CrossPush
+	public static class CrossPushNotification
 	{
-		public static IPushNotificationListener PushNotificationListener { get; private set; }
+		static IPushNotificationListener listener;
 
 		public static PushNotificationImplementation Current { get; } = new PushNotificationImplementation();
 
-		public static void Initialize<T>(T listener) where T : IPushNotificationListener => PushNotificationListener = listener;
-
-		public static void Initialize<T>() where T : IPushNotificationListener, new() => Initialize(new T());
+		/// <summary>The listener that gets the push service's tokens and messages (senderId names the app's sender with the service).</summary>
+		public static void Initialize<T>(string senderId) where T : IPushNotificationListener, new() => listener = new T();
 
 		/// <summary>Host/test: the push service hands out a token; the listener's OnRegistered gets it.</summary>
-		public static void DeliverToken(string token)
-		{
-			Current.Token = token;
-			PushNotificationListener?.OnRegistered(token, DeviceType.Android);
-		}
+		public static void DeliverToken(string token) => listener?.OnRegistered(token, DeviceType.Android);
 
 		/// <summary>Host/test: a push message arrives; the listener's OnMessage gets it.</summary>
-		public static void DeliverMessage(JObject values) => PushNotificationListener?.OnMessage(values, DeviceType.Android);
+		public static void DeliverMessage(JObject values) => listener?.OnMessage(values, DeviceType.Android);
 	}
 }

@@ -258,8 +258,8 @@ namespace IXRIREX.Server
 			public string Cookie(string name) => Cookies?[name]?.Value;
 			public string Segment => Path.Substring(Path.IndexOf('/', 1) + 1);
 
-			/// <summary>A named value from the query, the form, the JSON body or (as RestSharp sends a bare Parameter) a cookie.</summary>
-			public string Param(string name) => Store.Str(Query, name) ?? Store.Str(Form, name) ?? Store.Str(Body as JObject, name) ?? Cookie(name);
+			/// <summary>A named value from the query, the form or the JSON body.</summary>
+			public string Param(string name) => Store.Str(Query, name) ?? Store.Str(Form, name) ?? Store.Str(Body as JObject, name);
 
 			public JObject NeedUser() => User ?? throw new HttpError(401, "Not signed in");
 		}

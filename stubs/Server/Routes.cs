@@ -23,7 +23,6 @@ namespace IXRIREX.Server
 				// users and sign-in
 				["GET /userlimitreached"] = r => new JObject { ["value"] = store["users"].Count >= userLimit },
 				["POST /users"] = SaveUser,
-				["GET /users"] = r => new JArray(store["users"].Select(u => UserView(u))),
 				["GET /users2"] = r => new JArray(store["users"].Select(u => UserView(u))),
 				["GET /users/*"] = r => UserView(r.Segment == "me" ? r.NeedUser() : Found(store.Get("users", r.Segment))),
 				["POST /auth/*"] = Login,
@@ -46,7 +45,6 @@ namespace IXRIREX.Server
 				["GET /getfileinfo"] = FileInfo,
 				// reference data and the rest
 				["GET /genre"] = r => List("genres", r.Query, "name"),
-				["GET /channels"] = r => List("channels", r.Query, "rank"),
 				["GET /channels2"] = r => List("channels", r.Query, "rank"),
 				["GET /channelsearch2"] = r => new JArray(Query.Find(store["channels"].Where(c => Query.Mentions(Criteria(r),
 					Texts(c, "master", "namesStrings").Concat((c["names"] as JArray ?? new JArray()).OfType<JObject>().Select(n => Store.Str(n, "name"))))).Select(Out), r.Query, "rank")),

@@ -22,7 +22,6 @@ namespace IXRIREX.Server
 			routes["GET /mediabytag2"] = r => Medias(Renamed(r.Query, "tag", "tags"));
 			routes["GET /mediabychannel2"] = r => Medias(Renamed(r.Query, "channel", "channels"));
 			routes["GET /randommedia"] = r => new JArray(Visible().OrderBy(m => Random.Shared.Next()).Take(Query.Number(r.Query["size"]) > 0 ? (int)Query.Number(r.Query["size"]) : int.MaxValue).Select(MediaView));
-			routes["GET /hotbeats"] = r => Medias(r.Query, true);
 			routes["GET /remix"] = r => new JArray(Medias(r.Query, true).OfType<JObject>().Select(FeedItemView));
 			routes["GET /mediasearch"] = r => new JArray(Query.Find(Visible().Select(MediaView).Where(m => Query.Mentions(Criteria(r),
 				Texts(m, "title", "description", "tags").Concat((m["genres"] as JArray ?? new JArray()).OfType<JObject>().Select(g => Store.Str(g, "name")))

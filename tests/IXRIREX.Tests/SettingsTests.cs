@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions.Enums;
 using Plugin.Messaging;
-using PushNotification.Plugin.CrossPushNotification;
+using PushNotification.Plugin;
 using TwinTechs.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -141,7 +141,7 @@ namespace IXRIREX.Tests
             {
                 await BlobCache.UserAccount.InvalidateObject<string>("-device-registered-");   // as on a fresh install
                 var unique = Guid.NewGuid().ToString("N").Substring(0, 12);
-                CrossPush.DeliverToken("token-" + unique);
+                CrossPushNotification.DeliverToken("token-" + unique);
                 JObject device = null;
                 await AppFixture.Until(() => (device = app.Server.Documents("devices").FirstOrDefault(d => (string)d["devicetoken"] == "token-" + unique)) != null, "the device saved");
                 Assert.Equal((IxrirexConstants.DEVICE.Id, IxrirexConstants.USER_ID, true), ((string)device["deviceid"], (string)device["userid"], (bool)device["status"]));
@@ -149,7 +149,7 @@ namespace IXRIREX.Tests
                 var producer = await app.Post("/users", new JObject { ["username"] = "push" + unique, ["password"] = "secret", ["nickname"] = "Pusher " + unique });
                 var track = await app.CreateTrack((string)producer["_id"], "Pushed " + unique);
                 await CrossMediaManager.Current.Stop();   // nothing playing (else the notification only shows its alert)
-                CrossPush.DeliverMessage(new JObject { ["userid"] = producer["_id"], ["mediaid"] = track["_id"], ["alert"] = "Pusher liked your beat" });
+                CrossPushNotification.DeliverMessage(new JObject { ["userid"] = producer["_id"], ["mediaid"] = track["_id"], ["alert"] = "Pusher liked your beat" });
                 await AppFixture.Until(() => AppFixture.Shown is ProfileRemotePage && AppFixture.Find<IxrirexListView>(AppFixture.Shown).TemplatedItems.Any(c => ((Media)c.BindingContext).Title == "Pushed " + unique), "the notification's profile and its track");
                 Assert.NotNull(AppFixture.Find<Label>(AppFixture.Shown, l => l.Text == "pusher" + unique));   // the nickname as the app shows nicknames
                 var player = CrossMediaManager.Current;

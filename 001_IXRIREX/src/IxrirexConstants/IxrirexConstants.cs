@@ -26,6 +26,7 @@ namespace IXRIREX
 
         public static string TWITTER_CONSUMER_KEY = "";
         public static string TWITTER_CONSUMER_SECRET = "";
+        public static string PUSH_SENDER_ID = "";
         #endregion
 
         #region Messages

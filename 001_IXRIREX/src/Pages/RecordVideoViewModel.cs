@@ -168,9 +168,9 @@ namespace IXRIREX
         {
             get
             {
-                return new Command(async () =>
+                return new Command(() =>
                 {
-                    await IxrirexConstants.IXRIREX_NAV_PAGE.DisplayAlert("", "Coming Soon!", "OK");
+
                 }
                );
             }

@@ -6,7 +6,6 @@ using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions;
 using Plugin.MediaManager.Abstractions.Enums;
 using Plugin.MediaManager.Abstractions.Implementations;
-using PushNotification.Plugin.CrossPushNotification;
 using Rg.Plugins.Popup.Services;
 using TwinTechs;
 using TwinTechs.Controls;

@@ -8,7 +8,8 @@ namespace IXRIREX.Droid
     {
         public string GetCurrentVersion()
         {
-            return "1";
+            var context = global::Android.App.Application.Context;
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
         }
     }
 }

@@ -76,8 +76,8 @@ namespace IXRIREX.Droid
 
             DLToolkit.Forms.Controls.FlowListView.Init();
 
-            PushNotification.Plugin.CrossPushNotification.CrossPush.Initialize<CrossPushNotificationListener>();
-            PushNotification.Plugin.CrossPushNotification.CrossPush.Current.Register();
+            PushNotification.Plugin.CrossPushNotification.Initialize<CrossPushNotificationListener>(IxrirexConstants.PUSH_SENDER_ID);
+            PushNotification.Plugin.CrossPushNotification.Current.Register();
 
             LoadApplication(new App());
         }

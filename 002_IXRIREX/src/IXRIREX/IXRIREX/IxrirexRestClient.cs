@@ -17,6 +17,8 @@ namespace IXRIREX
 {
     public partial class IxrirexRestClient : IIxrirexRestClient
     {
+        // Duplicate copy, kept out: GetHotBeats in IXRIREX.Droid/Core/Services/IxrirexRestClient.cs is built instead.
+#if IXRIREX_DUPLICATE_COPY
         public async Task<ObservableCollection<FeedItem>> GetHotBeats(long limit, long skip)
         {
             if ((!Xamarin.Forms.Device.RuntimePlatform.Equals("Android") || !CrossConnectivity.Current.IsConnected)
@@ -29,27 +31,14 @@ namespace IXRIREX
             var url = EClient.BuildUri(req).ToString();
             var urlSubj = BlobCache.Secure.GetOrFetchObject<ObservableCollection<FeedItem>>(url, async () =>
             {
-                try
-                {
-                    var resp = await EClient.ExecuteTaskAsync(req);
-                    if (resp.StatusCode == System.Net.HttpStatusCode.OK)
-                    {
-                        var t = new ObservableCollection<FeedItem>();
-                        foreach (var media in Resolver.Resolve<IJsonSerializer>().DeserializeFromString<ObservableCollection<Media>>(resp.Content))
-                        {
-                            t.Add(media.ToFeedItem());
-                        }
-                        return t;
-                    }
-                }
-                catch (Exception)
-                { }
+
                 return new ObservableCollection<FeedItem>();
             },
             DateTimeOffset.Now.AddMinutes(0));
 
             return await urlSubj;
         }
+#endif
 
         public async Task<ObservableCollection<User>> GetTopProducers(long limit, long skip)
         {

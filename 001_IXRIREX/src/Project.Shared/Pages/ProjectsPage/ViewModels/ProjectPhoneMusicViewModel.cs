@@ -40,21 +40,7 @@ namespace IXRIREX
 
         async void AlbumTapped(DummyMusicModel AlbumData)
         {
-            try
-            {
-                if (IxrirexConstants.FROM_PAGE.GetType() == typeof(RecordVideoPage))
-                {
-                    IxrirexConstants.SELECTED_FOR_RECORDING = Converter.ToProjectPart(AlbumData, 1);
-                    await IxrirexConstants.IXRIREX_NAV_PAGE.PopAsync();
-                }
-                else
-                {
-                    await IxrirexConstants.IXRIREX_NAV_PAGE.PushAsync(ViewFactory.CreatePage<ProjectTrimBeatViewModel, Page>((vm, v) => vm.Init(AlbumData)) as Page);
-                }
-            }
-            catch (Exception e)
-            {
-            }
+
         }
         void AlbumPlay(DummyMusicModel AlbumData)
         {

@@ -331,8 +331,6 @@ namespace IXRIREX
             return updates;
         }
 
-        // Duplicate copy, kept out: GetHotBeats in IXRIREX/IXRIREX/IxrirexRestClient.cs is built instead.
-#if IXRIREX_DUPLICATE_COPY
         public async Task<ObservableCollection<FeedItem>> GetHotBeats(long limit = -1, long skip = 0)
         {
             ObservableCollection<FeedItem> liveRemix = new ObservableCollection<FeedItem>();
@@ -363,7 +361,6 @@ namespace IXRIREX
 
             return liveRemix;
         }
-#endif
 
         // Duplicate copy, kept out: GetTopProducers in IXRIREX/IXRIREX/IxrirexRestClient.cs is built instead.
 #if IXRIREX_DUPLICATE_COPY
