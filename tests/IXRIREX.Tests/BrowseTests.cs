@@ -28,19 +28,21 @@ namespace IXRIREX.Tests
         }
 
         [Fact]
-        public async Task HomeBeatsFeedShowsFollowedProducersBeatsAndOpensOne()
+        public async Task HomeBeatsFeedShowsTheTenNewestBeatsAndOpensOne()
         {
             await Start();
             var producer = await NewUser("j10producer");
-            await NewBeat(producer, "J10 first beat");
-            await NewBeat(producer, "J10 second beat");
+            var titles = Enumerable.Range(1, 11).Select(i => "J10 beat " + i).ToArray();
+            foreach (var title in titles)
+                await NewBeat(producer, title);
             await Follow(producer, true);
             try
             {
-                var list = await HomeBeats("J10 first beat", "J10 second beat");
-                var cell = (BeatsPageViewCell)Row(list, "J10 first beat");
-                Assert.Equal(new[] { "J10 first beat", "j10producer" + Unique, "0" }, new[] { cell.NameLabel.Text, cell.SubNameLabel.Text, cell.LikesLabel.Text });
-                list.NotifyRowTapped(Titles(list).IndexOf("J10 first beat"));
+                var list = await HomeBeats();
+                await AppFixture.Until(() => Titles(list).Count == 10 && Titles(list).All(titles.Contains), "ten of the eleven newest beats");
+                var cell = (BeatsPageViewCell)list.TemplatedItems[0];
+                Assert.Equal(new[] { Title(list, 0), "j10producer" + Unique, "0" }, new[] { cell.NameLabel.Text, cell.SubNameLabel.Text, cell.LikesLabel.Text });
+                list.NotifyRowTapped(0);
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
             }
             finally
@@ -358,27 +360,6 @@ namespace IXRIREX.Tests
             {
                 foreach (var user in follows)
                     await Follow(user, true);
-                await Reset();
-            }
-        }
-
-        [Fact]
-        public async Task HomeFeedShowsTheTenNewestBeats()
-        {
-            await Start();
-            var producer = await NewUser("j10limit");
-            var titles = Enumerable.Range(1, 11).Select(i => "J10 limit " + i).ToArray();
-            foreach (var title in titles)
-                await NewBeat(producer, title);
-            await Follow(producer, true);
-            try
-            {
-                var list = await HomeBeats();
-                await AppFixture.Until(() => Titles(list).Count == 10 && Titles(list).All(titles.Contains), "ten of the eleven newest beats");
-            }
-            finally
-            {
-                await Follow(producer, false);
                 await Reset();
             }
         }

@@ -25,26 +25,7 @@ namespace IXRIREX.Tests
 		}
 
 		[Fact]
-		public async Task LikeASongInAProfile()
-		{
-			await AppFixture.UntilMainPage();
-			try
-			{
-				var artist = await NewUser("liked");
-				var song = await NewSong(artist, "Liked Song");
-				var cell = await SongCell(await OpenProfile(artist), song);
-				AppFixture.Tap(cell.LikeImageButton);
-				await AppFixture.Until(() => Likes(song).Length == 1 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_HEART_RED, "the song liked");
-				Assert.Equal(IxrirexConstants.USER_ID, (string)Likes(song)[0]["userid"]);
-			}
-			finally
-			{
-				await Reset();
-			}
-		}
-
-		[Fact]
-		public async Task UnlikeAfterLikeTakesTheLikeBack()
+		public async Task LikeASongInAProfileAndUnlikeIt()
 		{
 			await AppFixture.UntilMainPage();
 			try
@@ -54,6 +35,7 @@ namespace IXRIREX.Tests
 				var cell = await SongCell(await OpenProfile(artist), song);
 				AppFixture.Tap(cell.LikeImageButton);
 				await AppFixture.Until(() => Likes(song).Length == 1 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_HEART_RED, "the song liked");
+				Assert.Equal(IxrirexConstants.USER_ID, (string)Likes(song)[0]["userid"]);
 				AppFixture.Tap(cell.LikeImageButton);
 				await AppFixture.Until(() => Likes(song).Length == 0 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_MID_GREY, "the like taken back");
 			}
@@ -220,25 +202,7 @@ namespace IXRIREX.Tests
 		}
 
 		[Fact]
-		public async Task FollowAUserFromTheirProfile()
-		{
-			await AppFixture.UntilMainPage();
-			try
-			{
-				var user = await NewUser("followed");
-				await NewSong(user, "Followed Song");
-				var follow = await FollowButton(await OpenProfile(user), "followed");
-				follow.SendClicked();
-				await AppFixture.Until(() => follow.Text == "following" && Follows(user).Any(f => (bool)f["status"]), "following them");
-			}
-			finally
-			{
-				await Reset();
-			}
-		}
-
-		[Fact]
-		public async Task UnfollowAfterFollow()
+		public async Task FollowAUserFromTheirProfileAndUnfollow()
 		{
 			await AppFixture.UntilMainPage();
 			try
@@ -247,7 +211,7 @@ namespace IXRIREX.Tests
 				await NewSong(user, "Unfollowed Song");
 				var follow = await FollowButton(await OpenProfile(user), "unfollowed");
 				follow.SendClicked();
-				await AppFixture.Until(() => follow.Text == "following", "following them");
+				await AppFixture.Until(() => follow.Text == "following" && Follows(user).Any(f => (bool)f["status"]), "following them");
 				follow.SendClicked();
 				await AppFixture.Until(() => follow.Text == "follow" && Follows(user).Single()["status"].Value<bool>() == false, "not following them");
 				Assert.Contains("Un-Follow?: ", AppFixture.Alerts());

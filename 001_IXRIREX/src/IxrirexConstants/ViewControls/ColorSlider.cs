@@ -4,8 +4,8 @@ using Xamarin.Forms;
 namespace IXRIREX
 {
     /// <summary>
-    /// A slider whose bar colours are set by the page (drawn by ColorSliderRenderer on Android); the renderer reports
-    /// when the thumb is touched and let go, so a page can seek only once the user lets go.
+    /// A slider whose bar colours are set by the page (drawn by ColorSliderRenderer on Android), with events for
+    /// the thumb touched and let go, so a page can seek only once the user lets go.
     /// </summary>
     public class ColorSlider : Slider
     {
@@ -18,9 +18,5 @@ namespace IXRIREX
 
         public Color BarColor { get { return (Color)GetValue(BarColorProperty); } set { SetValue(BarColorProperty, value); } }
         public Color BarBackColor { get { return (Color)GetValue(BarBackColorProperty); } set { SetValue(BarBackColorProperty, value); } }
-
-        public void FireTouchDown() => OnTouchDown?.Invoke(this, EventArgs.Empty);
-        public void FireTouchUpInside() => OnTouchUpInside?.Invoke(this, EventArgs.Empty);
-        public void FireTouchUpOutside() => OnTouchUpOutside?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace IXRIREX
 {
     /// <summary>
-    /// A label whose #hashtags and @names the platform renderer makes tappable; a tap raises OnLinkClick with the link's text.
+    /// A label whose #hashtags and @names are links, in their own colour; OnLinkClick is the event for a tapped link, with its text.
     /// </summary>
     public class IxrirexLabel : Label
     {
@@ -13,10 +13,5 @@ namespace IXRIREX
         /// <summary>Colour of the links.</summary>
         public Color SecondaryTextColor { get; set; }
         public bool IsLinkTextBold { get; set; }
-
-        public void FireLinkClick(string link)
-        {
-            OnLinkClick?.Invoke(this, new TextChangedEventArgs(null, link));
-        }
     }
 }

@@ -75,14 +75,12 @@ namespace IXRIREX.Droid
         }
     }
 
-    /// <summary>Headphones, a device: none are plugged in unless the host says so.</summary>
+    /// <summary>Headphones, a device: none are plugged in.</summary>
     public class OutputSourceValidatorService : IOutputSourceValidatorService
     {
-        public static bool HeadPhones { get; set; }
-
         public bool HasHeadPhones()
         {
-            return HeadPhones;
+            return false;
         }
     }
 
