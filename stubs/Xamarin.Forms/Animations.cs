@@ -19,10 +19,6 @@ namespace Xamarin.Forms
 		public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2.0f + 0.5f);
 		public static readonly Easing CubicIn = new Easing(x => x * x * x);
 		public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0f, 3.0f) + 1.0f);
-
-		public double Ease(double v) => _easingFunc(v);
-
-		public static implicit operator Easing(Func<double, double> func) => new Easing(func);
 	}
 
 	public static class ViewExtensions

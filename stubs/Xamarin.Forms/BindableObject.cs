@@ -102,8 +102,6 @@ namespace Xamarin.Forms
 			throw new ArgumentException("getter must be a MemberExpression");
 		}
 
-		internal bool TryConvert(ref object value) => TypeConversion.TryConvert(ref value, ReturnType, false);
-
 		public override string ToString() => PropertyName;
 	}
 
@@ -172,17 +170,6 @@ namespace Xamarin.Forms
 
 		public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, manual: true);
 
-		public void ClearValue(BindableProperty property)
-		{
-			if (property.IsReadOnly)
-				throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
-			ClearValueCore(property);
-		}
-
-		public void ClearValue(BindablePropertyKey propertyKey) => ClearValueCore(propertyKey.BindableProperty);
-
-		public bool IsSet(BindableProperty targetProperty) => _slots.TryGetValue(targetProperty, out var s) && s.IsSet;
-
 		public void SetBinding(BindableProperty targetProperty, BindingBase binding)
 		{
 			if (targetProperty == null)
@@ -193,15 +180,6 @@ namespace Xamarin.Forms
 			slot.Binding?.Unapply();
 			slot.Binding = new BindingExpression(binding, this, targetProperty);
 			slot.Binding.Apply(targetProperty == BindingContextProperty ? _parentContext : BindingContext);
-		}
-
-		public void RemoveBinding(BindableProperty property)
-		{
-			if (_slots.TryGetValue(property, out var slot) && slot.Binding != null)
-			{
-				slot.Binding.Unapply();
-				slot.Binding = null;
-			}
 		}
 
 		public static void SetInheritedBindingContext(BindableObject bindable, object value)
@@ -284,24 +262,6 @@ namespace Xamarin.Forms
 				slot.Binding?.OnTargetChanged();
 			if (!same)
 			{
-				OnPropertyChanged(property.PropertyName);
-				property.PropertyChanged?.Invoke(this, old, value);
-			}
-		}
-
-		void ClearValueCore(BindableProperty property)
-		{
-			if (!_slots.TryGetValue(property, out var slot) || !slot.IsSet)
-				return;
-			object old = GetValue(property);
-			slot.IsSet = false;
-			slot.Created = false;
-			slot.Value = null;
-			object value = GetValue(property);
-			if (!Equals(old, value))
-			{
-				property.PropertyChanging?.Invoke(this, old, value);
-				OnPropertyChanging(property.PropertyName);
 				OnPropertyChanged(property.PropertyName);
 				property.PropertyChanged?.Invoke(this, old, value);
 			}

@@ -30,8 +30,6 @@ namespace Xamarin.Forms
 	{
 		public const string SelfPath = ".";
 
-		public Binding() { }
-
 		public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null, string stringFormat = null, object source = null)
 		{
 			Path = path ?? throw new ArgumentNullException(nameof(path));
@@ -340,15 +338,11 @@ namespace Xamarin.Forms
 		public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
 		public void Execute(object parameter) => _execute(parameter);
-
-		public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 	}
 
 	public sealed class Command<T> : Command
 	{
 		public Command(Action<T> execute) : base(o => execute(Cast(o))) { }
-
-		public Command(Action<T> execute, Func<T, bool> canExecute) : base(o => execute(Cast(o)), o => canExecute(Cast(o))) { }
 
 		static T Cast(object o) => o == null ? default(T) : (T)o;
 	}

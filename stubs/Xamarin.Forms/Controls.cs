@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: the controls (Label, Button, Image, BoxView, Entry, Editor, SearchBar, Slider, ProgressBar, ActivityIndicator, WebView) with their bindable properties and events. The host acts on them through SendClicked, SendCompleted, OnSearchButtonPressed, Focus/Unfocus and by setting Text/Value.
+// Stand-in for Xamarin.Forms: the controls (Label, Button, Image, BoxView, Entry, Editor, SearchBar, Slider, ProgressBar, ActivityIndicator, WebView) with their bindable properties and events. The host acts on them through SendClicked, SendCompleted, Focus/Unfocus and by setting Text/Value.
 using System;
 using System.Windows.Input;
 
@@ -206,10 +206,6 @@ namespace Xamarin.Forms
 		public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
 
 		public event EventHandler<TextChangedEventArgs> TextChanged;
-		public event EventHandler Completed;
-
-		// Host entry point: the user finished editing.
-		public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
 	}
 
 	public class SearchBar : View
@@ -238,16 +234,6 @@ namespace Xamarin.Forms
 
 		public event EventHandler<TextChangedEventArgs> TextChanged;
 		public event EventHandler SearchButtonPressed;
-
-		// Host entry point: the user pressed the search key.
-		public void OnSearchButtonPressed()
-		{
-			var cmd = SearchCommand;
-			if (cmd != null && !cmd.CanExecute(SearchCommandParameter))
-				return;
-			cmd?.Execute(SearchCommandParameter);
-			SearchButtonPressed?.Invoke(this, EventArgs.Empty);
-		}
 	}
 
 	public class Slider : View
@@ -286,7 +272,6 @@ namespace Xamarin.Forms
 
 	public abstract class WebViewSource : BindableObject
 	{
-		public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.AbsoluteUri };
 		public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
 	}
 

@@ -70,19 +70,6 @@ namespace Xamarin.Forms
 			return (T)Activator.CreateInstance(implementor, true);
 		}
 
-		public static void Register<T>() where T : class
-		{
-			lock (s_lock)
-				if (!s_types.Contains(typeof(T)))
-					s_types.Add(typeof(T));
-		}
-
-		public static void Register<T, TImpl>() where T : class where TImpl : class, T
-		{
-			lock (s_lock)
-				s_implementors[typeof(T)] = typeof(TImpl);
-		}
-
 		static Type Find(Type target)
 		{
 			if (s_implementors.TryGetValue(target, out Type t))

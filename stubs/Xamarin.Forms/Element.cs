@@ -122,8 +122,6 @@ namespace Xamarin.Forms
 		// For renderers: sets a property (read-only ones too) as the platform sees it change.
 		public void SetValueFromRenderer(BindableProperty property, object value) => SetValueCore(property, value);
 
-		public void SetValueFromRenderer(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value);
-
 		protected override void OnBindingContextChanged()
 		{
 			foreach (var child in LogicalChildrenInternal.ToList())

@@ -16,8 +16,6 @@ namespace Xamarin.Forms
 
 		public Color(double r, double g, double b) : this(r, g, b, 1) { }
 
-		public Color(double value) : this(value, value, value, 1) { }
-
 		Color(bool isDefault)
 		{
 			R = G = B = A = -1;
@@ -29,10 +27,7 @@ namespace Xamarin.Forms
 		public double B { get; }
 		public double A { get; }
 
-		public bool IsDefault => _isDefault;
-
 		public static Color Default => new Color(true);
-		public static Color Accent { get; set; } = FromRgb(0x33, 0xB5, 0xE5);
 		public static readonly Color Transparent = new Color(1, 1, 1, 0);
 		public static readonly Color White = new Color(1, 1, 1);
 		public static readonly Color Black = new Color(0, 0, 0);
@@ -49,10 +44,6 @@ namespace Xamarin.Forms
 
 		public Color AddLuminosity(double delta) => _isDefault ? this : FromHsla(Hue, Saturation, Luminosity + delta, A);
 
-		public Color WithLuminosity(double luminosity) => _isDefault ? this : FromHsla(Hue, Saturation, luminosity, A);
-
-		public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
-		public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
 		public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
 		public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
 
@@ -140,8 +131,6 @@ namespace Xamarin.Forms
 
 		public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
 
-		public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-		public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
 		public override bool Equals(object obj) => obj is Thickness t && t.Left == Left && t.Top == Top && t.Right == Right && t.Bottom == Bottom;
 		public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
 	}
@@ -177,7 +166,6 @@ namespace Xamarin.Forms
 
 		public double X { get; set; }
 		public double Y { get; set; }
-		public static Point Zero = new Point();
 
 		public static bool operator ==(Point a, Point b) => a.X == b.X && a.Y == b.Y;
 		public static bool operator !=(Point a, Point b) => !(a == b);
@@ -195,7 +183,6 @@ namespace Xamarin.Forms
 
 		public double Width { get; set; }
 		public double Height { get; set; }
-		public static readonly Size Zero;
 
 		public static bool operator ==(Size a, Size b) => a.Width == b.Width && a.Height == b.Height;
 		public static bool operator !=(Size a, Size b) => !(a == b);
@@ -211,8 +198,6 @@ namespace Xamarin.Forms
 			X = x; Y = y; Width = width; Height = height;
 		}
 
-		public Rectangle(Point loc, Size sz) : this(loc.X, loc.Y, sz.Width, sz.Height) { }
-
 		public double X { get; set; }
 		public double Y { get; set; }
 		public double Width { get; set; }
@@ -221,12 +206,6 @@ namespace Xamarin.Forms
 		public double Top => Y;
 		public double Right => X + Width;
 		public double Bottom => Y + Height;
-		public Point Location => new Point(X, Y);
-		public Size Size => new Size(Width, Height);
-		public Point Center => new Point(X + Width / 2, Y + Height / 2);
-		public static Rectangle Zero = new Rectangle();
-
-		public bool Contains(Point pt) => pt.X >= X && pt.X <= Right && pt.Y >= Y && pt.Y <= Bottom;
 
 		public static bool operator ==(Rectangle a, Rectangle b) => a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
 		public static bool operator !=(Rectangle a, Rectangle b) => !(a == b);
@@ -250,9 +229,6 @@ namespace Xamarin.Forms
 
 		public double Value { get; }
 		public GridUnitType GridUnitType { get; }
-		public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-		public bool IsAuto => GridUnitType == GridUnitType.Auto;
-		public bool IsStar => GridUnitType == GridUnitType.Star;
 
 		public static GridLength Auto => new GridLength(1, GridUnitType.Auto);
 		public static GridLength Star => new GridLength(1, GridUnitType.Star);
@@ -266,21 +242,11 @@ namespace Xamarin.Forms
 	[Flags]
 	public enum FontAttributes { None = 0, Bold = 1 << 0, Italic = 1 << 1 }
 
-	public enum NamedSize { Default, Micro, Small, Medium, Large }
-
 	public struct Font
 	{
 		public string FontFamily { get; private set; }
-		public double FontSize { get; private set; }
-		public NamedSize NamedSize { get; private set; }
-		public FontAttributes FontAttributes { get; private set; }
-		public bool IsDefault => FontFamily == null && FontSize == 0 && NamedSize == NamedSize.Default && FontAttributes == FontAttributes.None;
 
 		public static Font Default => default(Font);
-
-		public static Font SystemFontOfSize(double size, FontAttributes attributes = FontAttributes.None) => new Font { FontSize = size, FontAttributes = attributes };
-		public static Font OfSize(string name, double size) => new Font { FontFamily = name, FontSize = size };
-		public Font WithAttributes(FontAttributes attributes) { var f = this; f.FontAttributes = attributes; return f; }
 	}
 
 	public enum TextAlignment { Start, Center, End }

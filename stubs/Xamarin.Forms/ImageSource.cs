@@ -23,15 +23,6 @@ namespace Xamarin.Forms
 
 		public static implicit operator ImageSource(string source) =>
 			Uri.TryCreate(source, UriKind.Absolute, out Uri uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
-
-		public static implicit operator ImageSource(Uri uri)
-		{
-			if (uri == null)
-				return null;
-			if (!uri.IsAbsoluteUri)
-				throw new ArgumentException("uri is relative");
-			return FromUri(uri);
-		}
 	}
 
 	public sealed class FileImageSource : ImageSource
@@ -43,8 +34,6 @@ namespace Xamarin.Forms
 		public override bool IsEmpty => string.IsNullOrEmpty(File);
 
 		public static implicit operator FileImageSource(string file) => (FileImageSource)FromFile(file);
-
-		public static implicit operator string(FileImageSource file) => file?.File;
 	}
 
 	public sealed class UriImageSource : ImageSource

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms
@@ -17,8 +16,6 @@ namespace Xamarin.Forms
 		public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
 
 		public void ForceLayout() => UpdateChildrenLayout();
-
-		protected virtual void InvalidateLayout() => UpdateChildrenLayout();
 
 		protected abstract void LayoutChildren(double x, double y, double width, double height);
 
@@ -35,8 +32,6 @@ namespace Xamarin.Forms
 			var p = Padding;
 			LayoutChildren(p.Left, p.Top, Math.Max(0, Width - p.HorizontalThickness), Math.Max(0, Height - p.VerticalThickness));
 		}
-
-		public static void LayoutChildIntoBoundingRegion(VisualElement child, Rectangle region) => child.Layout(region);
 	}
 
 	public abstract class Layout<T> : Layout where T : View
@@ -137,8 +132,6 @@ namespace Xamarin.Forms
 		{
 			void Add(View view, int left, int top);
 			void Add(View view, int left, int right, int top, int bottom);
-			void AddHorizontal(View view);
-			void AddVertical(View view);
 		}
 
 		sealed class GridList : IGridList<View>
@@ -170,18 +163,6 @@ namespace Xamarin.Forms
 				SetColumn(view, left);
 				SetColumnSpan(view, right - left);
 				Inner.Add(view);
-			}
-
-			public void AddHorizontal(View view)
-			{
-				int column = Inner.Count == 0 ? 0 : Inner.Max(v => GetColumn(v) + GetColumnSpan(v));
-				Add(view, column, 0);
-			}
-
-			public void AddVertical(View view)
-			{
-				int row = Inner.Count == 0 ? 0 : Inner.Max(v => GetRow(v) + GetRowSpan(v));
-				Add(view, 0, row);
 			}
 
 			public View this[int index] { get => Inner[index]; set => Inner[index] = value; }
@@ -222,7 +203,6 @@ namespace Xamarin.Forms
 		public interface IAbsoluteList<T> : IList<T> where T : View
 		{
 			void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None);
-			void Add(View view, Point position);
 		}
 
 		sealed class AbsoluteList : IAbsoluteList<View>
@@ -243,12 +223,6 @@ namespace Xamarin.Forms
 				Inner.Add(view);
 			}
 
-			public void Add(View view, Point position)
-			{
-				SetLayoutBounds(view, new Rectangle(position.X, position.Y, AutoSize, AutoSize));
-				Inner.Add(view);
-			}
-
 			public View this[int index] { get => Inner[index]; set => Inner[index] = value; }
 			public int Count => Inner.Count;
 			public bool IsReadOnly => false;
@@ -265,7 +239,7 @@ namespace Xamarin.Forms
 		}
 	}
 
-	// A stored rule for one coordinate of a RelativeLayout child; Compute evaluates it against a layout (nothing calls it on its own).
+	// A stored rule for one coordinate of a RelativeLayout child (nothing evaluates it: there is no layout engine).
 	public sealed class Constraint
 	{
 		Func<RelativeLayout, double> _measure;
@@ -278,14 +252,6 @@ namespace Xamarin.Forms
 
 		public static Constraint RelativeToView(View view, Func<RelativeLayout, View, double> measure) =>
 			new Constraint { _measure = p => measure(p, view), RelativeTo = new[] { view } };
-
-		public static Constraint FromExpression(Expression<Func<double>> expression)
-		{
-			var compiled = expression.Compile();
-			return new Constraint { _measure = p => compiled() };
-		}
-
-		public double Compute(RelativeLayout parent) => _measure(parent);
 	}
 
 	public class RelativeLayout : Layout<View>
@@ -294,7 +260,6 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty YConstraintProperty = BindableProperty.CreateAttached("YConstraint", typeof(Constraint), typeof(RelativeLayout), null);
 		public static readonly BindableProperty WidthConstraintProperty = BindableProperty.CreateAttached("WidthConstraint", typeof(Constraint), typeof(RelativeLayout), null);
 		public static readonly BindableProperty HeightConstraintProperty = BindableProperty.CreateAttached("HeightConstraint", typeof(Constraint), typeof(RelativeLayout), null);
-		public static readonly BindableProperty BoundsConstraintProperty = BindableProperty.CreateAttached("BoundsConstraint", typeof(Func<Rectangle>), typeof(RelativeLayout), null);
 
 		public RelativeLayout()
 		{
@@ -314,8 +279,6 @@ namespace Xamarin.Forms
 
 		public interface IRelativeList<T> : IList<T> where T : View
 		{
-			void Add(T view, Expression<Func<Rectangle>> bounds);
-			void Add(T view, Expression<Func<double>> x = null, Expression<Func<double>> y = null, Expression<Func<double>> width = null, Expression<Func<double>> height = null);
 			void Add(T view, Constraint xConstraint = null, Constraint yConstraint = null, Constraint widthConstraint = null, Constraint heightConstraint = null);
 		}
 
@@ -329,18 +292,6 @@ namespace Xamarin.Forms
 			}
 
 			IList<View> Inner => ((Layout<View>)_layout).Children;
-
-			public void Add(View view, Expression<Func<Rectangle>> bounds)
-			{
-				if (bounds == null)
-					throw new ArgumentNullException(nameof(bounds));
-				view.SetValue(BoundsConstraintProperty, bounds.Compile());
-				Inner.Add(view);
-			}
-
-			public void Add(View view, Expression<Func<double>> x = null, Expression<Func<double>> y = null, Expression<Func<double>> width = null, Expression<Func<double>> height = null) =>
-				Add(view, x == null ? null : Constraint.FromExpression(x), y == null ? null : Constraint.FromExpression(y),
-					width == null ? null : Constraint.FromExpression(width), height == null ? null : Constraint.FromExpression(height));
 
 			public void Add(View view, Constraint xConstraint = null, Constraint yConstraint = null, Constraint widthConstraint = null, Constraint heightConstraint = null)
 			{

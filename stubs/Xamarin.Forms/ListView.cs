@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: templates, cells (ViewCell, TextCell, context MenuItems) and ListView, which builds a cell for each item of ItemsSource (grouped or not) and follows the collection's changes. The host taps a row with NotifyRowTapped, shows one with Cell.SendAppearing, pulls to refresh with SendRefreshing.
+// Stand-in for Xamarin.Forms: templates, cells (ViewCell, TextCell, context MenuItems) and ListView, which builds a cell for each item of ItemsSource (grouped or not) and follows the collection's changes. The host taps a row with NotifyRowTapped, shows one with Cell.SendAppearing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,6 @@ namespace Xamarin.Forms
 	{
 		readonly Func<object> _loadTemplate;
 		readonly Dictionary<BindableProperty, BindingBase> _bindings = new Dictionary<BindableProperty, BindingBase>();
-		readonly Dictionary<BindableProperty, object> _values = new Dictionary<BindableProperty, object>();
 
 		protected DataTemplate() { }
 
@@ -30,8 +29,6 @@ namespace Xamarin.Forms
 
 		public void SetBinding(BindableProperty property, BindingBase binding) => _bindings[property] = binding;
 
-		public void SetValue(BindableProperty property, object value) => _values[property] = value;
-
 		public object CreateContent()
 		{
 			if (_loadTemplate == null)
@@ -39,8 +36,6 @@ namespace Xamarin.Forms
 			object content = _loadTemplate();
 			if (content is BindableObject bindable)
 			{
-				foreach (var v in _values)
-					bindable.SetValue(v.Key, v.Value);
 				foreach (var b in _bindings)
 					bindable.SetBinding(b.Key, b.Value);
 			}
@@ -144,17 +139,11 @@ namespace Xamarin.Forms
 
 		internal void SendTapped() => OnTapped();
 
-		// Host entry points: the row came into view / went out of view (the ListView raises ItemAppearing / ItemDisappearing).
+		// Host entry point: the row came into view (the ListView raises ItemAppearing).
 		public void SendAppearing()
 		{
 			OnAppearing();
 			(Parent as ListView)?.SendCellAppearing(this);
-		}
-
-		public void SendDisappearing()
-		{
-			OnDisappearing();
-			(Parent as ListView)?.SendCellDisappearing(this);
 		}
 
 	}
@@ -272,31 +261,9 @@ namespace Xamarin.Forms
 		public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 		public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
 		public event EventHandler<ItemVisibilityEventArgs> ItemDisappearing;
-		public event EventHandler Refreshing;
-
-		public void BeginRefresh()
-		{
-			var cmd = RefreshCommand;
-			if (cmd != null && !cmd.CanExecute(null))
-				return;
-			SetValueCore(IsRefreshingProperty, true);
-			Refreshing?.Invoke(this, EventArgs.Empty);
-			cmd?.Execute(null);
-		}
-
-		public void EndRefresh() => IsRefreshing = false;
 
 		// No scrolling without a screen: the request is accepted and does nothing.
 		public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
-
-		public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) { }
-
-		// Host entry point: the user pulled the list down.
-		public void SendRefreshing()
-		{
-			if (IsPullToRefreshEnabled)
-				BeginRefresh();
-		}
 
 		// Host entry points: the user tapped row `index` of TemplatedItems, or row `inGroupIndex` of group `groupIndex`.
 		public void NotifyRowTapped(int index, Cell cell = null)
@@ -332,8 +299,6 @@ namespace Xamarin.Forms
 		}
 
 		internal void SendCellAppearing(Cell cell) => ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext));
-
-		internal void SendCellDisappearing(Cell cell) => ItemDisappearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext));
 
 		internal override void OnItemsChanged() => Rebuild();
 

@@ -15,13 +15,10 @@ namespace Xamarin.Forms
 		Task<Page> PopAsync();
 		Task<Page> PopAsync(bool animated);
 		Task<Page> PopModalAsync();
-		Task<Page> PopModalAsync(bool animated);
 		Task PopToRootAsync();
-		Task PopToRootAsync(bool animated);
 		Task PushAsync(Page page);
 		Task PushAsync(Page page, bool animated);
 		Task PushModalAsync(Page page);
-		Task PushModalAsync(Page page, bool animated);
 		void RemovePage(Page page);
 	}
 
@@ -56,13 +53,10 @@ namespace Xamarin.Forms
 		public Task<Page> PopAsync() => RequireNavPage.PopAsync();
 		public Task<Page> PopAsync(bool animated) => RequireNavPage.PopAsync(animated);
 		public Task<Page> PopModalAsync() => App.PopModal();
-		public Task<Page> PopModalAsync(bool animated) => App.PopModal();
 		public Task PopToRootAsync() => RequireNavPage.PopToRootAsync();
-		public Task PopToRootAsync(bool animated) => RequireNavPage.PopToRootAsync(animated);
 		public Task PushAsync(Page page) => RequireNavPage.PushAsync(page);
 		public Task PushAsync(Page page, bool animated) => RequireNavPage.PushAsync(page, animated);
 		public Task PushModalAsync(Page page) => App.PushModal(page);
-		public Task PushModalAsync(Page page, bool animated) => App.PushModal(page);
 		public void RemovePage(Page page) => RequireNavPage.RemovePage(page);
 	}
 
@@ -96,7 +90,6 @@ namespace Xamarin.Forms
 
 		protected virtual void OnAppearing() { }
 		protected virtual void OnDisappearing() { }
-		protected virtual bool OnBackButtonPressed() => false;
 
 		// The pages shown with this one (a container's current page, a master-detail's master and detail).
 		internal virtual IEnumerable<Page> ShownChildren => Enumerable.Empty<Page>();
@@ -122,9 +115,6 @@ namespace Xamarin.Forms
 			OnDisappearing();
 			Disappearing?.Invoke(this, EventArgs.Empty);
 		}
-
-		// Host entry point: the hardware back button. A page that does not handle it lets its container pop.
-		public bool SendBackButtonPressed() => OnBackButtonPressed();
 
 		// When a container's shown child changes while the container is on screen, the old one disappears and the new one appears.
 		internal void SwitchShown(Page old, Page now)
@@ -378,18 +368,6 @@ namespace Xamarin.Forms
 			if (!_stack.Remove(page))
 				throw new ArgumentException("Page to remove must be contained on this Navigation Page");
 			OnChildRemoved(page);
-		}
-
-		protected override bool OnBackButtonPressed()
-		{
-			if (CurrentPage?.SendBackButtonPressed() == true)
-				return true;
-			if (_stack.Count > 1)
-			{
-				PopAsync();
-				return true;
-			}
-			return base.OnBackButtonPressed();
 		}
 
 		void PushPage(Page page)
