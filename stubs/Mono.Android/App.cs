@@ -26,12 +26,8 @@ namespace Android.Util
 {
 	public enum ComplexUnitType
 	{
-		Px,
 		Dip,
-		Sp,
-		Pt,
-		In,
-		Mm
+		Sp
 	}
 
 	/// <summary>The screen of a plain phone: 1080 x 1920 pixels at 3x (360 x 640 dp).</summary>
@@ -58,7 +54,6 @@ namespace Android.Content.PM
 {
 	public enum ScreenOrientation
 	{
-		Unspecified = -1,
 		Landscape = 0,
 		Portrait = 1
 	}
@@ -72,8 +67,6 @@ namespace Android.Content.PM
 
 	public enum Permission
 	{
-		Denied = -1,
-		Granted = 0
 	}
 
 	[Flags]
@@ -101,8 +94,6 @@ namespace Android.Content
 	public abstract class Context : Java.Lang.Object
 	{
 		public virtual Resources Resources => Resources.System;
-
-		public Context ApplicationContext => Android.App.Application.Context;
 
 		public PackageManager PackageManager { get; } = new PackageManager();
 

@@ -29,10 +29,7 @@ namespace Android.Graphics
 	{
 		public enum Mode
 		{
-			Src,
-			SrcIn,
-			SrcOver,
-			Multiply
+			SrcIn
 		}
 	}
 
@@ -60,10 +57,7 @@ namespace Android.Graphics
 	{
 		public enum Blur
 		{
-			Normal,
-			Solid,
-			Outer,
-			Inner
+			Normal
 		}
 
 		public BlurMaskFilter(float radius, Blur style)

@@ -72,10 +72,6 @@ namespace Xamarin.Forms.Platform.Android
 
 	public interface IVisualElementRenderer : IDisposable
 	{
-		VisualElement Element { get; }
-
-		global::Android.Views.View View { get; }
-
 		void SetElement(VisualElement element);
 	}
 

@@ -68,7 +68,7 @@ namespace Plugin.MediaManager.Forms.Android
 
 namespace Xamarin.Auth
 {
-	/// <summary>The sign-in page; completing it is up to the host or a test (Authenticator.Current.OnSucceeded / OnCancelled).</summary>
+	/// <summary>The sign-in page; completing it is up to the host or a test (Authenticator.Current.OnSucceeded).</summary>
 	public class WebAuthenticatorActivity : Activity
 	{
 	}

@@ -31,10 +31,6 @@ namespace Xamarin.Forms.Platform.Android
 
 		public TElement Element { get; private set; }
 
-		VisualElement IVisualElementRenderer.Element => Element;
-
-		public AView View => this;
-
 		public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
 
 		public void SetElement(TElement element)
@@ -71,10 +67,6 @@ namespace Xamarin.Forms.Platform.Android
 	public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : AView
 	{
 		protected ViewRenderer()
-		{
-		}
-
-		protected ViewRenderer(Context context) : base(context)
 		{
 		}
 

@@ -10,10 +10,7 @@ namespace Android.Text
 	[Flags]
 	public enum SpanTypes
 	{
-		InclusiveExclusive = 17,
-		InclusiveInclusive = 18,
-		ExclusiveExclusive = 33,
-		ExclusiveInclusive = 34
+		ExclusiveExclusive = 33
 	}
 
 	public class TextPaint : Android.Graphics.Paint
@@ -42,10 +39,6 @@ namespace Android.Text
 		public Java.Lang.Object[] GetSpans(int start, int end, Type type)
 			=> spans.Where(s => s.Start <= end && s.End >= start && (type == null || type.IsInstanceOfType(s.What))).Select(s => s.What).ToArray();
 
-		public int GetSpanStart(Java.Lang.Object what) => spans.Where(s => s.What == what).Select(s => s.Start).DefaultIfEmpty(-1).First();
-
-		public int GetSpanEnd(Java.Lang.Object what) => spans.Where(s => s.What == what).Select(s => s.End).DefaultIfEmpty(-1).First();
-
 		public override string ToString() => text;
 	}
 
@@ -57,8 +50,6 @@ namespace Android.Text
 		public static ClipboardManager FromContext(Context context) => clipboard;
 
 		public string Text { get; set; }
-
-		public bool HasText => !string.IsNullOrEmpty(Text);
 	}
 }
 
@@ -98,10 +89,6 @@ namespace Android.Text.Util
 	[Flags]
 	public enum MatchOptions
 	{
-		WebUrls = 1,
-		EmailAddresses = 2,
-		PhoneNumbers = 4,
-		MapAddresses = 8,
 		All = 15
 	}
 }

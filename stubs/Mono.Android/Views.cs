@@ -2,7 +2,6 @@
 // on them and the children added to them. No measuring and no drawing: bounds stay where they are set.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -16,9 +15,7 @@ namespace Android.Views
 	public enum MotionEventActions
 	{
 		Down = 0,
-		Up = 1,
-		Move = 2,
-		Cancel = 3
+		Up = 1
 	}
 
 	public sealed class MotionEvent : Java.Lang.Object
@@ -81,7 +78,6 @@ namespace Android.Views
 
 		public class LayoutParams : Java.Lang.Object
 		{
-			public const int MatchParent = -1;
 			public const int WrapContent = -2;
 
 			public LayoutParams(int width, int height)
@@ -267,7 +263,7 @@ namespace Android.Webkit
 		public void LoadUrl(string url) => Url = url;
 	}
 
-	/// <summary>The cookie store: cookies set for a URL or domain are kept and read back by GetCookie.</summary>
+	/// <summary>The cookie store: cookies set for a URL or domain are kept.</summary>
 	public class CookieManager : Java.Lang.Object
 	{
 		readonly Dictionary<string, Dictionary<string, string>> cookies = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
@@ -297,18 +293,6 @@ namespace Android.Webkit
 				if (!cookies.TryGetValue(domain, out var jar))
 					cookies[domain] = jar = new Dictionary<string, string>();
 				jar[name] = eq < 0 ? "" : pair.Substring(eq + 1).Trim();
-			}
-		}
-
-		/// <summary>"name=value; ..." of the cookies whose domain is the URL's host or a parent of it, or null.</summary>
-		public string GetCookie(string url)
-		{
-			var host = Host(url);
-			lock (cookies)
-			{
-				var found = cookies.Where(c => host == c.Key || host.EndsWith("." + c.Key, StringComparison.OrdinalIgnoreCase))
-					.SelectMany(c => c.Value.Select(v => v.Key + "=" + v.Value)).ToList();
-				return found.Count == 0 ? null : string.Join("; ", found);
 			}
 		}
 

@@ -18,8 +18,6 @@ namespace Akavache
 		IObservable<byte[]> Get(string key);
 		IObservable<IEnumerable<string>> GetAllKeys(Type type = null);
 		IObservable<Unit> Invalidate(string key);
-		IObservable<Unit> InvalidateAll();
-		IObservable<Unit> Flush();
 	}
 
 	public interface ISecureBlobCache : IBlobCache
@@ -80,15 +78,6 @@ namespace Akavache
 			return Observable.Return(Unit.Default);
 		}
 
-		public IObservable<Unit> InvalidateAll()
-		{
-			lock (entries)
-				entries.Clear();
-			return Observable.Return(Unit.Default);
-		}
-
-		public IObservable<Unit> Flush() => Observable.Return(Unit.Default);
-
 		public void Dispose()
 		{
 		}
@@ -97,10 +86,8 @@ namespace Akavache
 	public static class BlobCache
 	{
 		public static string ApplicationName { get; set; } = "Akavache";
-		public static IBlobCache LocalMachine { get; set; } = new InMemoryBlobCache();
 		public static IBlobCache UserAccount { get; set; } = new InMemoryBlobCache();
 		public static ISecureBlobCache Secure { get; set; } = new InMemoryBlobCache();
-		public static ISecureBlobCache InMemory { get; set; } = new InMemoryBlobCache();
 	}
 
 	public static class BlobCacheExtensions
@@ -117,13 +104,7 @@ namespace Akavache
 		public static IObservable<T> GetObject<T>(this IBlobCache cache, string key)
 			=> cache.Get(key).Select(data => JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(data)));
 
-		public static IObservable<IEnumerable<T>> GetAllObjects<T>(this IBlobCache cache)
-			=> cache.GetAllKeys(typeof(T)).SelectMany(keys => keys.ToObservable().SelectMany(k => cache.GetObject<T>(k).Catch<T, KeyNotFoundException>(_ => Observable.Empty<T>())).ToList().Select(l => l.AsEnumerable()));
-
 		public static IObservable<Unit> InvalidateObject<T>(this IBlobCache cache, string key) => cache.Invalidate(key);
-
-		public static IObservable<Unit> InvalidateAllObjects<T>(this IBlobCache cache)
-			=> cache.GetAllKeys(typeof(T)).SelectMany(keys => keys.ToObservable().SelectMany(cache.Invalidate).LastOrDefaultAsync()).Select(_ => Unit.Default);
 
 		public static IObservable<T> GetOrFetchObject<T>(this IBlobCache cache, string key, Func<Task<T>> fetchFunc, DateTimeOffset? absoluteExpiration = null)
 			=> Observable.StartAsync(async () =>

@@ -16,9 +16,6 @@ namespace Microsoft.AppCenter.Analytics
 {
 	public class Analytics
 	{
-		public static void TrackEvent(string name, IDictionary<string, string> properties = null)
-		{
-		}
 	}
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Auth: no one is ever signed in by itself; Completed is raised only when the host or a test calls
-// OnSucceeded or OnCancelled on the authenticator (the one whose sign-in screen was shown last is Authenticator.Current).
+// OnSucceeded on the authenticator (the one whose sign-in screen was shown last is Authenticator.Current).
 using System;
 using System.Collections.Generic;
 
@@ -36,8 +36,6 @@ namespace Xamarin.Auth
 		public event EventHandler<AuthenticatorCompletedEventArgs> Completed;
 
 		public void OnSucceeded(Account account) => Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
-
-		public void OnCancelled() => Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(null));
 	}
 
 	public class OAuth1Authenticator : Authenticator

@@ -1,6 +1,6 @@
-// Stand-in for Plugin.Connectivity: the machine counts as connected (the host may say otherwise with SetConnected);
-// IsReachable/IsRemoteReachable really open a TCP connection to the host. As Android's InetAddress.isReachable does, a bare
-// host is tried on the echo port (7), where a refused connection still proves the host reachable.
+// Stand-in for Plugin.Connectivity: the machine counts as connected; IsReachable really opens a TCP connection to the host.
+// As Android's InetAddress.isReachable does, a bare host is tried on the echo port (7), where a refused connection still
+// proves the host reachable.
 using System;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -8,19 +8,10 @@ using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
 {
-	public class ConnectivityChangedEventArgs : EventArgs
-	{
-		public bool IsConnected { get; set; }
-	}
-
-	public delegate void ConnectivityChangedEventHandler(object sender, ConnectivityChangedEventArgs e);
-
 	public interface IConnectivity
 	{
 		bool IsConnected { get; }
 		Task<bool> IsReachable(string host, int msTimeout = 5000);
-		Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000);
-		event ConnectivityChangedEventHandler ConnectivityChanged;
 	}
 }
 
@@ -31,15 +22,6 @@ namespace Plugin.Connectivity
 		bool connected = true;
 
 		public bool IsConnected => connected;
-
-		public event ConnectivityChangedEventHandler ConnectivityChanged;
-
-		/// <summary>Host/test: switch the network on or off; raises ConnectivityChanged.</summary>
-		public void SetConnected(bool value)
-		{
-			connected = value;
-			ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = value });
-		}
 
 		// The host may be "name", "name:port" or a URL.
 		public Task<bool> IsReachable(string host, int msTimeout = 5000)
@@ -53,8 +35,6 @@ namespace Plugin.Connectivity
 				return Connect(host.Substring(0, colon), port, msTimeout, false);
 			return Connect(host, 7, msTimeout, true);
 		}
-
-		public Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000) => Connect(host, port, msTimeout, false);
 
 		async Task<bool> Connect(string host, int port, int msTimeout, bool refusedIsReachable)
 		{

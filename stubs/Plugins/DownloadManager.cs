@@ -17,7 +17,6 @@ namespace Plugin.DownloadManager.Abstractions
 		INITIALIZED,
 		PENDING,
 		RUNNING,
-		PAUSED,
 		COMPLETED,
 		CANCELED,
 		FAILED
@@ -133,8 +132,6 @@ namespace Plugin.DownloadManager
 				file.Status = DownloadFileStatus.FAILED;
 			}
 		}
-
-		public void Abort(IDownloadFile file) => ((DownloadFileImplementation)file).Cancel.Cancel();
 	}
 
 	public static class CrossDownloadManager

@@ -8,7 +8,6 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using FFImageLoading.Cache;
 using FFImageLoading.Work;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -17,13 +16,10 @@ namespace FFImageLoading.Work
 {
 	public interface ITransformation
 	{
-		string Key { get; }
 	}
 
 	public enum LoadingResult
 	{
-		MemoryCache,
-		DiskCache,
 		Internet,
 		Disk,
 		CompiledResource,
@@ -43,11 +39,9 @@ namespace FFImageLoading.Work
 
 namespace FFImageLoading.Cache
 {
+	/// <summary>The files import this namespace but use nothing from it: where an image is cached.</summary>
 	public enum CacheType
 	{
-		Memory,
-		Disk,
-		All
 	}
 }
 
@@ -55,10 +49,6 @@ namespace FFImageLoading.Transformations
 {
 	public class CircleTransformation : ITransformation
 	{
-		public CircleTransformation() : this(0, null)
-		{
-		}
-
 		public CircleTransformation(double borderSize, string borderHexColor)
 		{
 			BorderSize = borderSize;
@@ -67,17 +57,6 @@ namespace FFImageLoading.Transformations
 
 		public double BorderSize { get; set; }
 		public string BorderHexColor { get; set; }
-		public string Key => $"CircleTransformation,borderSize={BorderSize},borderHexColor={BorderHexColor}";
-	}
-}
-
-namespace FFImageLoading
-{
-	public class ImageService
-	{
-		public static ImageService Instance { get; } = new ImageService();
-
-		public Task InvalidateCacheAsync(CacheType cacheType) => Task.CompletedTask;
 	}
 }
 
@@ -132,7 +111,6 @@ namespace FFImageLoading.Forms
 		public static readonly BindableProperty RetryDelayProperty = BindableProperty.Create("RetryDelay", typeof(int), typeof(CachedImage), 250);
 		public static readonly BindableProperty TransparencyEnabledProperty = BindableProperty.Create("TransparencyEnabled", typeof(bool?), typeof(CachedImage), null);
 		public static readonly BindableProperty BitmapOptimizationsProperty = BindableProperty.Create("BitmapOptimizations", typeof(bool?), typeof(CachedImage), null);
-		public static readonly BindableProperty CacheDurationProperty = BindableProperty.Create("CacheDuration", typeof(TimeSpan?), typeof(CachedImage), null);
 		public static readonly BindableProperty IsLoadingProperty = BindableProperty.Create("IsLoading", typeof(bool), typeof(CachedImage), false);
 
 		static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
@@ -152,7 +130,6 @@ namespace FFImageLoading.Forms
 		public int RetryDelay { get => (int)GetValue(RetryDelayProperty); set => SetValue(RetryDelayProperty, value); }
 		public bool? TransparencyEnabled { get => (bool?)GetValue(TransparencyEnabledProperty); set => SetValue(TransparencyEnabledProperty, value); }
 		public bool? BitmapOptimizations { get => (bool?)GetValue(BitmapOptimizationsProperty); set => SetValue(BitmapOptimizationsProperty, value); }
-		public TimeSpan? CacheDuration { get => (TimeSpan?)GetValue(CacheDurationProperty); set => SetValue(CacheDurationProperty, value); }
 		public bool IsLoading { get => (bool)GetValue(IsLoadingProperty); private set => SetValue(IsLoadingProperty, value); }
 
 		/// <summary>What the view shows: the loaded source, the loading placeholder while loading, or the error placeholder.</summary>
@@ -256,7 +233,6 @@ namespace FFImageLoading.Forms.Args
 	/// <summary>The files import this namespace but use nothing from it: the arguments of a request for the image as JPG.</summary>
 	public class GetImageAsJpgArgs : EventArgs
 	{
-		public int Quality { get; set; } = 90;
 	}
 }
 

@@ -41,8 +41,6 @@ namespace DLToolkit.Forms.Controls
 		public ICommand FlowItemTappedCommand { get => (ICommand)GetValue(FlowItemTappedCommandProperty); set => SetValue(FlowItemTappedCommandProperty, value); }
 		public ICommand FlowItemAppearingCommand { get => (ICommand)GetValue(FlowItemAppearingCommandProperty); set => SetValue(FlowItemAppearingCommandProperty, value); }
 		public object FlowLastTappedItem { get => GetValue(FlowLastTappedItemProperty); set => SetValue(FlowLastTappedItemProperty, value); }
-		public bool FlowIsLoadingInfinite { get => (bool)GetValue(FlowIsLoadingInfiniteProperty); set => SetValue(FlowIsLoadingInfiniteProperty, value); }
-		public bool FlowIsLoadingInfiniteEnabled { get => (bool)GetValue(FlowIsLoadingInfiniteEnabledProperty); set => SetValue(FlowIsLoadingInfiniteEnabledProperty, value); }
 
 		/// <summary>The column views made for the items, in item order (host/test).</summary>
 		public IReadOnlyList<View> FlowColumnViews => TemplatedItems.OfType<FlowRowCell>().SelectMany(c => c.Columns).ToList();

@@ -1,5 +1,5 @@
-// Stand-in for Plugin.Media: the camera and the gallery hand back the file whose path the host or a test set beforehand
-// (CrossMedia.Current.PhotoPath / VideoPath); with none set they answer null, as when the user cancels.
+// Stand-in for Plugin.Media: the camera and the gallery hand back the photo whose path the host or a test set beforehand
+// (CrossMedia.Current.PhotoPath); with none set they answer null, as when the user cancels.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -7,21 +7,10 @@ using Plugin.Media.Abstractions;
 
 namespace Plugin.Media.Abstractions
 {
-	public enum CameraDevice
-	{
-		Rear,
-		Front
-	}
-
 	public class StoreCameraMediaOptions
 	{
 		public string Directory { get; set; }
 		public string Name { get; set; }
-		public CameraDevice DefaultCamera { get; set; }
-	}
-
-	public class StoreVideoOptions : StoreCameraMediaOptions
-	{
 	}
 
 	public class PickMediaOptions
@@ -56,14 +45,10 @@ namespace Plugin.Media
 		/// <summary>Host/test: the file the camera or gallery hands back for a photo (null: cancelled).</summary>
 		public string PhotoPath { get; set; }
 
-		/// <summary>Host/test: the file the camera or gallery hands back for a video (null: cancelled).</summary>
-		public string VideoPath { get; set; }
-
 		public bool IsCameraAvailable => true;
 		public bool IsTakePhotoSupported => true;
 		public bool IsPickPhotoSupported => true;
 		public bool IsTakeVideoSupported => true;
-		public bool IsPickVideoSupported => true;
 
 		public Task<bool> Initialize() => Task.FromResult(true);
 
@@ -72,8 +57,6 @@ namespace Plugin.Media
 
 		public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Hand(PhotoPath);
 		public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Hand(PhotoPath);
-		public Task<MediaFile> TakeVideoAsync(StoreVideoOptions options) => Hand(VideoPath);
-		public Task<MediaFile> PickVideoAsync() => Hand(VideoPath);
 	}
 
 	public static class CrossMedia

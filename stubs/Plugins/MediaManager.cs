@@ -1,6 +1,5 @@
 // Stand-in for Plugin.MediaManager (the app's fork, with multi-track files): CrossMediaManager.Current plays nothing aloud,
-// but its status, queue, position and events behave as a player's. The host or a test drives its clock:
-// Advance(elapsed) moves the position (finishing the file at its duration), Finish() ends the current file, Fail(ex) fails it.
+// but its status, queue, position and events behave as a player's.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -32,22 +31,11 @@ namespace Plugin.MediaManager.Abstractions.Enums
 	{
 		Stopped,
 		Paused,
-		Playing,
-		Loading,
-		Buffering,
-		Failed
-	}
-
-	public enum RepeatType
-	{
-		None,
-		RepeatOne,
-		RepeatAll
+		Playing
 	}
 
 	public enum VideoAspectMode
 	{
-		None,
 		AspectFit,
 		AspectFill
 	}
@@ -94,24 +82,7 @@ namespace Plugin.MediaManager.Abstractions.EventArguments
 
 	public class MediaFinishedEventArgs : EventArgs
 	{
-		public MediaFinishedEventArgs(IMediaFile file)
-		{
-			File = file;
-		}
-
 		public IMediaFile File { get; }
-	}
-
-	public class MediaFailedEventArgs : EventArgs
-	{
-		public MediaFailedEventArgs(string description, Exception exception)
-		{
-			Description = description;
-			Exception = exception;
-		}
-
-		public string Description { get; }
-		public Exception Exception { get; }
 	}
 
 	public class MediaFileChangedEventArgs : EventArgs
@@ -131,7 +102,6 @@ namespace Plugin.MediaManager.Abstractions
 	public delegate void PlayingChangedEventHandler(object sender, PlayingChangedEventArgs e);
 	public delegate void BufferingChangedEventHandler(object sender, BufferingChangedEventArgs e);
 	public delegate void MediaFinishedEventHandler(object sender, MediaFinishedEventArgs e);
-	public delegate void MediaFailedEventHandler(object sender, MediaFailedEventArgs e);
 	public delegate void MediaFileChangedEventHandler(object sender, MediaFileChangedEventArgs e);
 
 	/// <summary>The kind of a project part (beat, vocals, takes...); the fork's multi-track files carry it per track.
@@ -171,23 +141,15 @@ namespace Plugin.MediaManager.Abstractions
 	{
 		IMediaFile Current { get; }
 		int Index { get; }
-		RepeatType Repeat { get; set; }
-		bool IsShuffled { get; set; }
-		void AddRange(IEnumerable<IMediaFile> items);
 	}
 
 	public interface IPlaybackController
 	{
 		Task Play();
 		Task Pause();
-		Task PlayPause();
 		Task Stop();
-		Task PlayNext();
-		Task PlayPrevious();
 		Task SeekTo(double seconds);
 		Task SeekToStart();
-		void ToggleRepeat();
-		void ToggleShuffle();
 	}
 
 	public interface IMediaManager
@@ -197,23 +159,17 @@ namespace Plugin.MediaManager.Abstractions
 		MediaPlayerStatus Status { get; }
 		TimeSpan Position { get; }
 		TimeSpan Duration { get; }
-		TimeSpan Buffered { get; }
 
 		event StatusChangedEventHandler StatusChanged;
 		event PlayingChangedEventHandler PlayingChanged;
 		event BufferingChangedEventHandler BufferingChanged;
 		event MediaFinishedEventHandler MediaFinished;
-		event MediaFailedEventHandler MediaFailed;
 		event MediaFileChangedEventHandler MediaFileChanged;
 
 		Task Play(IMediaFile mediaFile = null);
 		Task Play(string url);
 		Task Play(string url, MediaFileType fileType);
 		Task Play(string url, MediaFileType fileType, ResourceAvailability availability);
-		Task Play(IEnumerable<IMediaFile> mediaFiles);
-		Task PlayNext();
-		Task PlayPrevious();
-		Task PlayByPosition(int index);
 		Task Pause();
 		Task Stop();
 		Task Seek(TimeSpan position);
@@ -222,10 +178,9 @@ namespace Plugin.MediaManager.Abstractions
 
 namespace Plugin.MediaManager.Abstractions.Messages
 {
-	/// <summary>The files import this namespace but use nothing from it: a message about the player, by name.</summary>
+	/// <summary>The files import this namespace but use nothing from it: a message about the player.</summary>
 	public class MediaManagerMessage
 	{
-		public string Name { get; set; }
 	}
 }
 
@@ -235,17 +190,12 @@ namespace Plugin.MediaManager.Abstractions.Implementations
 	{
 		public string Title { get; set; }
 		public string Artist { get; set; }
-		public string Album { get; set; }
 		public string AlbumArtUri { get; set; }
 		public bool IsSong { get; set; }
 	}
 
 	public class MediaFile : IMediaFile
 	{
-		public MediaFile()
-		{
-		}
-
 		public MediaFile(string url, MediaFileType type = MediaFileType.Audio, ResourceAvailability? availability = null)
 		{
 			Url = url;
@@ -277,14 +227,6 @@ namespace Plugin.MediaManager.Abstractions.Implementations
 	{
 		public int Index { get; internal set; } = -1;
 		public IMediaFile Current => Index >= 0 && Index < Count ? this[Index] : null;
-		public RepeatType Repeat { get; set; }
-		public bool IsShuffled { get; set; }
-
-		public void AddRange(IEnumerable<IMediaFile> items)
-		{
-			foreach (var item in items)
-				Add(item);
-		}
 
 		protected override void ClearItems()
 		{
@@ -307,14 +249,9 @@ namespace Plugin.MediaManager
 
 		public Task Play() => manager.Play();
 		public Task Pause() => manager.Pause();
-		public Task PlayPause() => manager.Status == MediaPlayerStatus.Playing ? manager.Pause() : manager.Play();
 		public Task Stop() => manager.Stop();
-		public Task PlayNext() => manager.PlayNext();
-		public Task PlayPrevious() => manager.PlayPrevious();
 		public Task SeekTo(double seconds) => manager.Seek(TimeSpan.FromSeconds(seconds));
 		public Task SeekToStart() => manager.Seek(TimeSpan.Zero);
-		public void ToggleRepeat() => manager.MediaQueue.Repeat = (RepeatType)(((int)manager.MediaQueue.Repeat + 1) % 3);
-		public void ToggleShuffle() => manager.MediaQueue.IsShuffled = !manager.MediaQueue.IsShuffled;
 	}
 
 	public class MediaManagerImplementation : IMediaManager
@@ -327,14 +264,13 @@ namespace Plugin.MediaManager
 			PlaybackController = new PlaybackController(this);
 		}
 
-		/// <summary>Host/test: how long a file lasts (asked when it starts); by default unknown (zero), so it ends only by Finish().</summary>
+		/// <summary>Host/test: how long a file lasts (asked when it starts); by default unknown (zero).</summary>
 		public Func<IMediaFile, TimeSpan> DurationOf { get; set; } = file => TimeSpan.Zero;
 
 		public IMediaQueue MediaQueue => queue;
 		public IPlaybackController PlaybackController { get; }
 		public TimeSpan Position { get; private set; }
 		public TimeSpan Duration { get; private set; }
-		public TimeSpan Buffered => Duration;
 
 		public MediaPlayerStatus Status
 		{
@@ -352,7 +288,6 @@ namespace Plugin.MediaManager
 		public event PlayingChangedEventHandler PlayingChanged;
 		public event BufferingChangedEventHandler BufferingChanged;
 		public event MediaFinishedEventHandler MediaFinished;
-		public event MediaFailedEventHandler MediaFailed;
 		public event MediaFileChangedEventHandler MediaFileChanged;
 
 		void RaisePlaying()
@@ -395,28 +330,6 @@ namespace Plugin.MediaManager
 		public Task Play(string url, MediaFileType fileType) => Play(new MediaFile(url, fileType));
 		public Task Play(string url, MediaFileType fileType, ResourceAvailability availability) => Play(new MediaFile(url, fileType, availability));
 
-		public Task Play(IEnumerable<IMediaFile> mediaFiles)
-		{
-			queue.Clear();
-			queue.AddRange(mediaFiles);
-			return queue.Count > 0 ? Start(0) : Stop();
-		}
-
-		public Task PlayByPosition(int index) => index >= 0 && index < queue.Count ? Start(index) : Task.CompletedTask;
-
-		public Task PlayNext()
-		{
-			if (queue.Repeat == RepeatType.RepeatOne && queue.Current != null)
-				return Start(queue.Index);
-			if (queue.Index + 1 < queue.Count)
-				return Start(queue.Index + 1);
-			if (queue.Repeat == RepeatType.RepeatAll && queue.Count > 0)
-				return Start(0);
-			return Stop();
-		}
-
-		public Task PlayPrevious() => queue.Index > 0 ? Start(queue.Index - 1) : Seek(TimeSpan.Zero);
-
 		public Task Pause()
 		{
 			if (Status == MediaPlayerStatus.Playing)
@@ -436,42 +349,6 @@ namespace Plugin.MediaManager
 			Position = position < TimeSpan.Zero ? TimeSpan.Zero : Duration > TimeSpan.Zero && position > Duration ? Duration : position;
 			RaisePlaying();
 			return Task.CompletedTask;
-		}
-
-		/// <summary>Host/test: playback time passes; while playing the position moves on, and the file finishes at its duration.</summary>
-		public void Advance(TimeSpan elapsed)
-		{
-			if (Status != MediaPlayerStatus.Playing)
-				return;
-			Position += elapsed;
-			if (Duration > TimeSpan.Zero && Position >= Duration)
-			{
-				Position = Duration;
-				RaisePlaying();
-				Finish();
-			}
-			else
-				RaisePlaying();
-		}
-
-		/// <summary>Host/test: the current file plays to its end: MediaFinished, then the next file of the queue (or stop).</summary>
-		public void Finish()
-		{
-			var file = queue.Current;
-			if (file == null)
-				return;
-			MediaFinished?.Invoke(this, new MediaFinishedEventArgs(file));
-			if (queue.Repeat != RepeatType.None || queue.Index + 1 < queue.Count)
-				PlayNext();
-			else
-				Status = MediaPlayerStatus.Stopped;
-		}
-
-		/// <summary>Host/test: the current file fails to play.</summary>
-		public void Fail(Exception exception)
-		{
-			Status = MediaPlayerStatus.Failed;
-			MediaFailed?.Invoke(this, new MediaFailedEventArgs(exception?.Message, exception));
 		}
 	}
 

@@ -1,8 +1,7 @@
-// Stand-in for Message.Plugin.Abstractions: the files import it but call nothing from it; only its message shape is here.
+// Stand-in for Message.Plugin.Abstractions: the files import it but call nothing from it; only its message type is here.
 namespace Message.Plugin.Abstractions
 {
 	public interface IMessage
 	{
-		string Text { get; }
 	}
 }

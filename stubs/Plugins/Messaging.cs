@@ -1,9 +1,9 @@
-// Stand-in for Plugin.Messaging: SMS, e-mail and phone calls are not sent; each is recorded for the host or a test to read.
+// Stand-in for Plugin.Messaging: SMS and phone calls are not sent; each is recorded for the host or a test to read.
 using System.Collections.Generic;
 
 namespace Plugin.Messaging
 {
-	/// <summary>One message or call as it was asked for: kind ("Sms", "Email", "Call"), recipient, subject and text.</summary>
+	/// <summary>One message or call as it was asked for: kind ("Sms", "Call"), recipient, subject and text.</summary>
 	public class SentMessage
 	{
 		public string Kind { get; set; }
@@ -18,12 +18,6 @@ namespace Plugin.Messaging
 		public void SendSms(string recipient = null, string message = null) => CrossMessaging.Record("Sms", recipient, null, message);
 	}
 
-	public class EmailMessenger
-	{
-		public bool CanSendEmail => true;
-		public void SendEmail(string to, string subject = null, string message = null) => CrossMessaging.Record("Email", to, subject, message);
-	}
-
 	public class PhoneDialer
 	{
 		public bool CanMakePhoneCall => true;
@@ -33,7 +27,6 @@ namespace Plugin.Messaging
 	public class MessagingImplementation
 	{
 		public SmsMessenger SmsMessenger { get; } = new SmsMessenger();
-		public EmailMessenger EmailMessenger { get; } = new EmailMessenger();
 		public PhoneDialer PhoneDialer { get; } = new PhoneDialer();
 	}
 
@@ -41,7 +34,7 @@ namespace Plugin.Messaging
 	{
 		public static MessagingImplementation Current { get; } = new MessagingImplementation();
 
-		/// <summary>Every SMS, e-mail and call asked for, oldest first.</summary>
+		/// <summary>Every SMS and call asked for, oldest first.</summary>
 		public static List<SentMessage> Sent { get; } = new List<SentMessage>();
 
 		internal static void Record(string kind, string to, string subject, string text)

@@ -9,27 +9,14 @@ namespace Plugin.Permissions.Abstractions
 {
 	public enum Permission
 	{
-		Unknown,
-		Calendar,
 		Camera,
-		Contacts,
-		Location,
 		Microphone,
-		Phone,
-		Photos,
-		Reminders,
-		Sensors,
-		Sms,
-		Storage
+		Photos
 	}
 
 	public enum PermissionStatus
 	{
-		Denied,
-		Disabled,
-		Granted,
-		Restricted,
-		Unknown
+		Granted
 	}
 }
 

@@ -1,6 +1,6 @@
 // Stand-in for Rg.Plugins.Popup: PopupPage is a ContentPage shown above the app's pages; PopupNavigation keeps the popups on a
 // stack (PopupNavigation.PopupStack, newest last) that the host or a test reads, each popup appearing when pushed and
-// disappearing when popped. A click on a popup's background is PopupPage.SendBackgroundClick(). Animations are plain data.
+// disappearing when popped. Animations are plain data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,24 +12,12 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
-namespace Rg.Plugins.Popup
-{
-	public static class Popup
-	{
-		public static void Init()
-		{
-		}
-	}
-}
-
 namespace Rg.Plugins.Popup.Enums
 {
 	public enum MoveAnimationOptions
 	{
 		Center,
-		Left,
 		Right,
-		Top,
 		Bottom
 	}
 }
@@ -74,24 +62,10 @@ namespace Rg.Plugins.Popup.Pages
 	public class PopupPage : ContentPage
 	{
 		public static readonly BindableProperty CloseWhenBackgroundIsClickedProperty = BindableProperty.Create("CloseWhenBackgroundIsClicked", typeof(bool), typeof(PopupPage), true);
-		public static readonly BindableProperty HasSystemPaddingProperty = BindableProperty.Create("HasSystemPadding", typeof(bool), typeof(PopupPage), true);
 		public static readonly BindableProperty AnimationProperty = BindableProperty.Create("Animation", typeof(IPopupAnimation), typeof(PopupPage), null);
 
 		public bool CloseWhenBackgroundIsClicked { get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty); set => SetValue(CloseWhenBackgroundIsClickedProperty, value); }
-		public bool HasSystemPadding { get => (bool)GetValue(HasSystemPaddingProperty); set => SetValue(HasSystemPaddingProperty, value); }
 		public IPopupAnimation Animation { get => (IPopupAnimation)GetValue(AnimationProperty); set => SetValue(AnimationProperty, value); }
-
-		public event EventHandler BackgroundClicked;
-
-		protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
-
-		/// <summary>Host/test: the user clicked outside the popup's content; it closes when CloseWhenBackgroundIsClicked.</summary>
-		public async Task SendBackgroundClick()
-		{
-			BackgroundClicked?.Invoke(this, EventArgs.Empty);
-			if (OnBackgroundClicked() && PopupNavigation.PopupStack.Contains(this))
-				await PopupNavigation.RemovePageAsync(this);
-		}
 	}
 }
 
@@ -164,9 +138,5 @@ namespace Rg.Plugins.Popup.Extensions
 		public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.PushAsync(page, animate);
 
 		public static Task PopPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.PopAsync(animate);
-
-		public static Task PopAllPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.PopAllAsync(animate);
-
-		public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.RemovePageAsync(page, animate);
 	}
 }

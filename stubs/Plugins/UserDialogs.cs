@@ -14,27 +14,12 @@ namespace Acr.UserDialogs
 	{
 		Black,
 		Gradient,
-		Clear,
 		None
 	}
 
 	public enum InputType
 	{
-		Default,
-		Email,
-		Name,
-		Number,
-		DecimalNumber,
-		Password,
-		NumericPassword,
-		Phone,
-		Url
-	}
-
-	public enum ToastPosition
-	{
-		Bottom,
-		Top
+		Default
 	}
 
 	/// <summary>One dialog as it was shown: its kind (Alert, Confirm, Prompt, ActionSheet, Loading, Progress, Toast), texts, buttons and answer.</summary>
@@ -59,7 +44,6 @@ namespace Acr.UserDialogs
 
 		public bool Ok { get; }
 		public string Text { get; }
-		public string Value => Text;
 	}
 
 	public class PromptTextChangedArgs
@@ -104,13 +88,10 @@ namespace Acr.UserDialogs
 		public string Message { get; set; }
 		public TimeSpan Duration { get; set; } = TimeSpan.FromSeconds(3);
 		public Color? BackgroundColor { get; set; }
-		public Color? MessageTextColor { get; set; }
-		public ToastPosition Position { get; set; }
 	}
 
 	public interface IProgressDialog : IDisposable
 	{
-		string Title { get; set; }
 		int PercentComplete { get; set; }
 		bool IsShowing { get; }
 		void Show();
@@ -126,7 +107,6 @@ namespace Acr.UserDialogs
 			this.record = record;
 		}
 
-		public string Title { get => record.Title; set => record.Title = value; }
 		public int PercentComplete { get; set; }
 		public bool IsShowing => record.IsShowing;
 		public void Show() => record.IsShowing = true;
@@ -212,9 +192,6 @@ namespace Acr.UserDialogs
 
 		public IProgressDialog Progress(ProgressDialogConfig config)
 			=> new ProgressDialog(Record("Progress", config.Title, null, config: config, showing: config.AutoShow));
-
-		public IDisposable Toast(string message, TimeSpan? dismissTimer = null)
-			=> Toast(new ToastConfig(message) { Duration = dismissTimer ?? TimeSpan.FromSeconds(3) });
 
 		public IDisposable Toast(ToastConfig config) => new ProgressDialog(Record("Toast", null, config.Message, config: config, showing: true));
 	}

@@ -22,10 +22,7 @@ namespace XLabs.Enums
 	public enum ImageOrientation
 	{
 		ImageToLeft,
-		ImageOnTop,
 		ImageToRight,
-		ImageOnBottom,
-		ImageCentered,
 		ImageLeft = ImageToLeft,
 		ImageRight = ImageToRight
 	}
@@ -229,7 +226,7 @@ namespace XLabs.Forms.Controls
 	{
 	}
 
-	/// <summary>A web view whose page calls back into the app by name; the platform (or a test) finds the callback with TryGetAction and calls it.</summary>
+	/// <summary>A web view whose page calls back into the app by name; the callbacks are kept by name.</summary>
 	public class HybridWebView : WebView
 	{
 		readonly Dictionary<string, Action<string>> callbacks = new Dictionary<string, Action<string>>();
@@ -237,16 +234,6 @@ namespace XLabs.Forms.Controls
 		public void RegisterCallback(string name, Action<string> action)
 		{
 			callbacks[name] = action;
-		}
-
-		public bool RemoveCallback(string name)
-		{
-			return callbacks.Remove(name);
-		}
-
-		public bool TryGetAction(string name, out Action<string> action)
-		{
-			return callbacks.TryGetValue(name, out action);
 		}
 	}
 

@@ -85,11 +85,6 @@ namespace XLabs.Ioc
 			resolver = instance;
 		}
 
-		public static void ResetResolver(IResolver instance = null)
-		{
-			resolver = instance;
-		}
-
 		public static T Resolve<T>() where T : class
 		{
 			return Current.Resolve<T>();

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using XLabs.Data;
 using XLabs.Ioc;
@@ -143,9 +142,7 @@ namespace XLabs.Forms.Mvvm
 
 namespace XLabs.Forms.Services
 {
-	using XLabs.Forms.Mvvm;
-
-	/// <summary>Navigates on a Forms INavigation with pages made by ViewFactory.</summary>
+	/// <summary>The navigation service the app registers, on a Forms INavigation.</summary>
 	public class NavigationService : INavigationService
 	{
 		readonly INavigation navigation;
@@ -153,16 +150,6 @@ namespace XLabs.Forms.Services
 		public NavigationService(INavigation navigation)
 		{
 			this.navigation = navigation;
-		}
-
-		public Task NavigateTo<TViewModel>(Action<TViewModel, object> initialiser = null, bool animated = true) where TViewModel : class
-		{
-			return navigation.PushAsync((Page)ViewFactory.CreatePage(initialiser), animated);
-		}
-
-		public Task PopAsync(bool animated = true)
-		{
-			return navigation.PopAsync(animated);
 		}
 	}
 }

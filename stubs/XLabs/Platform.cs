@@ -39,7 +39,7 @@ namespace XLabs.Platform.Mvvm
 		T AppContext { get; set; }
 	}
 
-	/// <summary>Base of a platform's app object: the platform (or a test) raises the events through the On... methods.</summary>
+	/// <summary>Base of a platform's app object: Init gives it the platform's app and raises Initialize.</summary>
 	public abstract class XFormsApp<T> : IXFormsApp<T> where T : class
 	{
 		public event EventHandler Closing;
@@ -55,25 +55,8 @@ namespace XLabs.Platform.Mvvm
 		public void Init(T app, bool initServices = false)
 		{
 			AppContext = app;
-			OnInit(app, initServices);
 			Initialize?.Invoke(this, EventArgs.Empty);
 		}
-
-		protected virtual void OnInit(T app, bool initServices)
-		{
-		}
-
-		public void OnStartup() { Startup?.Invoke(this, EventArgs.Empty); }
-
-		public void OnClosing() { Closing?.Invoke(this, EventArgs.Empty); }
-
-		public void OnSuspended() { Suspended?.Invoke(this, EventArgs.Empty); }
-
-		public void OnResumed() { Resumed?.Invoke(this, EventArgs.Empty); }
-
-		public void OnRotation() { Rotation?.Invoke(this, EventArgs.Empty); }
-
-		public void OnError(Exception exception) { Error?.Invoke(this, new UnhandledExceptionEventArgs(exception, false)); }
 	}
 }
 
@@ -81,9 +64,6 @@ namespace XLabs.Platform.Services
 {
 	public interface INavigationService
 	{
-		Task NavigateTo<TViewModel>(Action<TViewModel, object> initialiser = null, bool animated = true) where TViewModel : class;
-
-		Task PopAsync(bool animated = true);
 	}
 }
 
