@@ -1,7 +1,7 @@
 // Stand-in for DLToolkit.Forms.Controls (FlowListView): a ListView whose rows group FlowItemsSource into FlowColumnCount columns,
 // each column a view made from FlowColumnTemplate with its item as BindingContext; the rows follow the collection's changes.
 // A tap on a column view (its TapGestureRecognizer, or FlowPerformTap) sets FlowLastTappedItem, raises FlowItemTapped and runs
-// FlowItemTappedCommand; a row appearing (Cell.SendAppearing) raises FlowItemAppearing and runs FlowItemAppearingCommand for its items.
+// FlowItemTappedCommand.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,14 +39,12 @@ namespace DLToolkit.Forms.Controls
 		public int FlowColumnCount { get => (int)GetValue(FlowColumnCountProperty); set => SetValue(FlowColumnCountProperty, value); }
 		public DataTemplate FlowColumnTemplate { get => (DataTemplate)GetValue(FlowColumnTemplateProperty); set => SetValue(FlowColumnTemplateProperty, value); }
 		public ICommand FlowItemTappedCommand { get => (ICommand)GetValue(FlowItemTappedCommandProperty); set => SetValue(FlowItemTappedCommandProperty, value); }
-		public ICommand FlowItemAppearingCommand { get => (ICommand)GetValue(FlowItemAppearingCommandProperty); set => SetValue(FlowItemAppearingCommandProperty, value); }
 		public object FlowLastTappedItem { get => GetValue(FlowLastTappedItemProperty); set => SetValue(FlowLastTappedItemProperty, value); }
 
 		/// <summary>The column views made for the items, in item order (host/test).</summary>
 		public IReadOnlyList<View> FlowColumnViews => TemplatedItems.OfType<FlowRowCell>().SelectMany(c => c.Columns).ToList();
 
 		public event EventHandler<ItemTappedEventArgs> FlowItemTapped;
-		public event EventHandler<ItemVisibilityEventArgs> FlowItemAppearing;
 
 		void SourceChanged(IList oldSource, IList newSource)
 		{
@@ -72,14 +70,6 @@ namespace DLToolkit.Forms.Controls
 			FlowLastTappedItem = item;
 			FlowItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item));
 			var command = FlowItemTappedCommand;
-			if (command != null && command.CanExecute(item))
-				command.Execute(item);
-		}
-
-		internal void PerformAppearing(object item)
-		{
-			FlowItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(item));
-			var command = FlowItemAppearingCommand;
 			if (command != null && command.CanExecute(item))
 				command.Execute(item);
 		}
@@ -117,13 +107,6 @@ namespace DLToolkit.Forms.Controls
 					Columns.Add(view);
 				}
 				View = grid;
-			}
-
-			protected override void OnAppearing()
-			{
-				base.OnAppearing();
-				foreach (var item in (BindingContext as IEnumerable)?.Cast<object>().ToList() ?? new List<object>())
-					list.PerformAppearing(item);
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: templates, cells (ViewCell, TextCell, context MenuItems) and ListView, which builds a cell for each item of ItemsSource (grouped or not) and follows the collection's changes. The host taps a row with NotifyRowTapped, shows one with Cell.SendAppearing.
+// Stand-in for Xamarin.Forms: templates, cells (ViewCell, TextCell, context MenuItems) and ListView, which builds a cell for each item of ItemsSource (grouped or not) and follows the collection's changes. The host taps a row with NotifyRowTapped.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -138,13 +138,6 @@ namespace Xamarin.Forms
 		protected virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
 
 		internal void SendTapped() => OnTapped();
-
-		// Host entry point: the row came into view (the ListView raises ItemAppearing).
-		public void SendAppearing()
-		{
-			OnAppearing();
-			(Parent as ListView)?.SendCellAppearing(this);
-		}
 
 	}
 
@@ -298,7 +291,6 @@ namespace Xamarin.Forms
 			ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item));
 		}
 
-		internal void SendCellAppearing(Cell cell) => ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext));
 
 		internal override void OnItemsChanged() => Rebuild();
 
