@@ -87,11 +87,7 @@ namespace IXRIREX.Tests
                 // Facebook has signed its user in: the backend makes the user, the app logs them in and shows Home
                 var name = "j3fb" + Guid.NewGuid().ToString("N").Substring(0, 8);
                 app.Server.SignInNext("facebook", new JObject { ["username"] = name, ["email"] = name + "@example.com", ["name"] = "J3 Facebook" });
-                await BlobCache.UserAccount.InsertObject("welcome", true);
-                logins = 0;
-                AppFixture.Tap(AppFixture.Find<CustomFrame>(login.CurrentPage, f => AppFixture.Find<Label>(f, l => l.Text == "Log in with Facebook") != null));
-                await Until(() => logins >= loginPages.Count, "every login page done");
-                await AppFixture.UntilMainPage();
+                await LogIn(() => AppFixture.Tap(AppFixture.Find<CustomFrame>(login.CurrentPage, f => AppFixture.Find<Label>(f, l => l.Text == "Log in with Facebook") != null)));
                 Assert.Equal(name, IxrirexConstants.CURRENT_USER.Username);
             }
             finally
@@ -434,11 +430,14 @@ namespace IXRIREX.Tests
         }
 
         /// <summary>Logs in on the login page shown (as a user whose onboarding is done) and waits until every login page has handled it.</summary>
-        static async Task LogIn(string username, string password)
+        static Task LogIn(string username, string password) => LogIn(() => SubmitLogin((LoginPage)AppFixture.Nav.CurrentPage, username, password));
+
+        /// <summary>Logs in (as a user whose onboarding is done) the way the action does, and waits until every login page has handled it.</summary>
+        static async Task LogIn(Action submit)
         {
             await BlobCache.UserAccount.InsertObject("welcome", true);
             logins = 0;
-            SubmitLogin((LoginPage)AppFixture.Nav.CurrentPage, username, password);
+            submit();
             await Until(() => logins >= loginPages.Count, "every login page done");
             await AppFixture.UntilMainPage();
         }

@@ -63,6 +63,14 @@ namespace IXRIREX.Tests
             }
         }
 
+        /// <summary>The finger comes down on the list at its top: the list is fetched again.</summary>
+        public static void Pull(IxrirexListView list)
+        {
+            var renderer = (IXRIREX.Droid.IxrirexListViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(list);
+            renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
+            renderer.Control.SmoothScrollToPosition(0);
+        }
+
         /// <summary>Closes what is open above the main page: popups, modal pages, pushed pages.</summary>
         public static async Task CloseAll()
         {

@@ -10,7 +10,6 @@ using Plugin.MediaManager.Abstractions.Enums;
 using Rg.Plugins.Popup.Services;
 using TwinTechs.Controls;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using XLabs.Forms.Mvvm;
 using Xunit;
 
@@ -66,7 +65,7 @@ namespace IXRIREX.Tests
                 var songs = (NewHomePageUserVideosPage)((CarouselPage)Home.page.Content).CurrentPage;
                 var list = AppFixture.Find<IxrirexListView>(songs);
                 await AppFixture.Until(() => !((ViewModel)songs.BindingContext).IsBusy, "the tab's first load");
-                Pull(list);
+                AppFixture.Pull(list);
                 await AppFixture.Until(() => Newest(list, "J11 first song", "J11 second song"), "the newest songs on top");
                 var cell = (SongsViewCell)Row(list, "J11 first song");
                 Assert.Equal(new[] { "J11 first song", "0", "0" }, new[] { cell.TitleLabel.Text, cell.PlaysLabel.Text, cell.LikeButton.Text });
@@ -522,17 +521,9 @@ namespace IXRIREX.Tests
             SwitchTab(Pages.HOME);
             var list = AppFixture.Find<IxrirexListView>(((CarouselPage)Home.page.Content).CurrentPage);
             await AppFixture.Until(() => list.IsVisible, "the beats list");
-            Pull(list);
+            AppFixture.Pull(list);
             await AppFixture.Until(() => Newest(list, newest), "the newest beats on top");
             return list;
-        }
-
-        /// <summary>The finger comes down on the list at its top: the list is fetched again.</summary>
-        static void Pull(IxrirexListView list)
-        {
-            var renderer = (IxrirexListViewRenderer)Platform.GetRenderer(list);
-            renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
-            renderer.Control.SmoothScrollToPosition(0);
         }
 
         /// <summary>The fixture user follows (a new follow) or stops following (the follow saved with its id) a user.</summary>

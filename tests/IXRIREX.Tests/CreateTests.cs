@@ -437,9 +437,7 @@ namespace IXRIREX.Tests
 			var profile = (ProfilePage)ShowTab(Pages.PROFILE);
 			AppFixture.Find<XLabs.Forms.Controls.ExtendedButton>(profile, b => b.Text == "Songs").SendClicked();
 			var list = AppFixture.Find<IxrirexListView>(((CarouselPage)AppFixture.Find<PageViewContainer>(profile).Content).CurrentPage);
-			var renderer = (IXRIREX.Droid.IxrirexListViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(list);
-			renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
-			renderer.Control.SmoothScrollToPosition(0);
+			AppFixture.Pull(list);
 			return list;
 		}
 

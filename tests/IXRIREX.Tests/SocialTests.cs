@@ -317,7 +317,7 @@ namespace IXRIREX.Tests
 				beatsTab.SendClicked();
 				var beats = Find<IxrirexListView>(((CarouselPage)Find<PageViewContainer>(own).Content).CurrentPage);
 				await AppFixture.Until(() => Platform.GetRenderer(beats) != null, "my Beats tab shown");
-				Pull(beats);
+				AppFixture.Pull(beats);
 				await AppFixture.Until(() => beats.TemplatedItems.Any(c => (c.BindingContext as FeedItem)?.FeedItemId == mine), "my beat on my Beats tab");
 
 				var user = await NewUser("viewed");
@@ -515,20 +515,12 @@ namespace IXRIREX.Tests
 			var home = (NewHomePage)ShowTab(Pages.HOME);
 			Find<ExtendedButton>(home, b => b.Text == "Songs").SendClicked();
 			var list = Find<IxrirexListView>(((CarouselPage)home.page.Content).CurrentPage);
-			Pull(list);
+			AppFixture.Pull(list);
 			SongsViewCell cell = null;
 			await AppFixture.Until(() => (cell = list.TemplatedItems.OfType<SongsViewCell>().FirstOrDefault(c => c.Item?.Artist?.Id == userId)) != null, "their song on Home");
 			AppFixture.Tap(cell.ArtistLayout);
 			await AppFixture.Until(() => AppFixture.Nav.CurrentPage is ProfilePage, "their profile");
 			return (ProfilePage)AppFixture.Nav.CurrentPage;
-		}
-
-		/// <summary>The finger comes down on the list at its top: the list is fetched again.</summary>
-		static void Pull(IxrirexListView list)
-		{
-			var renderer = (IxrirexListViewRenderer)Platform.GetRenderer(list);
-			renderer.OnInterceptTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Down, 0, 0));
-			renderer.Control.SmoothScrollToPosition(0);
 		}
 
 		/// <summary>The row of a song in a profile's Songs tab (tapped), once listed.</summary>
