@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android: the renderer base classes (VisualElementRenderer, ViewRenderer with Control/SetNativeControl)
-// and the built-in renderers the head's renderers derive from, each making its native view (a stand-in widget) when it gets an element.
+// and the built-in renderers the head's renderers derive from, each making its native view (a stand-in widget) when it gets an element;
+// every ListView gets the platform's list renderer, whose adapter raises the list's ItemAppearing for each row that comes into view.
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -9,6 +10,9 @@ using ASearchView = Android.Widget.SearchView;
 using ASeekBar = Android.Widget.SeekBar;
 using AView = Android.Views.View;
 using AWebView = Android.Webkit.WebView;
+using IListAdapter = Android.Widget.IListAdapter;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(Xamarin.Forms.Platform.Android.ListViewRenderer))]
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -99,8 +103,27 @@ namespace Xamarin.Forms.Platform.Android
 	{
 		protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
 		{
-			EnsureControl(c => new AListView(c));
+			EnsureControl(c => new AListView(c) { Adapter = new ListViewAdapter(this) });
 			base.OnElementChanged(e);
+		}
+
+		/// <summary>Builds the view of a row as it comes into view, and tells the list its cell is appearing.</summary>
+		sealed class ListViewAdapter : IListAdapter
+		{
+			readonly ListViewRenderer renderer;
+
+			public ListViewAdapter(ListViewRenderer renderer)
+			{
+				this.renderer = renderer;
+			}
+
+			public int Count => renderer.Element?.TemplatedItems.Count ?? 0;
+
+			public AView GetView(int position, AView convertView, global::Android.Views.ViewGroup parent)
+			{
+				renderer.Element.SendCellAppearing(renderer.Element.TemplatedItems[position]);
+				return convertView ?? new AView(parent.Context);
+			}
 		}
 	}
 

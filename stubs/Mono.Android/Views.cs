@@ -194,6 +194,13 @@ namespace Android.Widget
 		}
 	}
 
+	/// <summary>What a list shows: the number of rows, and the view of each row, built as the row comes into view.</summary>
+	public interface IListAdapter
+	{
+		int Count { get; }
+		View GetView(int position, View convertView, ViewGroup parent);
+	}
+
 	public class AbsListView : ViewGroup
 	{
 		public AbsListView(Context context) : base(context)
@@ -204,9 +211,14 @@ namespace Android.Widget
 
 		public int FirstVisiblePosition { get; private set; }
 
-		/// <summary>Scrolls at once: the item becomes the first visible one and Scroll is raised.</summary>
+		public IListAdapter Adapter { get; set; }
+
+		/// <summary>Scrolls at once: the rows from the first visible one to the item come into view (the adapter builds each one's view),
+		/// the item becomes the first visible one and Scroll is raised.</summary>
 		public void SmoothScrollToPosition(int position)
 		{
+			for (int row = Math.Min(FirstVisiblePosition, position); row <= Math.Max(FirstVisiblePosition, position) && row < (Adapter?.Count ?? 0); row++)
+				Adapter.GetView(row, null, this);
 			FirstVisiblePosition = position;
 			Scroll?.Invoke(this, new ScrollEventArgs(this, position, ChildCount, ChildCount));
 		}

@@ -1,7 +1,8 @@
 // Stand-in for DLToolkit.Forms.Controls (FlowListView): a ListView whose rows group FlowItemsSource into FlowColumnCount columns,
 // each column a view made from FlowColumnTemplate with its item as BindingContext; the rows follow the collection's changes.
 // A tap on a column view (its TapGestureRecognizer, or FlowPerformTap) sets FlowLastTappedItem, raises FlowItemTapped and runs
-// FlowItemTappedCommand.
+// FlowItemTappedCommand; a row coming into view (the list's ItemAppearing) raises FlowItemAppearing and runs FlowItemAppearingCommand
+// for each of its items.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +30,16 @@ namespace DLToolkit.Forms.Controls
 		public FlowListView()
 		{
 			ItemTemplate = new DataTemplate(() => new FlowRowCell(this));
+			ItemAppearing += (s, e) =>
+			{
+				foreach (var item in (IEnumerable)e.Item)
+				{
+					FlowItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(item));
+					var command = (ICommand)GetValue(FlowItemAppearingCommandProperty);
+					if (command != null && command.CanExecute(item))
+						command.Execute(item);
+				}
+			};
 		}
 
 		public static void Init()
@@ -45,6 +56,7 @@ namespace DLToolkit.Forms.Controls
 		public IReadOnlyList<View> FlowColumnViews => TemplatedItems.OfType<FlowRowCell>().SelectMany(c => c.Columns).ToList();
 
 		public event EventHandler<ItemTappedEventArgs> FlowItemTapped;
+		public event EventHandler<ItemVisibilityEventArgs> FlowItemAppearing;
 
 		void SourceChanged(IList oldSource, IList newSource)
 		{

@@ -1,5 +1,5 @@
 // Stand-in for Plugin.MediaManager (the app's fork, with multi-track files): CrossMediaManager.Current plays nothing aloud,
-// but its status, queue, position and events behave as a player's.
+// but its status, queue, position and events behave as a player's. The host or a test says when the current file has played to its end: Finish().
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -82,6 +82,11 @@ namespace Plugin.MediaManager.Abstractions.EventArguments
 
 	public class MediaFinishedEventArgs : EventArgs
 	{
+		public MediaFinishedEventArgs(IMediaFile file)
+		{
+			File = file;
+		}
+
 		public IMediaFile File { get; }
 	}
 
@@ -349,6 +354,13 @@ namespace Plugin.MediaManager
 			Position = position < TimeSpan.Zero ? TimeSpan.Zero : Duration > TimeSpan.Zero && position > Duration ? Duration : position;
 			RaisePlaying();
 			return Task.CompletedTask;
+		}
+
+		/// <summary>Host/test: the current file has played to its end: MediaFinished with that file.</summary>
+		public void Finish()
+		{
+			if (queue.Current != null)
+				MediaFinished?.Invoke(this, new MediaFinishedEventArgs(queue.Current));
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: templates, cells (ViewCell, TextCell, context MenuItems) and ListView, which builds a cell for each item of ItemsSource (grouped or not) and follows the collection's changes. The host taps a row with NotifyRowTapped.
+// Stand-in for Xamarin.Forms: templates, cells (ViewCell, TextCell, context MenuItems) and ListView, which builds a cell for each item of ItemsSource (grouped or not) and follows the collection's changes. The host taps a row with NotifyRowTapped; the platform raises ItemAppearing for a row that comes into view (SendCellAppearing).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -291,6 +291,8 @@ namespace Xamarin.Forms
 			ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item));
 		}
 
+		// Platform entry point: the platform's adapter built the view of this cell's row, which came into view.
+		public void SendCellAppearing(Cell cell) => ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext));
 
 		internal override void OnItemsChanged() => Rebuild();
 

@@ -328,6 +328,9 @@ namespace IXRIREX.Tests
                 // previous: the beat above it in the list
                 AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => b.Rotation == 180 && File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK));
                 await AppFixture.Until(() => Playing(above), "the previous beat playing");
+                // the beat plays to its end: the next of the list plays
+                player.Finish();
+                await AppFixture.Until(() => Playing(played), "the next beat playing at the end");
             }
             finally
             {

@@ -62,6 +62,16 @@ namespace IXRIREX.Tests
 					&& IxrirexConstants.ToOriginalStreamingUrl(player.MediaQueue.Current?.Url) == library.Music.First(m => m.FeedItemId == (string)first["_id"]).TrackStreamingUrl, "the previewed beat playing");
 				await player.Stop();
 
+				// more than ten beats (these dated back, everyone's newest stay as they were): scrolled to its last tile, the library asks for its next page
+				for (var i = 0; i < 11; i++)
+					await app.Post("/media", new JObject { ["_id"] = (await app.Post("/media", new JObject { ["title"] = "LibOld" + i + run, ["createdBy"] = IxrirexConstants.USER_ID,
+						["stream"] = new JObject { ["filename"] = "old.mp3" } }))["_id"], ["createdDate"] = 946684800000 + i });
+				var flow = AppFixture.Find<DLToolkit.Forms.Controls.FlowListView>(select.InnerPages.Children[0]);
+				var tiles = library.Music.Count;
+				await Until(() => Xamarin.Forms.Platform.Android.Platform.GetRenderer(flow) != null, "the library shown");
+				((Xamarin.Forms.Platform.Android.ListViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(flow)).Control.SmoothScrollToPosition(flow.TemplatedItems.Count - 1);
+				await Until(() => library.Music.Count > tiles && flow.FlowColumnViews.Count == library.Music.Count, "the library's next page");
+
 
 				select.SearchBar.Focus();
 				var overlay = AppFixture.Find<ProjectSelectMusicPageExtendedVine>(select);
