@@ -12,7 +12,7 @@ namespace IXRIREX.Server
 	public partial class IxrirexServer
 	{
 		// fields the server works out itself; what the client sends back for them is dropped
-		static readonly string[] UserComputed = { "followers", "following", "uploads", "plays", "following_users", "used", "error", "errors", "code", "idx", "blocked" };
+		static readonly string[] UserComputed = { "followers", "following", "uploads", "plays", "following_users", "used", "error", "errors", "idx", "blocked" };
 
 		JObject me;
 
@@ -202,14 +202,13 @@ namespace IXRIREX.Server
 			return new JObject();
 		}
 
-		// the SMS service: the code is kept here and answered, nothing is sent
+		// the SMS service: the code is kept on the user and answered, nothing is sent
 		object SendCode(Request r)
 		{
 			var body = Body(r);
-			var userId = Store.IdOf(body) ?? Store.IdOf(me);
-			var code = Random.Shared.Next(0, 1000000).ToString("D6");
-			store.Insert("codes", new JObject { ["userid"] = userId, ["phone"] = body["phone"], ["code"] = code });
-			return new JObject { ["_id"] = userId, ["id"] = userId, ["phone"] = body["phone"], ["code"] = code };
+			var user = Found(store.Get("users", Store.IdOf(body) ?? Store.IdOf(me)));
+			user["code"] = Random.Shared.Next(0, 1000000).ToString("D6");
+			return new JObject { ["_id"] = user["_id"], ["id"] = user["_id"], ["phone"] = body["phone"], ["code"] = user["code"] };
 		}
 
 		#endregion

@@ -269,7 +269,7 @@ namespace IXRIREX.Tests
                 AppFixture.Tap(AppFixture.Find<CachedImageButton>(edit));
                 await Until(() => vm.Photo != null, "the photo picked");
                 // the code texted to the phone, read as the prompt asks for it
-                Acr.UserDialogs.UserDialogs.Answers.Enqueue(new Func<object>(() => (string)app.Server.Documents("codes").Last(c => (string)c["phone"] == phone)["code"]));
+                Acr.UserDialogs.UserDialogs.Answers.Enqueue(new Func<object>(() => (string)app.Server.Documents("users").Single(u => (string)u["_id"] == IxrirexConstants.USER_ID)["code"]));
                 AppFixture.Find<Button>(edit, b => b.Text == "Save").SendClicked();
                 await Until(() => AppFixture.Nav.CurrentPage is IxrirexMainPage, "back on the profile");
 

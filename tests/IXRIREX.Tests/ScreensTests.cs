@@ -112,8 +112,10 @@ namespace IXRIREX.Tests
             await UntilHomeLoadedTheUser();
             var user = IxrirexConstants.CURRENT_USER;
             var phone = user.Phone;
+            string Texted() => (string)app.Server.Documents("users").Single(u => (string)u["_id"] == IxrirexConstants.USER_ID)["code"];
             try
             {
+                await BlobCache.UserAccount.InvalidateObject<bool>("phone-validated");
                 await Push(ViewFactory.CreatePage<SignUpPhoneNoPageViewModel, Page>() as Page);
                 var page = AppFixture.Shown;
                 var send = AppFixture.Find<CustomButton>(page, b => b.Text == "Send Code");
@@ -128,13 +130,11 @@ namespace IXRIREX.Tests
                 await AppFixture.Until(() => ((SignUpPhoneNoPageViewModel)page.BindingContext).IsNexButtontActive, "the number accepted");
                 send.SendClicked();
                 await AppFixture.Until(() => AppFixture.Shown is SignUpPhonoNoVerificationPage, "the verification step");
-                var texted = app.Server.Documents("codes").Last(c => (string)c["phone"] == number);
-                Assert.Equal(IxrirexConstants.USER_ID, (string)texted["userid"]);
 
                 var verify = AppFixture.Shown;
                 var code = AppFixture.Find<CustomEntry>(verify);
                 await AppFixture.Until(() => ((SignUpPhonoNoVerificationPageViewModel)verify.BindingContext).CurrentUser?.Code != null, "the texted code kept on the user");
-                var wrong = ((string)texted["code"]) == "000000" ? "111111" : "000000";
+                var wrong = Texted() == "000000" ? "111111" : "000000";
                 code.Text = wrong;
                 await AppFixture.Until(() => ((SignUpPhonoNoVerificationPageViewModel)verify.BindingContext).IsNexButtontActive, "six digits accepted");
                 dialogs = Acr.UserDialogs.UserDialogs.Shown.Count;
@@ -143,10 +143,22 @@ namespace IXRIREX.Tests
 
                 AppFixture.Find<XLabs.Forms.Controls.ExtendedButton>(verify, b => b.Text == "Resend Code").SendClicked();
                 await AppFixture.Until(() => Acr.UserDialogs.UserDialogs.Shown.Last().Message == "Code has been re-sent", "the code re-sent");
-                texted = app.Server.Documents("codes").Last(c => (string)c["phone"] == number);
-                code.Text = (string)texted["code"];
+                code.Text = Texted();
                 AppFixture.Find<CustomButton>(verify, b => b.Text == "Verify").SendClicked();
                 await AppFixture.Until(() => AppFixture.Shown is SignUpProfileImagePage, "the profile photo step");
+
+                // the photo step done, the validated phone is remembered: QuickLunch shows its own tabs, not the sign-up step
+                AppFixture.Tap(((SignUpProfileImagePage)AppFixture.Shown).DoneLabel);
+                await AppFixture.Until(() => AppFixture.Shown is SignUpFollowProducersPage, "the producers step");
+                await WithoutTheSubscriptionsItLeaves(async () =>
+                {
+                    await BlobCache.UserAccount.InvalidateObject<bool>("mylikes");
+                    var quick = ViewFactory.CreatePage<QuickLunchViewModel, Page>(null, new TopToolbar(AppFixture.Nav.CurrentPage), new BottomBar()) as Page;
+                    await Push(quick);
+                    await AppFixture.Until(() => BlobCache.UserAccount.GetAllKeys().Wait().Contains("mylikes"), "QuickLunch's check of the playlists");
+                    await Task.Delay(300);   // then its check of the phone (a read of the user)
+                    Assert.Same(quick, AppFixture.Shown);
+                });
             }
             finally
             {
