@@ -83,6 +83,10 @@ namespace IXRIREX.Tests
             var main = (IxrirexMainPage)AppFixture.Nav.CurrentPage;
             try
             {
+                // eleven tracks of my own, dated back (everyone's newest stay as they were)
+                for (var i = 0; i < 11; i++)
+                    await app.Post("/media", new JObject { ["_id"] = (await app.CreateTrack(IxrirexConstants.USER_ID, "Mine " + i + Guid.NewGuid().ToString("N")))["_id"], ["createdDate"] = 946684800000 + i });
+                var eleventh = app.Server.Documents("media").Where(m => (string)m["createdBy"] == IxrirexConstants.USER_ID).OrderByDescending(m => (long)m["createdDate"]).ElementAt(10);
                 main.IsPresented = true;
                 var menu = (MenuPage)main.Master;
                 Assert.Equal(new[] { "Profile", "Contact Us", "Sign-Out" }, menu.MenuFooter.ItemsSource.Cast<IxrirexMenuItem>().Select(m => m.Title));
@@ -97,10 +101,29 @@ namespace IXRIREX.Tests
                 await UntilProfileLoaded(() => AppFixture.Tap(AppFixture.Find<LabelButton>(menu)));   // the user's name
                 Assert.NotNull(AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Edit Profile"));
                 Assert.Equal("", IxrirexConstants.REMOTE_USER_ID);
+
+                // my profile shows my ten newest: from the ninth, NEXT on the player plays the tenth, then (past the last loaded) the eleventh
+                var profile = AppFixture.Shown;
+                var tracks = AppFixture.Find<IxrirexListView>(profile);
+                await AppFixture.Until(() => tracks.TemplatedItems.Count == 10, "my ten newest tracks");
+                bool Playing(string id) => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.FeedItemId == id
+                    && IxrirexConstants.ToOriginalStreamingUrl(CrossMediaManager.Current.MediaQueue.Current?.Url) == IxrirexConstants.NOW_PLAYING.TrackStreamingUrl;
+                tracks.NotifyRowTapped(8);
+                await AppFixture.Until(() => Playing(((Media)tracks.TemplatedItems[8].BindingContext).Id), "the ninth playing");
+                var tenth = ((Media)tracks.TemplatedItems[9].BindingContext).Id;
+                AppFixture.Tap(AppFixture.Find<StackLayoutButton>(AppFixture.Find<NowPlayingBanner>(profile)));
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "the player");
+                var next = AppFixture.Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => b.Rotation == 0
+                    && ((b.Source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? b.Source) is FileImageSource f && f.File == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
+                AppFixture.Tap(next);
+                await AppFixture.Until(() => Playing(tenth) && IxrirexConstants.HISTORY_SECTION.Count == 9, "the tenth playing, the nine before it in the queue's history");
+                AppFixture.Tap(next);
+                await AppFixture.Until(() => Playing((string)eleventh["_id"]), "the eleventh playing");
             }
             finally
             {
                 main.IsPresented = false;
+                await CrossMediaManager.Current.Stop();
                 await BackToMain();
             }
         }

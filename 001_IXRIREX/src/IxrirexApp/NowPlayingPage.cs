@@ -1552,7 +1552,7 @@ namespace IXRIREX
             {
                 if (IxrirexConstants.CURRENT_PLAYING_TYPE.Equals(NowPlayingType.Profile))
                 {
-                    ObservableCollection<FeedItem> _list = await RestClient.GetMediaByUser(IxrirexConstants.REMOTE_USER_ID ?? IxrirexConstants.USER_ID, 10, IxrirexConstants.HISTORY_SECTION.Count + IxrirexConstants.NOW_PLAYING_SECTION.Count + IxrirexConstants.UP_NEXT_SECTION.Count);
+                    ObservableCollection<FeedItem> _list = await RestClient.GetMediaByUser(!string.IsNullOrEmpty(IxrirexConstants.REMOTE_USER_ID) ? IxrirexConstants.REMOTE_USER_ID : IxrirexConstants.USER_ID, 10, IxrirexConstants.HISTORY_SECTION.Count + IxrirexConstants.NOW_PLAYING_SECTION.Count + IxrirexConstants.UP_NEXT_SECTION.Count);
                     if (IxrirexConstants.IsShuffle)
                     {
                         foreach (FeedItem _i in _list)
