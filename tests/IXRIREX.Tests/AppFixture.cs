@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using Akavache;
 using IXRIREX.Server;
 using Newtonsoft.Json.Linq;
+using Plugin.MediaManager;
+using Plugin.MediaManager.Abstractions.Enums;
 using Xamarin.Forms;
 using Xunit;
 
@@ -109,6 +111,13 @@ namespace IXRIREX.Tests
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                 tap.SendTapped(view);
         }
+
+        /// <summary>The file an image shows (an SVG's, or a plain file image's).</summary>
+        public static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
+
+        /// <summary>The track of that title is playing: it is the one now playing, and the player's current file is its stream.</summary>
+        public static bool Playing(string title) => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.TrackTitle == title
+            && IxrirexConstants.ToOriginalStreamingUrl(CrossMediaManager.Current.MediaQueue.Current?.Url) == IxrirexConstants.NOW_PLAYING.TrackStreamingUrl;
 
         /// <summary>The title and message of each alert shown so far, in order.</summary>
         public static string[] Alerts()

@@ -316,7 +316,7 @@ namespace IXRIREX.Tests
                 var cell = (BeatsPageViewCell)list.TemplatedItems[1];
                 string played = Title(list, 1), above = Title(list, 0);
                 AppFixture.Tap(cell.PlayImage);
-                await AppFixture.Until(() => Playing(played), "the beat playing");
+                await AppFixture.Until(() => AppFixture.Playing(played), "the beat playing");
                 Assert.True(cell.RecordButton.IsVisible);
                 var banner = AppFixture.Find<NowPlayingBanner>(Tabs);
                 await AppFixture.Until(() => AppFixture.Find<Label>(banner, l => l.Text == played) != null, "the beat in the mini player");
@@ -326,11 +326,11 @@ namespace IXRIREX.Tests
                 var nowPlaying = AppFixture.Nav.CurrentPage;
                 Assert.NotNull(AppFixture.Find<Label>(nowPlaying, l => l.Text == played));
                 // previous: the beat above it in the list
-                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => b.Rotation == 180 && File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK));
-                await AppFixture.Until(() => Playing(above), "the previous beat playing");
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => b.Rotation == 180 && AppFixture.File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK));
+                await AppFixture.Until(() => AppFixture.Playing(above), "the previous beat playing");
                 // the beat plays to its end: the next of the list plays
                 player.Finish();
-                await AppFixture.Until(() => Playing(played), "the next beat playing at the end");
+                await AppFixture.Until(() => AppFixture.Playing(played), "the next beat playing at the end");
             }
             finally
             {
@@ -430,15 +430,15 @@ namespace IXRIREX.Tests
                 AppFixture.Tap(AppFixture.Find<StackLayoutButton>(AppFixture.Find<NowPlayingBanner>(Tabs)));
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "the player");
                 var nowPlaying = AppFixture.Nav.CurrentPage;
-                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => File(b.Source) == IxrirexConstants.LOOP));
-                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => b.Rotation == 0 && File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK));
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => AppFixture.File(b.Source) == IxrirexConstants.LOOP));
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(nowPlaying, b => b.Rotation == 0 && AppFixture.File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK));
                 await AppFixture.Until(() => Plays(beat) == 2, "the same beat played again");
-                Assert.True(Playing(beat.TrackTitle));
+                Assert.True(AppFixture.Playing(beat.TrackTitle));
             }
             finally
             {
                 if (IxrirexConstants.IsRepeating)
-                    AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => File(b.Source) == IxrirexConstants.LOOP));
+                    AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => AppFixture.File(b.Source) == IxrirexConstants.LOOP));
                 await player.Pause();
                 await Follow(producer, false);
                 await Reset();
@@ -473,11 +473,6 @@ namespace IXRIREX.Tests
         static SearchSongPage Search => (SearchSongPage)AppFixture.Find<PageViewContainer>(Tabs).Content;
 
         static MainTabbedPage Tabs => (MainTabbedPage)((IxrirexMainPage)AppFixture.Nav.Navigation.NavigationStack[0]).Detail;
-
-        static bool Playing(string title) => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.TrackTitle == title
-            && IxrirexConstants.ToOriginalStreamingUrl(CrossMediaManager.Current.MediaQueue.Current?.Url) == IxrirexConstants.NOW_PLAYING.TrackStreamingUrl;
-
-        static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
 
         /// <summary>The plays of a beat the backend has counted for the fixture user.</summary>
         int Plays(FeedItem beat) => app.Server.Documents("plays").Count(p => (string)p["mediaid"] == beat.FeedItemId && (string)p["userid"] == IxrirexConstants.USER_ID);

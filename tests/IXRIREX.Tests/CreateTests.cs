@@ -105,7 +105,7 @@ namespace IXRIREX.Tests
 				LayOut((ProjectTrimBeatPage)AppFixture.Shown);
 				Drag((ProjectTrimBeatPage)AppFixture.Shown, "End", 320, 160);
 				Assert.Equal(new[] { "0:00", "0:02" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
-				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row on the recording");
 				Assert.Equal(2, Seconds(recording.Items[0].LocalFile), 1);
 			}
@@ -138,12 +138,12 @@ namespace IXRIREX.Tests
 				await Until(() => Path.GetFileName(Plugin.MediaManager.CrossMediaManager.Current.MediaQueue.Current?.Url ?? "").StartsWith("mix-"), "the mix playing");
 				Assert.Equal(4, Seconds(Plugin.MediaManager.CrossMediaManager.Current.MediaQueue.Current.Url), 1);
 
-				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is ProjectInfoPage, "the project info (no title yet)");
 				AppFixture.Find<Entry>(AppFixture.Shown).Text = "Take " + run;
 				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Save Private").SendClicked();
 				await Until(() => AppFixture.Shown is EditRecordingPage && recording.Project.Id != null, "the recording again, saved");
-				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is ProjectsSetupPage, "the recording closed");
 
 				var project = app.Server.Documents("projects").Single(p => (string)p["title"] == "Take " + run);
@@ -174,7 +174,7 @@ namespace IXRIREX.Tests
 				AppFixture.Find<Editor>(AppFixture.Shown).Text = "my song #" + run;
 				Plugin.Media.CrossMedia.Current.PhotoPath = Png();
 				Xamarin.Forms.Internals.FormsHost.ActionSheetAnswers.Enqueue("Choose from Library");
-				Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CameraFilledIcon);
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CameraFilledIcon);
 				await Until(() => info.Photo != null, "the picked photo");
 				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
 				await Until(() => AppFixture.Shown is PromoteSongPage, "the promote page");
@@ -306,7 +306,7 @@ namespace IXRIREX.Tests
 				var preview = await Shows<ProfileVideoPreviewPage>("my video");
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Delete");
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue(true);
-				Tap<SvgCachedImageButton>(preview, b => File(b.Source) == IxrirexConstants.MOREFILLEDWHITEIMG && ((View)b.Parent).IsVisible);
+				Tap<SvgCachedImageButton>(preview, b => AppFixture.File(b.Source) == IxrirexConstants.MOREFILLEDWHITEIMG && ((View)b.Parent).IsVisible);
 				await Until(() => Stored(clip) == null && Acr.UserDialogs.UserDialogs.Instance.Loading == null, "the video deleted");
 				var sheet = Acr.UserDialogs.UserDialogs.Shown.Last(d => d.Kind == "ActionSheet");
 				Assert.Equal(new[] { "Delete", "Feature A Friend", "Save To Photos", "Cancel" }, sheet.Buttons);
@@ -358,7 +358,7 @@ namespace IXRIREX.Tests
 				Drag(page, "Start", 80, 300);
 				Assert.Equal(new[] { "0:01", "0:03" }, new[] { trim.TrimStartTimeLabel, trim.TrimEndTimeLabel });
 
-				Tap<SvgCachedImageButton>(page, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+				Tap<SvgCachedImageButton>(page, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the trimmed beat's row");
 				Assert.Equal(new[] { 1.0, 3.0 }, new[] { recording.Items[0].StartTime, recording.Items[0].EndTime });
 				Assert.Equal(2, Seconds(recording.Items[0].LocalFile), 1);
@@ -493,7 +493,7 @@ namespace IXRIREX.Tests
 		/// <summary>On the recording screen: record, then stop; the rewind, record and play buttons.</summary>
 		static async Task<System.Collections.Generic.IList<View>> RecordATake()
 		{
-			var rewind = AppFixture.Find<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
+			var rewind = AppFixture.Find<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
 			var controls = ((StackLayout)rewind.Parent).Children;
 			var takes = RowTitles().Length;
 			AppFixture.Tap(controls[1]);
@@ -512,8 +512,6 @@ namespace IXRIREX.Tests
 				data.SaveTo(file);
 			return path;
 		}
-
-		static string File(ImageSource source) => ((source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? source) is FileImageSource f ? f.File : null;
 
 		JObject[] Parts(JObject project) => app.Server.Documents("parts").Where(p => (string)p["projectid"] == (string)project["_id"]).ToArray();
 
@@ -538,7 +536,7 @@ namespace IXRIREX.Tests
 		{
 			await CloseUpdates(false);
 			var main = (IxrirexMainPage)AppFixture.Nav.CurrentPage;
-			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => File(b.Source) == IxrirexConstants.PlusRedIcon));
+			AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(main, b => AppFixture.File(b.Source) == IxrirexConstants.PlusRedIcon));
 			await Until(() => PopupNavigation.PopupStack.LastOrDefault() is RecordOptionsPopup, "the record options");
 			Tap<StackLayoutButton>(PopupNavigation.PopupStack.Last(), b => HasText(b, option));
 		}
@@ -579,7 +577,7 @@ namespace IXRIREX.Tests
 		async Task UseWholeBeat(JObject beat)
 		{
 			await PickBeat(beat);
-			Tap<SvgCachedImageButton>(AppFixture.Shown, b => File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
+			Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 			await Until(() => AppFixture.Shown is EditRecordingPage && RowTitles().FirstOrDefault() == (string)beat["title"], "the beat's row");
 		}
 

@@ -106,19 +106,16 @@ namespace IXRIREX.Tests
                 var profile = AppFixture.Shown;
                 var tracks = AppFixture.Find<IxrirexListView>(profile);
                 await AppFixture.Until(() => tracks.TemplatedItems.Count == 10, "my ten newest tracks");
-                bool Playing(string id) => CrossMediaManager.Current.Status == MediaPlayerStatus.Playing && IxrirexConstants.NOW_PLAYING?.FeedItemId == id
-                    && IxrirexConstants.ToOriginalStreamingUrl(CrossMediaManager.Current.MediaQueue.Current?.Url) == IxrirexConstants.NOW_PLAYING.TrackStreamingUrl;
                 tracks.NotifyRowTapped(8);
-                await AppFixture.Until(() => Playing(((Media)tracks.TemplatedItems[8].BindingContext).Id), "the ninth playing");
-                var tenth = ((Media)tracks.TemplatedItems[9].BindingContext).Id;
+                await AppFixture.Until(() => AppFixture.Playing(((Media)tracks.TemplatedItems[8].BindingContext).Title), "the ninth playing");
+                var tenth = ((Media)tracks.TemplatedItems[9].BindingContext).Title;
                 AppFixture.Tap(AppFixture.Find<StackLayoutButton>(AppFixture.Find<NowPlayingBanner>(profile)));
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is NowPlayingPage, "the player");
-                var next = AppFixture.Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => b.Rotation == 0
-                    && ((b.Source as FFImageLoading.Svg.Forms.SvgImageSource)?.ImageSource ?? b.Source) is FileImageSource f && f.File == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
+                var next = AppFixture.Find<SvgCachedImageButton>(AppFixture.Nav.CurrentPage, b => b.Rotation == 0 && AppFixture.File(b.Source) == IxrirexConstants.REWIND_FAST_FORWARD_TRACK);
                 AppFixture.Tap(next);
-                await AppFixture.Until(() => Playing(tenth) && IxrirexConstants.HISTORY_SECTION.Count == 9, "the tenth playing, the nine before it in the queue's history");
+                await AppFixture.Until(() => AppFixture.Playing(tenth) && IxrirexConstants.HISTORY_SECTION.Count == 9, "the tenth playing, the nine before it in the queue's history");
                 AppFixture.Tap(next);
-                await AppFixture.Until(() => Playing((string)eleventh["_id"]), "the eleventh playing");
+                await AppFixture.Until(() => AppFixture.Playing((string)eleventh["title"]), "the eleventh playing");
             }
             finally
             {
