@@ -231,6 +231,8 @@ namespace IXRIREX
                 IsDeterministic = true,
                 AutoShow = false,
             });
+            MessagingCenter.Unsubscribe<MessagingPage, int>(MESSAGE_PAGE, DOWNLOAD_PROGRESS);
+            MessagingCenter.Unsubscribe<MessagingPage>(MESSAGE_PAGE, DOWLOAD_COMPLETE);
             MessagingCenter.Subscribe<MessagingPage, int>(MESSAGE_PAGE, DOWNLOAD_PROGRESS, (sender, p) =>
            {
                if (!progress.IsShowing)
@@ -247,8 +249,15 @@ namespace IXRIREX
             });
             Task.Run(async () =>
             {
-                if (string.IsNullOrWhiteSpace(item.LocalFile))
-                    Item.LocalFile = await RestClient.GetSoundFile(item);
+                try
+                {
+                    if (string.IsNullOrWhiteSpace(item.LocalFile))
+                        Item.LocalFile = await RestClient.GetSoundFile(item);
+                }
+                catch (Exception)
+                {
+                    Device.BeginInvokeOnMainThread(() => progress.Hide());
+                }
             });
             MediaPlayer = _vm.MediaPlayer;
             PlaybackController = MediaPlayer.PlaybackController;
@@ -380,7 +389,9 @@ namespace IXRIREX
             if (PlaySource == PlayOffSvg)
             {
                 PlaySource = PlayOnSvg;
+                MediaPlayer.MediaFinished -= HandleMediaFinishedEventHandler;
                 MediaPlayer.MediaFinished += HandleMediaFinishedEventHandler;
+                MediaPlayer.PlayingChanged -= HandleMediaPlayingChangedEventHandler;
                 MediaPlayer.PlayingChanged += HandleMediaPlayingChangedEventHandler;
                 await MediaPlayer.Play(Item.TrimFile);
             }
@@ -461,6 +472,7 @@ namespace IXRIREX
         public override void OnViewDisappearing()
         {
             MediaPlayer.MediaFinished -= HandleMediaFinishedEventHandler; //Deregister from the event
+            MediaPlayer.PlayingChanged -= HandleMediaPlayingChangedEventHandler;
             Finger1 = new Rectangle(0, .1, Width, Height);
             Finger2 = new Rectangle(0, .1, Width, Height);
             StartTrimBounds = new Rectangle(Finger1.X, 0, BoxViewWidth, BoxViewHeight);
