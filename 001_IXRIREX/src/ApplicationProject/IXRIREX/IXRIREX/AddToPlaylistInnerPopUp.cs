@@ -106,7 +106,7 @@ namespace IXRIREX
 		{
 			BackgroundColor = Color.Transparent;
 			Playlists = new ObservableCollection<Playlist>();
-			MessagingCenter.Subscribe<MessagingPage, Like>(IxrirexConstants.MESSAGE_PAGE, IxrirexConstants.FEED_ITEM_LIKED, (sender, arg) =>
+			MessagingCenter.Subscribe<MessagingPage, Like>(this, IxrirexConstants.FEED_ITEM_LIKED, (sender, arg) =>
 			{
                 RefreshPlaylist(arg?.MediaId);
 			});
