@@ -33,6 +33,7 @@ namespace IXRIREX
         public IxrirexSearchBar SearchBarB { get; set; }
 
         NowPlayingViewModel _vm = NowPlayingViewModel.GetInstance();
+        int searchVersion;
         IMediaManager MediaPlayer;
         IPlaybackController PlaybackController;
 
@@ -78,6 +79,7 @@ namespace IXRIREX
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    var version = ++searchVersion;
 
                     if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                     {
@@ -90,6 +92,7 @@ namespace IXRIREX
                         IxrirexConstants.SEARCH_USERS_MAIN_RESULTS.Clear();
 
                         var searchedResult = await RestClient.GetSearchResults(e.NewTextValue, 5);
+                        if (version != searchVersion) return;
                         if (searchedResult != null)
                         {
                             var Count = 0;
@@ -110,6 +113,7 @@ namespace IXRIREX
                         }
 
                         var tagresults = await RestClient.GetTagSearchResults(e.NewTextValue, 5);
+                        if (version != searchVersion) return;
                         if (tagresults != null)
                         {
                             var Count = 0;
@@ -130,6 +134,7 @@ namespace IXRIREX
                         }
 
                         var userresults = await RestClient.GetUsersSearchResults(e.NewTextValue, 5);
+                        if (version != searchVersion) return;
                         if (userresults != null)
                         {
                             var Count = 0;
