@@ -204,8 +204,10 @@ namespace IXRIREX
                 previousLastValue = args.iOSLastRowVisible;
             };
 
-            subject.Buffer(1).Throttle(TimeSpan.FromMilliseconds(250)).Subscribe(async x =>
+            subject.Buffer(1).Throttle(TimeSpan.FromMilliseconds(250)).Subscribe(x => Device.BeginInvokeOnMainThread(async () =>
             {
+                try
+                {
                 if (IxrirexConstants.CURRENT_PLAYING_TYPE.Equals(NowPlayingType.Profile))
                 {
                     var media = await RestClient.GetMediaByUser(IxrirexConstants.REMOTE_USER_ID ?? IxrirexConstants.USER_ID, 10, IxrirexConstants.PLAY_LIST.Count);
@@ -292,8 +294,14 @@ namespace IXRIREX
 
                 }
 
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
+
                 LoadingIndicator.IsVisible = false;
-            });
+            }));
 
             MediaList.ItemTapped += async (sender, e) =>
             {
@@ -425,10 +433,20 @@ namespace IXRIREX
                     FeedItem oldItem = IxrirexConstants.PLAY_LIST.FirstOrDefault(F => F.TrackStreamingUrl.Equals(url));
                     if (oldItem != null)
                     {
-                        Media media = await this.RestClient.GetMedia(new Media { Id = oldItem.FeedItemId });
-                        media.Plays++;
-                        oldItem.NumberOfPlays++;
-                        await this.RestClient.SaveMedia(media);
+                        try
+                        {
+                            Media media = await this.RestClient.GetMedia(new Media { Id = oldItem.FeedItemId });
+                            if (media != null)
+                            {
+                                media.Plays++;
+                                Device.BeginInvokeOnMainThread(() => oldItem.NumberOfPlays++);
+                                await this.RestClient.SaveMedia(media);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Debug.WriteLine(ex);
+                        }
                     }
                 });
             }
