@@ -23,6 +23,7 @@ namespace IXRIREX
     {
         private int FeedIndex;
         private bool ReachedEnd;
+        private bool LoadingPage;
         private bool StartedScrolling;
         private double GlobalY;
 
@@ -76,8 +77,9 @@ namespace IXRIREX
                     {
                         previousIndex = index;
                         StartPosition = GlobalY;
-                        if (index > FeedItems.Count - 2 && !ReachedEnd)
+                        if (index > FeedItems.Count - 2 && !ReachedEnd && !LoadingPage)
                         {
+                            LoadingPage = true;
                             FeedIndex = FeedIndex + FeedLimit;
                             if (LoadedIdxs.Where(x => x == FeedIndex).FirstOrDefault() == 0)
                             {
@@ -96,6 +98,7 @@ namespace IXRIREX
                                     ReachedEnd = true;
                                 }
                             }
+                            LoadingPage = false;
                         }
                     }
             };
@@ -197,13 +200,16 @@ namespace IXRIREX
            
                 if (bottomBar.CurrentPageIndex == Pages.HOME)
                 {
-                    var item = FeedItems.Where(F => F.TrackStreamingUrl.Equals(IxrirexConstants.NOW_PLAYING.TrackStreamingUrl)).FirstOrDefault();
+                    var item = FeedItems.Where(F => F.TrackStreamingUrl.Equals(IxrirexConstants.NOW_PLAYING?.TrackStreamingUrl)).FirstOrDefault();
                     var index = FeedItems.IndexOf(item);
                     switch (evt)
                     {
                         case "play":
-                            IxrirexConstants.NOW_PLAYING = FeedItems.ElementAt(index);
-                            await play(FeedItems.ElementAt(index).TrackStreamingUrl, true);
+                            if (index > -1)
+                            {
+                                IxrirexConstants.NOW_PLAYING = FeedItems.ElementAt(index);
+                                await play(FeedItems.ElementAt(index).TrackStreamingUrl, true);
+                            }
                             break;
                         case "previous":
                             if (index > 0)
@@ -248,6 +254,9 @@ namespace IXRIREX
                     if (NewFeedItems.Count > 0 && FeedItems.Count > 0 && !NewFeedItems[0].FeedItemId.Equals(FeedItems[0].FeedItemId))
                     {
                         FeedItems.Clear();
+                        FeedIndex = 0;
+                        LoadedIdxs.Clear();
+                        ReachedEnd = false;
                         Device.StartTimer(TimeSpan.FromMilliseconds(250), () =>
                         {
                             if (NewFeedItems.Count > 0)
@@ -395,7 +404,7 @@ namespace IXRIREX
 
                     if (IxrirexConstants.NOW_PLAYING == null)
                     {
-                        IxrirexConstants.NOW_PLAYING = FeedItems.FirstOrDefault();
+                        IxrirexConstants.NOW_PLAYING = FeedItems.FirstOrDefault() ?? items?.FirstOrDefault();
                     }
                     if (IxrirexConstants.IsQuickLaunchOpen)
                     {
