@@ -34,6 +34,8 @@ namespace IXRIREX
 
         private Button SignUpBtn { get; set; }
 
+        private bool pageChangeSubscribed;
+
         public RegisterView(ActivityIndicator OldIndicator)
         {
             NavigationPage.SetHasNavigationBar(this, false);
@@ -717,6 +719,9 @@ namespace IXRIREX
                     navPage.BarTextColor = Color.White;
 
                 var page = (CarouselPage)Parent;
+                if (pageChangeSubscribed)
+                    return;
+                pageChangeSubscribed = true;
                 page.CurrentPageChanged += async (object sender2, EventArgs e2) =>
                 {
                     if (page.CurrentPage == this)
