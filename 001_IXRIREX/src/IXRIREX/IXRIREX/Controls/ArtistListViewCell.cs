@@ -151,7 +151,15 @@ namespace IXRIREX
         #region "Methods"
         protected override void SetupCell(bool isRecycled)
         {
-            FollowButton.TurnOff();
+            var artist = BindingContext as User;
+            if (artist != null && IxrirexConstants.CURRENT_USER?.FollowingUsers?.Exists(P => P.Following == artist.Id) == true)
+            {
+                FollowButton.TurnOn();
+            }
+            else
+            {
+                FollowButton.TurnOff();
+            }
         }
         #endregion
         #region "Events"
