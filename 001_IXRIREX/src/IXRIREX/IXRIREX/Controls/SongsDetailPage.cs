@@ -107,7 +107,6 @@ namespace IXRIREX
         public SongsDetailPage()
         {
             NavigationPage.SetHasNavigationBar(this, false);
-            RegisterListeners();
         }
 
         /// <summary>
@@ -118,11 +117,11 @@ namespace IXRIREX
         /// </summary>
         private void RegisterListeners()
         {
-            MessagingCenter.Subscribe<MessagingPage>(IxrirexConstants.MESSAGE_PAGE, "pause-from-banner", (sender) =>
+            MessagingCenter.Subscribe<MessagingPage>(this, "pause-from-banner", (sender) =>
             {
                 activatePlayStatus();
             });
-            MessagingCenter.Subscribe<MessagingPage>(IxrirexConstants.MESSAGE_PAGE, "play-from-banner", (sender) =>
+            MessagingCenter.Subscribe<MessagingPage>(this, "play-from-banner", (sender) =>
             {
                 if (IxrirexConstants.NOW_PLAYING.TrackStreamingUrl.Equals((BindingContext as BeatsDetailViewModel).Item.TrackStreamingUrl))
                     activatePauseStatus();
@@ -350,12 +349,15 @@ namespace IXRIREX
             }
             if (!HasRendered)
                 DoLayout();
+            RegisterListeners();
         }
 
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            MessagingCenter.Unsubscribe<MessagingPage>(this, "pause-from-banner");
+            MessagingCenter.Unsubscribe<MessagingPage>(this, "play-from-banner");
             GC.Collect();
             var np = this.GetNavigationParentPage();
             if (np != null)
