@@ -81,10 +81,10 @@ namespace IXRIREX
                 IsRunning = false
             };
 
-            MessagingCenter.Subscribe<MessagingPage, string>(IxrirexConstants.MESSAGE_PAGE, "player-event" + PlayerState.Play, (sender, url) => {
+            MessagingCenter.Subscribe<MessagingPage, string>(this, "player-event" + PlayerState.Play, (sender, url) => {
             });
 
-            MessagingCenter.Subscribe<MessagingPage, Tuple<string, float>>(IxrirexConstants.MESSAGE_PAGE, "player-event" + PlayerState.Progress, (sender, p) => {
+            MessagingCenter.Subscribe<MessagingPage, Tuple<string, float>>(this, "player-event" + PlayerState.Progress, (sender, p) => {
                 if(Item != null && p.Item1.Equals(this.Item.TrackStreamingUrl)) {
                     Device.BeginInvokeOnMainThread( async () => {
                         ProgressBarProgress2.Progress = p.Item2;
@@ -104,7 +104,7 @@ namespace IXRIREX
                 }
             });
 
-            MessagingCenter.Subscribe<MessagingPage, string>(IxrirexConstants.MESSAGE_PAGE, "player-event" + PlayerState.Stop, (sender, url) => {
+            MessagingCenter.Subscribe<MessagingPage, string>(this, "player-event" + PlayerState.Stop, (sender, url) => {
                 Device.BeginInvokeOnMainThread( () => {
                     if(Item != null && Item.TrackStreamingUrl.Equals(url)) {
                         this.ProgressBarProgress2.Progress = 0;
