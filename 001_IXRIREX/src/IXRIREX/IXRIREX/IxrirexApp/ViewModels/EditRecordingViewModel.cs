@@ -490,7 +490,8 @@ namespace IXRIREX
 							AutoShow = false
 						});
 						progress.Show();
-
+						try
+						{
 						var msFile = new MediaFile(Items.Select(x => new Track() { LocalFile = x.LocalFile, Type = x.Type, Volume = x.Muted ? 0 : x.Volume, shift = (x.Type == RecordingType.Beat) ? IxrirexConstants.BEAT_SHIFT : 0 }).Where(x => x.Type != RecordingType.Vocals).ToList());
 
 						msFile.Metadata = new MediaFileMetadata
@@ -502,7 +503,11 @@ namespace IXRIREX
                         msFile.MetadataExtracted = true;
 						await MediaPlayer.Play(msFile);
 						PlayButtonState = true;                        
+						}
+						finally
+						{
                         progress.Hide();
+						}
 					}
 					else
 					{
