@@ -227,6 +227,7 @@ namespace IXRIREX
 			}
 
 			UserDialogs.Instance.ShowLoading ("...");
+			try {
 
 			Follow RemoteFollow = await RestClient.GetFollow (new Follow () {
 				CreatedBy = IxrirexConstants.USER_ID,
@@ -250,7 +251,10 @@ namespace IXRIREX
 				//Update the user in the settings
 				IxrirexConstants.CURRENT_USER = await RestClient.GetUser (IxrirexConstants.USER_ID);
 			}
-			UserDialogs.Instance.HideLoading ();
+			} catch (Exception) {
+			} finally {
+				UserDialogs.Instance.HideLoading ();
+			}
 		}
 	}
 
