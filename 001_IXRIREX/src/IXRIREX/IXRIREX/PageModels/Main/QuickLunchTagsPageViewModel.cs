@@ -30,11 +30,21 @@ namespace IXRIREX
             Task.Run(async () => {
 
                 await Task.Delay(300);
-                IsBusy = true;
+                Device.BeginInvokeOnMainThread(() => IsBusy = true);
 
-                Tags = (await RestClient.GetTags(8, 1));
-
-                IsBusy = false;
+                try
+                {
+                    var tags = (await RestClient.GetTags(8, 1));
+                    Device.BeginInvokeOnMainThread(() => Tags = tags);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
+                finally
+                {
+                    Device.BeginInvokeOnMainThread(() => IsBusy = false);
+                }
 
                 MessagingCenter.Send(
                     ApplicationMessagingPage.Page,
