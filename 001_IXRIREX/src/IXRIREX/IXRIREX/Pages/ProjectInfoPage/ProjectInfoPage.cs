@@ -121,7 +121,7 @@ namespace IXRIREX
                 };
                 ProjectDescriotionEditor.Unfocused += delegate { if (string.IsNullOrWhiteSpace(ProjectDescriotionEditor.Text)) { ProjectDescriotionEditor.Text = "Description with hashtags"; } };
                 ProjectDescriotionEditor.Focused += delegate { if (!string.IsNullOrWhiteSpace(ProjectDescriotionEditor.Text) && ProjectDescriotionEditor.Text.Equals("Description with hashtags")) {ProjectDescriotionEditor.Text = "";} };
-                ProjectDescriotionEditor.SetBinding(Editor.TextProperty, "Project.Description", BindingMode.TwoWay);
+                ProjectDescriotionEditor.SetBinding(Editor.TextProperty, "Project.Description", BindingMode.TwoWay, new DescriptionPlaceholderConverter());
 
                 var newbackg = new Grid
                 {
@@ -273,6 +273,19 @@ namespace IXRIREX
 
         public void OnAnimationFinished(bool isPopAnimation)
         {
+        }
+
+        private class DescriptionPlaceholderConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                return value;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                return (value as string) == "Description with hashtags" ? string.Empty : value;
+            }
         }
     }
 
