@@ -295,7 +295,15 @@ namespace IXRIREX
         protected override void OnAppearing()
         {
             base.OnAppearing();
-             SetImageCircles();
+            if (RecordVoiceView.Width > 0 && RecordVideoView.Width > 0)
+                SetImageCircles();
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+            if (RecordVoiceView.Width > 0 && RecordVideoView.Width > 0)
+                SetImageCircles();
         }
 
 
