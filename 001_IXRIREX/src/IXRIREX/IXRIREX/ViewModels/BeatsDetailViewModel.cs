@@ -76,7 +76,9 @@ namespace IXRIREX
             {
                 return new Command(() =>
                     {
-                        Device.OpenUri(new Uri(Item.BuyItUrl));
+                        Uri buyUri;
+                        if (Item != null && Uri.TryCreate(Item.BuyItUrl, UriKind.Absolute, out buyUri))
+                            Device.OpenUri(buyUri);
                     });
             }
         }

@@ -251,7 +251,9 @@ namespace IXRIREX
 
         void BuyNowButtonClicked(object sender, EventArgs e)
         {
-            Device.OpenUri(new System.Uri(Item.BuyItUrl));
+            System.Uri buyUri;
+            if (Item != null && System.Uri.TryCreate(Item.BuyItUrl, System.UriKind.Absolute, out buyUri))
+                Device.OpenUri(buyUri);
         }
 
         async Task ViewTrackProjects()
