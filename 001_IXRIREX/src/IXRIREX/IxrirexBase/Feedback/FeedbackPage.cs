@@ -77,7 +77,10 @@ namespace IXRIREX
 					AnswerEditor.Text = "Answer goes here...";
 				}
 
-				(BindingContext as FeedbackViewModel).Answers[CurrentQuestionIdx] = new Feedback() { question = questions[CurrentQuestionIdx].Question, Answer = AnswerEditor.Text };
+				if (questions == null || questions.Count == 0)
+					return;
+
+				(BindingContext as FeedbackViewModel).Answers[CurrentQuestionIdx] = AnswerEditor.Text.Equals("Answer goes here...") ? null : new Feedback() { question = questions[CurrentQuestionIdx].Question, Answer = AnswerEditor.Text };
 			};
 			AnswerEditor.Focused += (sender, e) => 
 			{
