@@ -32,6 +32,7 @@ namespace IXRIREX{
 							if(string.IsNullOrWhiteSpace(ret.Id))
 							{
 								IxrirexConstants.Toast(ToastType.ERROR, "There was an issue sending your feedback, please try again later", 2);
+								return;
 							}
 						}
 					}
