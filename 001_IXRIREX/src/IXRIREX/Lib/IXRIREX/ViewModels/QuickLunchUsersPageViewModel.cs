@@ -27,11 +27,14 @@ namespace IXRIREX
 
 				await Task.Delay(300);
 
-				IsBusy = true;
+				Device.BeginInvokeOnMainThread (() => IsBusy = true);
 
-				Users = await RestClient.GetUsers();
+				var users = await RestClient.GetUsers();
 
-				IsBusy = false;
+				Device.BeginInvokeOnMainThread (() => {
+					Users = users;
+					IsBusy = false;
+				});
 
 				MessagingCenter.Send (ApplicationMessagingPage.Page, "mix-event", new IxrirexMixEvent { EventType = IxrirexMixEventType.Screen, Properties = new Dictionary<string, object>{{"page", "users"}}});
 
