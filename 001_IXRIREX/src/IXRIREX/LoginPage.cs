@@ -114,6 +114,7 @@ namespace IXRIREX
 				}
 				catch (Exception ex)
 				{
+					cridentials = null;
 				}
 				if (cridentials == null)
 				{
@@ -125,6 +126,7 @@ namespace IXRIREX
 					}
 					catch (Exception ex)
 					{
+						cridentials = null;
 					}
 				}
 				if (cridentials == null)
@@ -137,6 +139,7 @@ namespace IXRIREX
 					}
 					catch (Exception ex)
 					{
+						cridentials = null;
 					}
 				}
 				if (cridentials == null)
@@ -149,6 +152,7 @@ namespace IXRIREX
 					}
 					catch (Exception ex)
 					{
+						cridentials = null;
 					}
 				}
                 if (cridentials == null)
