@@ -62,7 +62,8 @@ namespace IXRIREX
 				bottomBanner.CurrentPageIndex = e.CurrentPageIndex;
 				bottomBanner.BottomBanner.IsVisible = true;
 				page.HeightRequest = IxrirexConstants.ToPixels(page.Height) - IxrirexConstants.BOTTOM_BAR_HEIGHT;
-				layout.Children.Add (bottomBanner);
+				if (!layout.Children.Contains (bottomBanner))
+					layout.Children.Add (bottomBanner);
 			};
 			this.Content = layout;
 		}
