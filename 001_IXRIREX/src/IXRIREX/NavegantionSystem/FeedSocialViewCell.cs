@@ -58,7 +58,12 @@ namespace IXRIREX
 						CommentButton.Text = IxrirexConstants.ToSimpleK(Item.CommentsCount);
 
 						//get track liked
-						Item.TrackLiked = await RestClient.GetLike(new Like { MediaId = Item?.FeedItemId, UserId = IxrirexConstants.USER_ID });
+						FeedItem item = Item;
+						item.TrackLiked = await RestClient.GetLike(new Like { MediaId = item?.FeedItemId, UserId = IxrirexConstants.USER_ID });
+
+						//skip if the cell was rebound meanwhile
+						if (item != Item)
+							return;
 
 						//check it
 						if (!String.IsNullOrWhiteSpace(Item?.TrackLiked?.Id))
