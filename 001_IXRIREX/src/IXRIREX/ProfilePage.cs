@@ -240,7 +240,8 @@ namespace IXRIREX
             followUserButton.Clicked += async (sender2, e2) => { 
                 if(followUserButton.Text.Equals("Edit Profile")) {
                     //load ProfileEditView
-                    await IxrirexConstants.IXRIREX_NAV_PAGE.Navigation.PushAsync(ProfileEditView);
+                    if (ProfileEditView != null)
+                        await IxrirexConstants.IXRIREX_NAV_PAGE.Navigation.PushAsync(ProfileEditView);
                 }
                 else if (followUserButton.Text.Equals("follow")) {
 
