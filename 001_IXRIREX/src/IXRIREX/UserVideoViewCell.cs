@@ -24,6 +24,7 @@ namespace IXRIREX
         public StackLayout ImageStackView { get; set; }
 
         VideoView videoView { get; set; }
+        SvgCachedImageButton likeImage { get; set; }
         public Song Item { get; set; }
 
         GridButton gotoSongsView { get; set; }
@@ -205,7 +206,7 @@ namespace IXRIREX
                 PlayPauseVideo();
             };
 
-            var likeImage = new SvgCachedImageButton
+            likeImage = new SvgCachedImageButton
             {
                 BackgroundColor = Color.Transparent,
                 HorizontalOptions = LayoutOptions.Start,
@@ -221,7 +222,7 @@ namespace IXRIREX
                 var like = new Like { ProjectId = song.Id, MediaId = song.Media?.Id, MediaByUserId = song.Media?.CreatedBy, UserId = IxrirexConstants.USER_ID };
                 song.SongLiked = await RestClient.GetLike(like);
 
-                var isLiked = Convert.ToBoolean(likeImage.ClassId);
+                var isLiked = !string.IsNullOrWhiteSpace(song.SongLiked?.Id);
                 if (isLiked)
                 {
                     likeImage.Source = new SvgImageSource(IxrirexConstants.HeartOutlineIcon, 0, 0, true, new Dictionary<string, string>() { { "#ffffff", IxrirexConstants.GetHexString(Color.Black) } });
@@ -239,6 +240,7 @@ namespace IXRIREX
                     }
                 }
                 likeImage.ClassId = (!isLiked).ToString();
+                song.Liked = !isLiked;
             };
 
             var likesLabel = new Label
@@ -392,6 +394,7 @@ namespace IXRIREX
             Device.BeginInvokeOnMainThread(() =>
             {
                 Item = BindingContext as Song;
+                likeImage.Source = new SvgImageSource(Item?.Liked == true ? IxrirexConstants.HeartIcon : IxrirexConstants.HeartOutlineIcon, 0, 0, true, new Dictionary<string, string>() { { "#ffffff", IxrirexConstants.GetHexString(Color.Black) } });
                 CrossMediaManager.Current.MediaFinished -= OnMediaFinished;
                 CrossMediaManager.Current.MediaFinished += OnMediaFinished;
             });
@@ -407,8 +410,16 @@ namespace IXRIREX
             }
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            CrossMediaManager.Current.MediaFinished -= OnMediaFinished;
+            CrossMediaManager.Current.MediaFinished += OnMediaFinished;
+        }
+
         protected override void OnDisappearing()
         {
+            CrossMediaManager.Current.MediaFinished -= OnMediaFinished;
             if (!string.IsNullOrWhiteSpace(videoView.Source))
             {
                 PlayPauseVideo();
@@ -430,11 +441,18 @@ namespace IXRIREX
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        videoView.Source = await IxrirexConstants.ToAbsoluteStreamingUrl(IxrirexConstants.ToStreamingUrl(Item.Song.Filename),RestClient);
+                        try
+                        {
+                            videoView.Source = await IxrirexConstants.ToAbsoluteStreamingUrl(IxrirexConstants.ToStreamingUrl(Item.Song.Filename),RestClient);
 
-                        videoView.AspectMode = VideoAspectMode.AspectFill;
+                            videoView.AspectMode = VideoAspectMode.AspectFill;
 
-                        await RestClient.Played(new PlayEvent { ProjectId = Item.Id, UserId = IxrirexConstants.USER_ID, MediaId = Item.MediaId});
+                            await RestClient.Played(new PlayEvent { ProjectId = Item.Id, UserId = IxrirexConstants.USER_ID, MediaId = Item.MediaId});
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
                     });
 
                     gotoSongs.FadeTo(0, 300, Easing.SinOut);
