@@ -198,8 +198,10 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty FontSizeProperty = TextProps.FontSize<Editor>();
 		public static readonly BindableProperty FontFamilyProperty = TextProps.FontFamily<Editor>();
 		public static readonly BindableProperty FontAttributesProperty = TextProps.FontAttributes<Editor>();
+		public static readonly BindableProperty PlaceholderProperty = TextProps.Placeholder<Editor>();
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+		public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
 		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }

@@ -38,6 +38,7 @@ namespace IXRIREX
 		Grid OtherUserView { get; set; }
 		public IIxrirexRestClient RestClient = DependencyService.Get<IIxrirexRestClient> ();
 		VideoView videoView { get; set; }
+		string savedVideoSource;
 
 		FeedItem Beat { get; set; }
 
@@ -131,13 +132,13 @@ namespace IXRIREX
 			VideoDescriptionEditor.Unfocused += (sender, e) => {
 				if ((String.IsNullOrWhiteSpace (VideoDescriptionEditor.Text))) {
 					VideoDescriptionEditor.TextColor = Color.White;
-					VideoDescriptionEditor.Text = "Description with #hashtag";
+					VideoDescriptionEditor.Placeholder = "Description with #hashtag";
 				}
 			};
 
 			VideoDescriptionEditor.Focused += (sender, e) => {
 				VideoDescriptionEditor.TextColor = Color.White;
-				if ((VideoDescriptionEditor.Text.Equals("Description with #hashtag"))) {
+				if (("Description with #hashtag".Equals(VideoDescriptionEditor.Text))) {
 					VideoDescriptionEditor.Text = "";
 				}
 			};
@@ -527,6 +528,9 @@ namespace IXRIREX
 
 			Appearing+= (object sender, EventArgs e) => {
 				base.OnAppearing();
+				if (String.IsNullOrEmpty(videoView.Source) && !String.IsNullOrEmpty(savedVideoSource)) {
+					videoView.Source = savedVideoSource;
+				}
 				var parent =this.GetNavigationParentPage();
 				if(parent!=null){
 					parent.BarTextColor=Color.Transparent;
@@ -539,6 +543,7 @@ namespace IXRIREX
 				if(parent!=null){
 					parent.BarTextColor=Color.Black;
 				}
+				savedVideoSource = videoView.Source;
 				videoView.Source=String.Empty;
 			};
 
