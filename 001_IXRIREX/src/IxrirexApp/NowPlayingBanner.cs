@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using Plugin.MediaManager.Abstractions.Implementations;
@@ -84,13 +85,23 @@ namespace IXRIREX
                 await OpenNowPlaying();
             };
             Content = banner;
-            _vm.PropertyChanged += (sender, e) =>
+            var vm = _vm;
+            var weakSelf = new WeakReference<NowPlayingBanner>(this);
+            PropertyChangedEventHandler handler = null;
+            handler = (sender, e) =>
             {
+                NowPlayingBanner self;
+                if (!weakSelf.TryGetTarget(out self))
+                {
+                    vm.PropertyChanged -= handler;
+                    return;
+                }
                 if (e.PropertyName == nameof(NowPlayingViewModel.IsPlaying) || e.PropertyName == nameof(NowPlayingViewModel.CurrentTrack))
                 {
-                    Device.BeginInvokeOnMainThread(Refresh);
+                    Device.BeginInvokeOnMainThread(self.Refresh);
                 }
             };
+            vm.PropertyChanged += handler;
             Refresh();
             // the full player, which answers the lists' "player-event" play/pause, is there from the start (the same page the banner opens)
             player = player ?? ViewFactory.CreatePage<NowPlayingViewModel, NowPlayingPage>();
