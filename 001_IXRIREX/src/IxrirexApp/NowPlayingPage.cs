@@ -190,6 +190,7 @@ namespace IXRIREX
             IsVisible = false
         };
         private NowPlayingViewModel _vm = NowPlayingViewModel.GetInstance();
+        private bool _centerPosterClickAttached;
         SvgCachedImageButton CommentsButton
         {
             get;
@@ -979,6 +980,7 @@ namespace IXRIREX
                                     if (idx == IxrirexConstants.PLAY_LIST.Count - 1)
                                     {
                                         moveTrackPosterLeft();
+                                        break;
                                     }
 
                                     if (idx < IxrirexConstants.PLAY_LIST.Count - 1)
@@ -1501,6 +1503,9 @@ namespace IXRIREX
                     Constraint.Constant(50)
                 );
 
+                if (!_centerPosterClickAttached)
+                {
+                _centerPosterClickAttached = true;
                 _t.Clicked += async (object sender, EventArgs e) =>
                 {
                     if (_vm.IsPlaying)
@@ -1517,6 +1522,7 @@ namespace IXRIREX
                         await play(this.Item.TrackStreamingUrl);
                     }
                 };
+                }
             }
             else if (pos == 2)
             {
