@@ -100,10 +100,16 @@ namespace IXRIREX
 						if (Photo != null) {
 							UserDialogs.Instance.ShowLoading ("Updating profile...");
 
-							MediaImage media = await RestClient.UploadImage (Photo);
-							CurrentUser.Picture = IxrirexConstants.IXRIREX_API_URL + "/s3/" + media.Filename;
-
-							UserDialogs.Instance.HideLoading ();
+							try {
+								MediaImage media = await RestClient.UploadImage (Photo);
+								if (media != null) {
+									CurrentUser.Picture = IxrirexConstants.IXRIREX_API_URL + "/s3/" + media.Filename;
+								}
+							} catch (Exception) {
+								IxrirexConstants.Toast (ToastType.WARN, "Image upload failed", 2);
+							} finally {
+								UserDialogs.Instance.HideLoading ();
+							}
 						} else {
 							if (string.IsNullOrEmpty (CurrentUser.Picture)) {
 								CurrentUser.Picture = IxrirexConstants.IXRIREX_API_URL + "/s3/82a06990-cd65-11e5-91c0-218437c3cf10.jpg";
@@ -156,7 +162,7 @@ namespace IXRIREX
 					if (action == "Remove Current Photo") {
 						ProfileImageSource = DefaultImageURl;
 						Photo = null;
-						CurrentUser.Picture = DefaultImageURl;
+						CurrentUser.Picture = null;
 
 						ChangeLabel ("add");
 					} else if (action == "Take Photo") {
