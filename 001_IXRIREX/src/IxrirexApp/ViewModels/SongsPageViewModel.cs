@@ -27,10 +27,12 @@ namespace IXRIREX
 
 		public SongsPageViewModel ()
 		{
-			MessagingCenter.Subscribe<MessagingPage, Stream> (IxrirexConstants.MESSAGE_PAGE, "song-image-selected", async (sender, stream) => {
+			MessagingCenter.Subscribe<MessagingPage, Stream> (this, "song-image-selected", async (sender, stream) => {
 				UserDialogs.Instance.ShowLoading ("updating song...");
 
-				string fileToSave = DependencyService.Get<IGalleryImageService> ().SaveFile (stream, Path.GetRandomFileName ());
+				string fileToSave = null;
+				try {
+				fileToSave = DependencyService.Get<IGalleryImageService> ().SaveFile (stream, Path.GetRandomFileName ());
 
 				Song selectedSong = SelectedSongForOptions;
 
@@ -50,9 +52,14 @@ namespace IXRIREX
 					}).ProjectImage = project.ProjectImage;
 				}
 
-				DependencyService.Get<IGalleryImageService> ().DeleteFile (fileToSave);
+				} catch (Exception) {
+				} finally {
+					if (fileToSave != null) {
+						DependencyService.Get<IGalleryImageService> ().DeleteFile (fileToSave);
+					}
 
-				UserDialogs.Instance.HideLoading ();
+					UserDialogs.Instance.HideLoading ();
+				}
 			});
 		}
 
