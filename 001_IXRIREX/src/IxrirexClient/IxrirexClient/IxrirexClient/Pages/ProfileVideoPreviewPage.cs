@@ -128,7 +128,16 @@ namespace IXRIREX
 					}
 
 					UserDialogs.Instance.ShowLoading("saving project...");
-					await SaveOrPublishProject(false, true);
+					try
+					{
+						await SaveOrPublishProject(false, true);
+					}
+					catch (Exception)
+					{
+						UserDialogs.Instance.HideLoading();
+						await Application.Current.MainPage.DisplayAlert("", "Could not save project", "OK");
+						return;
+					}
 					UserDialogs.Instance.HideLoading();
 					await IxrirexConstants.IXRIREX_NAV_PAGE.PopAsync();
 				});
@@ -149,7 +158,16 @@ namespace IXRIREX
 					}
 
 					UserDialogs.Instance.ShowLoading("publishing project...");
-					await SaveOrPublishProject(true, false);
+					try
+					{
+						await SaveOrPublishProject(true, false);
+					}
+					catch (Exception)
+					{
+						UserDialogs.Instance.HideLoading();
+						await Application.Current.MainPage.DisplayAlert("", "Could not publish project", "OK");
+						return;
+					}
 					UserDialogs.Instance.HideLoading();
 					await IxrirexConstants.IXRIREX_NAV_PAGE.PopAsync();
 				});
@@ -232,8 +250,17 @@ namespace IXRIREX
 				if (delete)
 				{
 					UserDialogs.Instance.ShowLoading("deleting video...");
-					await RestClient.DeleteProject(video);
-					MessagingCenter.Send<MessagingPage, Song>(IxrirexConstants.MESSAGE_PAGE, "video-deleted", video);
+					try
+					{
+						await RestClient.DeleteProject(video);
+						MessagingCenter.Send<MessagingPage, Song>(IxrirexConstants.MESSAGE_PAGE, "video-deleted", video);
+					}
+					catch (Exception)
+					{
+						UserDialogs.Instance.HideLoading();
+						await Application.Current.MainPage.DisplayAlert("", "Could not delete video", "OK");
+						return;
+					}
 					UserDialogs.Instance.HideLoading();
 				}
 			}
@@ -295,8 +322,6 @@ catch (Exception ex)
 
 					downloadManager.PathNameForDownloadedFile = file =>
 					{
-						UserDialogs.Instance.HideLoading();
-						DependencyService.Get<IPhotoAlbumService>().SaveVideo(PathFileT);
 						return PathFileT;
 					};
 
@@ -304,6 +329,25 @@ catch (Exception ex)
 					{
 
 						var file = downloadManager.CreateDownloadFile(PathFile);
+						file.PropertyChanged += (s, e) =>
+						{
+							if (e.PropertyName != nameof(IDownloadFile.Status))
+							{
+								return;
+							}
+							var status = file.Status;
+							if (status == DownloadFileStatus.COMPLETED || status == DownloadFileStatus.FAILED || status == DownloadFileStatus.CANCELED)
+							{
+								Device.BeginInvokeOnMainThread(() =>
+								{
+									UserDialogs.Instance.HideLoading();
+									if (status == DownloadFileStatus.COMPLETED)
+									{
+										DependencyService.Get<IPhotoAlbumService>().SaveVideo(PathFileT);
+									}
+								});
+							}
+						};
 						downloadManager.Start(file, true);
 
 					}
