@@ -52,7 +52,7 @@ namespace IXRIREX
                 var choice = await DisplayActionSheet("Change Profile Picture", "Cancel", "Remove Current Photo",
                 "Take Photo",
                 "Choose from Library"
-                    );
+                    ) ?? "";
                 await Task.Delay(300);
                 if (choice.Equals("Remove Current Photo"))
                 {
@@ -127,7 +127,7 @@ namespace IXRIREX
             Bio.SetBinding(Editor.TextProperty, "CurrentUser.Bio");
             Bio.TextChanged += delegate (object sender, TextChangedEventArgs e)
             {
-                if (e.NewTextValue.Length > 140)
+                if (e.NewTextValue?.Length > 140)
                 {
                     this.DisplayAlert("", "Too many characters", "OK");
                     Bio.Text = e.OldTextValue;
