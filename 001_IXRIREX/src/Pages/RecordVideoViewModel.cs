@@ -282,7 +282,7 @@ namespace IXRIREX
             {
                 if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Camera))
                 {
-                    await IxrirexConstants.IXRIREX_NAV_PAGE.DisplayAlert("Need Camera", "Gunna need that camera", "OK");
+                    await ShowAlertOnMainThread("Need Camera", "Gunna need that camera", "OK");
                 }
 
                 var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Camera);
@@ -296,18 +296,36 @@ namespace IXRIREX
             {
                 if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Photos))
                 {
-                    await IxrirexConstants.IXRIREX_NAV_PAGE.DisplayAlert("Need Photos", "Gunna need photos to save video", "OK");
+                    await ShowAlertOnMainThread("Need Photos", "Gunna need photos to save video", "OK");
                 }
 
                 var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Photos);
 
-                if (results.ContainsKey(Permission.Photos))
+                if (results.ContainsKey(Permission.Photos) && status == PermissionStatus.Granted)
                     status = results[Permission.Photos];
                
             }
 
             return status;
 
+        }
+
+        private Task ShowAlertOnMainThread(string title, string message, string cancel)
+        {
+            var tcs = new TaskCompletionSource<bool>();
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await IxrirexConstants.IXRIREX_NAV_PAGE.DisplayAlert(title, message, cancel);
+                    tcs.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
+            });
+            return tcs.Task;
         }
 
         public Command SaveVideoCommand
@@ -324,10 +342,20 @@ namespace IXRIREX
 
                     UserDialogs.Instance.ShowLoading("saving project...");
 
-                    Project = await SaveOrPublishProject(false, true);
-                    ShowSaveView = false;
-
-                    UserDialogs.Instance.HideLoading();
+                    try
+                    {
+                        Project = await SaveOrPublishProject(false, true);
+                        ShowSaveView = false;
+                    }
+                    catch (Exception)
+                    {
+                        IxrirexConstants.Toast(ToastType.WARN, "Could not save project", 2);
+                        return;
+                    }
+                    finally
+                    {
+                        UserDialogs.Instance.HideLoading();
+                    }
 
                     await IxrirexConstants.IXRIREX_NAV_PAGE.PopAsync();
 
@@ -351,10 +379,20 @@ namespace IXRIREX
 
                     UserDialogs.Instance.ShowLoading("publishing project...");
 
-                    Project = await SaveOrPublishProject(true, false);
-                    ShowSaveView = false;
-
-                    UserDialogs.Instance.HideLoading();
+                    try
+                    {
+                        Project = await SaveOrPublishProject(true, false);
+                        ShowSaveView = false;
+                    }
+                    catch (Exception)
+                    {
+                        IxrirexConstants.Toast(ToastType.WARN, "Could not publish project", 2);
+                        return;
+                    }
+                    finally
+                    {
+                        UserDialogs.Instance.HideLoading();
+                    }
 
                     await IxrirexConstants.IXRIREX_NAV_PAGE.PopAsync();
 
