@@ -192,7 +192,7 @@ namespace IXRIREX
                         FontFamily = IxrirexConstants.HELVETICA_NEUI_MEDIUM,
                         VerticalOptions = LayoutOptions.CenterAndExpand
                     };
-                    SeeMore.SetBinding(Label.IsVisibleProperty, new Binding("Count", converter: new SelectMusicSearchListShowMoreVisibilityHelper(), source: SeeMore));
+                    SeeMore.SetBinding(Label.IsVisibleProperty, new Binding("Count", converter: new SelectMusicSearchListShowMoreVisibilityHelper(), converterParameter: SeeMore));
                     SeeMore.Clicked += async (sender, e) =>
                     {
                         await ShowSearchPageSeeMoreView(GroupKey.Text);
