@@ -247,26 +247,41 @@ namespace IXRIREX
             }
             catch (Exception e)
             {
-
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                IxrirexConstants.Toast(ToastType.WARN, "Could not update song", 2);
             }
         }
 
         async void SavePhoto(System.IO.Stream stream)
         {
             Acr.UserDialogs.UserDialogs.Instance.ShowLoading("updating song...");
-            string fileToSave =
-                DependencyService.Get<IGalleryImageService>().SaveFile(stream, System.IO.Path.GetRandomFileName());
-            SelectedSongForOptions.ProjectImage =
-                await RestClient.UploadImage(new Plugin.Media.Abstractions.MediaFile(fileToSave, null));
-            var song = await RestClient.SaveProject(SelectedSongForOptions);
-            if (Songs.FirstOrDefault(Song => Song.Id == SelectedSongForOptions.Id) != null)
+            string fileToSave = null;
+            try
             {
-                Songs.FirstOrDefault(Song => Song.Id == SelectedSongForOptions.Id).ProjectImage = song.ProjectImage;
-            }
-            DependencyService.Get<IGalleryImageService>().DeleteFile(fileToSave);
-            Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                fileToSave =
+                    DependencyService.Get<IGalleryImageService>().SaveFile(stream, System.IO.Path.GetRandomFileName());
+                SelectedSongForOptions.ProjectImage =
+                    await RestClient.UploadImage(new Plugin.Media.Abstractions.MediaFile(fileToSave, null));
+                var song = await RestClient.SaveProject(SelectedSongForOptions);
+                if (song != null && Songs.FirstOrDefault(Song => Song.Id == SelectedSongForOptions.Id) != null)
+                {
+                    Songs.FirstOrDefault(Song => Song.Id == SelectedSongForOptions.Id).ProjectImage = song.ProjectImage;
+                }
 
-            NewHomePageVideoDetailsViewModel.changed = true;
+                NewHomePageVideoDetailsViewModel.changed = true;
+            }
+            catch (Exception)
+            {
+                IxrirexConstants.Toast(ToastType.WARN, "Could not update song", 2);
+            }
+            finally
+            {
+                if (fileToSave != null)
+                {
+                    DependencyService.Get<IGalleryImageService>().DeleteFile(fileToSave);
+                }
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+            }
         }
     }
 }
