@@ -129,6 +129,10 @@ namespace IXRIREX
                         }
                         music.IsPlaying = !music.IsPlaying;
                     }
+                    else
+                    {
+                        music.IsPlaying = false;
+                    }
                     if (music.IsPlaying)
                     {
                         music.PlayButtonSource = IxrirexConstants.StopGreenBorderIcon;
