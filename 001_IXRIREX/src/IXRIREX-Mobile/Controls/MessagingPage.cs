@@ -160,7 +160,7 @@ namespace IXRIREX
                 HasUnevenRows = true,
                 RowHeight = 60,
                 ItemsSource = Medias,
-                IsPullToRefreshEnabled = true,
+                IsPullToRefreshEnabled = false,
                 ItemTemplate = new DataTemplate(typeof(NowPlayingPlaylistViewCell)),
                 HandleScroll = true,
                 AllowsSelection = true,

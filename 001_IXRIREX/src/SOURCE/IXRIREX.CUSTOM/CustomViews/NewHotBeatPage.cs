@@ -110,7 +110,7 @@ namespace IXRIREX
                 SeparatorVisibility = SeparatorVisibility.None,
                 HasUnevenRows = true,
                 HandleScroll = true,
-                IsPullToRefreshEnabled = true,
+                IsPullToRefreshEnabled = false,
                 RowHeight = (int)(AppHelper.ScreenSize.Width / 5) + 20,
                 ItemTemplate = new DataTemplate(typeof(HotBeatListViewCell)),
                 AllowsSelection = true

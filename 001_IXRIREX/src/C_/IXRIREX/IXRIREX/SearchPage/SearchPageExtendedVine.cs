@@ -217,7 +217,7 @@ namespace IXRIREX
                 RowHeight = (int)IxrirexConstants.ToPixels(145),
 
                 ItemsSource = Results,
-                IsPullToRefreshEnabled = true,
+                IsPullToRefreshEnabled = false,
 
                 ItemTemplate = new SearchResultFastCellTemplate(),
                 HandleScroll = true,

@@ -163,7 +163,7 @@ namespace IXRIREX
                 SeparatorColor = Color.White,
                 HasUnevenRows = true,
                 RowHeight = (int)IxrirexConstants.ToPixels(145),
-                IsPullToRefreshEnabled = true,
+                IsPullToRefreshEnabled = false,
                 ItemsSource = SearchMusic,
                 ItemTemplate = new SearchResultFastCellTemplate(),
                 HandleScroll = true,

@@ -26,7 +26,7 @@ namespace IXRIREX
                 HasUnevenRows = true,
                 RowHeight = 60,
                 ItemsSource = Genres,
-                IsPullToRefreshEnabled = true,
+                IsPullToRefreshEnabled = false,
                 ItemTemplate = new DataTemplate(typeof(GenresViewCell)),
                 HandleScroll = true
             };

@@ -29,7 +29,7 @@ namespace IXRIREX
                 SeparatorColor = IXRIREX_LIGHT_GREY,
                 HasUnevenRows = true,
                 RowHeight = (int)ToPixels(144),
-                IsPullToRefreshEnabled = true,
+                IsPullToRefreshEnabled = false,
                 ItemTemplate = new DataTemplate(typeof(TagFastViewCell)),
                 HandleScroll = true,
                 AllowsSelection = true

@@ -28,7 +28,7 @@ namespace IXRIREX
                 SeparatorColor = IXRIREX_LIGHT_GREY,
                 HasUnevenRows = true,
                 RowHeight = (int)ToPixels(155),
-                IsPullToRefreshEnabled = true,
+                IsPullToRefreshEnabled = false,
                 ItemTemplate = new DataTemplate(typeof(UsersFastViewCell)),
                 HandleScroll = true,
                 AllowsSelection = true
