@@ -47,7 +47,7 @@ namespace IXRIREX
         {
             PlayImage.Source = IxrirexConstants.PAUSEWITHTRANSPERENTCIRCLEIMG;
             RecordButton.IsVisible = true;
-            MessagingCenter.Subscribe<MessagingPage>(IxrirexConstants.MESSAGE_PAGE, "pause-from-banner", (sender) => {
+            MessagingCenter.Subscribe<MessagingPage>(this, "pause-from-banner", (sender) => {
                 activatePause();
             });
         }
@@ -285,14 +285,14 @@ namespace IXRIREX
                         }
                     }
             };
-            MessagingCenter.Subscribe<MessagingPage>(IxrirexConstants.MESSAGE_PAGE, "play-from-banner", (sender) =>
+            MessagingCenter.Subscribe<MessagingPage>(this, "play-from-banner", (sender) =>
             {
                 if (IxrirexConstants.NOW_PLAYING.TrackStreamingUrl.Equals(Item.TrackStreamingUrl) && IxrirexConstants.NOW_PLAYING_SONG == null)
                 {
                     activatePlay();
                 }
             });
-            MessagingCenter.Subscribe<MessagingPage>(IxrirexConstants.MESSAGE_PAGE, "pause-beat", (sender) =>
+            MessagingCenter.Subscribe<MessagingPage>(this, "pause-beat", (sender) =>
             {
                 if (IxrirexConstants.NOW_PLAYING.TrackStreamingUrl.Equals(Item.TrackStreamingUrl) && IxrirexConstants.NOW_PLAYING_SONG == null)
                 {
