@@ -155,13 +155,16 @@ namespace IXRIREX
 			{
                 GridViewExtended gridView = Parent as GridViewExtended;
 
-                TGR = new TapGestureRecognizer();
-                TGR.OnAction += (sender, e) =>
+                if (TGR == null)
                 {
-                    MessagingCenter.Send(IxrirexConstants.MESSAGE_PAGE, IxrirexConstants.RECORDING_ITEM_SELECTED, Item);
-                };
-                ItemImage.GestureRecognizers.Add(TGR);
-                ItemImage.ProcessGestureRecognizers();
+                    TGR = new TapGestureRecognizer();
+                    TGR.OnAction += (sender, e) =>
+                    {
+                        MessagingCenter.Send(IxrirexConstants.MESSAGE_PAGE, IxrirexConstants.RECORDING_ITEM_SELECTED, Item);
+                    };
+                    ItemImage.GestureRecognizers.Add(TGR);
+                    ItemImage.ProcessGestureRecognizers();
+                }
 
 				ItemImage.Source = Item.RecordingIcon;
                 ItemImage.TintColor = Item.Color;
@@ -175,6 +178,7 @@ namespace IXRIREX
 
                 ItemRecordingWavesImage.IsVisible = Item.ShowWaves;
                 ItemRecordingWavesImage.WidthRequest = Item.Duration;
+                ItemRecordingWavesImage.PaintSurface -= OnCanvasViewPaintSurface;
                 ItemRecordingWavesImage.PaintSurface += OnCanvasViewPaintSurface;
                 ItemRecordingWavesCell.WidthRequest = AppHelper.ScreenSize.Width / 2;
 
