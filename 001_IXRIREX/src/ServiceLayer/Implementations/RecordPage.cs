@@ -181,6 +181,7 @@ namespace IXRIREX
             );
 
             bool startRecordTimer = false;
+            int countdownToken = 0;
             XLabs.Forms.Controls.ExtendedButton RecordButton = new XLabs.Forms.Controls.ExtendedButton()
             {
                 Text = "Record",
@@ -198,8 +199,13 @@ namespace IXRIREX
             {
                 if (Camera.Recording == false)
                 {
+                    var token = ++countdownToken;
                     Device.StartTimer(TimeSpan.FromSeconds(3.2), () =>
                     {
+                        if (token != countdownToken)
+                        {
+                            return false;
+                        }
                         play(IxrirexConstants.NOW_PLAYING.TrackStreamingUrl);
                         Camera.Recording = true;
 
@@ -215,6 +221,10 @@ namespace IXRIREX
 
                     Device.StartTimer(TimeSpan.FromSeconds(1.2), () =>
                     {
+                        if (token != countdownToken)
+                        {
+                            return false;
+                        }
                         var seconds = int.Parse(CountDownLabel.Text);
                         if (seconds > 1)
                         {
@@ -271,6 +281,7 @@ namespace IXRIREX
                 RecordTimeLabel.Text = ":90";
                 await this.MediaPlayer.Pause();
                 startRecordTimer = false;
+                Camera.Recording = false;
                 await IxrirexConstants.IXRIREX_NAV_PAGE.Navigation.PopAsync();
             };
 
@@ -306,6 +317,8 @@ namespace IXRIREX
             this.Disappearing += (object sender, EventArgs e) =>
             {
                 recordClosed = true;
+                countdownToken++;
+                CountDownLabel.Text = "";
             };
 
 
@@ -350,8 +363,9 @@ namespace IXRIREX
                                     RecordButton.TextColor = IxrirexConstants.IXRIREX_GREEN;
                                     RecordTimeLabel.Text = ":90";
                                     Camera.Recording = false;
+                                    startRecordTimer = false;
                                     MediaPlayer.Pause();
-                                    return false;
+                                    return true;
                                 }
 
                             }
@@ -396,6 +410,8 @@ namespace IXRIREX
             {
                 await MediaPlayer.Play(await IxrirexConstants.ToAbsoluteStreamingUrl(url, RestClient), MediaFileType.Audio, ResourceAvailability.Remote);
 
+                try
+                {
                 await Task.Run(async () =>
                 {
 
@@ -416,6 +432,11 @@ namespace IXRIREX
 
                     }
                 });
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
             }
         }
 
