@@ -54,12 +54,17 @@ namespace IXRIREX
 		private ObservableCollection<Song> _Videos = new ObservableCollection<Song>();
 		private ObservableCollection<TriggerBase> _triggers = new ObservableCollection<TriggerBase>();
 		private bool _IsNoDataFoundViewVisible = true;
+		private static Song _lastDeletedVideo;
 
 		public VideosViewModel()
 		{
 			MessagingCenter.Subscribe<MessagingPage, Song>(IxrirexConstants.MESSAGE_PAGE, "video-deleted", (sender, video) =>
 			{
-				IxrirexConstants.IXRIREX_NAV_PAGE.PopAsync();
+				if (!ReferenceEquals(_lastDeletedVideo, video))
+				{
+					_lastDeletedVideo = video;
+					IxrirexConstants.IXRIREX_NAV_PAGE.PopAsync();
+				}
 				Videos.Remove(video);
 			});
 
