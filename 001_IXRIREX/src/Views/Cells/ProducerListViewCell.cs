@@ -53,7 +53,7 @@ namespace IXRIREX
 					new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
 					new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
 					new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
-					new ColumnDefinition { Width = new GridLength(1, GridUnitType.Absolute) }
+					new ColumnDefinition { Width = GridLength.Auto }
 				},
 				RowDefinitions =
 				{
