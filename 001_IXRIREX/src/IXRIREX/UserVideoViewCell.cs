@@ -91,7 +91,7 @@ namespace IXRIREX
                     new FFImageLoading.Svg.Forms.SvgCachedImage{Source = IxrirexConstants.FINGER, HeightRequest = IxrirexConstants.ToPixelsFloat(50), WidthRequest = IxrirexConstants.ToPixelsFloat(50),VerticalOptions = LayoutOptions.Center,HorizontalOptions = LayoutOptions.Center}}}
             }};
             AbsoluteLayout.SetLayoutBounds(tapToPlayView, new Rectangle(.5, 0.5, AppHelper.ScreenSize.Width, AppHelper.ScreenSize.Width));
-            AbsoluteLayout.SetLayoutFlags(tapToPlayView, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutFlags(tapToPlayView, AbsoluteLayoutFlags.PositionProportional);
 
             blurBox = new BlurBox{HeightRequest = AppHelper.ScreenSize.Width,WidthRequest = AppHelper.ScreenSize.Width};
             blurView = new StackLayout {
@@ -110,7 +110,7 @@ namespace IXRIREX
                 }
             };
             AbsoluteLayout.SetLayoutBounds(blurView, new Rectangle(0, 0, AppHelper.ScreenSize.Width, AppHelper.ScreenSize.Width));
-            AbsoluteLayout.SetLayoutFlags(blurView, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutFlags(blurView, AbsoluteLayoutFlags.PositionProportional);
 
             SongImage = new CachedImage {
                 Aspect = Aspect.AspectFit,

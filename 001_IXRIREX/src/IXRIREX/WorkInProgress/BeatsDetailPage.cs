@@ -213,7 +213,7 @@ namespace IXRIREX
 
             AbsoluteLayout.SetLayoutBounds(PlayPauseImage, new Rectangle(.5,.5, PPBWidth, PPBHeight));
             AbsoluteLayout.SetLayoutFlags(PlayPauseImage,
-                AbsoluteLayoutFlags.All);
+                AbsoluteLayoutFlags.PositionProportional);
 
             SubImageLayout = new AbsoluteLayoutButton() {
                 VerticalOptions = LayoutOptions.Start

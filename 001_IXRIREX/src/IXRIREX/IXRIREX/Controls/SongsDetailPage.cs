@@ -239,7 +239,7 @@ namespace IXRIREX
                                         Aspect = Aspect.AspectFit, Source = IxrirexConstants.PLAYWITHCIRCLEWHITEIMG,
                                         VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center,
                                         BackgroundColor = Color.Transparent, HeightRequest = (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3, WidthRequest = (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3,
-                                    OnSvg = IxrirexConstants.PLAYWITHCIRCLEWHITEIMG, OffSvg = IxrirexConstants.PAUSEWITHCIRCLEGREENIMG}), new Rectangle(.5, .5, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3), AbsoluteLayoutFlags.All}
+                                    OnSvg = IxrirexConstants.PLAYWITHCIRCLEWHITEIMG, OffSvg = IxrirexConstants.PAUSEWITHCIRCLEGREENIMG}), new Rectangle(.5, .5, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3, (TwinTechs.Example.AppHelper.ScreenSize.Width/2.5) / 3), AbsoluteLayoutFlags.PositionProportional}
                                 },
                                           
                             }),

@@ -135,7 +135,7 @@ namespace IXRIREX {
                 WidthRequest = playWidth,
             };
             AbsoluteLayout.SetLayoutBounds(PlayImage, new Rectangle(0.5, 0.5, playWidth, playHeight));
-            AbsoluteLayout.SetLayoutFlags(PlayImage, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutFlags(PlayImage, AbsoluteLayoutFlags.PositionProportional);
             PlayImage.Clicked += PlayPaueTGR_Tapped;
             SongImage.Clicked += PlayPaueTGR_Tapped;
 
@@ -272,7 +272,7 @@ namespace IXRIREX {
 
             this.View = viewLayout;
 
-            MessagingCenter.Subscribe<MessagingPage>(IxrirexConstants.MESSAGE_PAGE, "pause-from-banner", async (sender) => {
+            MessagingCenter.Subscribe<MessagingPage>(this, "pause-from-banner", async (sender) => {
                 await Pause();
                 IxrirexConstants.NOW_PLAYING_SONG = null;
             });

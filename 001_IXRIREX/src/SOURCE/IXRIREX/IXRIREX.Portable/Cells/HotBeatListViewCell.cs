@@ -141,7 +141,7 @@ namespace IXRIREX
 
             AbsoluteLayout.SetLayoutBounds(PlayImage ,
                                    new Rectangle(0.5, 0.5, edgeSize, edgeSize));
-            AbsoluteLayout.SetLayoutFlags(PlayImage, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutFlags(PlayImage, AbsoluteLayoutFlags.PositionProportional);
 
             SongImage.Clicked += PlayPaueTGR_Tapped ;
             PlayImage.Clicked += PlayPaueTGR_Tapped;
