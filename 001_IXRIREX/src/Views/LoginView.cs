@@ -56,7 +56,7 @@ namespace IXRIREX
 				}
 			};
 			facebookButton.Clicked += (sender, e) => {
-                    Indicator.IsRunning = true;
+                    Indicator.SetBinding (ActivityIndicator.IsRunningProperty, "IsBusy");
                 };
             facebookButton.tap.SetBinding (TapGestureRecognizer.CommandProperty, "FacebookLoginCommand", BindingMode.OneWay);
 
@@ -100,7 +100,7 @@ namespace IXRIREX
 				}
 			};
 			googleButton.Clicked += (sender, e) => {
-                Indicator.IsRunning=true;
+                Indicator.SetBinding (ActivityIndicator.IsRunningProperty, "IsBusy");
             };
             googleButton.tap.SetBinding (TapGestureRecognizer.CommandProperty, "GoogleLoginCommand", BindingMode.OneWay);
 			
@@ -143,7 +143,7 @@ namespace IXRIREX
 				}
 			};
 			twitterButton.Clicked += (sender, e) => {
-                Indicator.IsRunning = true;
+                Indicator.SetBinding (ActivityIndicator.IsRunningProperty, "IsBusy");
             };
 			twitterButton.tap.SetBinding (TapGestureRecognizer.CommandProperty, "TwitterLoginCommand", BindingMode.OneWay);
 			
@@ -202,7 +202,7 @@ namespace IXRIREX
             };
             submitButton.SetBinding (Button.CommandProperty, "LocalLoginCommand");
             submitButton.Clicked += (sender, e) => {
-                    Indicator.IsRunning=true;
+                    Indicator.SetBinding (ActivityIndicator.IsRunningProperty, "IsBusy");
                 };
 
             Button forgotButton = new Button {
