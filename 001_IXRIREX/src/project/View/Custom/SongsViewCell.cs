@@ -60,7 +60,7 @@ namespace IXRIREX
             MediaPlayer = _vm.MediaPlayer;
             PlaybackController = MediaPlayer.PlaybackController;
 
-            MessagingCenter.Subscribe<MessagingPage, FeedItem>(IxrirexConstants.MESSAGE_PAGE, IxrirexConstants.SONG_COMMENT_ADDED, (sender, feedItem) =>
+            MessagingCenter.Subscribe<MessagingPage, FeedItem>(this, IxrirexConstants.SONG_COMMENT_ADDED, (sender, feedItem) =>
             {
                 if (Item != null)
                     if (feedItem.FeedItemId == Item.Media?.Id)
@@ -68,7 +68,7 @@ namespace IXRIREX
                         Item.Comments = feedItem.CommentsCount;
                     }
             });
-            MessagingCenter.Subscribe<MessagingPage, Song>(IxrirexConstants.MESSAGE_PAGE, IxrirexConstants.SONG_LIKED, (sender, song) =>
+            MessagingCenter.Subscribe<MessagingPage, Song>(this, IxrirexConstants.SONG_LIKED, (sender, song) =>
             {
                 try
                 {
@@ -453,7 +453,7 @@ new Converter.BooleanNegationConverter());
                 }
             };
 
-            MessagingCenter.Subscribe<MessagingPage>(IxrirexConstants.MESSAGE_PAGE, "pause-from-banner", async (sender) =>
+            MessagingCenter.Subscribe<MessagingPage>(this, "pause-from-banner", async (sender) =>
             {
                 await Pause();
                 IxrirexConstants.NOW_PLAYING_SONG = null;
@@ -469,8 +469,8 @@ new Converter.BooleanNegationConverter());
             }
             SongImage.Source = Item.ProjectImage?.Filename?.ToImageUrl(320);
 
-            LikeButton.Text = Item.Likes.ToSimpleK();
-            CommentsButton.Text = Item.Comments.ToSimpleK();
+            LikeButton.SetBinding(Button.TextProperty, "Likes", BindingMode.OneWay, new Converter.ToSimpleKConverter());
+            CommentsButton.SetBinding(Button.TextProperty, "Comments", BindingMode.OneWay, new Converter.ToSimpleKConverter());
             if (Item.Liked)
             {
                 LikeImageButton.Source = new SvgImageSource(IxrirexConstants.HeartIcon, 0, 0, true, new Dictionary<string, string>
