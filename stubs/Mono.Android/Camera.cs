@@ -1,9 +1,10 @@
 // Stand-in for Mono.Android: the camera (Android.Hardware.Camera), the recorder that films through it (Android.Media.MediaRecorder) and the
-// surface a camera view shows (Android.Views.SurfaceView). Devices: nothing is filmed here; when the recorder stops it writes its output
+// surface a camera view shows (Android.Views.SurfaceView, its holder and Surface). Devices: nothing is filmed here; when the recorder stops it writes its output
 // file as an empty MPEG-4 movie (its file-type box only).
 using System;
 using System.IO;
 using Android.Content;
+using Android.Views;
 
 namespace Android.Hardware
 {
@@ -68,6 +69,10 @@ namespace Android.Media
 
 		public void SetOutputFile(string path) => outputFile = path;
 
+		public void SetPreviewDisplay(Surface surface)
+		{
+		}
+
 		public void Prepare()
 		{
 			if (outputFile == null)
@@ -92,10 +97,25 @@ namespace Android.Media
 
 namespace Android.Views
 {
-	public class SurfaceView : View
+	public class Surface : Java.Lang.Object
 	{
+	}
+
+	public interface ISurfaceHolder
+	{
+		Surface Surface { get; }
+	}
+
+	public class SurfaceView : View, ISurfaceHolder
+	{
+		readonly Surface surface = new Surface();
+
 		public SurfaceView(Context context) : base(context)
 		{
 		}
+
+		public ISurfaceHolder Holder => this;
+
+		Surface ISurfaceHolder.Surface => surface;
 	}
 }

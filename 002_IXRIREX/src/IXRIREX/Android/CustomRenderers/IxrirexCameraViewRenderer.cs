@@ -54,17 +54,43 @@ namespace IXRIREX.Droid
                 return;
             }
             var cameraId = Element.Camera == CameraDevice.Front ? 1 : 0;
-            camera = Camera.Open(cameraId);
-            camera.Unlock();
-            path = Path.Combine(IxrirexConstants.FilePath, "video-" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".mp4");
-            recorder = new MediaRecorder();
-            recorder.SetCamera(camera);
-            recorder.SetAudioSource(Android.Media.AudioSource.Camcorder);
-            recorder.SetVideoSource(VideoSource.Camera);
-            recorder.SetProfile(CamcorderProfile.Get(cameraId, CamcorderQuality.High));
-            recorder.SetOutputFile(path);
-            recorder.Prepare();
-            recorder.Start();
+            try
+            {
+                camera = Camera.Open(cameraId);
+                camera.Unlock();
+                path = Path.Combine(IxrirexConstants.FilePath, "video-" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".mp4");
+                recorder = new MediaRecorder();
+                recorder.SetCamera(camera);
+                recorder.SetAudioSource(Android.Media.AudioSource.Camcorder);
+                recorder.SetVideoSource(VideoSource.Camera);
+                recorder.SetProfile(CamcorderProfile.Get(cameraId, CamcorderQuality.High));
+                recorder.SetOutputFile(path);
+                recorder.SetPreviewDisplay(Control.Holder.Surface);
+                recorder.Prepare();
+                recorder.Start();
+            }
+            catch
+            {
+                ReleaseRecorder();
+                throw;
+            }
+        }
+
+        void ReleaseRecorder()
+        {
+            recorder?.Release();
+            recorder = null;
+            camera?.Release();
+            camera = null;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                ReleaseRecorder();
+            }
+            base.Dispose(disposing);
         }
 
         void StopRecording()
