@@ -46,13 +46,18 @@ namespace IXRIREX.Droid
                 nativeWebView.SetWebViewClient(new TitleWebViewClient(this));
             }
             var nativeWebView1 = e.NewElement;
+            var urlSource = nativeWebView1?.Source as UrlWebViewSource;
+            if (urlSource == null)
+            {
+                return;
+            }
             var cookieManager = CookieManager.Instance;
             cookieManager.SetAcceptCookie(true);
 
             cookieManager.RemoveAllCookie();
 
 
-            var webCookies = UserInfo.CookieContainer.GetCookies(new Uri((nativeWebView1.Source as UrlWebViewSource).Url));
+            var webCookies = UserInfo.CookieContainer.GetCookies(new Uri(urlSource.Url));
             for (int i = 0; i < webCookies.Count; i++)
             {
                 var cookieValue = webCookies[i].Value;
