@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android: the application model (Android.App: Activity with its lifecycle, [Activity], Application, Instrumentation;
-// Android.Content: Context, Intent; Android.OS.Bundle; Android.Content.PM (the package manager: the launched app's own package, whose
+// Android.Content: Context, Intent and its flags; Android.OS.Bundle; Android.Content.PM (the package manager: the launched app's own package, whose
 // versionName is the head project's ApplicationDisplayVersion); Android.Content.Res.Resources; Android.Util.DisplayMetrics).
 // The host creates the launcher activity and calls Instrumentation.CallActivityOnCreate, as Android does. An activity started while
 // another's OnCreate runs is created and its OnCreate called once that callback returns, as Android's main looper does.
@@ -114,6 +114,14 @@ namespace Android.Content
 
 		/// <summary>The activity class the intent starts.</summary>
 		public Type ActivityType { get; }
+
+		public Intent AddFlags(ActivityFlags flags) => this;
+	}
+
+	[Flags]
+	public enum ActivityFlags
+	{
+		NewTask = 268435456
 	}
 }
 

@@ -36,6 +36,7 @@ namespace IXRIREX.Droid
         public async System.Threading.Tasks.Task<bool> ExecuteTwitterLogin(IIxrirexRestClient client)
         {
             bool isLoggedIn = false;
+            var authCompletion = new System.Threading.Tasks.TaskCompletionSource<bool>();
             JObject token = null;
             try
             {
@@ -77,11 +78,14 @@ namespace IXRIREX.Droid
                         }
                     }
                     DismissLoginView();
+                    authCompletion.TrySetResult(true);
                 };
 
 
                 var ui = auth.GetUI(global::Android.App.Application.Context);
+                ui.AddFlags(global::Android.Content.ActivityFlags.NewTask);
                 global::Android.App.Application.Context.StartActivity(ui);
+                await authCompletion.Task;
             }
             if (token != null)
             {
