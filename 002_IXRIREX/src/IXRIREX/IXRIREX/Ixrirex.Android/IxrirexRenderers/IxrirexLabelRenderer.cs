@@ -48,6 +48,22 @@ namespace IXRIREX.Droid
             SetNativeControl(textView);
         }
 
+        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (textView == null || Element == null)
+                return;
+            if (e.PropertyName == "Text")
+            {
+                textView.TextFormatted = getHashTags(Element.Text);
+            }
+            else if (e.PropertyName == "TextColor")
+            {
+                textView.SetTextColor(Element.TextColor.ToAndroid());
+                textView.SetLinkTextColor(Element.TextColor.ToAndroid());
+            }
+        }
+
         private SpannableString getHashTags(string str)
         {
             
