@@ -10,6 +10,7 @@ namespace IXRIREX.Droid
     {
         protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
         {
+            base.OnElementChanged(e);
             
         }
     }
