@@ -34,8 +34,8 @@ namespace IXRIREX
                         var users = XLabs.Ioc.Resolver.Resolve<XLabs.Serialization.IJsonSerializer>().DeserializeFromString<ObservableCollection<User>>(response.Content, Encoding.UTF8);
                         return users;
                     }
-                    return new ObservableCollection<User>();
-                }, DateTimeOffset.Now.AddMinutes(10));
+                    throw new WebException("Request failed with status " + response.StatusCode);
+                }, DateTimeOffset.Now.AddMinutes(10)).Catch<ObservableCollection<User>, WebException>(ex => Observable.Return(new ObservableCollection<User>()));
             }
             return new ObservableCollection<User>();
 		}
@@ -55,8 +55,8 @@ namespace IXRIREX
                         var channels = XLabs.Ioc.Resolver.Resolve<XLabs.Serialization.IJsonSerializer>().DeserializeFromString<ObservableCollection<Channel>>(response.Content, Encoding.UTF8);
                         return channels;
                     }
-                    return new ObservableCollection<Channel>();
-                }, DateTimeOffset.Now.AddMinutes(10));
+                    throw new WebException("Request failed with status " + response.StatusCode);
+                }, DateTimeOffset.Now.AddMinutes(10)).Catch<ObservableCollection<Channel>, WebException>(ex => Observable.Return(new ObservableCollection<Channel>()));
             }
             return new ObservableCollection<Channel>();
 		}
@@ -75,8 +75,8 @@ namespace IXRIREX
                         var questionCol = XLabs.Ioc.Resolver.Resolve<XLabs.Serialization.IJsonSerializer>().DeserializeFromString<ObservableCollection<FeedbackQuestion>>(response.Content, Encoding.UTF8);
                         return questionCol;
                     }
-                    return new ObservableCollection<FeedbackQuestion>();
-                }, DateTimeOffset.Now.AddDays(1));
+                    throw new WebException("Request failed with status " + response.StatusCode);
+                }, DateTimeOffset.Now.AddDays(1)).Catch<ObservableCollection<FeedbackQuestion>, WebException>(ex => Observable.Return(new ObservableCollection<FeedbackQuestion>()));
             }
             return new ObservableCollection<FeedbackQuestion>();
         }
