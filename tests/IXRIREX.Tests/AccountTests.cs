@@ -73,12 +73,14 @@ namespace IXRIREX.Tests
                 await Until(() => AppFixture.Find<TitleWebView>(AppFixture.Nav.CurrentPage) != null && Xamarin.Auth.Authenticator.Current != before, "the sign-in page");
                 Assert.Contains("/auth/twitter?redirectURL=", ((UrlWebViewSource)AppFixture.Find<TitleWebView>(AppFixture.Nav.CurrentPage).Source).Url);
 
+                var alerts = AppFixture.Alerts().Length;
                 Xamarin.Auth.Authenticator.Current.OnSucceeded(new Xamarin.Auth.Account("j3user", new Dictionary<string, string> { ["oauth_token"] = "j3-token", ["oauth_token_secret"] = "j3-secret" }));
                 await Until(() => AppFixture.Nav.CurrentPage == login, "the sign-in page dismissed");
                 Assert.Equal("j3-token", (await BlobCache.UserAccount.GetObject<JObject>(IxrirexConstants.TWITTER)).Value<string>("oauth_token"));
+                await Until(() => AppFixture.Alerts().Skip(alerts).Contains("Login Failure: Not signed in"), "the backend asked for the signed-in user");   // which has no session for it
 
                 // signed in with Twitter on the phone, but the backend has no session for it: GET /users/me answers "Not signed in"
-                var alerts = AppFixture.Alerts().Length;
+                alerts = AppFixture.Alerts().Length;
                 AppFixture.Tap(twitter);
                 await Until(() => AppFixture.Alerts().Skip(alerts).Contains("Login Failure: Not signed in") && AppFixture.Find<TitleWebView>(AppFixture.Nav.CurrentPage) != null, "the backend asked for the user");
                 AppFixture.Find<Button>(AppFixture.Nav.CurrentPage, b => b.Text == "Cancel").SendClicked();

@@ -258,6 +258,8 @@ namespace IXRIREX.Tests
             await Set(beat, new JObject { ["buyiturl"] = "https://shop.example/" + word });
             await NewSong(producer, beat, "J17 first song");
             await NewSong(producer, beat, "J17 second song");
+            var bare = "j17bare" + Unique;
+            await Set(await NewBeat(producer, bare), new JObject { ["buyiturl"] = "shop.example/" + bare });   // its producer typed no scheme
             var player = CrossMediaManager.Current;
             try
             {
@@ -274,6 +276,13 @@ namespace IXRIREX.Tests
                 Assert.Equal("https://shop.example/" + word, Xamarin.Forms.Internals.FormsHost.OpenedUris.Last().ToString());
                 AppFixture.Tap(details.PlayPauseImage);
                 await AppFixture.Until(() => player.Status == MediaPlayerStatus.Playing && IxrirexConstants.ToOriginalStreamingUrl(player.MediaQueue.Current.Url) == ((BeatsDetailViewModel)details.BindingContext).Item.TrackStreamingUrl, "the beat playing");
+
+                await AppFixture.Nav.PopAsync();
+                results = await Searched(bare);
+                await AppFixture.Until(() => Titles(results).SequenceEqual(new[] { bare }), "the beat with a bare buy link");
+                results.NotifyRowTapped(0);
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage page && page.NameLabel.Text == bare, "its details");
+                AppFixture.Find<Button>(AppFixture.Nav.CurrentPage, b => b.Text == "Buy Now").SendClicked();   // no page to open, and no crash
             }
             finally
             {
@@ -286,6 +295,9 @@ namespace IXRIREX.Tests
         public async Task SongDetailsShowTheSongAndViewBeat()
         {
             await Start();
+            var beat = "j18" + Unique;
+            await NewBeat(await NewUser("j18producer"), beat);
+            var player = CrossMediaManager.Current;
             try
             {
                 // nothing navigates to the song details: pushed as the app pushes its pages
@@ -294,9 +306,24 @@ namespace IXRIREX.Tests
                 Assert.Equal(new[] { "CHIRPIN", "@sample_artist" }, new[] { details.NameLabel.Text, details.NameSubLabel.Text });
                 AppFixture.Find<Button>(details, b => b.Text == "View Beat").SendClicked();
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
+                // the song details left behind: the mini player pauses a beat and plays it again
+                await Reset();
+                var results = await Searched(beat);
+                await AppFixture.Until(() => Titles(results).SequenceEqual(new[] { beat }), "a beat");
+                results.NotifyRowTapped(0);
+                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage page && page.NameLabel.Text == beat, "its details");
+                AppFixture.Tap(((BeatsDetailPage)AppFixture.Nav.CurrentPage).PlayPauseImage);
+                await AppFixture.Until(() => AppFixture.Playing(beat), "the beat playing");
+                await Reset();
+                var banner = AppFixture.Find<NowPlayingBanner>(Tabs);
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(banner, b => AppFixture.File(b.Source) == IxrirexConstants.PAUSE_FILL_CIRCLE));
+                await AppFixture.Until(() => player.Status == MediaPlayerStatus.Paused, "the beat paused from the mini player");
+                AppFixture.Tap(AppFixture.Find<SvgCachedImageButton>(banner, b => AppFixture.File(b.Source) == IxrirexConstants.PLAY_FILL_CIRCLE));
+                await AppFixture.Until(() => player.Status == MediaPlayerStatus.Playing, "the beat played from the mini player");
             }
             finally
             {
+                await player.Pause();
                 await Reset();
             }
         }
@@ -331,6 +358,10 @@ namespace IXRIREX.Tests
                 // the beat plays to its end: the next of the list plays
                 player.Finish();
                 await AppFixture.Until(() => AppFixture.Playing(played), "the next beat playing at the end");
+                // the page rebound to other tracks: one tap on the poster in the middle pauses the beat, and it stays paused
+                AppFixture.Tap(AppFixture.Find<SlideImage>(nowPlaying, i => i.ImagePosition == 2));
+                await Task.Delay(300);   // the time a play takes
+                Assert.Equal(MediaPlayerStatus.Paused, player.Status);
             }
             finally
             {

@@ -141,6 +141,9 @@ namespace IXRIREX.Tests
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
 				await Until(() => AppFixture.Shown is ProjectInfoPage, "the project info (no title yet)");
 				AppFixture.Find<Entry>(AppFixture.Shown).Text = "Take " + run;
+				var description = AppFixture.Find<IxrirexEditor>(AppFixture.Shown);
+				description.Focus();
+				description.Unfocus();   // left empty: the editor shows its placeholder
 				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Save Private").SendClicked();
 				await Until(() => AppFixture.Shown is EditRecordingPage && recording.Project.Id != null, "the recording again, saved");
 				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);
@@ -148,6 +151,7 @@ namespace IXRIREX.Tests
 
 				var project = app.Server.Documents("projects").Single(p => (string)p["title"] == "Take " + run);
 				Assert.Equal((string)beat["_id"], (string)project["mediaid"]);
+				Assert.NotEqual("Description with hashtags", (string)project["description"]);
 				Assert.Equal(new[] { (string)beat["title"], "Vocals 1", "Add Vocals" }, Parts(project).Select(p => (string)p["title"]));
 			}
 			finally
@@ -301,9 +305,20 @@ namespace IXRIREX.Tests
 			try
 			{
 				var clip = await CreateProject("Filmed " + run, true, (await Beats())[2]);
+				var film = (await app.CreateTrack(IxrirexConstants.USER_ID, "Film " + run))["stream"];
+				await app.Post("/project", new JObject { ["_id"] = clip["_id"], ["song"] = film });
 				var mine = await DependencyService.Get<IIxrirexRestClient>().GetSongsByUser(IxrirexConstants.USER_ID, 100, 0, true);
-				await AppFixture.Nav.PushAsync(ViewFactory.CreatePage<ProfileVideoPreviewPageViewModel, Page>((vm, v) => vm.Project = mine.Single(s => s.Id == (string)clip["_id"])) as Page);
+				var video = mine.Single(s => s.Id == (string)clip["_id"]);
+				await AppFixture.Nav.PushAsync(ViewFactory.CreatePage<ProfileVideoPreviewPageViewModel, Page>((vm, v) => vm.Project = video) as Page);
 				var preview = await Shows<ProfileVideoPreviewPage>("my video");
+				var description = AppFixture.Find<IxrirexEditor>(preview);
+				description.Focus();
+				description.Text = "";
+				description.Unfocus();
+				Assert.NotEqual("Description with #hashtag", video.Description);
+				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Save To Photos");
+				Tap<SvgCachedImageButton>(preview, b => AppFixture.File(b.Source) == IxrirexConstants.MOREFILLEDWHITEIMG && ((View)b.Parent).IsVisible);
+				await Until(() => System.IO.File.Exists(Path.Combine(IXRIREX.Droid.PhotoAlbumService.AlbumPath, (string)film["filename"])), "the video saved to the album");
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue("Delete");
 				Acr.UserDialogs.UserDialogs.Answers.Enqueue(true);
 				Tap<SvgCachedImageButton>(preview, b => AppFixture.File(b.Source) == IxrirexConstants.MOREFILLEDWHITEIMG && ((View)b.Parent).IsVisible);

@@ -325,8 +325,11 @@ namespace IXRIREX.Tests
                 Assert.False(camera.Recording);
                 Assert.Equal("Record", record.Text);
                 await AppFixture.Until(() => CrossMediaManager.Current.Status == MediaPlayerStatus.Paused, "the track paused");
+                record.SendClicked();   // recording again, then back while recording
+                await AppFixture.Until(() => camera.Recording && record.Text == "Save", "recording again after the count down");
                 AppFixture.Find<IxrirexIconButton>(page, b => b.Icon == "\uf129").SendClicked();   // back
                 await AppFixture.UntilMainPage();
+                Assert.False(camera.Recording);
             }
             finally
             {

@@ -41,7 +41,9 @@ namespace IXRIREX.Tests
 
                 AppFixture.Tap(Row(settings, "Privacy Policy"));
                 await AppFixture.Until(() => AppFixture.Shown is PrivacyPage, "the privacy policy");
-                Assert.Equal(IxrirexConstants.PRIVACY_URL, ((UrlWebViewSource)AppFixture.Find<WebView>(AppFixture.Shown).Source).Url);
+                var web = AppFixture.Find<WebView>(AppFixture.Shown);
+                Assert.Equal(IxrirexConstants.PRIVACY_URL, ((UrlWebViewSource)web.Source).Url);
+                Assert.Equal(IxrirexConstants.PRIVACY_URL, ((IXRIREX.Droid.IxrirexWebViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(web)).Control?.Url);   // the phone's web view loads it
                 Assert.False(AppFixture.Find<CustomButton>(AppFixture.Shown).ParentView.IsVisible);   // from Settings the title bar (and its X) is hidden
                 await AppFixture.Nav.PopAsync();
 
@@ -116,6 +118,7 @@ namespace IXRIREX.Tests
                 Assert.Equal(("2 of 3", "What do you like most about the app?", "Answer goes here..."), (counter.Text, question.Text, answer.Text));
                 Answer(answer, "The beats " + unique);
                 arrows[1].SendClicked();
+                Answer(answer, "");   // the last question looked at and left empty: its prompt is no answer
                 Assert.Equal(new[] { true, false }, arrows.Select(b => b.IsVisible));
                 arrows[0].SendClicked();
                 Assert.Equal(("2 of 3", "The beats " + unique), (counter.Text, answer.Text));
@@ -126,6 +129,7 @@ namespace IXRIREX.Tests
                 await AppFixture.UntilMainPage();
                 var sent = app.Server.Documents("feedback").Where(f => ((string)f["answer"]).EndsWith(unique)).Select(f => ((string)f["question"], (string)f["answer"]));
                 Assert.Equal(new[] { ("How did you hear about Instrumental.ly?", "A friend " + unique), ("What do you like most about the app?", "The beats " + unique) }, sent);
+                Assert.DoesNotContain("Answer goes here...", app.Server.Documents("feedback").Select(f => (string)f["answer"]));
             }
             finally
             {

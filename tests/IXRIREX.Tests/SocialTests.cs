@@ -36,8 +36,10 @@ namespace IXRIREX.Tests
 				AppFixture.Tap(cell.LikeImageButton);
 				await AppFixture.Until(() => Likes(song).Length == 1 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_HEART_RED, "the song liked");
 				Assert.Equal(IxrirexConstants.USER_ID, (string)Likes(song)[0]["userid"]);
+				await AppFixture.Until(() => cell.LikeButton.Text == "1", "the cell counting the like");
 				AppFixture.Tap(cell.LikeImageButton);
 				await AppFixture.Until(() => Likes(song).Length == 0 && cell.LikeButtonLayout.BorderColor == IxrirexConstants.IXRIREX_MID_GREY, "the like taken back");
+				await AppFixture.Until(() => cell.LikeButton.Text == "0", "the cell's like count back to 0");
 			}
 			finally
 			{
