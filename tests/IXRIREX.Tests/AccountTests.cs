@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IXRIREX.Tests
 {
-    /// <summary>J1–J9: account and session.</summary>
+    /// <summary>Account and session.</summary>
     [Collection("app")]
     public class AccountTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace IXRIREX.Tests
 {
-    /// <summary>J10–J20: browse, search and play.</summary>
+    /// <summary>Browse, search and play.</summary>
     [Collection("app")]
     public class BrowseTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace IXRIREX.Tests
 {
-	/// <summary>J29–J36: projects, recording and video.</summary>
+	/// <summary>Projects, recording and video.</summary>
 	[Collection("app")]
 	public class CreateTests
 	{

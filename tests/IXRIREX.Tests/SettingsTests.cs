@@ -19,7 +19,7 @@ using Xunit;
 
 namespace IXRIREX.Tests
 {
-    /// <summary>J37–J41: settings, support, feedback, push notifications, the app's lifecycle.</summary>
+    /// <summary>Settings, support, feedback, push notifications, the app's lifecycle.</summary>
     [Collection("app")]
     public class SettingsTests
     {

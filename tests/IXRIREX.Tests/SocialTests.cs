@@ -12,7 +12,7 @@ using Xunit;
 
 namespace IXRIREX.Tests
 {
-	/// <summary>J21–J28: likes, comments, sharing, follows, profiles, reports, playlists, notifications.</summary>
+	/// <summary>Likes, comments, sharing, follows, profiles, reports, playlists, notifications.</summary>
 	[Collection("app")]
 	public class SocialTests
 	{
