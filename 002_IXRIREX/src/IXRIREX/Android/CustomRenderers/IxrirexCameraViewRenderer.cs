@@ -100,9 +100,7 @@ namespace IXRIREX.Droid
                 return;
             }
             recorder.Stop();
-            recorder.Release();
-            camera.Release();
-            recorder = null;
+            ReleaseRecorder();
             Element.RecordingFilePath = path;
         }
     }
