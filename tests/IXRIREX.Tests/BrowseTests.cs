@@ -278,11 +278,7 @@ namespace IXRIREX.Tests
                 await AppFixture.Until(() => player.Status == MediaPlayerStatus.Playing && IxrirexConstants.ToOriginalStreamingUrl(player.MediaQueue.Current.Url) == ((BeatsDetailViewModel)details.BindingContext).Item.TrackStreamingUrl, "the beat playing");
 
                 await AppFixture.Nav.PopAsync();
-                results = await Searched(bare);
-                await AppFixture.Until(() => Titles(results).SequenceEqual(new[] { bare }), "the beat with a bare buy link");
-                results.NotifyRowTapped(0);
-                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage page && page.NameLabel.Text == bare, "its details");
-                AppFixture.Find<Button>(AppFixture.Nav.CurrentPage, b => b.Text == "Buy Now").SendClicked();   // no page to open, and no crash
+                AppFixture.Find<Button>(await OpenedBeat(bare), b => b.Text == "Buy Now").SendClicked();   // a link without a scheme: no page to open, and no crash
             }
             finally
             {
@@ -308,11 +304,7 @@ namespace IXRIREX.Tests
                 await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage, "the beat's details");
                 // the song details left behind: the mini player pauses a beat and plays it again
                 await Reset();
-                var results = await Searched(beat);
-                await AppFixture.Until(() => Titles(results).SequenceEqual(new[] { beat }), "a beat");
-                results.NotifyRowTapped(0);
-                await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage page && page.NameLabel.Text == beat, "its details");
-                AppFixture.Tap(((BeatsDetailPage)AppFixture.Nav.CurrentPage).PlayPauseImage);
+                AppFixture.Tap((await OpenedBeat(beat)).PlayPauseImage);
                 await AppFixture.Until(() => AppFixture.Playing(beat), "the beat playing");
                 await Reset();
                 var banner = AppFixture.Find<NowPlayingBanner>(Tabs);
@@ -492,6 +484,16 @@ namespace IXRIREX.Tests
             var extended = AppFixture.Find<SearchPageExtendedVine>(Search);
             extended.SearchBarB.Text = text;
             return AppFixture.Find<IxrirexListView>(AppFixture.Find<PageViewContainer>(extended).Content);
+        }
+
+        /// <summary>The only beat of that title searched for, and its details opened.</summary>
+        static async Task<BeatsDetailPage> OpenedBeat(string title)
+        {
+            var results = await Searched(title);
+            await AppFixture.Until(() => Titles(results).SequenceEqual(new[] { title }), "the beat " + title);
+            results.NotifyRowTapped(0);
+            await AppFixture.Until(() => AppFixture.Nav.CurrentPage is BeatsDetailPage page && page.NameLabel.Text == title, "its details");
+            return (BeatsDetailPage)AppFixture.Nav.CurrentPage;
         }
 
         /// <summary>Leaves the extended search with its Cancel button, if it is shown.</summary>
