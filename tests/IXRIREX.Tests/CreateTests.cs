@@ -612,7 +612,15 @@ namespace IXRIREX.Tests
 		/// <summary>The part rows shown (none while the parts are being replaced on another thread).</summary>
 		static View[] Rows()
 		{
-			var rows = AppFixture.Find<GridViewExtended>(AppFixture.Shown)?.Children.ToArray() ?? new View[0];
+			View[] rows;
+			try
+			{
+				rows = AppFixture.Find<GridViewExtended>(AppFixture.Shown)?.Children.ToArray() ?? new View[0];
+			}
+			catch (ArgumentException)   // the rows changed while they were copied
+			{
+				return new View[0];
+			}
 			return rows.Contains(null) ? new View[0] : rows;
 		}
 
