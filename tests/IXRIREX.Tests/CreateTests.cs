@@ -123,6 +123,9 @@ namespace IXRIREX.Tests
 			{
 				var beat = (await Beats())[2];
 				var recording = await OpenRecording();
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CheckeBlueCircleIcon);   // no beat yet: refused
+				await Until(() => Acr.UserDialogs.UserDialogs.Shown.LastOrDefault()?.Message == "Beat Missing!!!", "the beat asked for");
+				Assert.IsType<EditRecordingPage>(AppFixture.Shown);
 				await UseWholeBeat(beat);
 
 				var controls = await RecordATake();

@@ -390,7 +390,7 @@ namespace IXRIREX
 					Device.BeginInvokeOnMainThread(async () =>
 					{
 
-						if (Items.FirstOrDefault(P => P.Type == RecordingType.Beat) == null)
+						if (Items.FirstOrDefault(P => P.Type == RecordingType.Beat && !string.IsNullOrWhiteSpace(P.LocalFile)) == null)
 						{
 							IxrirexConstants.Toast(ToastType.ERROR, "Beat Missing!!!", 4);
 						}
