@@ -191,6 +191,17 @@ namespace IXRIREX.Tests
 				Assert.Equal("my song #" + run, (string)song["description"]);
 				var mix = JObject.Parse(await new HttpClient().GetStringAsync(app.Server.BaseUrl + "/getfileinfo?filename=" + song["song"]["filename"]));
 				Assert.Equal(4, double.Parse((string)mix["Duration"], System.Globalization.CultureInfo.InvariantCulture), 1);
+
+				// back, and published again with a photo that is no image: published without it, and the loading overlay goes
+				await AppFixture.Nav.PopAsync();
+				Plugin.Media.CrossMedia.Current.PhotoPath = Path.Combine(Path.GetTempPath(), "noimage-" + run + ".png");
+				System.IO.File.WriteAllText(Plugin.Media.CrossMedia.Current.PhotoPath, "not an image");
+				Xamarin.Forms.Internals.FormsHost.ActionSheetAnswers.Enqueue("Choose from Library");
+				Tap<SvgCachedImageButton>(AppFixture.Shown, b => AppFixture.File(b.Source) == IxrirexConstants.CameraFilledIcon);
+				await Until(() => info.Photo?.Path == Plugin.Media.CrossMedia.Current.PhotoPath, "the other photo");
+				AppFixture.Find<Button>(AppFixture.Shown, b => b.Text == "Publish").SendClicked();
+				await Until(() => AppFixture.Shown is PromoteSongPage, "the promote page again");
+				Assert.Null(Acr.UserDialogs.UserDialogs.Instance.Loading);
 			}
 			finally
 			{

@@ -130,6 +130,7 @@ namespace IXRIREX
 							image.WidthRequest = 300;
 							image.HeightRequest = 300;
 							image.DownsampleToViewSize = true;
+							var imageSet = new System.Threading.Tasks.TaskCompletionSource<bool> ();
 							image.Success += async (object sender, FFImageLoading.Forms.CachedImageEvents.SuccessEventArgs e) => {
 								var newImage = new MediaImage(await RestClient.UploadFile(Photo.Path));
 								newImage.Width = e.ImageInformation.OriginalWidth;
@@ -137,8 +138,14 @@ namespace IXRIREX
 								Project.ProjectImage = newImage;
 								ProjectImage = IxrirexConstants.ToImageUrl (Project.ProjectImage.Filename, 320);
 								Acr.UserDialogs.UserDialogs.Instance.HideLoading ();
+								imageSet.SetResult (true);
+							};
+							image.Error += (object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs e) => {
+								Acr.UserDialogs.UserDialogs.Instance.HideLoading ();
+								imageSet.SetResult (false);
 							};
 							image.Source = Photo.Path;
+							await imageSet.Task;
 						}
 						var result = await RestClient.SaveProject (Project);
 						Project.Id = result.Id;
