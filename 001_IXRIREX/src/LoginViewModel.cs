@@ -46,10 +46,7 @@ namespace IXRIREX
 
         public Command ForgotPasswordCommand => new Command(async () =>
         {
-            if (await DependencyService.Get<IIxrirexRestClient>().Login(LoginType.Local, null, null))
-            {
-                await Navigation.PopAsync(true);
-            }
+            await Navigation.PushAsync(ViewFactory.CreatePage<ForgotPasswordViewModel, Page>() as Page);
         });
 
         public LoginViewModel() { }
