@@ -126,6 +126,21 @@ namespace IXRIREX.Tests
                 return Xamarin.Forms.Internals.FormsHost.Dialogs.OfType<Xamarin.Forms.Internals.AlertArguments>().Select(a => a.Title + ": " + a.Message).ToArray();
         }
 
+        /// <summary>Whether what make creates is collected once let go (nothing static, such as a message subscription, keeps it).</summary>
+        public static bool Collected(Func<object> make)
+        {
+            var made = Weak(make);
+            for (int i = 0; i < 3 && made.IsAlive; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            return !made.IsAlive;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static WeakReference Weak(Func<object> make) => new WeakReference(make());
+
         public void Dispose() => Server.Dispose();
     }
 }

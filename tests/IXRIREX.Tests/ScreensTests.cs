@@ -223,6 +223,7 @@ namespace IXRIREX.Tests
                     string[] Titles() => feed.TemplatedItems.Select(c => ((FeedItem)c.BindingContext).TrackTitle).ToArray();
                     await AppFixture.Until(() => Titles().Take(2).SequenceEqual(new[] { "Newer " + unique, "Older " + unique }), "the two tracks, newest first");
                     Assert.Contains("Older " + unique, feed.TemplatedItems[1].Descendants().OfType<Button>().Select(b => b.Text));
+                    Assert.True(AppFixture.Collected(() => feed.ItemTemplate.CreateContent()), "a feed cell let go is collected");
 
                     await CrossMediaManager.Current.Stop();
                     feed.NotifyRowTapped(1);

@@ -167,7 +167,7 @@ namespace IXRIREX
 			};
 
 			//liked
-			Xamarin.Forms.MessagingCenter.Subscribe<MessagingPage, Like>(IxrirexConstants.MESSAGE_PAGE, IxrirexConstants.FEED_ITEM_LIKED, (sender, arg) =>
+			Xamarin.Forms.MessagingCenter.Subscribe<MessagingPage, Like>(this, IxrirexConstants.FEED_ITEM_LIKED, (sender, arg) =>
 			{
 				//check
 				if (Item != null && arg.MediaId == Item.FeedItemId)
@@ -182,7 +182,7 @@ namespace IXRIREX
 				}
 			});
 			//unliked
-			Xamarin.Forms.MessagingCenter.Subscribe<MessagingPage, Like>(IxrirexConstants.MESSAGE_PAGE, IxrirexConstants.FEED_ITEM_UNLIKED, (sender, arg) =>
+			Xamarin.Forms.MessagingCenter.Subscribe<MessagingPage, Like>(this, IxrirexConstants.FEED_ITEM_UNLIKED, (sender, arg) =>
 			{
 				//check
 				if (Item != null && arg.MediaId == Item.FeedItemId)
